@@ -1,0 +1,260 @@
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Runtime.CompilerServices;
+
+namespace NorvoTix.MapKit.Layers;
+
+/// <summary>
+/// Leaf level of the spatial tree: every query walks this node's records directly and returns how
+/// many it added to the results.
+/// </summary>
+internal class RTLeaf : RTNode
+{
+    public RTLeaf(RTLeafPage page)
+        : base(page)
+    {
+    }
+
+    #region Spatial Search
+
+    /// <summary>
+    /// Adds every record on the page, unfiltered; the returned count comes from the page, not from
+    /// the loop.
+    /// </summary>
+    internal override int cV8XClQ0Qwb(ref ArrayList results)
+    {
+        RTRecord record;
+        int count = GDdO2FExswc();
+        // The walk restarts from the first record each time, so two walks over the same leaf must
+        // not be interleaved.
+        for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
+        {
+            results.Add(record);
+        }
+
+        return count;
+    }
+
+    internal override int Contains(RTRectangle aRectangle, ref ArrayList results)
+    {
+        int count = 0;
+        RTRecord record;
+        for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
+        {
+            if (record.rHSXCVdeBHD(aRectangle))
+            {
+                count++;
+                results.Add(record);
+            }
+        }
+
+        return count;
+    }
+
+    internal override int G91XCIgK1kj(RTRectangle aRectangle, ref ArrayList results)
+    {
+        var count = 0;
+        RTRecord record;
+
+        for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
+        {
+            if (record.nu2XCk626As(aRectangle))
+            {
+                count++;
+                results.Add(record);
+            }
+        }
+
+        return count;
+    }
+
+    /// <summary>
+    /// Exact complement of the previous query: each record lands in exactly one of the two result
+    /// lists for the same rectangle.
+    /// </summary>
+    internal override int POWXCwSniJC(RTRectangle aRectangle, ref ArrayList results)
+    {
+        int count = 0;
+        RTRecord record;
+        for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
+        {
+            if (!record.nu2XCk626As(aRectangle))
+            {
+                count++;
+                results.Add(record);
+            }
+        }
+
+        return count;
+    }
+
+    internal override int Overlaps(RTRectangle aRectangle, ref ArrayList results)
+    {
+        int count = 0;
+        RTRecord record;
+        for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
+        {
+            if (record.qMJXCTc1fhW(aRectangle))
+            {
+                count++;
+                results.Add(record);
+            }
+        }
+
+        return count;
+    }
+
+    #endregion Spatial Search
+
+    #region Insert
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal override bool a2KXCmCLPUR(RTRecord record, ref RTNode[] nodes) {
+        bool returnData = AvuO2dMcn2T(record, ref nodes);
+
+        return returnData;
+    }
+
+    /// <summary>
+    /// Splitting needs two fresh pages in the same file with the same index data type, so both
+    /// halves store records in one format.
+    /// </summary>
+    internal override bool A3qXCQnA3e4(RTRecord newRecord, out RTNode[] splitedNodes) {
+        // Set to an empty array first so callers never see null, even when the split reports
+        // failure.
+        splitedNodes = new RTNode[0];
+
+        var file = XTLO2X7ugem.KkuO4JXTytj();
+        var indexDataType = XTLO2X7ugem.qUfO4nSXP61();
+
+        RTLeafPage page = new RTLeafPage(file, indexDataType);
+        RTLeaf leaf1 = new RTLeaf(page);
+
+        RTLeafPage leafPage1 = new RTLeafPage(file, indexDataType);
+        RTLeaf leafPage2 = new RTLeaf(leafPage1);
+
+        var leaves = new[] { leaf1, leafPage2 };
+
+        var done = tVJO2U2t3dA(newRecord, leaves, out splitedNodes);
+
+        return done;
+    }
+
+    #endregion Insert
+
+    /// <summary>
+    /// Only the first match is reported; position is left unchanged when nothing matches.
+    /// </summary>
+    internal override bool a6VXC4iA3PJ(RTRecord aRecord, ref int position, out RTLeaf leaf) {
+        bool returnData = false;
+        leaf = null;
+
+        var count = GDdO2FExswc();
+        for (int i = 0; i < count; i++) {
+            var record = r32O2sFbJYB(i);
+            // Point indexes compare points; every other index type compares the records'
+            // rectangles.
+            var indexType = wGmO27wKwoc();
+            if (indexType == RtreeIndexDataType.Point) {
+                var point = record.GetPoint();
+                var otherpoint = aRecord.GetPoint();
+                if (point.MHxO4S4yp2a(otherpoint)) {
+                    position = i;
+                    returnData = true;
+                    leaf = this;
+                    return returnData;
+                }
+            } else {
+                RTRectangle r = record.P4iXCaBLyFe();
+                RTRectangle otherrec = aRecord.P4iXCaBLyFe();
+                if (r.uFUOg89GjCh(otherrec)) {
+                    position = i;
+                    leaf = this;
+
+                    returnData = true;
+                    return returnData;
+                }
+            }
+        }
+        return returnData;
+    }
+
+    /// <summary>
+    /// Unlike the single lookup, this collects every matching record and pairs each position with
+    /// the id the ids engine holds for it.
+    /// </summary>
+    internal override void EQxXCKureih(RTRecord aRecord, Collection<RTLeafInfo> leaves, RTIdsEngine idsEngine) {
+        bool returnData = false;
+
+        var count = GDdO2FExswc();
+        for (int i = 0; i < count; i++) {
+            // Reset per record so a match on an earlier record does not carry over.
+            returnData = false;
+            var pos = i;
+            RTLeaf leaf = null;
+            var record = r32O2sFbJYB(i);
+
+            var indexType = wGmO27wKwoc();
+            if (indexType == RtreeIndexDataType.Point) {
+                var point = record.GetPoint();
+                var otherpoint = aRecord.GetPoint();
+                if (point.MHxO4S4yp2a(otherpoint)) {
+                    returnData = true;
+                    leaf = this;
+                }
+            } else {
+                RTRectangle r = record.P4iXCaBLyFe();
+                RTRectangle otherrec = aRecord.P4iXCaBLyFe();
+                if (r.uFUOg89GjCh(otherrec)) {
+                    leaf = this;
+                    returnData = true;
+                }
+            }
+
+            if (returnData) {
+                var fid = idsEngine.WStO3D6GxWD(pos);
+                leaves.Add(new RTLeafInfo(leaf, pos, fid));
+            }
+        }
+    }
+}
+
+/// <summary>
+/// Holds a leaf, a record position on that leaf and its feature id, as found by the
+/// matching-records search.
+/// </summary>
+internal class RTLeafInfo {
+    private RTLeaf leaf;
+
+    private int recordId;
+
+    private string featureId;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public RTLeafInfo(RTLeaf aLeaf, int aRecord, string fid) {
+        Leaf = aLeaf;
+        RecordId = aRecord;
+        FeatureId = fid;
+    }
+
+    public RTLeaf Leaf {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        get => leaf;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        set => leaf = value;
+    }
+
+    public int RecordId {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        get => recordId;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        set => recordId = value;
+    }
+
+    public string FeatureId {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        get => featureId;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        set => featureId = value;
+    }
+}

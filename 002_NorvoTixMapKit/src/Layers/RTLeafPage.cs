@@ -1,0 +1,267 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace NorvoTix.MapKit.Layers;
+
+internal class RTLeafPage : RTDataPage {
+    public RTLeafPage(RTFile file, uint aPageId, RtreeIndexDataType aTypeOfIndex)
+        : base(file, aPageId, aTypeOfIndex)
+    {
+    }
+
+    /// <summary>
+    /// Called for a brand new page, so the page is initialised right after construction.
+    /// </summary>
+    public RTLeafPage(RTFile file, RtreeIndexDataType aTypeOfIndex)
+        : base(file, aTypeOfIndex) {
+        k8LO3VrfXF4();
+    }
+
+    #region Overloaded methods
+    internal virtual RTRecord DsgXCd7tyAC() {
+        RTRecord record = RTRecord.sBlO4PGiKrd(NWLO41hcZ07);
+
+        return record;
+    }
+    #endregion Overloaded methods
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override RTRecord MVbXCHtem0p(int index) {
+        int count = vQkO3Jn5HdA();
+        RTRecord record = DsgXCd7tyAC();
+        // Out-of-range indexes give null instead of reading outside the slot area.
+        if (index < 0) return null;
+        if (index >= count) return null;
+
+        // Slots are counted from the end of the page and the first slot position is not a record,
+        // so record 0 lives in slot 1.
+        index++;
+
+        RTSlot slot = default(RTSlot);
+        // Example: index 0 becomes 1, so with a slot size of 4 the slot is read 12 bytes before
+        // the end of the page.
+        int offset = (index + 2) * V4iO44UTtmU;
+        qX4O4cqthdn.BaseStream.Seek(-offset, SeekOrigin.End);
+        slot.kNGOgyLb06g(qX4O4cqthdn);
+
+        // Slot offsets are relative to the start of the record area, so the header size is added.
+        int seekpos = slot.WbgOgBWIGxw + VLwO433I9aO;
+        qX4O4cqthdn.BaseStream.Seek(seekpos, SeekOrigin.Begin);
+        record.Read(qX4O4cqthdn, IsFloat);
+
+        return record;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override RTRecord OZwXCD5TsV3() {
+        ajEO3b4s4Bo = 0;
+        RTRecord record = this.MVbXCHtem0p(ajEO3b4s4Bo);
+        ajEO3b4s4Bo++;
+        return record;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override RTRecord PrlXCL9CGar() {
+        RTRecord record = null;
+        // Returns null once the cursor has passed the last record.
+        if (!op4O3TJYqai()) {
+            record = this.MVbXCHtem0p(ajEO3b4s4Bo);
+            ajEO3b4s4Bo++;
+        }
+        return record;
+    }
+
+    #region Insert
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal override bool a2KXCmCLPUR(RTRecord record) {
+        bool dataInserted = false;
+        // Each new record also needs one slot, so the room check counts both.
+        var recSize = record.BWaXC0QJ6Pt(IsFloat) + V4iO44UTtmU;
+
+        // The comparison is strict: a record that exactly fills the remaining space still triggers
+        // a compaction first.
+        if (wCnO33EAH2t.A7OO4jEEfcm > recSize) {
+            dataInserted = AddElement(record);
+        } else //Necesita compactar
+          {
+            // Compaction reclaims space left by deleted records; if it fails the new record is not
+            // written.
+            dataInserted = Compact();
+            if (!dataInserted) return dataInserted;
+            dataInserted = AddElement(record);
+        }
+        return dataInserted;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private bool Compact() {
+        bool done = true;
+        var count = vQkO3Jn5HdA();
+
+        //Move old records from the page into an array
+        RTRecord[] oldRecords = new RTRecord[count];
+        // All records are read before the header is reset, because the reset invalidates the slots
+        // they are read through.
+        for (int i = 0; i < count; i++) {
+            oldRecords[i] = this.MVbXCHtem0p(i);
+        }
+
+        //Re-initialize the page... It becomes empty
+        wCnO33EAH2t.mEeO4lQrk3O = 1;
+        wCnO33EAH2t.sK1O4wd10lL = (ushort)vCLO42Vmn3S;
+        // Free space = page size - header - used record bytes - two slot sizes kept in reserve.
+        wCnO33EAH2t.A7OO4jEEfcm = (ushort)(sAmO4VU0hoK - VLwO433I9aO - wCnO33EAH2t.sK1O4wd10lL - V4iO44UTtmU * 2);
+        rMyO3aKlGot();
+
+        // Re-insert old records
+
+        for (int i = 0; i < oldRecords.Length; i++) {
+            done = AddElement(oldRecords[i]);
+            if (!done) return done;
+        }
+
+        return done;
+    }
+
+    /// <summary>
+    /// Record bytes grow forward from the header while slots grow backward from the page end; free
+    /// space is the gap between them.
+    /// </summary>
+    internal bool AddElement(RTRecord record) {
+        bool dataInserted = true;
+        //Escribe el registro
+        m0FO47Coivn.BaseStream.Seek(VLwO433I9aO + wCnO33EAH2t.sK1O4wd10lL, SeekOrigin.Begin);
+        RTSlot slot;
+
+        var recSize = record.BWaXC0QJ6Pt(IsFloat);
+        slot.USVOgsOdjYI = (ushort)recSize;
+        slot.WbgOgBWIGxw = wCnO33EAH2t.sK1O4wd10lL;
+
+        //Update information in struct
+        wCnO33EAH2t.mEeO4lQrk3O++;
+
+        wCnO33EAH2t.sK1O4wd10lL += (ushort)recSize;
+        wCnO33EAH2t.A7OO4jEEfcm -= (ushort)(recSize + V4iO44UTtmU);
+
+        m0FO47Coivn.BaseStream.Seek(0, SeekOrigin.Begin);
+        // The header is written before the slot because the slot position depends on the updated
+        // count.
+        wCnO33EAH2t.DVbO4LKOkMi(m0FO47Coivn);
+
+        //Escribe el slot
+        var seekpos = (wCnO33EAH2t.mEeO4lQrk3O + 1) * V4iO44UTtmU;
+        m0FO47Coivn.BaseStream.Seek(-seekpos, SeekOrigin.End);
+
+        dataInserted = slot.EiNOgrJXrLn(m0FO47Coivn);
+
+        seekpos = slot.WbgOgBWIGxw + VLwO433I9aO;
+        m0FO47Coivn.BaseStream.Seek(seekpos, SeekOrigin.Begin);
+        record.Write(m0FO47Coivn, IsFloat);
+
+        // Marks the page as changed so it is written back.
+        a4HO4YqCIUV = true;
+
+        return dataInserted;
+    }
+    #endregion Insert
+
+    #region Delete
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal override void lAFXCyFc5Xw(int idx) {
+        var count = vQkO3Jn5HdA();
+
+        // idx equal to count is let through, and then the shift loop does nothing.
+        if (idx < 0 || idx > count) {
+            throw new ArgumentOutOfRangeException("idx", "Index out of range");
+        }
+
+        // Converts the record index to its slot index.
+        idx++;//Ya que slot -1 ES RECORD 0
+
+        RTSlot oldSlot;
+        oldSlot = default(RTSlot);
+
+        RTSlot newSlot;
+        newSlot = default(RTSlot);
+
+        var offset0 = (idx + 2) * V4iO44UTtmU;
+        int offset;
+
+        //Move slots, 1 position up
+        for (int i = idx; i < count; i++) {
+            offset = offset0 + V4iO44UTtmU;
+            qX4O4cqthdn.BaseStream.Seek(-offset, SeekOrigin.End);
+            oldSlot.kNGOgyLb06g(qX4O4cqthdn);
+
+            newSlot.USVOgsOdjYI = oldSlot.USVOgsOdjYI;
+            newSlot.WbgOgBWIGxw = oldSlot.WbgOgBWIGxw;
+            m0FO47Coivn.BaseStream.Seek(-offset0, SeekOrigin.End);
+            newSlot.EiNOgrJXrLn(m0FO47Coivn);
+            offset0 = offset;
+        }
+
+        //Rewrite number of elements
+        wCnO33EAH2t.mEeO4lQrk3O--;
+
+        //Rewrite available space
+        wCnO33EAH2t.A7OO4jEEfcm += (ushort)V4iO44UTtmU;
+        rMyO3aKlGot();
+        a4HO4YqCIUV = true;
+    }
+    #endregion Delete
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal override int mSZXC8tjpAI() {
+        RTRecord record = DsgXCd7tyAC();
+        // Same formula as the compaction reset, divided by the size of one record plus its slot;
+        // this assumes every record has the size of an empty record.
+        int maxRecordsPerPage = (sAmO4VU0hoK - VLwO433I9aO - vCLO42Vmn3S - V4iO44UTtmU * 2) / (record.BWaXC0QJ6Pt(IsFloat) + V4iO44UTtmU);
+
+        return maxRecordsPerPage;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override RTRectangle agMXC2H2d5h() {
+        RTRectangle rect;
+        rect = default(RTRectangle);
+
+        var count = vQkO3Jn5HdA();
+        RTRecord record = DsgXCd7tyAC();
+
+        // An empty page returns the default rectangle.
+        if (count > 0) {
+            record = MVbXCHtem0p(0);
+            rect = record.P4iXCaBLyFe();
+            for (int i = 1; i < count; i++) {
+                record = MVbXCHtem0p(i);
+                // Grows the box record by record, starting from the first record's rectangle.
+                rect = rect.H0ROgJ6A8qZ(record.P4iXCaBLyFe());
+            }
+        }
+        return rect;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override string BSsXCMUjrUe() {
+        string returnData = "";
+
+        GuiO3Ep17sD();
+        lU7O3qJ2Sx0();
+        var count = vQkO3Jn5HdA();
+        RTRecord record = DsgXCd7tyAC();
+
+        returnData += wCnO33EAH2t.ToString();
+        returnData += "\r\n";
+        returnData += L9QO32kN8OP.ToString();
+        returnData += "\r\n";
+
+        for (int i = 0; i < count; i++) {
+            returnData += "[" + i + "]";
+            record = MVbXCHtem0p(i);
+            returnData += record.ToString();
+            returnData += "\r\n";
+        }
+        return returnData;
+    }
+}

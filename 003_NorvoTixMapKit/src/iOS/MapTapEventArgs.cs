@@ -1,0 +1,44 @@
+using System;
+using UIKit;
+using NorvoTix.MapKit.Geometries;
+using NorvoTix.MapKit.Utilities;
+
+namespace NorvoTix.MapKit.iOS
+{
+	/// <summary>ArgsMapTap</summary>
+	public class MapTapEventArgs : EventArgs
+	{
+		/// <summary>Initializes a new instance of the <see cref="MapTapEventArgs" /> class.</summary>
+		/// <param name="e">The e.</param>
+		/// <param name="parentView">The parent view.</param>
+		public MapTapEventArgs(GestureArguments e, UIView parentView)
+		{
+			// Keeps the recognizer so handlers can read its state.
+			this.GestureRecognizer = e.GestureRecognizer;
+			// The point is taken in parentView's space, so that view must match the screen size
+			// that MapInfo reports.
+			var tapPoint = e.GestureRecognizer.LocationInView(parentView);
+			this.ScreenLocation = new ScreenCoordinateF((float)tapPoint.X, (float)tapPoint.Y);
+			// Maps the screen point into the map's current bound, scaled by the screen width and
+			// height.
+			this.WorldLocation = GeoConversion.ConvertToWorldCoordinate(ScreenLocation, e.MapInfo.CurrentBound, e.MapInfo.ScreenWidth, e.MapInfo.ScreenHeight);
+		}
+
+		/// <summary>Gets or sets the gesture recognizer.</summary>
+		/// <value>The gesture recognizer.</value>
+		public UIGestureRecognizer GestureRecognizer { get; set; }
+
+		/// <summary>Gets or sets the location of the screen.</summary>
+		/// <value>The location of the screen.</value>
+		public ScreenCoordinateF ScreenLocation { get; set; }
+
+		/// <summary>Gets or sets the world location.</summary>
+		/// <value>The world location.</value>
+		public GeoCoordinate WorldLocation { get; set; }
+
+		/// <summary>Gets or sets a value indicating whether this <see cref="MapTapEventArgs" /> is handled.</summary>
+		/// <value>
+		///   <c>true</c> if handled; otherwise, <c>false</c>.</value>
+		public bool Handled { get; set; }
+	}
+}
