@@ -3,7 +3,7 @@ using System.Resources;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-namespace NorvoTix.MapKit {
+namespace NorvoTix.MapKit.Layers {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

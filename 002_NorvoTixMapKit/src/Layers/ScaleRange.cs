@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using NorvoTix.MapKit.Utilities;
-using NorvoTix.MapKit.Globalization;
 using NorvoTix.MapKit.Shared;
-using NorvoTix.MapKit.Renderers;
 using System.Resources;
 using NorvoTix.MapKit.Geometries;
 using System.Runtime.CompilerServices;

@@ -1,4 +1,3 @@
-#if NETCOREAPP
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -517,4 +516,3 @@ namespace NorvoTix.MapKit.Symbologies
         #endregion
     }
 }
-#endif

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using NorvoTix.MapKit.Geometries;
 using System.Collections.ObjectModel;
-using NorvoTix.MapKit.Renderers;
 using NorvoTix.MapKit.Shared;
 
 namespace NorvoTix.MapKit.Symbologies

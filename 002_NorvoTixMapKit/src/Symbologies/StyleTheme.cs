@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using System.IO;
 using NorvoTix.MapKit.Utilities;
 using NorvoTix.MapKit.Layers;
-using NorvoTix.MapKit.Renderers;
 
 namespace NorvoTix.MapKit.Symbologies
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Linq;
 using System.Globalization;
-using NorvoTix.MapKit.Mathematics;
 using NorvoTix.MapKit.Shared;
 using NorvoTix.MapKit.Utilities;
 

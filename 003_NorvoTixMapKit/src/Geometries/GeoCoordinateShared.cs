@@ -1,5 +1,4 @@
 using System;
-using NorvoTix.MapKit.Mathematics;
 using NorvoTix.MapKit.Utilities;
 
 namespace NorvoTix.MapKit.Geometries

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using NorvoTix.MapKit.Shared;
-using NorvoTix.MapKit.Shared.Interfaces;
 using NorvoTix.MapKit.Utilities;
 
 namespace NorvoTix.MapKit.Geometries

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using NorvoTix.MapKit.Inputs;
 using NorvoTix.MapKit.Utilities;
 using NorvoTix.MapKit.Geometries;
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using NorvoTix.IO;
 using NorvoTix.MapKit.Geometries;
-using NorvoTix.MapKit.Globalization;
 
 namespace NorvoTix.MapKit.Layers
 {

@@ -1,4 +1,3 @@
-using NorvoTix.MapKit.Caching;
 
 namespace NorvoTix.MapKit.Layers
 {

@@ -1,4 +1,3 @@
-using NorvoTix.MapKit.Caching;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Utilities;
 using System;

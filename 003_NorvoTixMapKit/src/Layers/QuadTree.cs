@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
-using NorvoTix.MapKit.Data;
 using NorvoTix.MapKit.Geometries;
-using NorvoTix.MapKit.Globalization;
-using NorvoTix.MapKit.Progress;
 
 namespace NorvoTix.MapKit.Layers
 {

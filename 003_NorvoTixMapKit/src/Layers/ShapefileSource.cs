@@ -1,5 +1,4 @@
 using NorvoTix.MapKit.Geometries;
-using NorvoTix.MapKit.PlatformAdapter;
 using NorvoTix.MapKit.Shared;
 using NorvoTix.MapKit.Utilities;
 using System;

@@ -1,5 +1,4 @@
 using NorvoTix.MapKit.Geometries;
-using UIKit;
 
 namespace NorvoTix.MapKit.Layers
 {

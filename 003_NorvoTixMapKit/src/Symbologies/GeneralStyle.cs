@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
-using NorvoTix.MapKit.Resources;
 using NorvoTix.MapKit.Shared;
 
 namespace NorvoTix.MapKit.Symbologies

@@ -10,8 +10,6 @@ using Windows.UI.Xaml.Media.Imaging;
 using Windows.Foundation;
 using Windows.UI.Xaml.Media.Imaging;
 #else
-using Point = System.Windows.Point;
-using UIKit;
 #endif
 
 namespace NorvoTix.MapKit.Symbologies

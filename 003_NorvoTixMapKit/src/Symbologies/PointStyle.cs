@@ -9,9 +9,6 @@ using Point = Windows.Foundation.Point;
 using System.Drawing;
 using Point = System.Windows.Point;
 #else
-using Point = System.Windows.Point;
-using Rectangle = System.Windows.Rect;
-using RectangleF = System.Windows.Rect;
 #endif
 
 namespace NorvoTix.MapKit.Symbologies

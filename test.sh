@@ -1,0 +1,33 @@
+#!/usr/bin/env bash
+# Installs what the build and tests need, builds the solution, runs the tests and prints
+# "N passed, N failed" as its last line. Exits non-zero when the build or a test fails.
+set -uo pipefail
+cd "$(dirname "$0")"
+
+need=()
+for pkg in libgdiplus; do
+    dpkg -s "$pkg" >/dev/null 2>&1 || need+=("$pkg")
+done
+if [ ${#need[@]} -gt 0 ]; then
+    export DEBIAN_FRONTEND=noninteractive
+    apt-get update -qq && apt-get install -y -qq "${need[@]}" >/dev/null || { echo "apt-get install ${need[*]} failed"; exit 1; }
+fi
+
+dotnet build NorvoTixMapKit.sln -c Release -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
+
+results="$(pwd)/TestResults"
+rm -rf "$results"
+dotnet test tests/NorvoTixMapKit.Tests/NorvoTixMapKit.Tests.csproj -c Release --no-build -nologo \
+    --logger "trx;LogFileName=core.trx" --results-directory "$results"
+status=$?
+
+passed=0; failed=0
+for trx in "$results"/*.trx; do
+    [ -f "$trx" ] || continue
+    p=$(grep -o '<Counters [^>]*' "$trx" | grep -o ' passed="[0-9]*"' | grep -o '[0-9]*')
+    f=$(grep -o '<Counters [^>]*' "$trx" | grep -o ' failed="[0-9]*"' | grep -o '[0-9]*')
+    passed=$((passed + ${p:-0})); failed=$((failed + ${f:-0}))
+done
+if [ $status -ne 0 ] && [ $failed -eq 0 ]; then failed=1; fi
+echo "$passed passed, $failed failed"
+[ $failed -eq 0 ]
