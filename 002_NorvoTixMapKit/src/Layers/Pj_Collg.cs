@@ -10,10 +10,10 @@ namespace NorvoTix.MapKit.Layers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal Pj_Collg(string deffv, string libfv)
         {
-            lQNOoUxqsAw = deffv;
-            csxOoimARET = libfv;
+            id = deffv;
+            desc = libfv;
 
-            auOOodMrcGK = new PJconsts();
+            pjConsts = new PJconsts();
 
             InitDatum();
         }
@@ -21,91 +21,91 @@ namespace NorvoTix.MapKit.Layers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitDatum()
         {
-            auOOodMrcGK.F9fONnmtBYD = DatumType.PJD_UNKNOWN;
+            pjConsts.datum_type = DatumType.PJD_UNKNOWN;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal override PJconsts ctPXCv4Rdvy(PJconsts consts, ref int err)
+        internal override PJconsts Proj(PJconsts consts, ref int err)
         {
             if (consts == null)
                 consts = new PJconsts();
 
-            consts.SF2OIuZEQ2S = 0.0;
+            consts.es = 0.0;
 
             return consts;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal override void c61XCGdbhrE(LP lpInput, PJconsts consts, Factors factors, ref int err)
+        internal override void Fact(LP lpInput, PJconsts consts, Factors factors, ref int err)
         {
             throw new Exception("The method or operation is not implemented.");
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal override LP hEcXCWC9QCV(XY xyInput, PJconsts consts, ref int err)
+        internal override LP Inv(XY xyInput, PJconsts consts, ref int err)
         {
             LP lp = new LP();
 
             // Inverse starts by turning the northing back into a ratio: a northing of zero gives
             // -1 here, the value reached at the bottom of the map.
-            lp.tSaOI77brpd = (xyInput.JfBOoDP1FYI / DataConst.o0POwlRfe4P) - 1.0;
+            lp.phi = (xyInput.y / DataConst.FYC_Collg) - 1.0;
 
             double t;
-            t = 1.0 - lp.tSaOI77brpd * lp.tSaOI77brpd;
-            lp.tSaOI77brpd = t;
+            t = 1.0 - lp.phi * lp.phi;
+            lp.phi = t;
 
-            // Only a squared value below 1 in magnitude goes to emvOI0I5CDA; anything larger is
+            // Only a squared value below 1 in magnitude goes to Asin; anything larger is
             // handled by the clamp branch below.
-            if (MyMath.SJ3OISkmtoA(t, ref err) < 1)
+            if (MyMath.Abs(t, ref err) < 1)
             {
-                lp.tSaOI77brpd = MyMath.emvOI0I5CDA(lp.tSaOI77brpd, ref err);
+                lp.phi = MyMath.Asin(lp.phi, ref err);
             }
             else
             {
-                // A value past DataConst.xygOwaid06h is treated as off the map, so the method sets
+                // A value past DataConst.ONEEPS_Collg is treated as off the map, so the method sets
                 // err to -20 and hands back the partly filled lp.
-                if (MyMath.SJ3OISkmtoA(lp.tSaOI77brpd, ref err) > DataConst.xygOwaid06h)
+                if (MyMath.Abs(lp.phi, ref err) > DataConst.ONEEPS_Collg)
                 {
                     err = -20;
                     return lp;
                 }
 
                 // Within the tolerance the latitude is pinned to plus or minus
-                // DataConst.OgxOjLHGtM3, and the sign of the out-of-range value is kept.
-                if (lp.tSaOI77brpd < 0.0)
-                    lp.tSaOI77brpd = -DataConst.OgxOjLHGtM3;
+                // DataConst.HALFPI, and the sign of the out-of-range value is kept.
+                if (lp.phi < 0.0)
+                    lp.phi = -DataConst.HALFPI;
                 else
-                    lp.tSaOI77brpd = DataConst.OgxOjLHGtM3;
+                    lp.phi = DataConst.HALFPI;
             }
 
-            t = 1.0 - MyMath.uLmOItn895P(lp.tSaOI77brpd, ref err);
+            t = 1.0 - MyMath.Sin(lp.phi, ref err);
             // When t is zero or below, the easting cannot be divided back out, so longitude is set
             // to 0 rather than dividing by zero.
             if (t <= 0.0)
-                lp.sM5OIcHBrIh = 0;
+                lp.lam = 0;
             else
-                lp.sM5OIcHBrIh = xyInput.vqOOoxaM4dC / (DataConst.gTbOwwbVEjB * MyMath.Ln0OINqFYGd(t, ref err));
+                lp.lam = xyInput.x / (DataConst.FXC_Collg * MyMath.Sqrt(t, ref err));
 
             return lp;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal override XY SouXCRTo0KL(LP lpInput, PJconsts consts, ref int err)
+        internal override XY Fwd(LP lpInput, PJconsts consts, ref int err)
         {
             XY xy = new XY();
 
             // The forward pass shares its first step with the inverse, and a non-positive result
-            // is clamped to 0 before Ln0OINqFYGd is applied.
-            xy.JfBOoDP1FYI = 1.0 - MyMath.uLmOItn895P(lpInput.tSaOI77brpd, ref err);
-            if (xy.JfBOoDP1FYI <= 0.0)
-                xy.JfBOoDP1FYI = 0.0;
+            // is clamped to 0 before Sqrt is applied.
+            xy.y = 1.0 - MyMath.Sin(lpInput.phi, ref err);
+            if (xy.y <= 0.0)
+                xy.y = 0.0;
             else
-                xy.JfBOoDP1FYI = MyMath.Ln0OINqFYGd(xy.JfBOoDP1FYI, ref err);
+                xy.y = MyMath.Sqrt(xy.y, ref err);
 
-            xy.vqOOoxaM4dC = DataConst.gTbOwwbVEjB * lpInput.sM5OIcHBrIh * xy.JfBOoDP1FYI;
+            xy.x = DataConst.FXC_Collg * lpInput.lam * xy.y;
             // The northing is worked out last because the easting on the line above still needs
             // the intermediate value held in this field.
-            xy.JfBOoDP1FYI = DataConst.o0POwlRfe4P * (1.0 - xy.JfBOoDP1FYI);
+            xy.y = DataConst.FYC_Collg * (1.0 - xy.y);
 
             return xy;
         }

@@ -10,10 +10,10 @@ namespace NorvoTix.MapKit.Layers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal Pj_Crast(string deffv, string libfv)
         {
-            lQNOoUxqsAw = deffv;
-            csxOoimARET = libfv;
+            id = deffv;
+            desc = libfv;
 
-            auOOodMrcGK = new PJconsts();
+            pjConsts = new PJconsts();
 
             InitDatum();
         }
@@ -21,57 +21,57 @@ namespace NorvoTix.MapKit.Layers
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void InitDatum()
         {
-            auOOodMrcGK.F9fONnmtBYD = DatumType.PJD_UNKNOWN;
+            pjConsts.datum_type = DatumType.PJD_UNKNOWN;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal override PJconsts ctPXCv4Rdvy(PJconsts consts, ref int err)
+        internal override PJconsts Proj(PJconsts consts, ref int err)
         {
             if (consts == null)
                 consts = new PJconsts();
 
-            consts.SF2OIuZEQ2S = 0.0;
+            consts.es = 0.0;
 
             return consts;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal override void c61XCGdbhrE(LP lpInput, PJconsts consts, Factors factors, ref int err)
+        internal override void Fact(LP lpInput, PJconsts consts, Factors factors, ref int err)
         {
             throw new Exception("The method or operation is not implemented.");
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal override LP hEcXCWC9QCV(XY xyInput, PJconsts consts, ref int err)
+        internal override LP Inv(XY xyInput, PJconsts consts, ref int err)
         {
             LP lp = new LP();
 
-            // Latitude is taken as three times emvOI0I5CDA of the scaled northing, so this line
+            // Latitude is taken as three times Asin of the scaled northing, so this line
             // reverses the last step of the forward pass.
-            lp.tSaOI77brpd = 3.0 * MyMath.emvOI0I5CDA(xyInput.JfBOoDP1FYI * DataConst.mCrOwN1ZPp8, ref err);
+            lp.phi = 3.0 * MyMath.Asin(xyInput.y * DataConst.RYM_Crast, ref err);
             // The divisor is the same bracket the forward easting multiplies by, so this line only
             // reverses that scaling.
-            lp.sM5OIcHBrIh = xyInput.vqOOoxaM4dC * DataConst.THdOwStamZO / (2.0 * MyMath.OQ7OIgSnUf9((lp.tSaOI77brpd + lp.tSaOI77brpd) * DataConst.mL5Owy32mKA, ref err) - 1.0);
+            lp.lam = xyInput.x * DataConst.RXM_Crast / (2.0 * MyMath.Cos((lp.phi + lp.phi) * DataConst.THIRD_Crast, ref err) - 1.0);
 
             return lp;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal override XY SouXCRTo0KL(LP lpInput, PJconsts consts, ref int err)
+        internal override XY Fwd(LP lpInput, PJconsts consts, ref int err)
         {
             XY xy = new XY();
 
             // This scales the caller's lpInput in place, so the latitude field has changed once
             // the method returns.
-            lpInput.tSaOI77brpd *= DataConst.mL5Owy32mKA;
+            lpInput.phi *= DataConst.THIRD_Crast;
 
             // Adding the scaled latitude to itself gives the double angle that the easting formula
-            // feeds to OQ7OIgSnUf9.
-            xy.vqOOoxaM4dC = DataConst.WjTOwpuqkIY * lpInput.sM5OIcHBrIh * (2.0 * MyMath.OQ7OIgSnUf9(lpInput.tSaOI77brpd + lpInput.tSaOI77brpd, ref err) - 1.0);
+            // feeds to Cos.
+            xy.x = DataConst.XM_Crast * lpInput.lam * (2.0 * MyMath.Cos(lpInput.phi + lpInput.phi, ref err) - 1.0);
 
             // This reads the latitude after the scaling on the line above; moving this line above
             // that one would change the northing.
-            xy.JfBOoDP1FYI = DataConst.YHrOwIbAGKk * MyMath.uLmOItn895P(lpInput.tSaOI77brpd, ref err);
+            xy.y = DataConst.YM_Crast * MyMath.Sin(lpInput.phi, ref err);
 
             return xy;
         }

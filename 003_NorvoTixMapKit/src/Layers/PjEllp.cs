@@ -64,7 +64,8 @@ namespace NorvoTix.MapKit.Layers
 
 
 
-			pjconsts.a = ComFunc.GetParam(pj_consts.paras,"da",ref pj_Error).f;
+			if (!ComFunc.GetParam(pj_consts.paras,"tR",ref pj_Error).t)
+				pjconsts.a = ComFunc.GetParam(pj_consts.paras,"da",ref pj_Error).f;
 
 			if (ComFunc.GetParam(pj_consts.paras,"tes",ref pj_Error).t) /* eccentricity squared */
 				pjconsts.es = ComFunc.GetParam(pj_consts.paras,"des",ref pj_Error).f;
