@@ -28,6 +28,14 @@ namespace NorvoTix.MapKit.Layers
             }
         }
 
+        public DbfColumn(string name, DbfColumnType dataType, int maxLength, int decimalLength)
+            : base(name, dataType.ToString(), maxLength)
+        {
+            Name = name;
+            dbfDataType = dataType;
+            this.decimalLength = decimalLength;
+        }
+
         internal DbfColumn(string name, DbfColumnType dataType, int maxLength, int decimalLength, int dataAddress)
             : this(name, dataType, maxLength, decimalLength)
         {

@@ -12,6 +12,11 @@ namespace NorvoTix.MapKit.Layers
         private bool isCanceled;
         private Dictionary<string, string> failureReasons;
 
+        public EditingResult()
+            : this(0, 0, new Dictionary<string, string>())
+        {
+        }
+
         public EditingResult(int successCount, int failureCount, Dictionary<string, string> failureReasons)
         {
             this.successCount = successCount;

@@ -27,7 +27,7 @@ namespace NorvoTix.MapKit.Layers
 
 				// The filter sees only the index bound; features it skips are never loaded from
 				// the source.
-				if (DrawingFilterResult.SkipDrawing != drawingFilter.Filter (record.Bound))
+				if (DrawingFilterResult.Include == drawingFilter.Filter (record.Bound))
 				{
 					resultCollection.Add (featureSource.GetFeatureById (record.Id, columns, null));
 				}

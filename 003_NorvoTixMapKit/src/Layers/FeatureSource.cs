@@ -690,9 +690,8 @@ namespace NorvoTix.MapKit.Layers
             var result = new Collection<FeatureColumn>();
             unifiedColumns.ForEach(c =>
             {
-                // The column type is passed straight through, so this relies on a FeatureColumn
-                // constructor that accepts a UnifiedColumnType.
-                result.Add(new FeatureColumn(c.ColumnName, c.ColumnType, c.MaxLength));
+                // The column type is passed on by its name.
+                result.Add(new FeatureColumn(c.ColumnName, c.ColumnType.ToString(), c.MaxLength));
             });
 
             return result;

@@ -123,7 +123,7 @@ namespace NorvoTix.MapKit.Layers
         public override Collection<FeatureColumn> ConvertToFeatureColumns(IEnumerable<UnifiedColumn> unifiedColumns)
         {
             Collection<FeatureColumn> result = new Collection<FeatureColumn>();
-            unifiedColumns.ForEach(c => result.Add(new FeatureColumn(c.ColumnName, c.ColumnType, c.MaxLength)));
+            unifiedColumns.ForEach(c => result.Add(new FeatureColumn(c.ColumnName, c.ColumnType.ToString(), c.MaxLength)));
             return result;
         }
 
@@ -234,7 +234,7 @@ namespace NorvoTix.MapKit.Layers
                         // The bound carries the feature id so the drawing filter can decide per
                         // feature using just the bound.
                         bound.Id = item.Id;
-                        if (drawingFilter.Filter(bound) == FilterResult.Keep)
+                        if (drawingFilter.Filter(bound) == DrawingFilterResult.Include)
                         {
                             drawingFeatures.Add(item);
                         }

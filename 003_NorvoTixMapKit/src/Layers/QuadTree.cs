@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using NorvoTix.MapKit.Geometries;
 
@@ -191,6 +194,120 @@ namespace NorvoTix.MapKit.Layers
             env.MinY = pt.Y;
             env.MaxY = pt.Y + quadSize;
 
+        }
+    }
+
+    /// <summary>
+    /// A region quadtree of IndexRecord entries filed by their bounds. A bound of zero width or
+    /// height is widened by the smallest extent seen so far, so points and axis-parallel lines
+    /// are filed too.
+    /// </summary>
+    class Quadtree
+    {
+        private readonly Root root;
+        private double minExtent;
+
+        public Quadtree()
+        {
+            root = new Root();
+            minExtent = 1.0;
+        }
+
+        public void Insert(GeoBound itemBound, IndexRecord item)
+        {
+            CollectStats(itemBound);
+            root.Insert(EnsureExtent(itemBound), item);
+        }
+
+        public bool Remove(GeoBound itemBound, IndexRecord item)
+        {
+            return root.Remove(EnsureExtent(itemBound), item);
+        }
+
+        /// <summary>
+        /// Records whose bound meets the search bound, touching edges included.
+        /// </summary>
+        public Collection<IndexRecord> Query(GeoBound searchBound)
+        {
+            List<object> candidates = new List<object>();
+            root.AddItemsOverlapping(searchBound, candidates);
+            // The nodes give every record of a cell that meets the bound, so each record's own
+            // bound is tested too.
+            return new Collection<IndexRecord>(candidates.Cast<IndexRecord>().Where(r => !r.Bound.Disjoints(searchBound)).ToList());
+        }
+
+        /// <summary>
+        /// Records whose bound does not lie wholly inside the search bound.
+        /// </summary>
+        public Collection<IndexRecord> NotWithin(GeoBound searchBound)
+        {
+            List<object> candidates = new List<object>();
+            root.AddItemsNotWithin(searchBound, candidates);
+            return new Collection<IndexRecord>(candidates.Cast<IndexRecord>().Where(r => !searchBound.Contains(r.Bound)).ToList());
+        }
+
+        public List<object> QueryAll()
+        {
+            List<object> items = new List<object>();
+            root.AddAllItems(items);
+            return items;
+        }
+
+        public void ReadFrom(string filePath, Func<BinaryReader, object> readItem)
+        {
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(filePath)))
+            {
+                ReadFrom(reader, readItem);
+            }
+        }
+
+        /// <summary>
+        /// Reads what SaveTo writes, the item count and then each item, and files every record
+        /// by its bound again.
+        /// </summary>
+        public void ReadFrom(BinaryReader reader, Func<BinaryReader, object> readItem)
+        {
+            int count = reader.ReadInt32();
+            for (int i = 0; i < count; i++)
+            {
+                IndexRecord record = (IndexRecord)readItem(reader);
+                Insert(record.Bound, record);
+            }
+        }
+
+        public void SaveTo(string filePath, Action<BinaryWriter, object> writeItem)
+        {
+            using (BinaryWriter writer = new BinaryWriter(File.Create(filePath)))
+            {
+                SaveTo(writer, writeItem);
+            }
+        }
+
+        public void SaveTo(BinaryWriter writer, Action<BinaryWriter, object> writeItem)
+        {
+            List<object> items = QueryAll();
+            writer.Write(items.Count);
+            foreach (object item in items)
+            {
+                writeItem(writer, item);
+            }
+
+            writer.Flush();
+        }
+
+        private void CollectStats(GeoBound itemBound)
+        {
+            if (itemBound.Width > 0 && itemBound.Width < minExtent) minExtent = itemBound.Width;
+            if (itemBound.Height > 0 && itemBound.Height < minExtent) minExtent = itemBound.Height;
+        }
+
+        private GeoBound EnsureExtent(GeoBound itemBound)
+        {
+            if (itemBound.Width > 0 && itemBound.Height > 0) return itemBound;
+
+            double halfX = itemBound.Width > 0 ? 0 : minExtent / 2;
+            double halfY = itemBound.Height > 0 ? 0 : minExtent / 2;
+            return new GeoBound(itemBound.MinX - halfX, itemBound.MinY - halfY, itemBound.MaxX + halfX, itemBound.MaxY + halfY);
         }
     }
 }

@@ -244,7 +244,7 @@ namespace NorvoTix.MapKit.Layers
 
         private object ReadSpatialIndexNode(BinaryReader reader)
         {
-            var indexRecord = new IndexRecord();
+            var indexRecord = new IndexRecord(null, new GeoBound());
             indexRecord.Bound.MinX = reader.ReadDouble();
             indexRecord.Bound.MaxX = reader.ReadDouble();
             indexRecord.Bound.MinY = reader.ReadDouble();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Utilities;
 
 namespace NorvoTix.MapKit.Layers

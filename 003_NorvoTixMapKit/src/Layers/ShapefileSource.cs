@@ -20,7 +20,7 @@ namespace NorvoTix.MapKit.Layers
     /// <summary>
     /// 矢量数据文件数据源
     /// </summary>
-    public class ShapefileSource : FeatureSource, ISpatialIndexBuildable, IEnumerator<Feature>
+    public class ShapefileSource : FeatureSource, ISpatialIndexBuildable, IEnumerator<Feature>, IEnumerable<Feature>
     {
         #region Private Fields
 
