@@ -633,9 +633,7 @@ namespace NorvoTix.MapKit.Layers
             var result = new Collection<UnifiedColumn>();
             foreach (var featureColumn in featureColumns)
             {
-                UnifiedColumn usc = new UnifiedColumn();
-                usc.ColumnName = featureColumn.Name;
-                usc.MaxLength = featureColumn.MaxLength;
+                UnifiedColumn usc = new UnifiedColumn(featureColumn.Name, UnifiedColumnType.Text, featureColumn.MaxLength);
                 UnifiedColumnType usct = UnifiedColumnType.Text;
                 // Type names are matched without regard to case. For example "double" maps to
                 // Number, and "Date" maps to Date. Any name not listed maps to Text.

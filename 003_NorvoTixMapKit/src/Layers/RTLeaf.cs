@@ -121,7 +121,7 @@ namespace NorvoTix.MapKit.Layers
                 RTRecord rec = GetRecord(i);
 
                 // Point files compare stored points; other files compare rectangles.
-                if (GetFileType() == RtreeIndexDataType.PointData)
+                if (GetFileType() == RtreeIndexDataType.Point)
                 {
                     RTPoint pt = rec.GetPoint();
                     RTPoint delPt = delRec.GetPoint();
@@ -164,7 +164,7 @@ namespace NorvoTix.MapKit.Layers
                 RTLeaf leafToDel = null;
                 RTRecord rec = GetRecord(i);
 
-                if (GetFileType() == RtreeIndexDataType.PointData)
+                if (GetFileType() == RtreeIndexDataType.Point)
                 {
                     RTPoint pt = rec.GetPoint();
                     RTPoint delPt = delRec.GetPoint();

@@ -805,7 +805,7 @@ internal bool SplitRoot(RTNode[] a)
 			RTRecordHeader recHead;
 			// The key length depends on the index type, point or rectangle, and on the file's
 			// float flag. Both entries share this header and differ only in the child page.
-			if(fileType == RtreeIndexDataType.PointQuadraticSplit)
+			if(fileType == RtreeIndexDataType.Point)
 			{
 				recHead.keyLength = (ushort)(RTPoint.GetSize(rtreeFile.IsFloat));
 			}
@@ -880,7 +880,7 @@ virtual internal bool FindLeaf(RTRecord rec, ref int idx, out RTLeaf leafToDel)
 				var subNode = GetSubNode(i);
 				if(subNode != null)
 				{
-					if(indexType == RtreeIndexDataType.PointQuadraticSplit)
+					if(indexType == RtreeIndexDataType.Point)
 					{
 						bRet = FindPointRecordLeaf(rec, ref idx, out leafToDel, subNode);
 					}
@@ -907,7 +907,7 @@ virtual internal void FindLeaves(RTRecord rec, Collection<RTLeafInfo> leaves, RT
 				var subNode = GetSubNode(i);
 				if(subNode != null)
 				{
-					if(indexType == RtreeIndexDataType.PointQuadraticSplit)
+					if(indexType == RtreeIndexDataType.Point)
 					{
 						FindPointRecordLeaves(rec, subNode, leaves, idsEngine);
 					}

@@ -25,6 +25,10 @@ namespace NorvoTix.MapKit.Layers
         /// </summary>
         internal static readonly double m_FillFactor = 0.5;// this value is a ratio indicates the Nodes' minimum fill factor according to it's Node Capacity Attribute 
 
+        private RtreeIndex()
+            : this(null, FileAccess.ReadWrite)
+        { }
+
         /// <summary>
         /// Open the rtree's index file.
         /// </summary>
@@ -531,7 +535,7 @@ namespace NorvoTix.MapKit.Layers
                 maxReturningCount = featureCount;
             }
 
-            List<RTRecord> nearestRecords = rootNode.GetNearest(rtPoint, rootNode, maxReturningCount);
+            ArrayList nearestRecords = rootNode.GetNearest(rtPoint, rootNode, maxReturningCount);
 
             foreach (RTRecord record in nearestRecords)
             {

@@ -16,6 +16,11 @@ namespace NorvoTix.MapKit.Shared
         private IEqualityComparer<string> comparer;
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
+        public KeyedCollection()
+            : this(StringComparer.Ordinal)
+        {
+        }
+
         public KeyedCollection(IEqualityComparer<string> comparer)
         {
             this.comparer = comparer;
