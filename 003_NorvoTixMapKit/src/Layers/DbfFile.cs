@@ -101,8 +101,8 @@ namespace NorvoTix.MapKit.Layers
         }
 
         /// <summary>
-        /// Overwrites the record at its RecordIndex, or appends it when that index is not a record
-        /// of the file yet.
+        /// Overwrites the record at its RecordIndex, or appends it when that index is past the
+        /// last record; rows skipped on the way are written blank, so each record keeps its index.
         /// </summary>
         public void Write(DbfRecord record)
         {
@@ -111,8 +111,7 @@ namespace NorvoTix.MapKit.Layers
                 WriteHeader();
             }
 
-            bool isAppended = record.RecordIndex < 0 || record.RecordIndex >= header.RecordCount;
-            if (isAppended)
+            if (record.RecordIndex < 0)
             {
                 record.RecordIndex = header.RecordCount;
             }
@@ -121,6 +120,12 @@ namespace NorvoTix.MapKit.Layers
             for (int i = 0; i < bytes.Length; i++)
             {
                 bytes[i] = ValidFlag;
+            }
+
+            fileStream.Seek(GetRecordPosition(header.RecordCount), SeekOrigin.Begin);
+            for (int i = header.RecordCount; i < record.RecordIndex; i++)
+            {
+                writer.Write(bytes);
             }
 
             if (record.IsDeleted)
@@ -140,9 +145,9 @@ namespace NorvoTix.MapKit.Layers
 
             fileStream.Seek(GetRecordPosition(record.RecordIndex), SeekOrigin.Begin);
             writer.Write(bytes);
-            if (isAppended)
+            if (record.RecordIndex >= header.RecordCount)
             {
-                header.RecordCount++;
+                header.RecordCount = record.RecordIndex + 1;
                 WriteHeader();
             }
 

@@ -2,7 +2,7 @@ namespace NorvoTix.MapKit.Layers
 {
     /// <summary>
     /// One row of a .dbf file: a text value per column of its header and the delete flag. A
-    /// record whose RecordIndex is below 0 is appended when written.
+    /// record whose RecordIndex is below 0 goes after the last row when written.
     /// </summary>
     internal class DbfRecord
     {

@@ -136,8 +136,8 @@ namespace NorvoTix.MapKit.Layers
             // Features are read before columns, while SaveAsXml writes columns first. The loaded
             // items are added to the existing collections, and the index is not rebuilt here.
             base.LoadFromXml(state);
-            state.ReadCollection("Features", Features, e => e.LoadStorable<Feature>());
-            state.ReadCollection("Columns", Columns, e => e.LoadStorable<FeatureColumn>());
+            state.ReadCollection("Features", Features, StorageHelper.LoadStorable<Feature>);
+            state.ReadCollection("Columns", Columns, StorageHelper.LoadStorable<FeatureColumn>);
         }
 
         /// <summary>
@@ -147,8 +147,8 @@ namespace NorvoTix.MapKit.Layers
         public override XElement SaveAsXml()
         {
             XElement state = base.SaveAsXml();
-            state.AppendEnumerable("Columns", Columns, e => e.SaveStorable());
-            state.AppendEnumerable("Features", Features, e => e.SaveStorable());
+            state.AppendEnumerable("Columns", Columns, StorageHelper.SaveStorable);
+            state.AppendEnumerable("Features", Features, StorageHelper.SaveStorable);
             return state;
         }
 
