@@ -22,11 +22,11 @@ namespace NorvoTix.MapKit.Symbologies
             var isItalic = geoFont.FontStyles.HasFlag(GeoFontStyles.Italic);
             var isStrikethrough = geoFont.FontStyles.HasFlag(GeoFontStyles.Strikethrough);
             var isUnderline = geoFont.FontStyles.HasFlag(GeoFontStyles.Underline);
-            FontStyle fontStyle = FontStyle.Regular;
-            if (isBold) fontStyle |= FontStyle.Bold;
-            if (isItalic) fontStyle |= FontStyle.Italic;
-            if (isStrikethrough) fontStyle |= FontStyle.Strikeout;
-            if (isUnderline) fontStyle |= FontStyle.Underline;
+            System.Drawing.FontStyle fontStyle = System.Drawing.FontStyle.Regular;
+            if (isBold) fontStyle |= System.Drawing.FontStyle.Bold;
+            if (isItalic) fontStyle |= System.Drawing.FontStyle.Italic;
+            if (isStrikethrough) fontStyle |= System.Drawing.FontStyle.Strikeout;
+            if (isUnderline) fontStyle |= System.Drawing.FontStyle.Underline;
             Font font = null;
             // Font files that ship with the map are loaded into a private collection, and a family
             // is picked by exact, case-sensitive name. If no family matches, the system family of
@@ -85,7 +85,7 @@ namespace NorvoTix.MapKit.Symbologies
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static HatchBrush Convert(GeoHatchBrush tBrush)
         {
-            HatchBrush result = new HatchBrush(tBrush.HatchStyle, Convert(tBrush.ForeColor), Convert(tBrush.BackColor));
+            HatchBrush result = new HatchBrush((HatchStyle)tBrush.HatchStyle, Convert(tBrush.ForeColor), Convert(tBrush.BackColor));
             return result;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -102,7 +102,7 @@ namespace NorvoTix.MapKit.Symbologies
             // System.Drawing Image is rejected the same way as a missing one.
             if (overlayImg == null || tBrush.TextureBound == null) throw new ArgumentNullException();
             RectangleF boundl = Convert(tBrush.TextureBound);
-            TextureBrush texture = new TextureBrush(overlayImg, tBrush.WrapMode, boundl);
+            TextureBrush texture = new TextureBrush(overlayImg, Convert(tBrush.WrapMode), boundl);
             return texture;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -491,7 +491,7 @@ namespace NorvoTix.MapKit.Symbologies
                 return null;
             var hnc = geoFont.GetHashCode();
             if (!_fontCaches.ContainsKey(hnc))
-                _fontCaches[hnc] = GdiPlusConvertHelper.ConvertToGdiPlusFont(geoFont);
+                _fontCaches[hnc] = GdiPlusConvertHelper.Convert(geoFont);
             return _fontCaches[hnc];
         }
         private Pen ConvertPen(GeoPen geoPen)
@@ -500,7 +500,7 @@ namespace NorvoTix.MapKit.Symbologies
                 return null;
             var hnc = geoPen.GetHashCode();
             if (!_penCaches.ContainsKey(hnc))
-                _penCaches[hnc] = GdiPlusConvertHelper.ConvertToGdiPlusPen(geoPen);
+                _penCaches[hnc] = GdiPlusConvertHelper.Convert(geoPen);
             return _penCaches[hnc];
         }
         private System.Drawing.Brush ConvertBrush(GeoBrush geoBrush)
@@ -509,7 +509,7 @@ namespace NorvoTix.MapKit.Symbologies
                 return null;
             var hnc = geoBrush.GetHashCode();
             if (!_brushCaches.ContainsKey(hnc))
-                _brushCaches[hnc] = GdiPlusConvertHelper.ConvertToGdiPlusBrush(geoBrush);
+                _brushCaches[hnc] = GdiPlusConvertHelper.Convert(geoBrush);
             return _brushCaches[hnc];
         }
         #endregion

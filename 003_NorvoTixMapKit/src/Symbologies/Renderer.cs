@@ -85,7 +85,7 @@ namespace NorvoTix.MapKit.Symbologies
         public Exception Error { get; protected set; }
 
         /// <summary>
-        /// Only a UIImage, or a GeoImage wrapping one, gets a renderer; any other target returns
+        /// Only a Bitmap, or a GeoImage wrapping one, gets a renderer; any other target returns
         /// null rather than throwing. The returned renderer is already open.
         /// </summary>
         public static Renderer Open(object renderTarget, GeoBound renderBound, GeoUnit renderUnit)
@@ -93,9 +93,9 @@ namespace NorvoTix.MapKit.Symbologies
             Renderer renderer = null;
 
             var image = renderTarget as GeoImage;
-            if (renderTarget is UIKit.UIImage || image != null && image.NativeImage is UIKit.UIImage)
+            if (renderTarget is System.Drawing.Bitmap || image != null && image.NativeImage is System.Drawing.Bitmap)
             {
-                var r = new iOSRenderer(renderTarget, renderBound, renderUnit);
+                var r = new GdiPlusRenderer(renderTarget, renderBound, renderUnit);
                 r.Open();
                 renderer = r;
             }
