@@ -279,7 +279,7 @@ static void AddCandiatesToResuLbStack(ref ArrayList candidateStack, ref ArrayLis
 				// farther.
 				if(((RTRecordInfo)candidateStack[0]).minDistance <= nearest)
 				{
-					resuLbStack.Add(((RTRecordInfo)candidateStack[0]).record.Data);
+					resuLbStack.Add(((RTRecordInfo)candidateStack[0]).record);
 					candidateStack.RemoveAt(0);					
 				}
 				else
