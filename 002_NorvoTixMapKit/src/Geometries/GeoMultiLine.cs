@@ -38,6 +38,20 @@ namespace NorvoTix.MapKit.Geometries
         /// <summary>
         ///     Initializes a new instance of the <see cref="GeoMultiLine" /> class.
         /// </summary>
+        /// <param name="lines">The lines; null gives an empty multi-line.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public GeoMultiLine(IEnumerable<GeoLine> lines)
+        {
+            this.lines = new Collection<GeoLine>();
+            if (lines != null)
+            {
+                lines.ForEach(l => this.lines.Add(l));
+            }
+        }
+
+        /// <summary>
+        ///     Initializes a new instance of the <see cref="GeoMultiLine" /> class.
+        /// </summary>
         /// <param name="wkt">The specified WKT.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public GeoMultiLine(string wkt)
@@ -673,7 +687,7 @@ namespace NorvoTix.MapKit.Geometries
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override GeoPoint GetClosestPointTo(Geometry target, GeoUnit sourceUnit)
         {
-            ValidationHelper.ValidateGeometry(target, "target");
+            ValidationHelper.CheckGeometryIsValid(target, "target");
 
             GeoPoint shortestPoint = null;
             double nearest = double.MaxValue;
@@ -726,7 +740,7 @@ namespace NorvoTix.MapKit.Geometries
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override double GetDistanceToCore(Geometry target, GeoUnit sourceUnit, LengthUnit targetUnit)
         {
-            ValidationHelper.ValidateGeometry(target, "target");
+            ValidationHelper.CheckGeometryIsValid(target, "target");
 
             // Any intersection means a distance of 0. With no lines, the result stays
             // double.MaxValue.

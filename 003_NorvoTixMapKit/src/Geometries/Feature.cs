@@ -25,6 +25,16 @@ namespace NorvoTix.MapKit.Geometries
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="Feature"/> class with no field values; the
+        /// id is the geometry's, or a new one when the geometry has none.
+        /// </summary>
+        /// <param name="geometry">The geometry.</param>
+        public Feature(Geometry geometry)
+            : this(geometry, GetId(geometry), (IDictionary<string, string>)null)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="Feature"/> class.
         /// </summary>
         /// <param name="geometry">The geometry.</param>

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using NetTopologySuite.Geometries;
+using NetTopologySuite.Simplify;
 using NorvoTix.MapKit.Shared;
 using NorvoTix.MapKit.Topologies;
 using NorvoTix.MapKit.Utilities;
@@ -63,18 +65,18 @@ namespace NorvoTix.MapKit.Geometries
         {
             // Both shapes are converted to the Topologies model so that its overlay operation can
             // run. The result is built fresh, so neither input is changed.
-            NorvoTix.MapKit.Topologies.Geometry thisGeometry = GeometryConversion.ConvertToNts(this);
-            NorvoTix.MapKit.Topologies.Geometry targetGeometry = GeometryConversion.ConvertToNts(target);
-            var union = (NorvoTix.MapKit.Topologies.Geometry) thisGeometry.Union(targetGeometry);
+            NetTopologySuite.Geometries.Geometry thisGeometry = GeometryConversion.ConvertToNts(this);
+            NetTopologySuite.Geometries.Geometry targetGeometry = GeometryConversion.ConvertToNts(target);
+            var union = (NetTopologySuite.Geometries.Geometry) thisGeometry.Union(targetGeometry);
 
-            GeometryCollection combinedGeometryCollection = union as GeometryCollection;
+            NetTopologySuite.Geometries.GeometryCollection combinedGeometryCollection = union as NetTopologySuite.Geometries.GeometryCollection;
             GeoMultiPolygon geoMultiPolygon = null;
             // A collection result is flattened into one multipolygon that keeps only polygon
             // parts. Lines and points produced by the union are dropped.
             if (combinedGeometryCollection != null && !combinedGeometryCollection.IsEmpty)
             {
                 geoMultiPolygon = new GeoMultiPolygon();
-                foreach (NorvoTix.MapKit.Topologies.Geometry t in combinedGeometryCollection.Geometries)
+                foreach (NetTopologySuite.Geometries.Geometry t in combinedGeometryCollection.Geometries)
                 {
                     if (!t.IsEmpty)
                     {
@@ -116,19 +118,19 @@ namespace NorvoTix.MapKit.Geometries
         public virtual GeoMultiPolygon GetIntersection(GeoAreaBase target)
         {
             // Both shapes are converted to the Topologies model; neither input is changed.
-            NorvoTix.MapKit.Topologies.Geometry currentGeometry = GeometryConversion.ConvertToNts(this);
-            NorvoTix.MapKit.Topologies.Geometry targetGeometry = GeometryConversion.ConvertToNts(target);
+            NetTopologySuite.Geometries.Geometry currentGeometry = GeometryConversion.ConvertToNts(this);
+            NetTopologySuite.Geometries.Geometry targetGeometry = GeometryConversion.ConvertToNts(target);
 
-            var intersectionGeometry = (NorvoTix.MapKit.Topologies.Geometry) currentGeometry.Intersection(targetGeometry);
+            var intersectionGeometry = (NetTopologySuite.Geometries.Geometry) currentGeometry.Intersection(targetGeometry);
 
-            GeometryCollection combinedGeometryCollection = intersectionGeometry as GeometryCollection;
+            NetTopologySuite.Geometries.GeometryCollection combinedGeometryCollection = intersectionGeometry as NetTopologySuite.Geometries.GeometryCollection;
             GeoMultiPolygon geoMultiPolygon = null;
             // If the shapes only touch, the parts can be lines or points, and those are skipped,
             // so the result can be null.
             if (combinedGeometryCollection != null && !combinedGeometryCollection.IsEmpty)
             {
                 geoMultiPolygon = new GeoMultiPolygon();
-                foreach (NorvoTix.MapKit.Topologies.Geometry t in combinedGeometryCollection.Geometries)
+                foreach (NetTopologySuite.Geometries.Geometry t in combinedGeometryCollection.Geometries)
                 {
                     if (!t.IsEmpty)
                     {
@@ -179,9 +181,9 @@ namespace NorvoTix.MapKit.Geometries
             // A tolerance of zero or less fails this check before any conversion takes place.
             ValidationHelper.CheckNumberIsLargerThanZero(tolerance, "tolerance");
 
-            NorvoTix.MapKit.Topologies.Geometry simplifiedGeometry = GeometryConversion.ConvertToNts(this);
+            NetTopologySuite.Geometries.Geometry simplifiedGeometry = GeometryConversion.ConvertToNts(this);
 
-            IGeometry v;
+            NetTopologySuite.Geometries.Geometry v;
 
             // Any simplification type other than these two falls back to the topology-preserving
             // simplifier.
@@ -205,7 +207,7 @@ namespace NorvoTix.MapKit.Geometries
             {
                 if (v is Polygon || v is MultiPolygon)
                 {
-                    GeoAreaBase returnGeometry = (GeoAreaBase) GeometryConversion.ConvertFromNts((NorvoTix.MapKit.Topologies.Geometry) v);
+                    GeoAreaBase returnGeometry = (GeoAreaBase) GeometryConversion.ConvertFromNts((NetTopologySuite.Geometries.Geometry) v);
                     if (returnGeometry is GeoPolygon)
                     {
                         returnMultipolygon = new GeoMultiPolygon();
@@ -216,10 +218,10 @@ namespace NorvoTix.MapKit.Geometries
                         returnMultipolygon = (GeoMultiPolygon) returnGeometry;
                     }
                 }
-                else if (v is GeometryCollection)
+                else if (v is NetTopologySuite.Geometries.GeometryCollection)
                 {
                     returnMultipolygon = new GeoMultiPolygon();
-                    GeometryCollection geometryCollection = v as GeometryCollection;
+                    NetTopologySuite.Geometries.GeometryCollection geometryCollection = v as NetTopologySuite.Geometries.GeometryCollection;
                     AddPolygonsFromGeometryCollection(returnMultipolygon, geometryCollection);
                     // When simplification leaves no polygon, null is returned rather than an empty
                     // multipolygon.
@@ -301,28 +303,28 @@ namespace NorvoTix.MapKit.Geometries
         /// Nested collections are walked recursively, so polygons at any depth are collected.
         /// </summary>
         private static void AddPolygonsFromGeometryCollection(GeoMultiPolygon returnMultipolygon,
-            GeometryCollection geometryCollection)
+            NetTopologySuite.Geometries.GeometryCollection geometryCollection)
         {
-            foreach (IGeometry t in geometryCollection.Geometries)
+            foreach (NetTopologySuite.Geometries.Geometry t in geometryCollection.Geometries)
             {
-                if (t is GeometryCollection)
+                if (t is NetTopologySuite.Geometries.GeometryCollection)
                 {
-                    AddPolygonsFromGeometryCollection(returnMultipolygon, (GeometryCollection) t);
+                    AddPolygonsFromGeometryCollection(returnMultipolygon, (NetTopologySuite.Geometries.GeometryCollection) t);
                 }
                 else if (t is Polygon)
                 {
-                    returnMultipolygon.Polygons.Add((GeoPolygon) GeometryConversion.ConvertFromNts((NorvoTix.MapKit.Topologies.Geometry) t));
+                    returnMultipolygon.Polygons.Add((GeoPolygon) GeometryConversion.ConvertFromNts((NetTopologySuite.Geometries.Geometry) t));
                 }
                 else if (t is MultiPolygon)
                 {
-                    foreach (var polygon in ((GeoMultiPolygon) GeometryConversion.ConvertFromNts((NorvoTix.MapKit.Topologies.Geometry) t)).Polygons)
+                    foreach (var polygon in ((GeoMultiPolygon) GeometryConversion.ConvertFromNts((NetTopologySuite.Geometries.Geometry) t)).Polygons)
                     {
                         returnMultipolygon.Polygons.Add(polygon);
                     }
                 }
                 else if (t is LineString)
                 {
-                    GeoLine geoLine = (GeoLine) GeometryConversion.ConvertFromNts((NorvoTix.MapKit.Topologies.Geometry) t);
+                    GeoLine geoLine = (GeoLine) GeometryConversion.ConvertFromNts((NetTopologySuite.Geometries.Geometry) t);
                     // A closed ring needs at least four coordinates with the first equal to the
                     // last. For example, a triangle is A, B, C, A. Shorter lines and open lines
                     // are dropped.

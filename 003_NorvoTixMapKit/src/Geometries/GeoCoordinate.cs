@@ -19,6 +19,23 @@ namespace NorvoTix.MapKit.Geometries
         private double y;
 
         /// <summary>
+        /// Initializes a new instance of the GeoCoordinate class at (0, 0).
+        /// </summary>
+        public GeoCoordinate()
+            : this(0, 0)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the GeoCoordinate class at the X and Y of a point.
+        /// </summary>
+        /// <param name="point">The point; its Z is not kept.</param>
+        public GeoCoordinate(GeoPoint point)
+            : this(point.X, point.Y)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the GeoCoordinate class. 
         /// </summary>
         /// <param name="x">

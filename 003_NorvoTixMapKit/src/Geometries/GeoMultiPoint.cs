@@ -21,7 +21,7 @@ namespace NorvoTix.MapKit.Geometries
         /// Initializes a new instance of the GeoMultiPoint class.
         /// </summary>
         public GeoMultiPoint()
-            : this(null)
+            : this((IEnumerable<GeoPoint>)null)
         {
         }
 
@@ -59,7 +59,7 @@ namespace NorvoTix.MapKit.Geometries
             // The collection must exist before loading, because UpdateWith clears and refills it
             // rather than replacing it.
             this.points = new Collection<GeoPoint>();
-            this.LoadWellKnownDataInternal(wkt, this.UpdateWith);
+            LoadWellKnownDataInternal<GeoMultiPoint>(wkt, this.UpdateWith);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace NorvoTix.MapKit.Geometries
         public GeoMultiPoint(byte[] wkb)
         {
             this.points = new Collection<GeoPoint>();
-            this.LoadWellKnownDataInternal(wkb, this.UpdateWith);
+            LoadWellKnownDataInternal<GeoMultiPoint>(wkb, this.UpdateWith);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace NorvoTix.MapKit.Geometries
         /// </param>
         public override void FromWkb(byte[] wkb)
         {
-            this.LoadWellKnownDataInternal(wkb, this.UpdateWith);
+            LoadWellKnownDataInternal<GeoMultiPoint>(wkb, this.UpdateWith);
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace NorvoTix.MapKit.Geometries
         /// </param>
         public override void FromWkt(string wkt)
         {
-            this.LoadWellKnownDataInternal(wkt, this.UpdateWith);
+            LoadWellKnownDataInternal<GeoMultiPoint>(wkt, this.UpdateWith);
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace NorvoTix.MapKit.Geometries
         /// Initializes a new instance of the GeoMultiPolygon class.
         /// </summary>
         public GeoMultiPolygon()
-            : this(null)
+            : this((IEnumerable<GeoPolygon>)null)
         {
         }
 
@@ -57,7 +57,7 @@ namespace NorvoTix.MapKit.Geometries
             // The collection must exist before loading, because UpdateWith clears and refills it
             // in place.
             this.polygons = new Collection<GeoPolygon>();
-            this.LoadWellKnownDataInternal(wkt, this.UpdateWith);
+            LoadWellKnownDataInternal<GeoMultiPolygon>(wkt, this.UpdateWith);
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace NorvoTix.MapKit.Geometries
         public GeoMultiPolygon(byte[] wkb)
         {
             this.polygons = new Collection<GeoPolygon>();
-            this.LoadWellKnownDataInternal(wkb, this.UpdateWith);
+            LoadWellKnownDataInternal<GeoMultiPolygon>(wkb, this.UpdateWith);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace NorvoTix.MapKit.Geometries
         /// </param>
         public override void FromWkb(byte[] wkb)
         {
-            this.LoadWellKnownDataInternal(wkb, this.UpdateWith);
+            LoadWellKnownDataInternal<GeoMultiPolygon>(wkb, this.UpdateWith);
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace NorvoTix.MapKit.Geometries
         /// </param>
         public override void FromWkt(string wkt)
         {
-            this.LoadWellKnownDataInternal(wkt, this.UpdateWith);
+            LoadWellKnownDataInternal<GeoMultiPolygon>(wkt, this.UpdateWith);
         }
 
         /// <summary>

@@ -37,6 +37,11 @@ namespace NorvoTix.MapKit.Geometries
         {
         }
 
+        public GeoPoint(GeoCoordinate coordinate)
+            : this(coordinate.X, coordinate.Y)
+        {
+        }
+
         public GeoPoint(double x, double y, double z)
         {
             this.x = x;
@@ -298,7 +303,7 @@ namespace NorvoTix.MapKit.Geometries
                     return returnValue;
                 }
             }
-            catch (Topologies.TopologyException)
+            catch (NetTopologySuite.Geometries.TopologyException)
             {
                 returnValue = 0.0;
                 return returnValue;

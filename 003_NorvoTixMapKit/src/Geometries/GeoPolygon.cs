@@ -331,6 +331,14 @@ namespace NorvoTix.MapKit.Geometries
             return polyline;
         }
 
+        private void UpdateWith(GeoPolygon polygon)
+        {
+            // The parsed rings are adopted, not copied.
+            this.outerRing = polygon.OuterRing;
+            this.innerRings.Clear();
+            polygon.InnerRings.ForEach(this.innerRings.Add);
+        }
+
         /// <summary>
         /// Translates the shape so that it lies in one hemisphere.
         /// </summary>

@@ -172,7 +172,7 @@ namespace NorvoTix.MapKit.Geometries
         public virtual GeoPoint GetCentroid()
         {
             ValidationHelper.CheckLicense();
-            IPoint centroidNts = GeometryConversion.ConvertToNts(this).Centroid;
+            NetTopologySuite.Geometries.Point centroidNts = GeometryConversion.ConvertToNts(this).Centroid;
             if (centroidNts == null || double.IsNaN(centroidNts.X) || double.IsNaN(centroidNts.Y))
             {
                 // The topology centroid is NaN or null for empty or degenerate shapes; the
@@ -426,7 +426,7 @@ namespace NorvoTix.MapKit.Geometries
             int quadrantSegments = 8;
             // The buffer is built by the topology library in source units, which is why the
             // distance is converted first.
-            Geometry buffered = GeometryConversion.ConvertFromNts(GeometryConversion.ConvertToNts(this).Buffer(distance, quadrantSegments, endCapStyle));
+            Geometry buffered = GeometryConversion.ConvertFromNts(GeometryConversion.ConvertToNts(this).Buffer(distance, quadrantSegments, (NetTopologySuite.Operation.Buffer.EndCapStyle)endCapStyle));
             GeoMultiPolygon result = null;
             // Results are matched by type name; any result that is neither a polygon nor a
             // multipolygon, such as an empty collection, leaves the return value null.
@@ -970,7 +970,7 @@ namespace NorvoTix.MapKit.Geometries
 
         #region private methods
 
-        private bool InvokeSpatialRelation(Geometry target, Func<Topologies.Geometry, Topologies.Geometry, bool> relationFunc)
+        private bool InvokeSpatialRelation(Geometry target, Func<NetTopologySuite.Geometries.Geometry, NetTopologySuite.Geometries.Geometry, bool> relationFunc)
         {
             ValidationHelper.CheckParamIsNotNull(target, "target");
             ValidationHelper.CheckParamIsNotNull(relationFunc, "relationFunc");

@@ -30,6 +30,22 @@ namespace NorvoTix.MapKit.Geometries
         /// <summary>
         /// Constructs the GeometryCollection instance
         /// </summary>
+        /// <param name="geometries">The member geometries; null gives an empty collection.</param>
+        public GeometryCollection(IEnumerable<Geometry> geometries)
+        {
+            this.geometries = new Collection<Geometry>();
+            if (geometries != null)
+            {
+                foreach (var geo in geometries)
+                {
+                    this.geometries.Add(geo);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Constructs the GeometryCollection instance
+        /// </summary>
         /// <param name="wkt">WKT representation</param>
         public GeometryCollection(string wkt)
         {

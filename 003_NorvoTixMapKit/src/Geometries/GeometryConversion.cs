@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using NetTopologySuite.IO;
 using NorvoTix.MapKit.Topologies;
 using NorvoTix.MapKit.Utilities;
 
@@ -13,7 +14,7 @@ namespace NorvoTix.MapKit.Geometries
     internal static class GeometryConversion
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static Geometry ConvertFromNts(Topologies.Geometry ntsGeometry)
+        internal static Geometry ConvertFromNts(NetTopologySuite.Geometries.Geometry ntsGeometry)
         {
             ValidationHelper.CheckParamIsNotNull(ntsGeometry, "ntsGeometry");
 
@@ -24,7 +25,7 @@ namespace NorvoTix.MapKit.Geometries
                 // Little-endian order is fixed here because the bytes are only passed straight to
                 // ConvertFromWkb. That method reads the order flag itself, so either order would
                 // decode.
-                var wkbWriter = new WKBWriter(ByteOrder.LittleEndian);
+                var wkbWriter = new WKBWriter(NetTopologySuite.IO.ByteOrder.LittleEndian);
                 var wkb = wkbWriter.Write(ntsGeometry);
                 return ConvertFromWkb(wkb);
             }
@@ -32,7 +33,7 @@ namespace NorvoTix.MapKit.Geometries
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static Topologies.Geometry ConvertToNts(Geometry geometry)
+        internal static NetTopologySuite.Geometries.Geometry ConvertToNts(Geometry geometry)
         {
             ValidationHelper.CheckParamIsNotNull(geometry, "geometry");
             // The geometry must pass validation before its bytes are handed to the topology
@@ -46,7 +47,7 @@ namespace NorvoTix.MapKit.Geometries
             var wkbReader = new WKBReader();
             // The double cast through object is needed because the reader's static return type is
             // not directly convertible to the engine geometry type.
-            return (Topologies.Geometry)(object)wkbReader.Read(wkb);
+            return (NetTopologySuite.Geometries.Geometry)(object)wkbReader.Read(wkb);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -18,6 +18,11 @@ namespace NorvoTix.MapKit.Layers
         {
         }
 
+        public ScaleLevel(double scale)
+            : this(scale, string.Empty)
+        {
+        }
+
         public ScaleLevel(double scale, string name)
         {
             this.scale = scale;

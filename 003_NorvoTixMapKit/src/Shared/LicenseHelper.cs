@@ -28,10 +28,10 @@ namespace NorvoTix.MapKit.Shared
 		private static readonly int tempTrialDays = 7;
 		private static readonly string tempTrialLicenseFileName = "temporary.lic";
 		/// <summary>
-		/// Product code, publish date and the embedded key are all read from the assembly that
-		/// defines Layer, not from the caller's assembly.
+		/// Product code, publish date and the embedded key are all read from the core assembly
+		/// (the one that defines Layer), not from the caller's assembly.
 		/// </summary>
-		private static readonly Assembly checkAssembly = typeof(Layer).Assembly;
+		private static readonly Assembly checkAssembly = typeof(LicenseHelper).Assembly;
 		public static int TrialDays;
 
 		/// <summary>
@@ -47,8 +47,8 @@ namespace NorvoTix.MapKit.Shared
 		[MethodImpl(MethodImplOptions.NoOptimization | MethodImplOptions.NoInlining)]
 		public static LicenseResult GetLicenseResult()
 		{
-			// Throws when the embedded resource is missing or malformed, because GetLicenseKey
-			// does not guard the stream or the array length.
+			// A missing embedded resource gives an empty key and so InvalidLicense; a malformed
+			// one throws, because GetLicenseKey does not guard the array length.
 			var licenseStatus = GetLicenseStatus();
 			var result = GetLicenseResultFromStatus(licenseStatus);
 			return result;
@@ -176,6 +176,13 @@ namespace NorvoTix.MapKit.Shared
 		{
 			using (var stream = checkAssembly.GetManifestResourceStream(imageName))
 			{
+				// Without the resource there is no key; an empty key splits into no "hexKey|iv"
+				// pair, which every caller treats as no key.
+				if (stream == null)
+				{
+					return string.Empty;
+				}
+
 				using (var streamReader = new StreamReader(stream))
 				{
 					// Only the third- and second-to-last dash-separated parts are used, joined as

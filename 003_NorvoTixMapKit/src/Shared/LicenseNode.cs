@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using NorvoTix.MapKit.Utilities;
 using System.Diagnostics;
@@ -127,10 +128,10 @@ namespace NorvoTix.MapKit.Shared
             // flag does not change the result here.
             LicenseStatus status = LicenseStatus.InvalidLicense;
             // Full status needs all of these: the same product code, a RunTime license, and an
-            // application name equal to this app's bundle identifier.
+            // application name equal to the entry assembly's name.
             if (currentProductCode == this.ProductCode &&
                 this.LicenseType == LicenseType.RunTime &&
-                this.ApplicationName == Foundation.NSBundle.MainBundle.BundleIdentifier)
+                this.ApplicationName == Assembly.GetEntryAssembly().GetName().Name)
             {
                 // The expiry must be strictly later than the publish date, not the current date. A
                 // build published before the expiry therefore stays Full after that date has

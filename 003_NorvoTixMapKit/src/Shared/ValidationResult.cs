@@ -10,6 +10,14 @@ namespace NorvoTix.MapKit.Shared
         private string error;
         
         /// <summary>
+        /// Initializes a new instance of the ValidationResult class that reports a valid result.
+        /// </summary>
+        public ValidationResult()
+            : this(true, string.Empty)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the ValidationResult class.
         /// </summary>
         /// <param name="isValid">Whether the license is valid.</param>

@@ -209,7 +209,7 @@ namespace NorvoTix.MapKit.Utilities
         /// <summary>
         /// Converts length from unit to another.
         /// </summary>
-        public static double ConvertLength(double length, LengthUnit fromUnit, LengthUnit toUnit)
+        public static double ConvertLength(this double length, LengthUnit fromUnit, LengthUnit toUnit)
         {
             // The table holds how many of each unit make one meter, so length is first divided
             // into meters and then multiplied out; 1 mile is 1 / 0.000621371192 meters, about

@@ -10,7 +10,6 @@ using System.Text;
 using System.Xml.Linq;
 using NorvoTix.MapKit.Shared;
 using NorvoTix.MapKit.Symbologies;
-using UIKit;
 
 namespace NorvoTix.MapKit.Utilities
 {
@@ -28,13 +27,13 @@ namespace NorvoTix.MapKit.Utilities
         /// <param name="objectName">Name of the object.</param>
         /// <returns>The loaded bitmap.</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static UIImage ReadBitmap(this XElement rootElement, string objectName)
+        internal static System.Drawing.Bitmap ReadBitmap(this XElement rootElement, string objectName)
         {
-            UIImage bitmapImage = null;
+            System.Drawing.Bitmap bitmapImage = null;
             var xml = rootElement.Element(objectName)?.Value;
             if (!string.IsNullOrEmpty(xml))
             {
-                bitmapImage = UIImage.LoadFromData(Foundation.NSData.FromArray(Convert.FromBase64String(xml)));
+                bitmapImage = new System.Drawing.Bitmap(new MemoryStream(Convert.FromBase64String(xml)));
             }
 
             return bitmapImage;
@@ -44,16 +43,13 @@ namespace NorvoTix.MapKit.Utilities
         /// Appends the bitmap to a specified XML element.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void AppendBitmap(this XElement rootElement, string objectName, UIImage value)
+        internal static void AppendBitmap(this XElement rootElement, string objectName, System.Drawing.Bitmap value)
         {
             if (value != null)
             {
                 using (var mem = new MemoryStream())
                 {
-                    using (var stream = value.AsPNG().AsStream())
-                    {
-                        stream.CopyTo(mem);
-                    }
+                    value.Save(mem, System.Drawing.Imaging.ImageFormat.Png);
 
                     string img = Convert.ToBase64String(mem.ToArray());
 
