@@ -258,12 +258,11 @@ namespace NorvoTix.MapKit.Layers
             int successCount = 0;
             foreach (var id in featureIds)
             {
-                // Feature ids must be decimal integers in invariant format; anything else makes
-                // int.Parse throw and ends the loop part way.
-                int idValue = int.Parse(id, NumberFormatInfo.InvariantInfo);
-                // The record is looked up by its numeric id to get the stored rectangle, because
-                // Delete finds entries by rectangle and not by id.
-                RTRecord record = GetRoot().GetRecord(idValue);
+                // The record is looked up by its id to get the stored rectangle, because Delete
+                // finds entries by rectangle and not by id.
+                ArrayList records = new ArrayList();
+                GetRoot().GetAllRecordsIDSetInThisNode(ref records);
+                RTRecord record = records.Cast<RTRecord>().FirstOrDefault(r => this.idsEngine.GetId((int)r.Data) == id);
                 if (record != null)
                 {
                     var bound = RTHelpFunc.ToBound(record.GetRectangle());

@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using NorvoTix.MapKit.Geometries;
+using NorvoTix.MapKit.Layers;
+using Xunit;
+
+namespace NorvoTix.MapKit.Tests
+{
+    public class SpatialIndexTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "ntx-index-" + Guid.NewGuid().ToString("N"));
+
+        public SpatialIndexTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void RtreeIndexFileFindsIdsByBoundAndNearestAfterReopening()
+        {
+            string path = Path.Combine(folder, "parcels.rdx");
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(path, RtreeIndexDataType.Rectangle))
+            {
+                index.Open();
+                Assert.Equal(3, index.Insert(new[] { Bound("1", 0, 0, 1, 1), Bound("2", 5, 5, 6, 6), Bound("3", 9, 9, 10, 10) }));
+                index.Flush();
+                index.Close();
+
+                index.Open();
+                Assert.Equal(new[] { "1", "2" }, index.GetRecordsIntersecting(new GeoBound(0, 0, 5.5, 5.5)).Select(r => r.Id).OrderBy(id => id));
+                Assert.Equal("3", index.GetIdsNearestTo(new GeoPoint(9.5, 9.5), 1).Single().Id);
+                Assert.Equal(1, index.Remove("2"));
+                Assert.Equal(2, index.GetCount());
+                Assert.Equal(new[] { "1" }, index.GetRecordsIntersecting(new GeoBound(0, 0, 5.5, 5.5)).Select(r => r.Id));
+            }
+        }
+
+        [Fact]
+        public void QuadtreeIndexFindsPointsAndBoundsAndSurvivesSaving()
+        {
+            var index = new QuadtreeIndex();
+            index.Build(new[] { Bound("point", 3, 3, 3, 3), Bound("line", 2, 0, 2, 8), Bound("box", 6, 6, 9, 9), Bound("far", -50, -50, -40, -40) });
+            var search = new GeoBound(1, 1, 4, 4);
+
+            Assert.Equal(new[] { "line", "point" }, index.GetRecordsIntersecting(search).Select(r => r.Id).OrderBy(id => id));
+            // Records reaching outside the search bound count as not within it.
+            Assert.Equal(new[] { "box", "far", "line" }, index.GetRecordsDisjointed(search).Select(r => r.Id).OrderBy(id => id));
+
+            string path = Path.Combine(folder, "quad.idx");
+            index.Save(path);
+            var loaded = new QuadtreeIndex();
+            loaded.Load(path);
+            Assert.Equal(new[] { "line", "point" }, loaded.GetRecordsIntersecting(search).Select(r => r.Id).OrderBy(id => id));
+            Assert.Equal(1, loaded.Remove(new[] { "point" }));
+            Assert.Equal(new[] { "line" }, loaded.GetRecordsIntersecting(search).Select(r => r.Id));
+        }
+
+        private static GeoBound Bound(string id, double minX, double minY, double maxX, double maxY)
+        {
+            return new GeoBound(minX, minY, maxX, maxY) { Id = id };
+        }
+    }
+}
