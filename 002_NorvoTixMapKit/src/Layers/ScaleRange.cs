@@ -24,6 +24,12 @@ namespace NorvoTix.MapKit.Layers
             : this(double.MaxValue, 0) { }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="ScaleRange" /> class with no name.
+        /// </summary>
+        public ScaleRange(double maxScale, double minScale)
+            : this(maxScale, minScale, null) { }
+
+        /// <summary>
         /// The name is stored as given, and null is accepted.
         /// </summary>
         public ScaleRange(double maxScale, double minScale, string name)

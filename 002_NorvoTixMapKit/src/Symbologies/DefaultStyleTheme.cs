@@ -18,26 +18,26 @@ namespace NorvoTix.MapKit.Symbologies
             #region BaseLand
             FillStyle baseLand = new FillStyle();
             baseLand.Name = "BaseLand";
-            baseLand.Brush = new GeoSolidBrush(new GeoColor(250, 247, 243));
+            baseLand.FillBrush = new GeoSolidBrush(new GeoColor(250, 247, 243));
             styles.Add(baseLand);
             #endregion
 
             #region Building
             AltitudeFillStyle building = new AltitudeFillStyle();
             // Buildings are drawn with a 30 metre altitude at a 90 degree azimuth.
-            building.Brush = new GeoSolidBrush(GeoColor.FromHtml("#F5F2EE"));
-            building.Pen = new GeoPen(GeoColor.FromHtml("#CCCCCC"));
+            building.FillBrush = new GeoSolidBrush(GeoColor.FromHtml("#F5F2EE"));
+            building.OutlinePen = new GeoPen(GeoColor.FromHtml("#CCCCCC"));
             building.Altitude = 30f;
             building.AltitudeUnit = LengthUnit.Meter;
-            building.AzimuthAngle = 90;
+            building.AltitudeDirection = 90;
             building.Name = "Building";
             styles.Add(building);
             #endregion
 
             #region Country
             FillStyle country = new FillStyle();
-            country.Brush = new GeoSolidBrush(GeoColor.FromRgba(233, 232, 214, 255));
-            country.Pen = new GeoPen(GeoColor.FromRgba(118, 138, 69, 255));
+            country.FillBrush = new GeoSolidBrush(GeoColor.FromRgba(233, 232, 214, 255));
+            country.OutlinePen = new GeoPen(GeoColor.FromRgba(118, 138, 69, 255));
             country.Name = "Country";
             styles.Add(country);
             #endregion
@@ -45,22 +45,22 @@ namespace NorvoTix.MapKit.Symbologies
             #region Grassland
             FillStyle grassLand = new FillStyle();
             grassLand.Name = "GrassLand";
-            grassLand.Brush = new GeoSolidBrush(new GeoColor(214, 225, 198));
+            grassLand.FillBrush = new GeoSolidBrush(new GeoColor(214, 225, 198));
             styles.Add(grassLand);
             #endregion
 
             #region Stadium
             FillStyle stadium = new FillStyle();
             stadium.Name = "Stadium";
-            stadium.Brush = new GeoSolidBrush(new GeoColor(55, 206, 155));
-            stadium.Pen = new GeoPen(new GeoColor(158, 225, 200));
+            stadium.FillBrush = new GeoSolidBrush(new GeoColor(55, 206, 155));
+            stadium.OutlinePen = new GeoPen(new GeoColor(158, 225, 200));
             styles.Add(stadium);
             #endregion
 
             #region Water
             FillStyle waterStyle = new FillStyle();
             waterStyle.Name = "Water";
-            waterStyle.Brush = new GeoSolidBrush(new GeoColor(160, 207, 235));
+            waterStyle.FillBrush = new GeoSolidBrush(new GeoColor(160, 207, 235));
             styles.Add(waterStyle);
             #endregion
 

@@ -219,15 +219,15 @@ namespace NorvoTix.MapKit.Symbologies {
             // is not leaked.
             _bitmap?.Dispose();
             _bitmap = null;
-            NativeImage = StorageHelper.GetPropertyAsBitmap(state, "NativeImage");
-            StorageHelper.LoadCollection(state, "CustomData", CustomData, StorageHelper.ToKeyValuePair);
+            NativeImage = StorageHelper.ReadBitmap(state, "NativeImage");
+            StorageHelper.ReadCollection(state, "CustomData", CustomData, StorageHelper.LoadStringKeyValuePair);
         }
 
         public System.Xml.Linq.XElement SaveAsXml() {
-            var xToReturn = StorageHelper.ConvertBaseToXML(this, "GeoImage");
-            StorageHelper.SaveCollection(xToReturn, "CustomData", CustomData, StorageHelper.SaveKeyValuePair);
+            var xToReturn = StorageHelper.CreateObjectRoot(this, "GeoImage");
+            StorageHelper.AppendEnumerable(xToReturn, "CustomData", CustomData, StorageHelper.SaveStringKeyValuePair);
             // The bitmap is written after CustomData, and LoadFromXml reads both by name.
-            StorageHelper.AddElement(xToReturn, "NativeImage", _bitmap);
+            StorageHelper.AppendBitmap(xToReturn, "NativeImage", _bitmap);
             return xToReturn;
         }
         #endregion

@@ -13,18 +13,18 @@ namespace NorvoTix.MapKit.Symbologies
             // Styles.
             KeyedCollection<Style> styles = new KeyedCollection<Style>();
             #region BaseLand
-            styles.Add(new FillStyle() { Name = "BaseLand", Brush = new GeoSolidBrush(GeoColor.FromHtml("#E4E4DF")) });
+            styles.Add(new FillStyle() { Name = "BaseLand", FillBrush = new GeoSolidBrush(GeoColor.FromHtml("#E4E4DF")) });
             #endregion
 
             #region Building
             styles.Add(new AltitudeFillStyle()
             {
                 Name = "Building",
-                Brush = new GeoSolidBrush(GeoColor.FromHtml("#F6ECDA")),
-                Pen = new GeoPen(GeoColor.FromHtml("#C0B4A9")),
+                FillBrush = new GeoSolidBrush(GeoColor.FromHtml("#F6ECDA")),
+                OutlinePen = new GeoPen(GeoColor.FromHtml("#C0B4A9")),
                 Altitude = 30f,
                 AltitudeUnit = LengthUnit.Meter,
-                AzimuthAngle = 90
+                AltitudeDirection = 90
             });
             #endregion
 
@@ -32,21 +32,21 @@ namespace NorvoTix.MapKit.Symbologies
             styles.Add(new FillStyle
             {
                 Name = "Country",
-                Brush = new GeoSolidBrush(GeoColor.FromHtml("#E9E8D6")),
-                Pen = new GeoPen(GeoColor.FromHtml("#829454"))
+                FillBrush = new GeoSolidBrush(GeoColor.FromHtml("#E9E8D6")),
+                OutlinePen = new GeoPen(GeoColor.FromHtml("#829454"))
             });
             #endregion
 
             #region Grassland
-            styles.Add(new FillStyle() { Name = "GrassLand", Brush = new GeoSolidBrush(GeoColor.FromHtml("#CBE6A3")) });
+            styles.Add(new FillStyle() { Name = "GrassLand", FillBrush = new GeoSolidBrush(GeoColor.FromHtml("#CBE6A3")) });
             #endregion
 
             #region Stadium
             styles.Add(new FillStyle()
             {
                 Name = "Stadium",
-                Brush = new GeoSolidBrush(GeoColor.FromHtml("#F6ECDA")),
-                Pen = new GeoPen(GeoColor.FromHtml("#C0B4A9"))
+                FillBrush = new GeoSolidBrush(GeoColor.FromHtml("#F6ECDA")),
+                OutlinePen = new GeoPen(GeoColor.FromHtml("#C0B4A9"))
             });
             #endregion
 
@@ -54,7 +54,7 @@ namespace NorvoTix.MapKit.Symbologies
             styles.Add(new FillStyle()
             {
                 Name = "Water",
-                Brush = new GeoSolidBrush(GeoColor.FromHtml("#A3CCFF"))
+                FillBrush = new GeoSolidBrush(GeoColor.FromHtml("#A3CCFF"))
             });
             #endregion
 
@@ -78,6 +78,7 @@ namespace NorvoTix.MapKit.Symbologies
             placementLayerStyle.Brush = new GeoSolidBrush(GeoColor.FromHtml("#45403c"));
             placementLayerStyle.Margin = 64;
             placementLayerStyle.SuppressPartial = true;
+            styles.Add(placementLayerStyle);
             placementLayerStyle.OffsetX = 10;
             styles.Add(placementLayerStyle);
             #endregion

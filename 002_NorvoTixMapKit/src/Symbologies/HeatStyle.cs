@@ -275,16 +275,16 @@ namespace NorvoTix.MapKit.Symbologies {
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override XElement SaveAsXml() {
       var element = base.SaveAsXml();
-      element.AddXElement("Radius", Radius);
-      element.AddEnum("ColorPaletteType", ColorPaletteType);
-      element.AddXElement("DataColumn", DataColumn);
-      element.AddXElement("MinIntensity", MinIntensity);
-      element.AddXElement("MaxIntensity", MaxIntensity);
+      element.AppendDouble("Radius", Radius);
+      element.AppendEnum("ColorPaletteType", ColorPaletteType);
+      element.AppendText("DataColumn", DataColumn);
+      element.AppendDouble("MinIntensity", MinIntensity);
+      element.AppendDouble("MaxIntensity", MaxIntensity);
 
       var customColorPaletteElement = new XElement("CustomColorPalette");
       if (this.customColorPalette != null) {
         foreach (var color in this.customColorPalette) {
-          customColorPaletteElement.AddGeoColor("GeoColor", color);
+          customColorPaletteElement.AppendGeoColor("GeoColor", color);
         }
       }
       element.Add(customColorPaletteElement);
@@ -295,11 +295,11 @@ namespace NorvoTix.MapKit.Symbologies {
     public override void LoadFromXml(XElement state) {
       base.LoadFromXml(state);
 
-      Radius = state.GetXElementValueAsDouble("Radius");
-      ColorPaletteType = state.GetXElementValueAsEnum<ColorPaletteType>("ColorPaletteType");
-      DataColumn = state.GetXElementValueAsString("DataColumn");
-      MinIntensity = state.GetXElementValueAsDouble("MinIntensity");
-      MaxIntensity = state.GetXElementValueAsDouble("MaxIntensity");
+      Radius = state.ReadDouble("Radius");
+      ColorPaletteType = state.ReadEnum<ColorPaletteType>("ColorPaletteType");
+      DataColumn = state.ReadText("DataColumn");
+      MinIntensity = state.ReadDouble("MinIntensity");
+      MaxIntensity = state.ReadDouble("MaxIntensity");
 
       // Throws if the CustomColorPalette element is absent. SaveAsXml always writes the element,
       // even when it is empty, so saved state loads back as an empty array rather than null.

@@ -353,14 +353,14 @@ namespace NorvoTix.MapKit.Symbologies
             // Existing styles are cleared first, so the loaded XML fully replaces the theme's
             // styles rather than merging with them.
             Styles.Clear();
-            StorageHelper.LoadElementsFromXml<Style>(state, "Styles", Styles, StorageHelper.LoadStyleFromXml<Style>);
+            StorageHelper.ReadCollection(state, "Styles", Styles, StorageHelper.LoadStorable<Style>);
         }
 
         public virtual XElement SaveAsXml()
         {
             // The root element uses a fixed name, whatever the concrete theme type is.
-            XElement xml = StorageHelper.CreateStyleXml(this, "StyleTheme");
-            StorageHelper.AddElementsToXml(xml, "Styles", Styles, style => StorageHelper.SaveStyleAsXml(style));
+            XElement xml = StorageHelper.CreateObjectRoot(this, "StyleTheme");
+            StorageHelper.AppendEnumerable(xml, "Styles", Styles, StorageHelper.SaveStorable);
             return xml;
         }
     }

@@ -84,5 +84,14 @@ namespace NorvoTix.MapKit.Layers
         {
             return this.Select(s => s.Scale);
         }       
+
+        /// <summary>
+        /// The range from one zoom level's scale to another's; ScaleRange puts the smaller scale
+        /// in MinScale whatever the order of the two levels.
+        /// </summary>
+        public ScaleRange GetRange(WorldwideZoomLevels fromLevel, WorldwideZoomLevels toLevel)
+        {
+            return new ScaleRange(this[(int)toLevel].Scale, this[(int)fromLevel].Scale);
+        }
     }
 }

@@ -34,6 +34,14 @@ namespace NorvoTix.MapKit.Symbologies
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="NorvoTix.MapKit.Symbologies.AltitudeFillStyle"/> class with no brush and no pen.
+        /// </summary>
+        public AltitudeFillStyle()
+            : this(null, null)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="NorvoTix.MapKit.Symbologies.AltitudeFillStyle"/> class.
         /// </summary>
         /// <param name="fillBrush">Specifies the filling brush.</param>

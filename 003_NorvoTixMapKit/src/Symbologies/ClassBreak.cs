@@ -26,6 +26,15 @@ namespace NorvoTix.MapKit.Symbologies
         }
 
         /// <summary>
+        /// Create a class break instance with no styles.
+        /// </summary>
+        /// <param name="value">a class break's value.</param>
+        public ClassBreak(double value)
+            : this(value, null)
+        {
+        }
+
+        /// <summary>
         ///  Create a class break instance.
         /// </summary>
         /// <param name="value">a class break's value.</param>

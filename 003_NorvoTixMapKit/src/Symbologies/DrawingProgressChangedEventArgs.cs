@@ -16,6 +16,16 @@ namespace NorvoTix.MapKit.Symbologies
       {
       }
 
+      /// <summary>
+      /// The base percentage is drawnCount out of totalCount; a zero total reports zero.
+      /// </summary>
+      public DrawingProgressChangedEventArgs(int totalCount, int drawnCount)
+         : base(totalCount == 0 ? 0 : drawnCount * 100 / totalCount, null)
+      {
+         this.totalCount = totalCount;
+         this.drawnCount = drawnCount;
+      }
+
       public int TotalCount
       {
          get { return totalCount; }

@@ -28,6 +28,33 @@ namespace NorvoTix.MapKit.Symbologies
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="FillStyle"/> class with no brush and no pen.
+        /// </summary>
+        public FillStyle()
+            : this((GeoBrush)null, null)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="FillStyle"/> class with a solid fill and no outline.
+        /// </summary>
+        /// <param name="fillColor">The fill color.</param>
+        public FillStyle(GeoColor fillColor)
+            : this(new GeoSolidBrush(fillColor), null)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="FillStyle"/> class with a solid fill and a one-pixel outline.
+        /// </summary>
+        /// <param name="fillColor">The fill color.</param>
+        /// <param name="outlineColor">The outline color.</param>
+        public FillStyle(GeoColor fillColor, GeoColor outlineColor)
+            : this(new GeoSolidBrush(fillColor), new GeoPen(outlineColor))
+        {
+        }
+
+        /// <summary>
         /// Gets or sets the fill brush.
         /// </summary>
         /// <value>The fill brush.</value>

@@ -25,6 +25,15 @@ namespace NorvoTix.MapKit.Symbologies
         { }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="FontStyle"/> class with the default
+        /// <see cref="GeoFont"/>, a black brush and no outline pen.
+        /// </summary>
+        /// <param name="characterIndex">Index of the character.</param>
+        public FontStyle(int characterIndex)
+            : this(characterIndex, new GeoFont(), GeoBrushes.Black, null)
+        { }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="FontStyle"/> class.
         /// </summary>
         /// <param name="characterIndex">Index of the character.</param>

@@ -37,6 +37,30 @@ namespace NorvoTix.MapKit.Symbologies
         }
 
         /// <summary>
+        /// Constructs a black GeoPen one pixel wide.
+        /// </summary>
+        public GeoPen()
+            : this(GeoColors.Black)
+        {
+        }
+
+        /// <summary>
+        /// Constructs a GeoPen with a solid brush of the given color, one pixel wide.
+        /// </summary>
+        public GeoPen(GeoColor color)
+            : this(color, 1)
+        {
+        }
+
+        /// <summary>
+        /// Constructs a GeoPen with a solid brush of the given color.
+        /// </summary>
+        public GeoPen(GeoColor color, int thickness)
+            : this(new GeoSolidBrush(color), thickness)
+        {
+        }
+
+        /// <summary>
         /// Brush must not be null, because this reads brush.IsEmpty without a check.
         /// </summary>
         public bool IsEmpty
@@ -122,8 +146,8 @@ namespace NorvoTix.MapKit.Symbologies
 
         public GeoPen Clone()
         {
-            // Uses the parameterless constructor declared in another part of this partial class;
-            // the brush is cloned so the copy does not share it.
+            // Uses the parameterless constructor; the brush is cloned so the copy does not share
+            // it.
             GeoPen pen = new GeoPen
             {
                 thickness = thickness,

@@ -72,6 +72,38 @@ namespace NorvoTix.MapKit.Symbologies
         }
 
         /// <summary>
+        /// Creates a new instance of the <see cref="LabelStyle"/> class with no data column, 12pt
+        /// Arial, a black brush and no outline pen.
+        /// </summary>
+        public LabelStyle()
+            : this(null, null, null, null)
+        {
+        }
+
+        /// <summary>
+        /// Creates a new instance of the <see cref="LabelStyle"/> class with a solid outline pen.
+        /// </summary>
+        /// <param name="dataColumn">
+        /// The name of the column containing the labelling data.
+        /// </param>
+        /// <param name="font">
+        /// The font for label text.
+        /// </param>
+        /// <param name="brush">
+        /// The text brush.
+        /// </param>
+        /// <param name="outlineColor">
+        /// The color of the outline pen.
+        /// </param>
+        /// <param name="outlineThickness">
+        /// The thickness of the outline pen.
+        /// </param>
+        public LabelStyle(string dataColumn, GeoFont font, GeoBrush brush, GeoColor outlineColor, int outlineThickness)
+            : this(dataColumn, font, brush, new GeoPen(outlineColor, outlineThickness))
+        {
+        }
+
+        /// <summary>
         /// Gets or sets the text brush.
         /// </summary>
         /// <value>
@@ -693,7 +725,7 @@ namespace NorvoTix.MapKit.Symbologies
                     labelCandidates = new Collection<LabelCandidate>();
                 }
 
-                var feat = new Feature(geometry, feature.FieldValues)
+                var feat = new Feature(geometry, feature.Id, feature.FieldValues)
                 {
                     Id = feature.Id
                 };

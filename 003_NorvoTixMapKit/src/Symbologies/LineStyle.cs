@@ -19,6 +19,31 @@ namespace NorvoTix.MapKit.Symbologies
             this.pen = pen;
         }
 
+        public LineStyle(GeoBrush brush, int thickness)
+            : this(new GeoPen(brush, thickness))
+        {
+        }
+
+        /// <summary>
+        /// A solid pen of the given color, one pixel wide.
+        /// </summary>
+        public LineStyle(GeoColor color)
+            : this(color, 1)
+        {
+        }
+
+        public LineStyle(GeoColor color, int thickness)
+            : this(new GeoSolidBrush(color), thickness)
+        {
+        }
+
+        public LineStyle(GeoColor color, int thickness, GeoLineCapMode startCap, GeoLineCapMode endCap)
+            : this(color, thickness)
+        {
+            this.pen.StartCap = startCap;
+            this.pen.EndCap = endCap;
+        }
+
         public override DimensionType DimensionType
         {
             get { return DimensionType.Linear; }

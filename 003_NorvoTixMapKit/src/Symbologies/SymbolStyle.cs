@@ -33,6 +33,19 @@ namespace NorvoTix.MapKit.Symbologies
             this.outlinePen = symbolPen;
         }
 
+        /// <summary>
+        /// A solid symbol of the given color with no outline.
+        /// </summary>
+        public SymbolStyle(SymbolType symbolType, GeoColor symbolColor, float symbolSize)
+            : this(symbolType, new GeoSolidBrush(symbolColor), null, symbolSize)
+        {
+        }
+
+        public SymbolStyle(SymbolType symbolType, GeoColor symbolColor, GeoPen symbolPen, float symbolSize)
+            : this(symbolType, new GeoSolidBrush(symbolColor), symbolPen, symbolSize)
+        {
+        }
+
         public float Size
         {
             get { return this.size; }

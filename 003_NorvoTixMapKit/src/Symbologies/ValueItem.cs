@@ -55,13 +55,13 @@ namespace NorvoTix.MapKit.Symbologies
         {
             this.Value = state.ReadText("Value");
             // Loaded styles are read into the existing Styles collection.
-            state.ReadCollection("Styles", this.Styles, e => e.LoadStorable<Style>());
+            state.ReadCollection("Styles", this.Styles, StorageHelper.LoadStorable<Style>);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public XElement SaveAsXml()
         {
-            XElement root = this.CreateObjectRoot("ValueItem");
+            XElement root = StorageHelper.CreateObjectRoot(this, "ValueItem");
             root.AppendText("Value", Value);
 
             //styles           

@@ -252,7 +252,7 @@ namespace NorvoTix.MapKit.Symbologies
         public override void LoadFromXml(XElement state)
         {
             base.LoadFromXml(state);
-            state.ReadCollection("ValueItems", ValueItems, e => e.LoadStorable<ValueItem>());
+            state.ReadCollection("ValueItems", ValueItems, StorageHelper.LoadStorable<ValueItem>);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

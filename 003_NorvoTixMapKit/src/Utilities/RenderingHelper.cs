@@ -12,8 +12,8 @@ namespace NorvoTix.MapKit.Utilities
             // The current quality is saved so it can be put back after drawing.
             DrawingQuality oldDrawingQuality = renderer.DrawingQuality;
 
-            // Default means "keep the renderer's current quality", so that value is never applied.
-            if (dynamicDrawingQuality != DrawingQuality.Default)
+            // Inherit means "keep the renderer's current quality", so that value is never applied.
+            if (dynamicDrawingQuality != DrawingQuality.Inherit)
             {
                 renderer.DrawingQuality = dynamicDrawingQuality;
             }
@@ -34,7 +34,7 @@ namespace NorvoTix.MapKit.Utilities
 
             // Only a style with no level of its own takes the dynamic level; an explicit level
             // always wins.
-            if (style.Level == RenderingLevel.Default)
+            if (style.Level == RenderingLevel.Inherit)
             {
                 style.Level = dynamicRenderingLevel;
             }

@@ -11,7 +11,7 @@ using NorvoTix.MapKit.Symbologies;
 
 namespace NorvoTix.MapKit.Utilities
 {
-    internal static partial class ValidationHelper
+    internal static class ValidationHelper
     {
         private static readonly string invalidCrsFormatMessage = "Invalid CRS format.";
         /// <summary>
@@ -225,6 +225,15 @@ namespace NorvoTix.MapKit.Utilities
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void CheckIsRendererInDrawing(Renderer renderer)
+        {
+            if (renderer.ResolutionX <= 0 && renderer.ResolutionY <= 0)
+            {
+                throw new InvalidOperationException("The DrawingContext is currently not drawing.  Please call the BeginDraw method before calling this method.");
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CheckGeometryIsLinear(Geometry geometry, string paramName)
         {
             // GeometryCollection is accepted without looking at its members.
@@ -245,6 +254,22 @@ namespace NorvoTix.MapKit.Utilities
                 && geometry.WellKnownType != WellKnownType.GeometryCollection)
             {
                 throw new ArgumentException("The well known binary is not valid for drawing.", paramName);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void CheckClassBreaksAreValid(Collection<ClassBreak> classBreaks)
+        {
+            double previousValue = double.MinValue;
+
+            for (int i = 1; i < classBreaks.Count - 1; ++i)
+            {
+                if (classBreaks[i].Value <= previousValue)
+                {
+                    throw new ArgumentException("The class breaks you have provided are invalid");
+                }
+
+                previousValue = classBreaks[i].Value;
             }
         }
 
