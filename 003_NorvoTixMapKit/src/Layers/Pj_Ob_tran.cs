@@ -79,15 +79,16 @@ namespace NorvoTix.MapKit.Layers
             }
 
             BaseInfoExtra bie = new BaseInfoExtra("Proj", @"ProjList/Proj");
-            // The linked projection is looked up by id in the ProjList/Proj entries. An id that is
-            // not listed fails with -37.
-            XElement xml = bie.ExtraXmlNode("id", projStr);
+            // The linked projection is looked up by id in the ProjList/Proj entries, whose ids are
+            // the PROJ names with the first letter upper-cased. An id that is not listed fails
+            // with -37.
+            XElement xml = bie.ExtraXmlNode("id", char.ToUpperInvariant(projStr[0]) + projStr.Substring(1));
             if (xml != null)
             {
                 string projId = xml.Attribute("id").Value;
                 string projDesc = xml.Element("ProjDesc").Value;
 
-                switch (projId)
+                switch ("Pj_" + projId)
                 {
 #region case
                     case "Pj_Merc":
