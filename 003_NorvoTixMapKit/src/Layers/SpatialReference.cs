@@ -6,7 +6,8 @@ using NorvoTix.MapKit.Utilities;
 using OSGeo.OGR;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Shared;
-using NorvoTix.MapKit.Topologies;
+using ProjNet.CoordinateSystems;
+using ProjNet.IO.CoordinateSystems;
 using System.IO.Compression;
 
 namespace NorvoTix.MapKit.Layers
@@ -67,7 +68,7 @@ namespace NorvoTix.MapKit.Layers
 		}
 
 		[NonSerialized]
-		private ICoordinateSystem concrete;
+		private CoordinateSystem concrete;
 		[NonSerialized]
 		private bool invalid;
 
@@ -81,7 +82,7 @@ namespace NorvoTix.MapKit.Layers
 		{
 			get
 			{
-				ICoordinateSystem cs = ConcreteInternal;
+				CoordinateSystem cs = ConcreteInternal;
 				if (cs != null)
 					return cs.Name;
 				return null;
@@ -98,7 +99,7 @@ namespace NorvoTix.MapKit.Layers
 		{
 			get
 			{
-				ICoordinateSystem cs = ConcreteInternal;
+				CoordinateSystem cs = ConcreteInternal;
 				if (cs != null)
 					return cs.Authority;
 				return null;
@@ -115,7 +116,7 @@ namespace NorvoTix.MapKit.Layers
 		{
 			get
 			{
-				ICoordinateSystem cs = ConcreteInternal;
+				CoordinateSystem cs = ConcreteInternal;
 				if (cs != null)
 					return cs.AuthorityCode;
 				return null;
@@ -228,7 +229,7 @@ namespace NorvoTix.MapKit.Layers
 				}
 			}
 			if (!string.IsNullOrEmpty(wkt))
-				concrete = (CoordinateSystem)CoordinateSystemWktReader.Parse(wkt, PlatformSharedHelper.DefaultEncoding);
+				concrete = (CoordinateSystem)CoordinateSystemWktReader.Parse(wkt);
 		}
 
 		public void LoadProj4(string proj4)
@@ -250,14 +251,14 @@ namespace NorvoTix.MapKit.Layers
 			LoadProj4(ConvertWktToProj4(wkt, CultureInfo.InvariantCulture));
 			try
 			{
-				concrete = (CoordinateSystem)CoordinateSystemWktReader.Parse(wkt, PlatformSharedHelper.DefaultEncoding);
+				concrete = (CoordinateSystem)CoordinateSystemWktReader.Parse(wkt);
 			}
 			catch
 			{
 			}
 		}
 
-		internal ICoordinateSystem ConcreteInternal
+		internal CoordinateSystem ConcreteInternal
 		{
 			get
 			{
@@ -266,7 +267,7 @@ namespace NorvoTix.MapKit.Layers
 				if (concrete == null || invalid)
 				{
 					var wkt = ConvertProj4ToWkt(proj4, CultureInfo.InvariantCulture);
-					concrete = (CoordinateSystem)CoordinateSystemWktReader.Parse(wkt, PlatformSharedHelper.DefaultEncoding);
+					concrete = (CoordinateSystem)CoordinateSystemWktReader.Parse(wkt);
 					invalid = false;
 				}
 				return concrete;
