@@ -182,23 +182,6 @@ namespace NorvoTix.MapKit.Tests
             source.Close();
         }
 
-        [Fact]
-        public void MemoryLayerWithFeaturesAndColumnsIsQueriedByBound()
-        {
-            var layer = new MemoryLayer();
-            layer.Columns.Add(new FeatureColumn("NAME", "String", 10));
-            layer.Features.Add(City(1, 1, "first", null, "a"));
-            layer.Features.Add(City(8, 8, "second", null, "b"));
-            layer.Open();
-
-            GeoBound bound = layer.GetBound();
-            Assert.Equal(1, bound.MinX, 5);
-            Assert.Equal(8, bound.MaxY, 5);
-            Feature found = layer.Source.GetFeaturesIntersectsBound(new GeoBound(0, 0, 2, 2), RequireColumnsType.All).Single();
-            Assert.Equal("first", found.FieldValues["NAME"]);
-            Assert.Equal(new[] { "NAME" }, layer.Source.GetColumns().Select(c => c.Name));
-        }
-
         /// <summary>Three points a (1, 1), b (2, 2) and c (10, 10) with a NAME and a POP column.</summary>
         private string CreateCities()
         {

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using System.Linq;
+using NorvoTix.MapKit.Geometries;
+using NorvoTix.MapKit.Layers;
+using Xunit;
+
+namespace NorvoTix.MapKit.Tests
+{
+    public class MemoryLayerTests
+    {
+        [Fact]
+        public void MemoryLayerWithFeaturesAndColumnsIsQueriedByBound()
+        {
+            var layer = new MemoryLayer();
+            layer.Columns.Add(new FeatureColumn("NAME", "String", 10));
+            layer.Features.Add(new Feature(new GeoPoint(1, 1), "a", new Dictionary<string, string> { { "NAME", "first" } }));
+            layer.Features.Add(new Feature(new GeoPoint(8, 8), "b", new Dictionary<string, string> { { "NAME", "second" } }));
+            layer.Open();
+
+            GeoBound bound = layer.GetBound();
+            Assert.Equal(1, bound.MinX, 5);
+            Assert.Equal(8, bound.MaxY, 5);
+            Feature found = layer.Source.GetFeaturesIntersectsBound(new GeoBound(0, 0, 2, 2), RequireColumnsType.All).Single();
+            Assert.Equal("first", found.FieldValues["NAME"]);
+            Assert.Equal(new[] { "NAME" }, layer.Source.GetColumns().Select(c => c.Name));
+        }
+    }
+}
