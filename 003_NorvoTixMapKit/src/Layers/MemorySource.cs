@@ -123,7 +123,7 @@ namespace NorvoTix.MapKit.Layers
         public override Collection<FeatureColumn> ConvertToFeatureColumns(IEnumerable<UnifiedColumn> unifiedColumns)
         {
             Collection<FeatureColumn> result = new Collection<FeatureColumn>();
-            unifiedColumns.ForEach(c => result.Add(new FeatureColumn(c.ColumnName, c.ColumnType, c.MaxLength)));
+            unifiedColumns.ForEach(c => result.Add(new FeatureColumn(c.ColumnName, c.ColumnType.ToString(), c.MaxLength)));
             return result;
         }
 
@@ -136,8 +136,8 @@ namespace NorvoTix.MapKit.Layers
             // Features are read before columns, while SaveAsXml writes columns first. The loaded
             // items are added to the existing collections, and the index is not rebuilt here.
             base.LoadFromXml(state);
-            state.ReadCollection("Features", Features, e => e.LoadStorable<Feature>());
-            state.ReadCollection("Columns", Columns, e => e.LoadStorable<FeatureColumn>());
+            state.ReadCollection("Features", Features, StorageHelper.LoadStorable<Feature>);
+            state.ReadCollection("Columns", Columns, StorageHelper.LoadStorable<FeatureColumn>);
         }
 
         /// <summary>
@@ -147,8 +147,8 @@ namespace NorvoTix.MapKit.Layers
         public override XElement SaveAsXml()
         {
             XElement state = base.SaveAsXml();
-            state.AppendEnumerable("Columns", Columns, e => e.SaveStorable());
-            state.AppendEnumerable("Features", Features, e => e.SaveStorable());
+            state.AppendEnumerable("Columns", Columns, StorageHelper.SaveStorable);
+            state.AppendEnumerable("Features", Features, StorageHelper.SaveStorable);
             return state;
         }
 
@@ -234,7 +234,7 @@ namespace NorvoTix.MapKit.Layers
                         // The bound carries the feature id so the drawing filter can decide per
                         // feature using just the bound.
                         bound.Id = item.Id;
-                        if (drawingFilter.Filter(bound) == FilterResult.Keep)
+                        if (drawingFilter.Filter(bound) == DrawingFilterResult.Include)
                         {
                             drawingFeatures.Add(item);
                         }
