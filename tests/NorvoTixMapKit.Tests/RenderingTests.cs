@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using NorvoTix.MapKit.Geometries;
+using NorvoTix.MapKit.Layers;
+using NorvoTix.MapKit.Shared;
+using NorvoTix.MapKit.Symbologies;
+using Xunit;
+
+namespace NorvoTix.MapKit.Tests
+{
+    /// <summary>
+    /// A memory layer drawn through a LayerGroup by the GDI+ renderer onto a 100 x 100 image of the world bound
+    /// (0, 0)-(100, 100): one unit a pixel, world (x, y) at pixel (x, 100 - y). The unlicensed watermark crosses the
+    /// middle of the image, from the lower left to the upper right, so the checked pixels lie in the bottom band.
+    /// </summary>
+    public class RenderingTests
+    {
+        [Fact]
+        public void FillStyleFillsInsideThePolygonOnly()
+        {
+            Bitmap image = Draw(new FillStyle(GeoColors.Blue), Box(10, "NAME", "a"));
+
+            Assert.Equal(Argb(GeoColors.Blue), image.GetPixel(25, 90).ToArgb());
+            Assert.Equal(Argb(GeoColors.White), image.GetPixel(75, 90).ToArgb());
+        }
+
+        [Fact]
+        public void LabelStyleWritesTheColumnValueBesideThePoint()
+        {
+            var point = new Feature(new GeoPoint(50, 10), "p", new Dictionary<string, string> { { "NAME", "Alpha" } });
+
+            Bitmap image = Draw(new LabelStyle("NAME", new GeoFont("Arial", 10), GeoBrushes.Black, null), point);
+
+            // The label sits to the right of the point (CenterRight), in black; the watermark is light red.
+            Assert.True(DarkPixels(image, 50, 100) > 0);
+            Assert.Equal(0, DarkPixels(image, 0, 50));
+        }
+
+        [Fact]
+        public void ClassBreakAndValueStylesPickTheColourOfEachFeature()
+        {
+            var classBreaks = new ClassBreakStyle("POP", new[]
+            {
+                new ClassBreak(double.MinValue, new Style[] { new FillStyle(GeoColors.Green) }),
+                new ClassBreak(50, new Style[] { new FillStyle(GeoColors.Red) })
+            });
+            Bitmap byBreak = Draw(classBreaks, Box(10, "POP", "30"), Box(60, "POP", "80"));
+            Assert.Equal(Argb(GeoColors.Green), byBreak.GetPixel(25, 90).ToArgb());
+            Assert.Equal(Argb(GeoColors.Red), byBreak.GetPixel(75, 90).ToArgb());
+
+            var values = new ValueStyle("KIND", new ValueItem("park", new FillStyle(GeoColors.Green)), new ValueItem("lake", new FillStyle(GeoColors.Blue)));
+            Bitmap byValue = Draw(values, Box(10, "KIND", "lake"), Box(60, "KIND", "park"));
+            Assert.Equal(Argb(GeoColors.Blue), byValue.GetPixel(25, 90).ToArgb());
+            Assert.Equal(Argb(GeoColors.Green), byValue.GetPixel(75, 90).ToArgb());
+        }
+
+        [Fact]
+        public void UnlicensedImageCarriesTheTrialWatermark()
+        {
+            Assert.NotEqual(LicenseStatus.Full, LicenseHelper.GetLicenseStatus());
+
+            Bitmap image = Draw(new FillStyle(GeoColors.Blue));
+
+            // Red at alpha 50 over white: red stays full, green and blue drop.
+            Color centre = Enumerable.Range(0, 100).Select(x => image.GetPixel(x, 50)).First(c => c.ToArgb() != Argb(GeoColors.White));
+            Assert.True(centre.R == 255 && centre.G < 255 && centre.G == centre.B);
+        }
+
+        /// <summary>A 30 x 10 box from (minX, 5), with one field value, which is also its id.</summary>
+        private static Feature Box(double minX, string column, string value)
+        {
+            return new Feature(new GeoBound(minX, 5, minX + 30, 15), value, new Dictionary<string, string> { { column, value } });
+        }
+
+        private static Bitmap Draw(Style style, params Feature[] features)
+        {
+            var layer = new MemoryLayer();
+            foreach (string column in features.SelectMany(f => f.FieldValues.Keys).Distinct())
+            {
+                layer.Columns.Add(new FeatureColumn(column, "String", 10));
+            }
+
+            foreach (Feature feature in features)
+            {
+                layer.Features.Add(feature);
+            }
+
+            layer.Styles.Add(style);
+            var image = new GeoImage(100, 100);
+            using (Renderer renderer = Renderer.Open(image, new GeoBound(0, 0, 100, 100), GeoUnit.Meter))
+            {
+                renderer.Clear(GeoColors.White);
+                new LayerGroup(new Layer[] { layer }).Draw(renderer);
+            }
+
+            return (Bitmap)image.NativeImage;
+        }
+
+        /// <summary>Pixels darker than mid-grey in the bottom band (rows 80-99) between the two columns.</summary>
+        private static int DarkPixels(Bitmap image, int fromX, int toX)
+        {
+            return Enumerable.Range(fromX, toX - fromX).SelectMany(x => Enumerable.Range(80, 20).Select(y => image.GetPixel(x, y)))
+                .Count(c => c.R < 128 && c.G < 128 && c.B < 128);
+        }
+
+        private static int Argb(GeoColor color)
+        {
+            return Color.FromArgb(color.Alpha, color.Red, color.Green, color.Blue).ToArgb();
+        }
+    }
+}
