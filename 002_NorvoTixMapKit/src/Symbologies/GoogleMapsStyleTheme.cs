@@ -78,7 +78,6 @@ namespace NorvoTix.MapKit.Symbologies
             placementLayerStyle.Brush = new GeoSolidBrush(GeoColor.FromHtml("#45403c"));
             placementLayerStyle.Margin = 64;
             placementLayerStyle.SuppressPartial = true;
-            styles.Add(placementLayerStyle);
             placementLayerStyle.OffsetX = 10;
             styles.Add(placementLayerStyle);
             #endregion

@@ -44,6 +44,13 @@ namespace NorvoTix.MapKit.Symbologies
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="ClassBreakStyle"/> class with no data column and no class breaks.
+        /// </summary>
+        public ClassBreakStyle() : this(null, new ClassBreak[0])
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="ClassBreakStyle"/> class.
         /// </summary>
         /// <param name="dataColumn">

@@ -23,6 +23,15 @@ namespace NorvoTix.MapKit.Symbologies
         }
 
         /// <summary>
+        /// A transparent stop at offset 0; the storage code creates stops this way before loading
+        /// their state.
+        /// </summary>
+        public GeoGradientStop()
+            : this(GeoColors.Transparent, 0)
+        {
+        }
+
+        /// <summary>
         /// Gets or sets the color of the GeoGradientStop
         /// </summary>
         public GeoColor Color

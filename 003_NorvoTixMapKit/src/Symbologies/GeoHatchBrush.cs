@@ -16,6 +16,15 @@ namespace NorvoTix.MapKit.Symbologies
             BackColor = backColor;
         }
 
+        /// <summary>
+        /// A black horizontal hatch on a transparent background; the storage code creates brushes
+        /// this way before loading their state.
+        /// </summary>
+        public GeoHatchBrush()
+            : this(GeoHatchStyle.Horizontal, GeoColors.Black, GeoColors.Transparent)
+        {
+        }
+
         public GeoHatchStyle HatchStyle
         {
             get { return hatchStyle; }

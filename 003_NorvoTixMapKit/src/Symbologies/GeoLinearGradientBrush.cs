@@ -20,6 +20,15 @@ namespace NorvoTix.MapKit.Symbologies
         {
         }
 
+        /// <summary>
+        /// No stops and a zero length; the storage code creates brushes this way before loading
+        /// their state.
+        /// </summary>
+        public GeoLinearGradientBrush()
+            : this(new GeoGradientStop[0], 0)
+        {
+        }
+
         public GeoLinearGradientBrush(IEnumerable<GeoGradientStop> gradientStops, float linearLength, double angle)
         {
             // C# % keeps the sign, so -90 stays -90 rather than becoming 270 and falls outside

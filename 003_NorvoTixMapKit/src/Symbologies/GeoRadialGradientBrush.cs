@@ -39,6 +39,15 @@ namespace NorvoTix.MapKit.Symbologies
         }
 
         /// <summary>
+        /// No stops and an empty bound; the storage code creates brushes this way before loading
+        /// their state.
+        /// </summary>
+        public GeoRadialGradientBrush()
+            : this(new ScreenBoundF(0, 0, 0, 0), new GeoGradientStop[0])
+        {
+        }
+
+        /// <summary>
         /// Gets or sets the center.
         /// </summary>
         /// <value>The center.</value>

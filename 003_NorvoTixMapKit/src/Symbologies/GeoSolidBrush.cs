@@ -23,6 +23,15 @@ namespace NorvoTix.MapKit.Symbologies
         }
 
         /// <summary>
+        /// Initializes a new black <see cref="GeoSolidBrush"/>; the storage code creates brushes
+        /// this way before loading their state.
+        /// </summary>
+        public GeoSolidBrush()
+            : this(GeoColors.Black)
+        {
+        }
+
+        /// <summary>
         /// Gets whether FillBrush is empty or not.
         /// </summary>
         /// <value>Whether FillBrush is empty or not.</value>

@@ -19,6 +19,14 @@ namespace NorvoTix.MapKit.Symbologies
             this.pen = pen;
         }
 
+        /// <summary>
+        /// A black pen one pixel wide.
+        /// </summary>
+        public LineStyle()
+            : this(new GeoPen())
+        {
+        }
+
         public LineStyle(GeoBrush brush, int thickness)
             : this(new GeoPen(brush, thickness))
         {

@@ -34,6 +34,14 @@ namespace NorvoTix.MapKit.Symbologies
         }
 
         /// <summary>
+        /// A black circle with no outline.
+        /// </summary>
+        public SymbolStyle()
+            : this(SymbolType.Circle, GeoColors.Black, 15f)
+        {
+        }
+
+        /// <summary>
         /// A solid symbol of the given color with no outline.
         /// </summary>
         public SymbolStyle(SymbolType symbolType, GeoColor symbolColor, float symbolSize)

@@ -22,6 +22,16 @@ namespace NorvoTix.MapKit.Symbologies
         {
         }
 
+        /// <summary>
+        /// No value and no styles; the storage code creates items this way before loading their
+        /// state.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ValueItem()
+            : this(null)
+        {
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ValueItem(string value, IEnumerable<Style> styles)
         {

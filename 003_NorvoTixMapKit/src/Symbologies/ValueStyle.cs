@@ -24,6 +24,15 @@ namespace NorvoTix.MapKit.Symbologies
         {
         }
 
+        /// <summary>
+        /// No data column and no value items.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ValueStyle()
+            : this(null)
+        {
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ValueStyle(string dataColumn, IEnumerable<ValueItem> valueItems)
         {
