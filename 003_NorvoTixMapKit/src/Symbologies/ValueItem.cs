@@ -22,6 +22,16 @@ namespace NorvoTix.MapKit.Symbologies
         {
         }
 
+        /// <summary>
+        /// No value and no styles; the storage code creates items this way before loading their
+        /// state.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ValueItem()
+            : this(null)
+        {
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ValueItem(string value, IEnumerable<Style> styles)
         {
@@ -55,13 +65,13 @@ namespace NorvoTix.MapKit.Symbologies
         {
             this.Value = state.ReadText("Value");
             // Loaded styles are read into the existing Styles collection.
-            state.ReadCollection("Styles", this.Styles, e => e.LoadStorable<Style>());
+            state.ReadCollection("Styles", this.Styles, StorageHelper.LoadStorable<Style>);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public XElement SaveAsXml()
         {
-            XElement root = this.CreateObjectRoot("ValueItem");
+            XElement root = StorageHelper.CreateObjectRoot(this, "ValueItem");
             root.AppendText("Value", Value);
 
             //styles           

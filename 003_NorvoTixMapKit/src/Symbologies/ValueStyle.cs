@@ -24,6 +24,15 @@ namespace NorvoTix.MapKit.Symbologies
         {
         }
 
+        /// <summary>
+        /// No data column and no value items.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ValueStyle()
+            : this(null)
+        {
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ValueStyle(string dataColumn, IEnumerable<ValueItem> valueItems)
         {
@@ -252,7 +261,7 @@ namespace NorvoTix.MapKit.Symbologies
         public override void LoadFromXml(XElement state)
         {
             base.LoadFromXml(state);
-            state.ReadCollection("ValueItems", ValueItems, e => e.LoadStorable<ValueItem>());
+            state.ReadCollection("ValueItems", ValueItems, StorageHelper.LoadStorable<ValueItem>);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
