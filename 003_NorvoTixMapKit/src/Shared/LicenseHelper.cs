@@ -28,10 +28,10 @@ namespace NorvoTix.MapKit.Shared
 		private static readonly int tempTrialDays = 7;
 		private static readonly string tempTrialLicenseFileName = "temporary.lic";
 		/// <summary>
-		/// Product code, publish date and the embedded key are all read from the core assembly
-		/// (the one that defines Layer), not from the caller's assembly.
+		/// Product code, publish date and the embedded key are all read from the assembly that
+		/// defines Layer, not from the caller's assembly.
 		/// </summary>
-		private static readonly Assembly checkAssembly = typeof(LicenseHelper).Assembly;
+		private static readonly Assembly checkAssembly = typeof(Layer).Assembly;
 		public static int TrialDays;
 
 		/// <summary>
