@@ -36,7 +36,7 @@ namespace NorvoTix.MapKit.WebApi
             if (feature == null) throw new System.ArgumentNullException("feature", "feature cannot be null, please set a valid feature and try again.");
 
             var result = new Dictionary<string, object>();
-            if (resultInclusions.HasFlag(FeatureResultInclusions.None)) result["id"] = feature.Id;
+            result["id"] = feature.Id;
             if (resultInclusions.HasFlag(FeatureResultInclusions.Vertices)) result["vertices"] = feature.Geometry;
             if (resultInclusions.HasFlag(FeatureResultInclusions.Wkt)) result["wkt"] = feature.ToWkt();
             if (resultInclusions.HasFlag(FeatureResultInclusions.FieldValues)) result["fieldValues"] = feature.FieldValues;

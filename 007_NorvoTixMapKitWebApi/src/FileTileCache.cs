@@ -36,9 +36,10 @@ namespace NorvoTix.MapKit.WebApi
         {
             try
             {
-                if (System.IO.Directory.Exists(Directory))
+                var cacheDirectory = Path.Combine(string.IsNullOrEmpty(Directory) ? Path.GetTempPath() : Directory, Name ?? string.Empty);
+                if (System.IO.Directory.Exists(cacheDirectory))
                 {
-                    System.IO.Directory.Delete(Directory, true);
+                    System.IO.Directory.Delete(cacheDirectory, true);
                 }
             }
             catch (Exception e)

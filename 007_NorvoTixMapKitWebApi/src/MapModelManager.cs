@@ -20,7 +20,7 @@ namespace NorvoTix.MapKit.WebApi
             keepOpenMilliseconds = 10 * 1000;
             locker = new ReaderWriterLockSlim();
             mapModels = new ConcurrentDictionary<string, Collection<MapModel>>();
-            autoCloseTimer = new Timer(AutoClose, null, keepOpenMilliseconds, 0);
+            autoCloseTimer = new Timer(AutoClose, null, keepOpenMilliseconds, keepOpenMilliseconds);
         }
 
         public int Capacity { get; set; }
@@ -31,7 +31,7 @@ namespace NorvoTix.MapKit.WebApi
             set
             {
                 keepOpenMilliseconds = value;
-                autoCloseTimer.Change(keepOpenMilliseconds, 0);
+                autoCloseTimer.Change(keepOpenMilliseconds, keepOpenMilliseconds);
             }
         }
 
@@ -59,6 +59,7 @@ namespace NorvoTix.MapKit.WebApi
                 mapModel = (initMapModelFunc != null ? initMapModelFunc() : null);
                 if (mapModel == null) return null;
                 mapModel.Name = mapModelName;
+                mapModel.IsInUsing = true;
                 LockWrite(() =>
                 {
                     if (!mapModels.Keys.Contains(mapModelName))
@@ -76,14 +77,14 @@ namespace NorvoTix.MapKit.WebApi
 
         private void AutoClose(object o)
         {
-            mapModels.ForEach(model => model.Value.ForEach(m =>
+            LockWrite(() => mapModels.ForEach(model => model.Value.ForEach(m =>
             {
                 var keepOpenSeconds = TimeSpan.FromMilliseconds(keepOpenMilliseconds);
                 if (!m.IsInUsing && m.GetSuspendedDuration() > keepOpenSeconds)
                 {
                     m.Close();
                 }
-            }));
+            })));
         }
 
         private MapModel Dequeue(string mapModelName)
@@ -94,6 +95,7 @@ namespace NorvoTix.MapKit.WebApi
                 if (mapModels.Keys.Contains(mapModelName))
                 {
                     resultMapModel = mapModels[mapModelName].FirstOrDefault(m => !m.IsInUsing);
+                    if (resultMapModel != null) resultMapModel.IsInUsing = true;
                 }
             });
             return resultMapModel;

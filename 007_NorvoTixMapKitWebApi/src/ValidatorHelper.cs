@@ -10,7 +10,7 @@ namespace NorvoTix.MapKit.WebApi
         {
             if (objectToTest == null)
             {
-                throw new ArgumentNullException(parameterName, Resources.ParameterIsNull);
+                throw new ArgumentNullException(parameterName, string.Format(Properties.Resources.ParameterIsNull, parameterName));
             }
         }
     }

@@ -51,7 +51,7 @@ namespace NorvoTix.MapKit.WebApi.Properties {
         /// </summary>
         internal static System.Drawing.Bitmap NoData {
             get {
-                object obj = global::System.Resources.ResourceManagerEx.GetBitmap(ResourceManager, "NoData", resourceCulture);
+                object obj = ResourceManager.GetObject("NoData", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
