@@ -21,6 +21,16 @@ namespace NorvoTix.MapKit.Layers
             : this(BingMapsType.Road)
         { }
 
+        public BingMapsLayer(BingMapsType mapsType)
+            : this(mapsType, string.Empty)
+        { }
+
+        public BingMapsLayer(BingMapsType mapsType, string mapsKey)
+            : base(new BingMapsSource(mapsType, mapsKey))
+        {
+            bingMapsSource = (BingMapsSource)Source;
+        }
+
         #endregion
 
         #region Public Properties

@@ -19,6 +19,11 @@ namespace NorvoTix.MapKit.Layers
         /// <summary>
         /// Passes a null sub-domain list to the two-argument constructor.
         /// </summary>
+        public BingMapsMetadata()
+            : this(null)
+        {
+        }
+
         public BingMapsMetadata(string imageUriTemplate)
             : this(imageUriTemplate, null)
         {
@@ -81,6 +86,10 @@ namespace NorvoTix.MapKit.Layers
 
         public BingMapsSource()
             : this(BingMapsType.Road)
+        { }
+
+        public BingMapsSource(BingMapsType mapsType)
+            : this(mapsType, string.Empty)
         { }
 
         public BingMapsSource(BingMapsType mapsType, string mapsKey)

@@ -20,6 +20,22 @@ namespace NorvoTix.MapKit.Layers
             : this(GoogleMapsType.RoadMap)
         { }
 
+        /// <summary>
+        /// Construct a new instance of the class <see cref="GoogleMapsLayer"/> without an api key or client id.
+        /// </summary>
+        public GoogleMapsLayer(GoogleMapsType mapsType)
+            : this(mapsType, null, null)
+        { }
+
+        /// <summary>
+        /// Construct a new instance of the class <see cref="GoogleMapsLayer"/>.
+        /// </summary>
+        public GoogleMapsLayer(GoogleMapsType mapsType, string apiKey, string clientId)
+            : base(new GoogleMapsSource(mapsType, apiKey, clientId))
+        {
+            googleMapsSource = (GoogleMapsSource)Source;
+        }
+
         #endregion
 
         #region Public Properties

@@ -43,6 +43,15 @@ namespace NorvoTix.MapKit.Layers
         }
 
         /// <summary>
+        /// Initializes a new instance of the GoogleMapsSource class without an api key or client id.
+        /// </summary>
+        /// <param name="mapsType">A google maps type.</param>
+        public GoogleMapsSource(GoogleMapsType mapsType)
+            : this(mapsType, null, null)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the GoogleMapsSource class.
         /// </summary>
         /// <param name="mapsType">A google maps type.</param>

@@ -8,6 +8,12 @@ namespace NorvoTix.MapKit.Layers
 	{
 		private MapBoxSource source;
 
+		public MapBoxLayer(string accessToken)
+			: base(new MapBoxSource(accessToken))
+		{
+			source = (MapBoxSource)Source;
+		}
+
 		/// <summary>
 		/// Gets or sets the access token.
 		/// </summary>

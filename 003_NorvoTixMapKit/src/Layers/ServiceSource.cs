@@ -3,7 +3,6 @@ using System.Net;
 using System.IO;
 using System.Xml.Linq;
 using NorvoTix.MapKit.Utilities;
-using Foundation;
 
 namespace NorvoTix.MapKit.Layers
 {
@@ -77,9 +76,18 @@ namespace NorvoTix.MapKit.Layers
 				try
 				{
 					retryCount--;
-					NSData data=NSData.FromUrl(NSUrl.FromString(uri.AbsoluteUri));
-					result.Stream=data.AsStream();
-					result.Stream.Seek(0, SeekOrigin.Begin);
+					var request = WebRequest.Create(uri) as HttpWebRequest;
+					request.Method = "GET";
+					request.Credentials = Credentials;
+					// A handler may change or replace the request; a cancelled event, or no request,
+					// ends the loop without an attempt.
+					SendingWebRequestEventArgs e = new SendingWebRequestEventArgs(request);
+					OnSendingRequest(e);
+					if (e.Cancel || e.Request == null)
+					{
+						break;
+					}
+					result.Stream = e.Request.GetResponseAsync().GetAwaiter().GetResult().GetResponseStream();
 				}
 				catch (WebException ex)
 				{

@@ -11,6 +11,10 @@ namespace NorvoTix.MapKit.Layers
             : this(StamenMapType.Toner)
         { }
 
+        public StamenMapLayer(StamenMapType mapType)
+            : base(new StamenMapSource(mapType))
+        { }
+
         public StamenMapType MapType
         {
             // Assumes Source is a StamenMapSource; any other source throws InvalidCastException.

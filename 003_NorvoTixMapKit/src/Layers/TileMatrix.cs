@@ -21,6 +21,19 @@ namespace NorvoTix.MapKit.Layers
         {
         }
 
+        /// <summary>
+        /// Uses the worldwide zoom levels of <see cref="ScaleLevels"/>.
+        /// </summary>
+        public TileMatrix(GeoBound maxBound, GeoUnit worldUnit, int tileWidth, int tileHeight)
+            : this(maxBound, worldUnit, tileWidth, tileHeight, new ScaleLevels())
+        {
+        }
+
+        public TileMatrix(GeoBound maxBound, GeoUnit worldUnit, int tileWidth, int tileHeight, ScaleLevels scaleLevels)
+            : this(maxBound, worldUnit, tileWidth, tileHeight, scaleLevels.GetScales())
+        {
+        }
+
         public TileMatrix(GeoBound maxBound, GeoUnit worldUnit, int tileWidth, int tileHeight, IEnumerable<double> scales)
         {
             this.Id = Guid.NewGuid().ToString();

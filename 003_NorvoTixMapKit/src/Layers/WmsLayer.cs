@@ -15,11 +15,17 @@ namespace NorvoTix.MapKit.Layers
     #region 构造函数
 
     /// <summary>
-    /// Chains to the constructor that takes a source argument, passing null.
+    /// Chains to the constructor that takes the service address, passing null.
     /// </summary>
     public WmsLayer()
       : this(null)
     {
+    }
+
+    public WmsLayer(Uri uri)
+      : base(new WmsSource(uri))
+    {
+      wmsSource = (WmsSource)Source;
     }
 
     #endregion

@@ -223,7 +223,12 @@ namespace NorvoTix.MapKit.Layers
             var bboxInfo = layerInfo.Bboxes.FirstOrDefault(b => b.Crs.Equals(Crs));
             if (bboxInfo != null)
             {
-                result = new GeoBound(bboxInfo.MinX, bboxInfo.MinY, bboxInfo.MaxX, bboxInfo.MaxY);
+                // The box lists its axes in the same order as BBOX does, so with YX minx holds the
+                // smallest latitude.
+                SetAxisOrder();
+                result = AxisOrder == WmsAxisOrder.YX
+                    ? new GeoBound(bboxInfo.MinY, bboxInfo.MinX, bboxInfo.MaxY, bboxInfo.MaxX)
+                    : new GeoBound(bboxInfo.MinX, bboxInfo.MinY, bboxInfo.MaxX, bboxInfo.MaxY);
             }
 
             return result;

@@ -17,6 +17,12 @@ namespace NorvoTix.MapKit.Layers
         /// </summary>
         private WmtsSource source;
 
+        public WmtsLayer(Uri uri)
+            : base(new WmtsSource(uri))
+        {
+            source = (WmtsSource)Source;
+        }
+
         public Uri Uri
         {
             get { return source.Uri; }

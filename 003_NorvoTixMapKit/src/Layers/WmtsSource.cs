@@ -1292,11 +1292,11 @@ namespace NorvoTix.MapKit.Layers
 
             if (scaleLevel != scaleList.Count - 1)
             {
-                if (scaleLevel != 0)
+                if (scale <= scaleList[scaleLevel])
                 {
                     // This step rounds to the nearer neighbour. In the example, 2500 - 2000 = 500
-                    // is less than 4000 - 2500 = 1500, so level 2 is chosen. Index 0 and the last
-                    // index are never moved by this step.
+                    // is less than 4000 - 2500 = 1500, so level 2 is chosen. The last index, and
+                    // index 0 for a scale above the first one, are never moved by this step.
                     if (scale - scaleList[scaleLevel + 1] < scaleList[scaleLevel] - scale)
                     {
                         scaleLevel++;

@@ -1,0 +1,142 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Net;
+using NorvoTix.MapKit.Geometries;
+using NorvoTix.MapKit.Layers;
+using NorvoTix.MapKit.Symbologies;
+using Xunit;
+
+namespace NorvoTix.MapKit.Tests
+{
+    /// <summary>
+    /// Web map layers drawn by the GDI+ renderer from stubs/TileServer. A tile z/x/y of the server is filled with
+    /// RGB(100 + 30z, 100 + 50x, 100 + 70y); its map images have a 4-pixel frame in the colour of their first layer.
+    /// The world view of 512 x 512 pixels shows the four tiles of zoom 1; the checked pixels keep clear of the grid lines
+    /// and of the trial watermark.
+    /// </summary>
+    public class ServiceLayerTests : IClassFixture<TileServerFixture>
+    {
+        private static readonly GeoBound world = new GeoBound(-20037508.352, -20037508.352, 20037508.352, 20037508.352);
+        private readonly TileServerFixture server;
+
+        public ServiceLayerTests(TileServerFixture server)
+        {
+            this.server = server;
+        }
+
+        [Fact]
+        public void OpenStreetMapLayerDrawsTheTilesOfTheView()
+        {
+            var layer = new OpenStreetMapLayer();
+            layer.SendingRequest += server.Aim;
+
+            Bitmap map = Draw(layer, world, 512, 512);
+
+            Assert.Equal(Color.FromArgb(130, 100, 100).ToArgb(), map.GetPixel(100, 100).ToArgb());
+            Assert.Equal(Color.FromArgb(130, 150, 170).ToArgb(), map.GetPixel(420, 440).ToArgb());
+        }
+
+        [Theory]
+        [InlineData("Stamen", 110, 90, 130, 100, 100)]
+        [InlineData("MapBox", 110, 90, 130, 100, 100)]
+        [InlineData("Bing", 110, 90, 130, 100, 100)]
+        [InlineData("Google", 257, 300, 230, 120, 0)]
+        [InlineData("Wmts", 110, 90, 130, 100, 100)]
+        public void EachTileLayerDrawsTheServersImageOfItsTile(string service, int x, int y, int red, int green, int blue)
+        {
+            ServiceLayer layer;
+            switch (service)
+            {
+                case "Stamen": layer = new StamenMapLayer(StamenMapType.Terrain); break;
+                case "MapBox": layer = new MapBoxLayer("token"); break;
+                case "Bing": layer = new BingMapsLayer(BingMapsType.Aerial, "key"); break;
+                // One static map a tile, framed in orange: the frames of the second column start at x = 256.
+                case "Google": layer = new GoogleMapsLayer(GoogleMapsType.Satellite); break;
+                // The server's GoogleMapsCompatible set, whose levels are scaled for 0.28 mm pixels: the world view at
+                // 512 pixels takes level 1, the one nearest to its scale.
+                default: layer = new WmtsLayer(new Uri(server.Url + "/wmts")) { Layer = "grid", Style = "default", TileMatrixSet = "GoogleMapsCompatible", Format = "image/png" }; break;
+            }
+            layer.SendingRequest += server.Aim;
+
+            Bitmap map = Draw(layer, world, 512, 512);
+
+            Assert.Equal(Color.FromArgb(red, green, blue).ToArgb(), map.GetPixel(x, y).ToArgb());
+        }
+
+        [Fact]
+        public void WmsLayerTakesItsBoundFromTheCapabilitiesAndDrawsTheMapOfItsLayers()
+        {
+            var uri = new Uri(server.Url + "/wms");
+            WmsLayerInfo root = WmsCapabilitiesInfo.Parse(uri).Capability.Layer;
+            Assert.Equal(new[] { "countries", "roads" }, root.Layers.Select(l => l.Name));
+
+            // WMS 1.3.0 lists an EPSG:4326 box latitude first, a projected one x first.
+            var layer = new WmsLayer(uri);
+            layer.Layers.Add("roads");
+            GeoBound bound = layer.GetBound();
+            Assert.Equal(new[] { -10d, 35, 30, 60 }, new[] { bound.MinX, bound.MinY, bound.MaxX, bound.MaxY });
+            var mercator = new WmsLayer(uri) { Crs = "EPSG:3857" };
+            mercator.Layers.Add("roads");
+            GeoBound mercatorBound = mercator.GetBound();
+            Assert.Equal(-1113194.9, mercatorBound.MinX, 1);
+
+            Bitmap map = Draw(mercator, mercatorBound, 400, 250);
+            Assert.Equal(Color.FromArgb(200, 0, 0).ToArgb(), map.GetPixel(1, 1).ToArgb());
+            Assert.Equal(Color.FromArgb(200, 0, 0).ToArgb(), map.GetPixel(398, 248).ToArgb());
+        }
+
+        [Fact]
+        public void TilesAreRequestedOnceWhileTheTileCacheHoldsThem()
+        {
+            var cached = new OpenStreetMapLayer();
+            Func<int> cachedRequests = Count(cached);
+            Draw(cached, world, 512, 512);
+            Draw(cached, world, 512, 512);
+            Assert.Equal(4, cachedRequests());
+
+            var uncached = new OpenStreetMapLayer();
+            ((TileServiceSource)uncached.Source).TileCacheCapability = 0;
+            Func<int> uncachedRequests = Count(uncached);
+            Draw(uncached, world, 512, 512);
+            Draw(uncached, world, 512, 512);
+            Assert.Equal(8, uncachedRequests());
+        }
+
+        [Fact]
+        public void ATileTheServerLacksFailsTheDrawWithTheServersAnswerAndIsNotRetried()
+        {
+            var layer = new OpenStreetMapLayer();
+            int requests = 0;
+            layer.SendingRequest += (sender, e) =>
+            {
+                requests++;
+                e.Request = WebRequest.Create(server.Url + "/missing");
+            };
+
+            var error = Assert.Throws<WebException>(() => Draw(layer, world, 256, 256));
+
+            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)error.Response).StatusCode);
+            Assert.Equal(1, requests);
+        }
+
+        private Func<int> Count(ServiceLayer layer)
+        {
+            int requests = 0;
+            layer.SendingRequest += (sender, e) => requests++;
+            layer.SendingRequest += server.Aim;
+            return () => requests;
+        }
+
+        private static Bitmap Draw(Layer layer, GeoBound bound, int width, int height)
+        {
+            var image = new GeoImage(width, height);
+            using (Renderer renderer = Renderer.Open(image, bound, GeoUnit.Meter))
+            {
+                layer.Draw(renderer);
+                renderer.Close();
+            }
+            return (Bitmap)image.NativeImage;
+        }
+    }
+}
