@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using NorvoTix.MapKit.Controls;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
-using NorvoTix.MapKit.Rendering;
 
 namespace NorvoTix.MapKit.Wpf
 {

@@ -71,22 +71,22 @@ namespace NorvoTix.MapKit.Wpf
             var fillColor = GeoColor.FromRgba(255, 255, 255, 150);
             memoryLayerInEditing = new MemoryLayer();
             memoryLayerInEditing.Open();
-            memoryLayerInEditing.Styles.Add(new FillStyle(fillColor, inEditingColor, 2));
+            memoryLayerInEditing.Styles.Add(new FillStyle(new GeoSolidBrush(fillColor), new GeoPen(inEditingColor, 2)));
             memoryLayerInEditing.Styles.Add(new LineStyle(GeoColors.White, 4));
             memoryLayerInEditing.Styles.Add(new LineStyle(inEditingColor, 2));
-            memoryLayerInEditing.Styles.Add(new SymbolStyle(SymbolType.Circle, inEditingColor, GeoColors.White, 1, 12));
+            memoryLayerInEditing.Styles.Add(new SymbolStyle(SymbolType.Circle, inEditingColor, new GeoPen(GeoColors.White, 1), 12));
 
             // 不在编辑的 Feature
             GeoColor notInEditingColor = GeoColor.FromRgba(88, 170, 211);
             var notInEditingFillColor = GeoColor.FromRgba(255, 255, 255, 180);
             memoryLayerInManipulating = new MemoryLayer();
             memoryLayerInManipulating.Open();
-            memoryLayerInManipulating.Styles.Add(new FillStyle(notInEditingFillColor, notInEditingColor, 2));
+            memoryLayerInManipulating.Styles.Add(new FillStyle(new GeoSolidBrush(notInEditingFillColor), new GeoPen(notInEditingColor, 2)));
             memoryLayerInManipulating.Styles.Add(new LineStyle(GeoColors.White, 4));
             memoryLayerInManipulating.Styles.Add(new LineStyle(notInEditingColor, 2));
-            memoryLayerInManipulating.Styles.Add(new SymbolStyle(SymbolType.Circle, notInEditingColor, GeoColors.White, 1, 12));
+            memoryLayerInManipulating.Styles.Add(new SymbolStyle(SymbolType.Circle, notInEditingColor, new GeoPen(GeoColors.White, 1), 12));
 
-            ReshapingStyle = new SymbolStyle(SymbolType.Circle, inEditingColor, GeoColors.White, 1, 12);
+            ReshapingStyle = new SymbolStyle(SymbolType.Circle, inEditingColor, new GeoPen(GeoColors.White, 1), 12);
             // The rotate/scale icon is drawn 15 pixels below the lower-left corner of the edit
             // bound; QualifiedForScalingAndRotating applies the same offset when hit-testing, so
             // the two must stay in step.
@@ -171,12 +171,12 @@ namespace NorvoTix.MapKit.Wpf
                     Translating(e);
                     DrawToTile(memoryLayerInEditing, ref bitmapInManipulating);
                 }
-                if (inManipulatingModes.HasFlag(InEditingModes.Rotate) || inManipulatingModes.HasFlag(InEditingModes.Scale))
+                if (inManipulatingModes.HasFlag(InEditingModes.Rotation) || inManipulatingModes.HasFlag(InEditingModes.Resize))
                 {
                     RotatingOrScaling(e);
                     DrawToTile(memoryLayerInEditing, ref bitmapInManipulating, renderer => drawRotationSign(e, renderer));
                 }
-                if (inManipulatingModes.HasFlag(InEditingModes.Reshaping))
+                if (inManipulatingModes.HasFlag(InEditingModes.Reshape))
                 {
                     Reshaping(e);
                     DrawToTile(memoryLayerInEditing, ref bitmapInManipulating, renderer => drawReshapingSign(e, renderer));
@@ -365,33 +365,33 @@ namespace NorvoTix.MapKit.Wpf
         public override void LoadFromXml(XElement state)
         {
             base.LoadFromXml(state);
-            // LoadCollection adds to the existing collections; the styles set up in the
-            // constructor stay unless the helper clears them first.
-            StorageHelper.LoadCollection(state, "Features", Features, e => StorageHelper.Deserialize<Feature>(e));
-            StorageHelper.LoadCollection(state, "InEditingFeatureIds", InEditingFeatureIds, StorageHelper.DeserializeString);
-            StorageHelper.LoadCollection(state, "InEditingStyles", InEditingStyles, e => StorageHelper.Deserialize<Style>(e));
-            StorageHelper.LoadCollection(state, "EditingStyles", EditingStyles, e => StorageHelper.Deserialize<Style>(e));
-            ReshapingStyle = StorageHelper.LoadObject<PointStyle>(state, "ReshapingStyle", null);
-            RotationStyle = StorageHelper.LoadObject<PointStyle>(state, "RotationStyle", null);
-            CanTranslate = StorageHelper.LoadBoolean(state, "CanTranslate");
-            CanResize = StorageHelper.LoadBoolean(state, "CanResize");
-            CanRotate = StorageHelper.LoadBoolean(state, "CanRotate");
-            CanReshape = StorageHelper.LoadBoolean(state, "CanReshape");
+            // ReadCollection clears each collection first, so the styles set up in the
+            // constructor are replaced by the stored ones.
+            StorageHelper.ReadCollection(state, "Features", Features, e => StorageHelper.LoadStorable<Feature>(e));
+            StorageHelper.ReadCollection(state, "InEditingFeatureIds", InEditingFeatureIds, StorageHelper.LoadText);
+            StorageHelper.ReadCollection(state, "InEditingStyles", InEditingStyles, e => StorageHelper.LoadStorable<Style>(e));
+            StorageHelper.ReadCollection(state, "EditingStyles", EditingStyles, e => StorageHelper.LoadStorable<Style>(e));
+            ReshapingStyle = StorageHelper.ReadStorable<PointStyle>(state, "ReshapingStyle", null);
+            RotationStyle = StorageHelper.ReadStorable<PointStyle>(state, "RotationStyle", null);
+            CanTranslate = StorageHelper.ReadBoolean(state, "CanTranslate");
+            CanResize = StorageHelper.ReadBoolean(state, "CanResize");
+            CanRotate = StorageHelper.ReadBoolean(state, "CanRotate");
+            CanReshape = StorageHelper.ReadBoolean(state, "CanReshape");
         }
 
         public override XElement SaveAsXml()
         {
             XElement state = base.SaveAsXml();
-            StorageHelper.SaveCollection<Feature>(state, "Features", Features, StorageHelper.Serialize);
-            StorageHelper.SaveCollection<string>(state, "InEditingFeatureIds", InEditingFeatureIds, StorageHelper.SerializeString);
-            StorageHelper.SaveCollection<Style>(state, "InEditingStyles", InEditingStyles, StorageHelper.Serialize);
-            StorageHelper.SaveCollection<Style>(state, "EditingStyles", EditingStyles, StorageHelper.Serialize);
-            StorageHelper.SaveObject(state, "ReshapingStyle", ReshapingStyle);
-            StorageHelper.SaveObject(state, "RotationStyle", RotationStyle);
-            StorageHelper.SaveBoolean(state, "CanTranslate", CanTranslate);
-            StorageHelper.SaveBoolean(state, "CanResize", CanResize);
-            StorageHelper.SaveBoolean(state, "CanRotate", CanRotate);
-            StorageHelper.SaveBoolean(state, "CanReshape", CanReshape);
+            StorageHelper.AppendEnumerable<Feature>(state, "Features", Features, StorageHelper.SaveStorable);
+            StorageHelper.AppendEnumerable<string>(state, "InEditingFeatureIds", InEditingFeatureIds, StorageHelper.SaveText);
+            StorageHelper.AppendEnumerable<Style>(state, "InEditingStyles", InEditingStyles, StorageHelper.SaveStorable);
+            StorageHelper.AppendEnumerable<Style>(state, "EditingStyles", EditingStyles, StorageHelper.SaveStorable);
+            StorageHelper.AppendStorable(state, "ReshapingStyle", ReshapingStyle);
+            StorageHelper.AppendStorable(state, "RotationStyle", RotationStyle);
+            StorageHelper.AppendBoolean(state, "CanTranslate", CanTranslate);
+            StorageHelper.AppendBoolean(state, "CanResize", CanResize);
+            StorageHelper.AppendBoolean(state, "CanRotate", CanRotate);
+            StorageHelper.AppendBoolean(state, "CanReshape", CanReshape);
             return state;
         }
 
@@ -818,10 +818,10 @@ namespace NorvoTix.MapKit.Wpf
             if (scaleBuffer.Contains(new GeoPoint(touchDown)))
             {
                 this.anchors = this.inEditingBound.GetCentroid();
-                this.inManipulatingModes = InEditingModes.Rotate | InEditingModes.Scale;
+                this.inManipulatingModes = InEditingModes.Rotation | InEditingModes.Resize;
             }
 
-            return inManipulatingModes.HasFlag(InEditingModes.Rotate) || this.inManipulatingModes.HasFlag(InEditingModes.Scale);
+            return inManipulatingModes.HasFlag(InEditingModes.Rotation) || this.inManipulatingModes.HasFlag(InEditingModes.Resize);
         }
 
         private bool QualifiedForTranslating(GeoBound touchDownBuffer)
@@ -856,7 +856,7 @@ namespace NorvoTix.MapKit.Wpf
                         {
                             this.currentFeature = feature;
                             this.coordinateBeReshaped = vertex;
-                            this.inManipulatingModes = InEditingModes.Reshaping;
+                            this.inManipulatingModes = InEditingModes.Reshape;
                             break;
                         }
                     }
@@ -864,7 +864,7 @@ namespace NorvoTix.MapKit.Wpf
                         break;
                 }
             }
-            return this.inManipulatingModes == InEditingModes.Reshaping;
+            return this.inManipulatingModes == InEditingModes.Reshape;
         }
 
         private bool QualifiedForInsertingReshapingVertex(GeoCoordinate touchDown, GeoBound touchBuffer)
@@ -896,7 +896,7 @@ namespace NorvoTix.MapKit.Wpf
                         {
                             this.currentFeature = feature;
                             this.coordinateBeReshaped = touchDown;
-                            this.inManipulatingModes = InEditingModes.Reshaping;
+                            this.inManipulatingModes = InEditingModes.Reshape;
                             break;
                         }
                     }
@@ -905,12 +905,12 @@ namespace NorvoTix.MapKit.Wpf
                 }
             }
 
-            if (this.inManipulatingModes == InEditingModes.Reshaping)
+            if (this.inManipulatingModes == InEditingModes.Reshape)
             {
                 RefreshInEditingTile();
             }
 
-            return inManipulatingModes == InEditingModes.Reshaping;
+            return inManipulatingModes == InEditingModes.Reshape;
         }
 
         #endregion

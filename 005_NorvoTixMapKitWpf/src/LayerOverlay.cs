@@ -68,7 +68,7 @@ namespace NorvoTix.MapKit.Wpf
             XElement root = base.SaveAsXml();
             // Layers are written under a "Layers" element, the same name LoadFromXml reads back;
             // renaming it on one side only breaks the round trip.
-            root.Add<Layer>("Layers", this.Layers, layer => layer.SaveAsXml());
+            root.AppendEnumerable<Layer>("Layers", this.Layers, layer => layer.SaveAsXml());
 
             return root;
         }
@@ -81,8 +81,8 @@ namespace NorvoTix.MapKit.Wpf
         {
             base.LoadFromXml(state);
             // The base state is restored first, in the order SaveAsXml wrote it. Each layer
-            // element goes through LoadSubtype so its concrete Layer type is rebuilt.
-            state.Load<Layer>("Layers", this.Layers, e => e.LoadSubtype<Layer>());
+            // element goes through LoadStorable so its concrete Layer type is rebuilt.
+            state.ReadCollection<Layer>("Layers", this.Layers, StorageHelper.LoadStorable<Layer>);
         }
 
         /// <summary>

@@ -174,13 +174,13 @@ namespace NorvoTix.MapKit.Wpf
         {
             // With an invalid licence, an expired subscription or an expired trial, the full
             // refresh is skipped and the overlay is not redrawn.
-            var r = ValidatorHelper.Validate();
+            var r = ValidatorHelper.ValidateLicense();
             if (r.Status == LicenseStatus.InvalidLicense || r.Status == LicenseStatus.SubscriptionExpired || r.Status == LicenseStatus.TrialExpired)
             {
                 return;
             }
 
-            Refresh(Controls.RefreshType.Full);
+            Refresh(Controls.RefreshType.Redraw);
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace NorvoTix.MapKit.Wpf
                 return;
             }
 
-            if (refreshType == Controls.RefreshType.Full)
+            if (refreshType == Controls.RefreshType.Redraw)
             {
                 // A full refresh redraws the tile for the current map and then lets the subclass
                 // draw; any other type only moves the existing drawing.
@@ -220,7 +220,7 @@ namespace NorvoTix.MapKit.Wpf
             // still use it after the tile has been removed.
             this.mapInfo = mapInfo;
 
-            var data = ValidatorHelper.Validate();
+            var data = ValidatorHelper.ValidateLicense();
             if (data.Status == LicenseStatus.InvalidLicense || data.Status == LicenseStatus.SubscriptionExpired || data.Status == LicenseStatus.TrialExpired)
             {
                 // With an invalid licence, an expired subscription or an expired trial, the tile
@@ -260,8 +260,8 @@ namespace NorvoTix.MapKit.Wpf
         {
             // Name is read before IsEnabled, and loading replaces the key, so a stored name must
             // stay unique within the collection that holds this behavior.
-            this.Name = StorageHelper.GetAttribute(state, "Name");
-            this.IsEnabled = StorageHelper.GetAttributeBool(state, "IsEnabled");
+            this.Name = StorageHelper.ReadText(state, "Name");
+            this.IsEnabled = StorageHelper.ReadBoolean(state, "IsEnabled");
         }
 
         /// <summary>
@@ -272,9 +272,9 @@ namespace NorvoTix.MapKit.Wpf
         {
             // Subclasses that override this should extend the returned element so that LoadFromXml
             // can read Name and IsEnabled back.
-            var el = StorageHelper.GetElement(this, "ManipulationBehavior");
-            StorageHelper.SetAttribute(el, "Name", this.Name);
-            StorageHelper.SetAttributeBool(el, "IsEnabled", this.IsEnabled);
+            var el = StorageHelper.CreateObjectRoot(this, "ManipulationBehavior");
+            StorageHelper.AppendText(el, "Name", this.Name);
+            StorageHelper.AppendBoolean(el, "IsEnabled", this.IsEnabled);
             return el;
         }
     }

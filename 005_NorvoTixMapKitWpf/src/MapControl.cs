@@ -116,12 +116,12 @@ namespace NorvoTix.MapKit.Wpf
 
       public void AddDynamicLayers( string layerOverlayName, params Layer[] layers )
       {
-         CreateOrUpdateLayerOverlay(layerOverlayName, TileMode.Dynamic, layers);
+         CreateOrUpdateLayerOverlay(layerOverlayName, TileMode.SingleTile, layers);
       }
 
       public void AddStaticLayers( string layerOverlayName, params Layer[] layers )
       {
-         CreateOrUpdateLayerOverlay(layerOverlayName, TileMode.Static, layers);
+         CreateOrUpdateLayerOverlay(layerOverlayName, TileMode.MultiTile, layers);
       }
 
       public void AddDynamicLayers( params Layer[] layers )
@@ -406,7 +406,7 @@ namespace NorvoTix.MapKit.Wpf
                   // The maximum bound is a square of 256 pixels at the first scale level, centered
                   // on the origin; for example a resolution of 2 units per pixel gives -256..256
                   // on both axes. With no scale levels the previous bound, possibly null, is kept.
-                  var resolution = lowestScale.Scale.ConvertToResolution(_mapUnit);
+                  var resolution = GeoConversion.ConvertToResolution(lowestScale.Scale, _mapUnit);
                   var hw = 128*resolution;
                   var hh = 128*resolution;
                   _maxBound = new GeoBound(-hw, -hh, hw, hh);
@@ -465,7 +465,7 @@ namespace NorvoTix.MapKit.Wpf
          if (_isAlded)
             return;
          _isAlded = true;
-         _mouseManager.RegisterControl(this);
+         _mouseManager.Initialize(this);
          _mouseManager.MapMouseWheel += HandleMapMouseWheel;
          _mouseManager.MapMouseDown += HandleMapMouseDown;
          _mouseManager.MapMouseMove += HandleMapMouseMove;
@@ -483,7 +483,7 @@ namespace NorvoTix.MapKit.Wpf
          // A never-set viewport (scale 0) is first fitted to the full extent of the map unit,
          // because a scale of 0 gives no usable bound.
          if ((Viewport.WorldScale == 0) && (_mapUnit != GeoUnit.Unknown))
-            CurrentBound = _mapUnit.GetMaxBound();
+            CurrentBound = GeoCommonHelper.GetMaxBound(_mapUnit);
          var result = new MapInfo
          {
             MapUnit = MapUnit,
@@ -516,6 +516,13 @@ namespace NorvoTix.MapKit.Wpf
                list.AddRange(layerOverlay.Layers.OfType<T>());
          }
          return list.ToArray();
+      }
+
+      [MethodImpl(MethodImplOptions.NoInlining)]
+      public T FindLayer<T>( string layerName ) where T : Layer
+      {
+         var layerOverlay = Overlays.OfType<LayerOverlay>().FirstOrDefault(o => o.Layers.Contains(layerName));
+         return layerOverlay?.Layers[layerName] as T;
       }
 
       /// <summary>Finds the overlay.</summary>
@@ -639,7 +646,7 @@ namespace NorvoTix.MapKit.Wpf
       [MethodImpl(MethodImplOptions.NoInlining)]
       public void Refresh( )
       {
-         Refresh(RefreshType.WithoutUpdatingOverlays);
+         Refresh(RefreshType.Reposition);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
@@ -690,7 +697,7 @@ namespace NorvoTix.MapKit.Wpf
       {
          // A full refresh cancels the pending delayed refresh, because the overlays are
          // invalidated right here anyway.
-         if (refreshType == RefreshType.WithUpdatingOverlays)
+         if (refreshType == RefreshType.Redraw)
             _delayTimer?.Stop();
          var mapInfo = GetMapInfo();
          if (_isPlacementGroupsChanged)
@@ -734,7 +741,7 @@ namespace NorvoTix.MapKit.Wpf
          {
             overlay.DrawingProgressChanged -= OnOverlayDrawingProgressChanged;
             overlay.DrawingProgressChanged += OnOverlayDrawingProgressChanged;
-            if (refreshType == RefreshType.WithUpdatingOverlays)
+            if (refreshType == RefreshType.Redraw)
                overlay.Invalidate(mapInfo);
             overlay.Draw(mapInfo);
          }
@@ -743,39 +750,39 @@ namespace NorvoTix.MapKit.Wpf
       [MethodImpl(MethodImplOptions.NoInlining)]
       public virtual void LoadFromXml( XElement state )
       {
-         MapUnit = state.GetPropertyValue<GeoUnit>(nameof(MapUnit));
-         IsPanningInertiaEnabled = state.GetPropertyValueBool(nameof(IsPanningInertiaEnabled));
-         IsManipulationEnabled = state.GetPropertyValueBool(nameof(IsManipulationEnabled));
-         MinScale = state.GetPropertyValueDouble(nameof(MinScale));
-         MaxScale = state.GetPropertyValueDouble(nameof(MaxScale));
-         SpatialReference = state.GetStorablePropertyValue<SpatialReference>(nameof(SpatialReference), null);
+         MapUnit = state.ReadEnum<GeoUnit>(nameof(MapUnit));
+         IsPanningInertiaEnabled = state.ReadBoolean(nameof(IsPanningInertiaEnabled));
+         IsManipulationEnabled = state.ReadBoolean(nameof(IsManipulationEnabled));
+         MinScale = state.ReadDouble(nameof(MinScale));
+         MaxScale = state.ReadDouble(nameof(MaxScale));
+         SpatialReference = state.ReadStorable<SpatialReference>(nameof(SpatialReference), null);
          // The order of loading matters: scales and overlays come before Viewport, so the viewport
          // is checked against limits already loaded. MinScale and MaxScale are read before Scales
          // and are not updated from them.
-         state.GetPropertyChildElements(nameof(PlacementGroups), PlacementGroups, StorageHelper.GetStorableInstance<PlacementGroup>);
-         state.GetPropertyChildElements(nameof(Scales), Scales, StorageHelper.GetStorableInstance<ScaleLevel>);
-         state.GetPropertyChildElements(nameof(Behaviors), Behaviors, StorageHelper.GetStorableInstance<ManipulationBehavior>);
-         state.GetPropertyChildElements(nameof(Overlays), Overlays, StorageHelper.GetStorableInstance<Overlay>);
+         state.ReadCollection(nameof(PlacementGroups), PlacementGroups, StorageHelper.LoadStorable<PlacementGroup>);
+         state.ReadCollection(nameof(Scales), Scales, StorageHelper.LoadStorable<ScaleLevel>);
+         state.ReadCollection(nameof(Behaviors), Behaviors, StorageHelper.LoadStorable<ManipulationBehavior>);
+         state.ReadCollection(nameof(Overlays), Overlays, StorageHelper.LoadStorable<Overlay>);
          // A missing viewport value is passed as null and cast to the struct type, so state
          // without a Viewport cannot load.
-         Viewport = state.GetStorablePropertyValue<MapViewport>(nameof(Viewport), null);
+         Viewport = state.ReadStorable<MapViewport>(nameof(Viewport), null);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]
       public virtual XElement SaveAsXml( )
       {
-         var result = StorageHelper.CreateStateElement(this, nameof(MapControl));
-         result.SetPropertyValue(nameof(MapUnit), MapUnit);
-         result.SetPropertyValue(nameof(Viewport), Viewport);
-         result.SetPropertyValue(nameof(IsPanningInertiaEnabled), IsPanningInertiaEnabled);
-         result.SetPropertyValue(nameof(IsManipulationEnabled), IsManipulationEnabled);
-         result.SetPropertyValue(nameof(MinScale), MinScale);
-         result.SetPropertyValue(nameof(MaxScale), MaxScale);
-         result.SetPropertyValue(nameof(SpatialReference), SpatialReference);
-         result.SetPropertyChildElements(nameof(PlacementGroups), PlacementGroups, StorageHelper.GetStateElement);
-         result.SetPropertyChildElements(nameof(Scales), Scales, StorageHelper.GetStateElement);
-         result.SetPropertyChildElements(nameof(Behaviors), Behaviors, StorageHelper.GetStateElement);
-         result.SetPropertyChildElements(nameof(Overlays), Overlays, StorageHelper.GetStateElement);
+         var result = StorageHelper.CreateObjectRoot(this, nameof(MapControl));
+         result.AppendEnum(nameof(MapUnit), MapUnit);
+         result.AppendStorable(nameof(Viewport), Viewport);
+         result.AppendBoolean(nameof(IsPanningInertiaEnabled), IsPanningInertiaEnabled);
+         result.AppendBoolean(nameof(IsManipulationEnabled), IsManipulationEnabled);
+         result.AppendDouble(nameof(MinScale), MinScale);
+         result.AppendDouble(nameof(MaxScale), MaxScale);
+         result.AppendStorable(nameof(SpatialReference), SpatialReference);
+         result.AppendEnumerable(nameof(PlacementGroups), PlacementGroups, StorageHelper.SaveStorable);
+         result.AppendEnumerable(nameof(Scales), Scales, StorageHelper.SaveStorable);
+         result.AppendEnumerable(nameof(Behaviors), Behaviors, StorageHelper.SaveStorable);
+         result.AppendEnumerable(nameof(Overlays), Overlays, StorageHelper.SaveStorable);
          return result;
       }
 
@@ -875,7 +882,7 @@ namespace NorvoTix.MapKit.Wpf
             return;
          // The rotation is normalised by GetAngleInRange before comparing; a changed value means
          // the viewport is replaced.
-         var newRotation = newValue.Rotation.GetAngleInRange();
+         var newRotation = GeoCommonHelper.GetAngleInRange(newValue.Rotation);
          var newScale = control.GetValidatedScale(newValue.WorldScale);
          // A viewport outside the scale limits or with an out-of-range rotation is not shown; it
          // is replaced by a clamped one, which calls this handler again and then takes the first
@@ -890,7 +897,7 @@ namespace NorvoTix.MapKit.Wpf
             if (newBound != oldBound)
                control.OnCurrentBoundChanged(new BoundChangedEventArgs(oldBound, newBound));
             // Every accepted viewport change refreshes without invalidating overlays; overlay
-            // invalidation only happens through RefreshType.WithUpdatingOverlays.
+            // invalidation only happens through RefreshType.Redraw.
             control.Refresh();
          }
          else
@@ -921,7 +928,7 @@ namespace NorvoTix.MapKit.Wpf
             totalTileCount += overlay.TotalTileCount;
             loadedCount += overlay.DrawnTileCount;
          }
-         var args = new DrawingProgressChangedEventArgs(loadedCount, totalTileCount);
+         var args = new DrawingProgressChangedEventArgs(totalTileCount, loadedCount);
          OnDrawingProgressChanged(args);
       }
 
@@ -932,8 +939,8 @@ namespace NorvoTix.MapKit.Wpf
          // Overlays are redrawn only once a map unit is known, but behaviours are refreshed either
          // way.
          if (_mapUnit != GeoUnit.Unknown)
-            Refresh(RefreshType.WithoutUpdatingOverlays);
-         _behaviors.ForEach(behavior => behavior.Refresh(RefreshType.WithoutUpdatingOverlays));
+            Refresh(RefreshType.Reposition);
+         _behaviors.ForEach(behavior => behavior.Refresh(RefreshType.Reposition));
          ComputedCurrentBound();
       }
 
@@ -986,7 +993,7 @@ namespace NorvoTix.MapKit.Wpf
                   this.SetValue(MapControl.ViewportProperty, result.Viewport.Value);
             }
             if (result.NeedToRefresh)
-               Refresh(RefreshType.WithUpdatingOverlays);
+               Refresh(RefreshType.Redraw);
             if (result.Handled)
                return;
          }
@@ -1136,14 +1143,14 @@ namespace NorvoTix.MapKit.Wpf
       [MethodImpl(MethodImplOptions.NoInlining)]
       private static void HandleLicenseChanged( object sender, CaughtStatusEventArgs e )
       {
-         var savedKey = LicenseHelper.ReadLicense();
-         var verifiedLicense = ValidatorHelper.VerifyLicense();
-         var oldLicense = LicenseHelper.ReadKey(e.StatusData, savedKey).Item1;
+         var savedKey = LicenseHelper.GetLicenseKey();
+         var verifiedLicense = ValidatorHelper.ValidateLicense();
+         var oldLicense = LicenseHelper.DecryptCaughtStatus(e.StatusData, savedKey).Item1;
          // The stored status is replaced only by one that is higher, or by an equal one that came
          // with no exception.
          if (verifiedLicense.Status > oldLicense.Status ||
              (verifiedLicense.Status == oldLicense.Status && verifiedLicense.Exception == null))
-            e.StatusData = LicenseHelper.WriteKey(verifiedLicense, savedKey);
+            e.StatusData = LicenseHelper.EncryptCaughtStatus(verifiedLicense, savedKey);
       }
 
       [MethodImpl(MethodImplOptions.NoInlining)]

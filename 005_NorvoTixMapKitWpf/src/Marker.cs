@@ -54,9 +54,9 @@ namespace NorvoTix.MapKit.Wpf
             labelBox.FontWeight = FontWeights.SemiBold;
             labelBox.Foreground = Brushes.Black;
             SetValue(LabelProperty, labelBox);
-            // Defaults to South so that the bottom middle of the icon, typically the pin tip,
+            // Defaults to LowerCenter so that the bottom middle of the icon, typically the pin tip,
             // rests on the location.
-            this.AnchorAlignment = GeoAlignment.South;
+            this.AnchorAlignment = GeoAlignment.LowerCenter;
             this.SaveContentFunc = (obj) =>
             {
                 XElement content = null;
@@ -78,10 +78,10 @@ namespace NorvoTix.MapKit.Wpf
             {
                 // Storable content is tried first and text is the fallback when no storable value
                 // can be read from the element.
-                object content = element.GetValue<IStorable>("Content");
+                object content = element.ReadStorable<IStorable>("Content");
                 if (content == null)
                 {
-                    content = element.GetValue<string>("Content");
+                    content = element.ReadText("Content");
                 }
                 return content;
             };
@@ -148,8 +148,8 @@ namespace NorvoTix.MapKit.Wpf
         public override XElement SaveAsXml()
         {
             XElement marker = base.SaveAsXml();
-            marker.SetValue("DropShadow", this.DropShadow);
-            marker.SetValue("ImageSource", this.ImageSource);
+            marker.AppendBoolean("DropShadow", this.DropShadow);
+            marker.AppendText("ImageSource", this.ImageSource.ToString());
             // Null content writes no Content element, and LoadFromXml then leaves Content
             // unchanged.
             if (this.Content != null)
@@ -166,9 +166,9 @@ namespace NorvoTix.MapKit.Wpf
         public override void LoadFromXml(XElement state)
         {
             base.LoadFromXml(state);
-            this.DropShadow = state.GetValue<bool>("DropShadow");
+            this.DropShadow = state.ReadBoolean("DropShadow");
             // Going through the property setter also resizes the marker to the loaded icon.
-            this.ImageSource = state.GetValue<ImageSource>("ImageSource");
+            this.ImageSource = new BitmapImage(state.ReadUri("ImageSource"));
             if (state.Element("Content") != null)
             {
                 // The whole marker element is passed on, not the Content child, so a replacement

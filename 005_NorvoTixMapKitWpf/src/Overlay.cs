@@ -141,7 +141,7 @@ namespace NorvoTix.MapKit.Wpf
         /// </summary>
         public void Refresh()
         {
-            Refresh(RefreshType.Graphics);
+            Refresh(RefreshType.Redraw);
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace NorvoTix.MapKit.Wpf
             if (_mapInfo == null) return;
             // A graphics refresh clears the drawn content before redrawing; any other refresh type
             // only redraws over what is already there.
-            if (refreshType == RefreshType.Graphics) Invalidate(_mapInfo);
+            if (refreshType == RefreshType.Redraw) Invalidate(_mapInfo);
             Draw(_mapInfo);
         }
 
@@ -165,7 +165,7 @@ namespace NorvoTix.MapKit.Wpf
         public void Draw(MapInfo mapInfo)
         {
             // check license
-            var licenseResult = ValidatorHelper.GetLicenseStatus();
+            var licenseResult = ValidatorHelper.ValidateLicense();
             // The licence check comes before the null check, so with an expired or invalid licence
             // the content is cleared even when mapInfo is null. In that case the map information
             // is not stored.
@@ -239,12 +239,12 @@ namespace NorvoTix.MapKit.Wpf
         /// <param name="state">The state.</param>
         public virtual void LoadFromXml(XElement state)
         {
-            Name = StorageHelper.GetAttributeAsString(state, "Name");
-            MaxBound = StorageHelper.GetAttribute<GeoBound>(state, "MaxBound");
+            Name = StorageHelper.ReadText(state, "Name");
+            MaxBound = StorageHelper.ReadStorable<GeoBound>(state, "MaxBound");
             // Setting IsVisible to true here triggers a draw if map information is already
             // present, so the name and bound are loaded first.
-            IsVisible = StorageHelper.GetAttributeAsBool(state, "IsVisible");
-            DrawingQuality = StorageHelper.GetEnumAttribute<DrawingQuality>(state, "DrawingQuality");
+            IsVisible = StorageHelper.ReadBoolean(state, "IsVisible");
+            DrawingQuality = StorageHelper.ReadEnum<DrawingQuality>(state, "DrawingQuality");
         }
 
         /// <summary>
@@ -254,15 +254,15 @@ namespace NorvoTix.MapKit.Wpf
         public virtual XElement SaveAsXml()
         {
             //create root
-            var root = StorageHelper.CreateElement(this, "Overlay");
+            var root = StorageHelper.CreateObjectRoot(this, "Overlay");
             //save name
-            StorageHelper.SetAttribute(root, "Name", Name);
+            StorageHelper.AppendText(root, "Name", Name);
             //save bound
-            StorageHelper.SetAttribute(root, "MaxBound", MaxBound);
+            StorageHelper.AppendStorable(root, "MaxBound", MaxBound);
             //save visiblity
-            StorageHelper.SetAttributeBool(root, "IsVisible", IsVisible);
+            StorageHelper.AppendBoolean(root, "IsVisible", IsVisible);
             //save drawing quality
-            StorageHelper.SetEnumAttribute(root, "DrawingQuality", DrawingQuality);
+            StorageHelper.AppendEnum(root, "DrawingQuality", DrawingQuality);
             //return root
             return root;
         }

@@ -157,28 +157,28 @@ namespace NorvoTix.MapKit.Wpf
             }
             switch (anchorAlignment)
             {
-                case GeoAlignment.North:
+                case GeoAlignment.UpperCenter:
                     anchor = new Point(width / 2, 0);
                     break;
-                case GeoAlignment.South:
+                case GeoAlignment.LowerCenter:
                     anchor = new Point(width / 2, height);
                     break;
-                case GeoAlignment.NorthWest:
+                case GeoAlignment.UpperLeft:
                     anchor = new Point(0, 0);
                     break;
-                case GeoAlignment.West:
+                case GeoAlignment.CenterLeft:
                     anchor = new Point(0, height / 2);
                     break;
-                case GeoAlignment.SouthWest:
+                case GeoAlignment.LowerLeft:
                     anchor = new Point(0, height);
                     break;
-                case GeoAlignment.NorthEast:
+                case GeoAlignment.UpperRight:
                     anchor = new Point(width, 0);
                     break;
-                case GeoAlignment.East:
+                case GeoAlignment.CenterRight:
                     anchor = new Point(width, height / 2);
                     break;
-                case GeoAlignment.SouthEast:
+                case GeoAlignment.LowerRight:
                     anchor = new Point(width, height);
                     break;
                 case GeoAlignment.Center:
@@ -196,12 +196,12 @@ namespace NorvoTix.MapKit.Wpf
         /// <param name="state">样本数据。</param>
         public virtual void LoadFromXml(XElement state)
         {
-            this.OffsetX = state.GetValue<double>("OffsetX");
-            this.OffsetY = state.GetValue<double>("OffsetY");
-            this.AnchorAlignment = state.GetValue<GeoAlignment>("AnchorAlignment");
+            this.OffsetX = state.ReadDouble("OffsetX");
+            this.OffsetY = state.ReadDouble("OffsetY");
+            this.AnchorAlignment = state.ReadEnum<GeoAlignment>("AnchorAlignment");
             // Location is set last, and its change callback redraws with the alignment and offsets
             // already loaded.
-            this.Location = state.GetValue<GeoCoordinate>("Location");
+            this.Location = state.ReadStorable<GeoCoordinate>("Location");
         }
 
         /// <summary>
@@ -210,11 +210,11 @@ namespace NorvoTix.MapKit.Wpf
         /// <returns>样本数据。</returns>
         public virtual XElement SaveAsXml()
         {
-            XElement placement = this.SaveAs("Placement");
-            placement.SetValue("OffsetX", this.OffsetX);
-            placement.SetValue("OffsetY", this.OffsetY);
-            placement.SetEnumValue("AnchorAlignment", this.AnchorAlignment);
-            placement.SetValue("Location", this.Location);
+            XElement placement = StorageHelper.CreateObjectRoot(this, "Placement");
+            placement.AppendDouble("OffsetX", this.OffsetX);
+            placement.AppendDouble("OffsetY", this.OffsetY);
+            placement.AppendEnum("AnchorAlignment", this.AnchorAlignment);
+            placement.AppendStorable("Location", this.Location);
             return placement;
         }
     }

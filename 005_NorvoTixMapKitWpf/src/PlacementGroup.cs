@@ -76,17 +76,17 @@ namespace NorvoTix.MapKit.Wpf
 
         public void LoadFromXml(XElement state)
         {
-            this.Name = state.GetValue<string>("Name");
+            this.Name = state.ReadText("Name");
             // Each stored element is turned back into a placement by the storage helper and added
             // through InsertItem, so loaded items also land on the canvas.
-            state.GetCollection<Placement>("Items", this, e => StorageHelper.Create<Placement>(e));
+            state.ReadCollection<Placement>("Items", this, StorageHelper.LoadStorable<Placement>);
         }
 
         public XElement SaveAsXml()
         {
-            XElement parent = this.SaveAs("PlacementGroup");
-            parent.SetValue("Name", Name);
-            parent.SetCollection<Placement>("Items", this, StorageHelper.Save);
+            XElement parent = StorageHelper.CreateObjectRoot(this, "PlacementGroup");
+            parent.AppendText("Name", Name);
+            parent.AppendEnumerable<Placement>("Items", this, StorageHelper.SaveStorable);
             return parent;
         }
 

@@ -69,8 +69,8 @@ namespace NorvoTix.MapKit.Wpf
             // so content saved as ToString text comes back as a string, not its original type.
             this.LoadContentFunc = element =>
             {
-                object content = element.LoadDelegate<IStorable>("Content", default(IStorable));
-                if (content == null) content = element.LoadAttribute("Content");
+                object content = element.ReadStorable<IStorable>("Content");
+                if (content == null) content = element.ReadText("Content");
                 return content;
             };
         }
@@ -162,15 +162,15 @@ namespace NorvoTix.MapKit.Wpf
             // Base state is restored first so the popup-specific values below override anything
             // the base sets for the same properties.
             base.LoadFromXml(state);
-            double top = state.LoadDoubleAttribute($"{nameof(this.BorderThickness)}.Top");
-            double bottom = state.LoadDoubleAttribute($"{nameof(this.BorderThickness)}.Bottom");
-            double left = state.LoadDoubleAttribute($"{nameof(this.BorderThickness)}.Left");
-            double right = state.LoadDoubleAttribute($"{nameof(this.BorderThickness)}.Right");
+            double top = state.ReadDouble($"{nameof(this.BorderThickness)}.Top");
+            double bottom = state.ReadDouble($"{nameof(this.BorderThickness)}.Bottom");
+            double left = state.ReadDouble($"{nameof(this.BorderThickness)}.Left");
+            double right = state.ReadDouble($"{nameof(this.BorderThickness)}.Right");
             // Thickness takes left, top, right, bottom in that order, unlike the order the
             // attributes are read.
             this.BorderThickness = new Thickness(left, top, right, bottom);
-            this.ArrowHorizontalOffset = state.LoadDoubleAttribute(nameof(this.ArrowHorizontalOffset));
-            this.ShowCloseButton = state.LoadBooleanAttribute(nameof(this.ShowCloseButton));
+            this.ArrowHorizontalOffset = state.ReadDouble(nameof(this.ArrowHorizontalOffset));
+            this.ShowCloseButton = state.ReadBoolean(nameof(this.ShowCloseButton));
             // Content is replaced only when a "Content" element exists; otherwise the current
             // Content is kept.
             if (state.Element("Content") != null)
@@ -186,12 +186,12 @@ namespace NorvoTix.MapKit.Wpf
         public override XElement SaveAsXml()
         {
             XElement element = base.SaveAsXml();
-            element.SaveAttribute($"{nameof(this.BorderThickness)}.Top", this.BorderThickness.Top);
-            element.SaveAttribute($"{nameof(this.BorderThickness)}.Bottom", this.BorderThickness.Bottom);
-            element.SaveAttribute($"{nameof(this.BorderThickness)}.Left", this.BorderThickness.Left);
-            element.SaveAttribute($"{nameof(this.BorderThickness)}.Right", this.BorderThickness.Right);
-            element.SaveAttribute(nameof(this.ArrowHorizontalOffset), this.ArrowHorizontalOffset);
-            element.SaveAttribute(nameof(this.ShowCloseButton), this.ShowCloseButton);
+            element.AppendDouble($"{nameof(this.BorderThickness)}.Top", this.BorderThickness.Top);
+            element.AppendDouble($"{nameof(this.BorderThickness)}.Bottom", this.BorderThickness.Bottom);
+            element.AppendDouble($"{nameof(this.BorderThickness)}.Left", this.BorderThickness.Left);
+            element.AppendDouble($"{nameof(this.BorderThickness)}.Right", this.BorderThickness.Right);
+            element.AppendDouble(nameof(this.ArrowHorizontalOffset), this.ArrowHorizontalOffset);
+            element.AppendBoolean(nameof(this.ShowCloseButton), this.ShowCloseButton);
             // Null content writes no "Content" element, which makes LoadFromXml keep whatever
             // content the popup already has.
             if (Content != null)
@@ -209,10 +209,10 @@ namespace NorvoTix.MapKit.Wpf
         /// <returns>anchor point</returns>
         protected override Point GetAnchor(GeoAlignment anchorAlignment)
         {
-            if (anchorAlignment == GeoAlignment.Left)
+            if (anchorAlignment == GeoAlignment.LowerLeft)
             {
-                // Left alignment anchors at the arrow tip: offset plus the 3-unit corner inset, at
-                // the bottom edge of the box. With offset 20 the anchor is (23, ActualHeight).
+                // LowerLeft alignment anchors at the arrow tip: offset plus the 3-unit corner inset,
+                // at the bottom edge of the box. With offset 20 the anchor is (23, ActualHeight).
                 return new Point(this.ArrowHorizontalOffset + 3, this.ActualHeight);
             }
             else

@@ -15,6 +15,7 @@ using System.Windows.Media.Imaging;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using TileMode = NorvoTix.MapKit.Controls.TileMode;
 
 namespace NorvoTix.MapKit.Wpf
 {
@@ -217,13 +218,13 @@ namespace NorvoTix.MapKit.Wpf
         {
             base.LoadFromXml(state);
 
-            this.TileSize = state.GetValueAsInt32("TileSize");
-            this.GhostLevelCount = state.GetValueAsInt32("GhostLevelCount");
-            this.PanningTilesStrategy = state.GetValueAsEnum<PanningTilesStrategy>("PanningTilesStrategy");
-            this.TileFadeInDuration = state.GetValueAsDuration("TileFadeInDuration");
+            this.TileSize = state.ReadInt("TileSize");
+            this.GhostLevelCount = state.ReadInt("GhostLevelCount");
+            this.PanningTilesStrategy = state.ReadEnum<PanningTilesStrategy>("PanningTilesStrategy");
+            this.TileFadeInDuration = new Duration(state.ReadTimeSpan("TileFadeInDuration"));
             // TileMode is set last because changing it clears the container, the cache and all
             // tiles.
-            this.TileMode = state.GetValueAsEnum<TileMode>("TileMode");
+            this.TileMode = state.ReadEnum<TileMode>("TileMode");
         }
 
         /// <summary>
@@ -234,11 +235,11 @@ namespace NorvoTix.MapKit.Wpf
         {
             XElement element = base.SaveAsXml();
 
-            StorageHelper.SetAttributeValue(element, "TileSize", this.TileSize);
-            StorageHelper.SetAttributeValue(element, "GhostLevelCount", this.GhostLevelCount);
-            StorageHelper.SetAttributeValue(element, "PanningTilesStrategy", this.PanningTilesStrategy);
-            StorageHelper.SetAttributeValue(element, "TileFadeInDuration", this.TileFadeInDuration);
-            StorageHelper.SetAttributeValue(element, "TileMode", this.TileMode);
+            StorageHelper.AppendInt(element, "TileSize", this.TileSize);
+            StorageHelper.AppendInt(element, "GhostLevelCount", this.GhostLevelCount);
+            StorageHelper.AppendEnum(element, "PanningTilesStrategy", this.PanningTilesStrategy);
+            StorageHelper.AppendTimeSpan(element, "TileFadeInDuration", this.TileFadeInDuration.TimeSpan);
+            StorageHelper.AppendEnum(element, "TileMode", this.TileMode);
 
             return element;
         }
@@ -259,9 +260,9 @@ namespace NorvoTix.MapKit.Wpf
             // brings into sight are covered.
             GeoBound drawingBound = mapInfo.CurrentBound.GetRotation(mapInfo.Rotation).GetBound();
 
-            // Unless the strategy is PreserveAtScaleChange and the scale level is the same, tiles
+            // Unless the strategy is KeepExistingTiles and the scale level is the same, tiles
             // at another zoom or outside the view are cancelled and removed.
-            if (!(this.PanningTilesStrategy == PanningTilesStrategy.PreserveAtScaleChange
+            if (!(this.PanningTilesStrategy == PanningTilesStrategy.KeepExistingTiles
                   && mapInfo.ScaleLevelIndex == this.MapInfo.ScaleLevelIndex))
             {
                 // cancel all out side tiles and remove them
@@ -277,9 +278,9 @@ namespace NorvoTix.MapKit.Wpf
                 RepositionTiles(tile, mapInfo);
             }
 
-            // With PreserveAtScaleChange at an unchanged scale level, existing tiles are only
+            // With KeepExistingTiles at an unchanged scale level, existing tiles are only
             // moved and no new tiles are requested.
-            if (mapInfo.ScaleLevelIndex == this.MapInfo.ScaleLevelIndex && this.PanningTilesStrategy == PanningTilesStrategy.PreserveAtScaleChange)
+            if (mapInfo.ScaleLevelIndex == this.MapInfo.ScaleLevelIndex && this.PanningTilesStrategy == PanningTilesStrategy.KeepExistingTiles)
             {
                 return;
             }

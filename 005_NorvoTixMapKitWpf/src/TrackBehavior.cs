@@ -13,6 +13,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Xml.Linq;
 using Geometry = NorvoTix.MapKit.Geometries.Geometry;
+using Key = System.Windows.Input.Key;
 
 namespace NorvoTix.MapKit.Wpf
 {
@@ -102,15 +103,15 @@ namespace NorvoTix.MapKit.Wpf
 
             _memoryLayer = new MemoryLayer();
             _memoryLayer.DrawingQuality = DrawingQuality.HighSpeed;
-            _memoryLayer.Styles.Add(new FillStyle(GeoColor.FromRgba(255, 255, 255, 150), GeoColors.Orange, 2));
+            _memoryLayer.Styles.Add(new FillStyle(new GeoSolidBrush(GeoColor.FromRgba(255, 255, 255, 150)), new GeoPen(GeoColors.Orange, 2)));
             _memoryLayer.Styles.Add(new LineStyle(GeoColors.White, 4));
             _memoryLayer.Styles.Add(new LineStyle(GeoColors.Orange, 2));
-            _memoryLayer.Styles.Add(new SymbolStyle(SymbolType.Ellipse, GeoColors.Orange, GeoColors.White, 1, 12f));
+            _memoryLayer.Styles.Add(new SymbolStyle(SymbolType.Circle, GeoColors.Orange, new GeoPen(GeoColors.White, 1), 12f));
             _memoryLayer.Open();
 
             var c1 = GeoColor.FromRgba(255, 255, 255, 180);
             var c2 = GeoColor.FromRgba(0, 153, 255, 255);
-            var ifs = new InTrackingFillStyle(c1, c2, 2, c2, 2);
+            var ifs = new InTrackingFillStyle(new GeoSolidBrush(c1), new GeoPen(c2, 2), new GeoPen(c2, 2));
             ifs.DynamicStrokePen.DashCap = GeoLineCapMode.Round;
             ifs.DynamicStrokePen.DashPattern = new float[] { 2f, 5f };
             _inTrackingLayer = new MemoryLayer();
@@ -118,7 +119,7 @@ namespace NorvoTix.MapKit.Wpf
             _inTrackingLayer.Styles.Add(ifs);
             _inTrackingLayer.Styles.Add(new LineStyle(c1, 4));
             _inTrackingLayer.Styles.Add(new LineStyle(c2, 2));
-            _inTrackingLayer.Styles.Add(new SymbolStyle(SymbolType.Ellipse, c2, c1, 2, 12f));
+            _inTrackingLayer.Styles.Add(new SymbolStyle(SymbolType.Circle, c2, new GeoPen(c1, 2), 12f));
             _inTrackingLayer.Open();
 
             _image = new Image();
@@ -352,19 +353,19 @@ namespace NorvoTix.MapKit.Wpf
             // existing style collections, not put in their place.
             Clear();
 
-            var features = state.LoadFromXElement<Feature>("Features", e => e.LoadFromXElement<Feature>());
+            var features = state.Element("Features").Elements().Select(StorageHelper.LoadStorable<Feature>);
             foreach (var feature in features)
             {
                 Features.Add(feature);
             }
 
-            var styles = state.LoadFromXElement<Style>("Styles", e => e.LoadFromXElement<Style>());
+            var styles = state.Element("Styles").Elements().Select(StorageHelper.LoadStorable<Style>);
             foreach (var style in styles)
             {
                 Styles.Add(style);
             }
 
-            var inTrackingStyles = state.LoadFromXElement<Style>("InTrackingStyles", e => e.LoadFromXElement<Style>());
+            var inTrackingStyles = state.Element("InTrackingStyles").Elements().Select(StorageHelper.LoadStorable<Style>);
             foreach (var inTrackingStyle in inTrackingStyles)
             {
                 InTrackingStyles.Add(inTrackingStyle);
@@ -373,7 +374,7 @@ namespace NorvoTix.MapKit.Wpf
             // TrackMode is set last because its setter clears the in-progress vertices and
             // refreshes. If the loaded mode equals the current one, the setter returns early and
             // no refresh happens here.
-            TrackMode = state.FromEnum<TrackMode>("TrackMode");
+            TrackMode = state.ReadEnum<TrackMode>("TrackMode");
         }
 
         /// <inheritdoc/>
@@ -381,10 +382,10 @@ namespace NorvoTix.MapKit.Wpf
         {
             var xElement = base.SaveAsXml();
 
-            xElement.SaveToXElement<Feature>("Features", Features, f => f.SaveToXElement());
-            xElement.SaveToXElement<Style>("Styles", Styles, s => s.SaveToXElement());
-            xElement.SaveToXElement<Style>("InTrackingStyles", InTrackingStyles, s => s.SaveToXElement());
-            xElement.SaveToXElement("TrackMode", TrackMode);
+            xElement.AppendEnumerable<Feature>("Features", Features, StorageHelper.SaveStorable);
+            xElement.AppendEnumerable<Style>("Styles", Styles, StorageHelper.SaveStorable);
+            xElement.AppendEnumerable<Style>("InTrackingStyles", InTrackingStyles, StorageHelper.SaveStorable);
+            xElement.AppendEnum("TrackMode", TrackMode);
 
             return xElement;
         }

@@ -180,15 +180,15 @@ namespace NorvoTix.MapKit.Wpf
             base.LoadFromXml(state);
             // Both flags are read after the base state, and each attribute name matches the one
             // written in SaveAsXml.
-            IsPanningInertiaEnabled = state.ReadBoolAttribute("IsPanningInertiaEnabled");
-            IsPinchRotationEnabled = state.ReadBoolAttribute("IsPinchRotationEnabled");
+            IsPanningInertiaEnabled = state.ReadBoolean("IsPanningInertiaEnabled");
+            IsPinchRotationEnabled = state.ReadBoolean("IsPinchRotationEnabled");
         }
 
         public override XElement SaveAsXml()
         {
             XElement result = base.SaveAsXml();
-            result.WriteAttributeValue("IsPanningInertiaEnabled", IsPanningInertiaEnabled);
-            result.WriteAttributeValue("IsPinchRotationEnabled", IsPinchRotationEnabled);
+            result.AppendBoolean("IsPanningInertiaEnabled", IsPanningInertiaEnabled);
+            result.AppendBoolean("IsPinchRotationEnabled", IsPinchRotationEnabled);
             return result;
         }
         #endregion

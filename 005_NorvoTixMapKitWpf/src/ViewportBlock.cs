@@ -276,11 +276,11 @@ namespace NorvoTix.MapKit.Wpf
                 }
                 // These label writes assume the template has been applied; a bound change arriving
                 // before then would hit null labels.
-                this.centerLabel.Text = $"Center : {p.ToString(DecimalDegreeFormat.DecimalDegree, 0)}";
+                this.centerLabel.Text = $"Center : {p.ToString(DecimalDegreeFormat.DegreesMinutesSeconds, 0)}";
                 // The snapped index is zero-based, so one is added to show zoom levels from 01; a
                 // scale of 1234567.8 prints as "1,234,568 : 1" in the current culture.
                 this.scaleLabel.Text = $"Zoom {(GeoCommonHelper.GetSnappedScaleIndex(map.Viewport.WorldScale, map.Scales.GetScales()) + 1):D2} ({map.Viewport.WorldScale:N0} : 1)";
-                this.boundLabel.Text = $"Bound : {new GeoPoint(b.UpperLeft).ToString(DecimalDegreeFormat.DecimalDegree, 0)} {new GeoPoint(b.LowerRight).ToString(DecimalDegreeFormat.DecimalDegree, 0)}";
+                this.boundLabel.Text = $"Bound : {new GeoPoint(b.UpperLeft).ToString(DecimalDegreeFormat.DegreesMinutesSeconds, 0)} {new GeoPoint(b.LowerRight).ToString(DecimalDegreeFormat.DegreesMinutesSeconds, 0)}";
             }
         }
 
@@ -292,7 +292,7 @@ namespace NorvoTix.MapKit.Wpf
             SpatialReference reference = null;
             switch (unit)
             {
-                case GeoUnit.DecimalDegree:
+                case GeoUnit.Degree:
                     reference = SpatialReferences.GetWgs84();
                     break;
 

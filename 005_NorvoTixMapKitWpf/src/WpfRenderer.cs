@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Symbologies;
 using NorvoTix.MapKit.Utilities;
+using Geometry = System.Windows.Media.Geometry;
 
 namespace NorvoTix.MapKit.Wpf
 {
@@ -37,7 +38,7 @@ namespace NorvoTix.MapKit.Wpf
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public WpfRenderer()
-            : this(null, null, GeoUnit.PixelScreen)
+            : this(null, null, GeoUnit.Unknown)
         {
         }
 
@@ -103,9 +104,9 @@ namespace NorvoTix.MapKit.Wpf
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override RenderingLevel GetCurrentTopmostRenderingLevel()
         {
-            // This starts at BottomMost, so the result is BottomMost when no level has been drawn
-            // to yet. It is also never lower than BottomMost.
-            RenderingLevel result = RenderingLevel.BottomMost;
+            // This starts at Inherit, so the result is Inherit when no level has been drawn to yet.
+            // It is also never lower than Inherit.
+            RenderingLevel result = RenderingLevel.Inherit;
             this.m_drawingContexts.Keys.ForEach(k =>
                     {
                         if (result < k)
@@ -405,11 +406,10 @@ namespace NorvoTix.MapKit.Wpf
         public override void Flush()
         {
             // The levels are rendered in enum value order, so higher levels paint over lower ones.
-            // BottomMost is skipped because getDrawingContext stores it under
-            // BottomLeftBottomMost.
+            // Inherit is skipped because getDrawingContext stores it under Bottom.
             foreach (RenderingLevel r in Enum.GetValues(typeof(RenderingLevel)))
             {
-                if (r == RenderingLevel.BottomMost)
+                if (r == RenderingLevel.Inherit)
                 {
                     continue;
                 }
@@ -462,8 +462,8 @@ namespace NorvoTix.MapKit.Wpf
         private DrawingContext getDrawingContext(RenderingLevel renderingLevel)
         {
             DrawingContext result = null;
-            // BottomMost is folded into BottomLeftBottomMost, so both share one visual.
-            RenderingLevel _renderingLevel = (renderingLevel == RenderingLevel.BottomMost) ? RenderingLevel.BottomLeftBottomMost : renderingLevel;
+            // Inherit is folded into Bottom, so both share one visual.
+            RenderingLevel _renderingLevel = (renderingLevel == RenderingLevel.Inherit) ? RenderingLevel.Bottom : renderingLevel;
             if (m_drawingContexts.ContainsKey(_renderingLevel))
             {
                 return m_drawingContexts[_renderingLevel];

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Symbologies;
+using FontStyle = System.Windows.FontStyle;
 
 namespace NorvoTix.MapKit.Wpf
 {

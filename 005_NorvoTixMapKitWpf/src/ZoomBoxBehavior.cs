@@ -227,9 +227,9 @@ namespace NorvoTix.MapKit.Wpf
         /// Notifies to refresh the container.
         /// </summary>
         /// <param name="refreshType">The refresh type.</param>
-        public override void Refresh(RefreshType refreshType = RefreshType.Container)
+        public override void Refresh(RefreshType refreshType = RefreshType.Redraw)
         {
-            if (refreshType == RefreshType.Container)
+            if (refreshType == RefreshType.Redraw)
             {
                 if (!_isDragging)
                 {

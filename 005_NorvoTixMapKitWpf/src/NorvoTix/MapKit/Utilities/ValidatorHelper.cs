@@ -40,19 +40,19 @@ namespace NorvoTix.MapKit.Utilities
             // call that has one.
             if (displayPanel == null) return result;
 
-            var warningText = LicenseHelper.CreateWaringText(result.Status);
+            var warningText = LicenseHelper.GetWaterMark(result.Status);
             // The warning is rebuilt only when the status changed at the last renewal and the
             // status gives a non-empty warning text.
             if (!string.IsNullOrEmpty(warningText) && hasWarningAndReset)
             {
                 RemoveItemsOfType<Wpf.LicenseWarningView>(displayPanel);
-                var warningControl = CreateWarningMessageControl(warningText, LicenseHelper.CreateReminderText(result.Status));
+                var warningControl = CreateWarningMessageControl(warningText, LicenseHelper.GetWaterMark(result.Status));
                 warningControl.Status = result.Status;
                 displayPanel.Children.Add(warningControl);
                 hasWarningAndReset = false;
             }
 
-            var attributionText = LicenseHelper.CreateAttributionText(result.Status);
+            var attributionText = LicenseHelper.GetWaterMark(result.Status);
 
             // The attribution is removed after every renewal, and added back only if its text is
             // non-empty.
@@ -104,7 +104,7 @@ namespace NorvoTix.MapKit.Utilities
                     return _licenseCache.Item1;
                 }
             }
-            var result = LicenseHelper.ValidateLicense();
+            var result = LicenseHelper.GetLicenseResult();
 
             // The first result always counts as changed, because a null cache compares unequal to
             // any status.
@@ -147,7 +147,7 @@ namespace NorvoTix.MapKit.Utilities
         private static void SetInformationText(string warningText, double fontSize, TextBlock titleControl)
         {
 
-            string expirMsg = string.Format("expire in {0} days", LicenseHelper.RemainingDays);
+            string expirMsg = string.Format("expire in {0} days", LicenseHelper.TrialDays);
             var parts = warningText.Split(new string[] {(expirMsg)}, StringSplitOptions.None);
             TextBlock docTextBlock = null;
             // With more than one match, only the first and last parts are kept around a single red
