@@ -3,6 +3,7 @@ using System.Linq;
 using System.IO;
 using System.Globalization;
 
+using ExCSS;
 using NorvoTix.MapKit.Shared;
 using NorvoTix.MapKit.Layers;
 using NorvoTix.MapKit.Utilities;
@@ -93,25 +94,27 @@ namespace NorvoTix.MapKit.Symbologies
 				return;
 			}
 
-			var parser = new CssParser ();
+			// The map declarations are no web CSS: the parser keeps unknown names (fill-color) and
+			// values a web property refuses (text-align: top-left) as they are written.
+			var parser = new StylesheetParser (includeUnknownDeclarations: true, tolerateInvalidValues: true);
 
-			var cssStyleRules = parser.Parse (this.Css).Rules.OfType<CssStyleRule> ();
+			var cssStyleRules = parser.Parse (this.Css).StyleRules;
 			foreach (var rule in cssStyleRules) {
 				var selector = rule.Selector;
-				if (selector is CssSimpleSelector) {
-					var simpleSelector = (CssSimpleSelector)selector;
+				if (selector is SelectorBase) {
+					var simpleSelector = (SelectorBase)selector;
 					FillStyleItem (rule, simpleSelector, this.styles);
-				} else if (selector is CssAggregateSelectorList) {
+				} else if (selector is ListSelector) {
 					// Each simple selector in a comma list gets the same declarations, so "#a, #b"
 					// fills two styles.
-					foreach (var simp in ((CssAggregateSelectorList)selector).OfType<CssSimpleSelector> ()) {
+					foreach (var simp in ((ListSelector)selector).OfType<SelectorBase> ()) {
 						FillStyleItem (rule, simp, this.styles);
 					}
-				} else if (selector is CssComplexSelector) {
-					var css = (CssComplexSelector)selector;
+				} else if (selector is ComplexSelector) {
+					var css = (ComplexSelector)selector;
 					// Only the simple selector of each combinator step is used, so every part of a
 					// complex selector gets the whole rule.
-					var simples = css.OfType<CssCombinatorSelector> ().Select (c => c.Selector).OfType<CssSimpleSelector> ();
+					var simples = css.Select (c => c.Selector).OfType<SelectorBase> ();
 					foreach (var simp in simples) {
 						FillStyleItem (rule, simp, this.styles);
 					}
@@ -119,21 +122,21 @@ namespace NorvoTix.MapKit.Symbologies
 			}
 		}
 
-		private static void FillStyleItem (CssStyleRule rule, CssSimpleSelector simpleSelector, KeyedCollection<GeneralStyle> styles)
+		private static void FillStyleItem (IStyleRule rule, SelectorBase simpleSelector, KeyedCollection<GeneralStyle> styles)
 		{
 			// A selector such as "#roads" becomes the key "roads". Rules that share a key build up
 			// one style, and a later declaration overwrites an earlier one for the same property.
-			var currentStyle = GetStyle (simpleSelector.ToString ().Trim (new char[]{ '#', ' ' }), styles);
+			var currentStyle = GetStyle (simpleSelector.Text.Trim (new char[]{ '#', ' ' }), styles);
 
-			foreach (var declaration in rule.Declarations) {
+			foreach (var declaration in rule.Style) {
 				// Declarations without a value are skipped.
-				if (declaration.Term == null) {
+				if (string.IsNullOrEmpty (declaration.Value)) {
 					continue;
 				}
 
 				// Property names match regardless of case. Values keep their case.
 				var propertyName = declaration.Name.ToLowerInvariant ();
-				var declareTerm = declaration.Term.ToString ();
+				var declareTerm = declaration.Value;
 
 				switch (propertyName) {
 				case "fill-color":
@@ -207,6 +210,11 @@ namespace NorvoTix.MapKit.Symbologies
 					break;
 
 				case "margin":
+				// The parser hands "margin" on as its four sides, each with the value.
+				case "margin-top":
+				case "margin-right":
+				case "margin-bottom":
+				case "margin-left":
 					currentStyle.Margin = ParsePixelNumber (declareTerm);
 					break;
 
