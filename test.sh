@@ -5,7 +5,7 @@ set -uo pipefail
 cd "$(dirname "$0")"
 
 need=()
-for pkg in libgdiplus; do
+for pkg in libgdiplus postgresql-15-postgis-3; do
     dpkg -s "$pkg" >/dev/null 2>&1 || need+=("$pkg")
 done
 if [ ${#need[@]} -gt 0 ]; then
@@ -14,6 +14,19 @@ if [ ${#need[@]} -gt 0 ]; then
 fi
 
 dotnet build NorvoTixMapKit.sln -c Release -v q -nologo || { echo "0 passed, 1 failed"; exit 1; }
+
+# a private PostgreSQL cluster with PostGIS on 127.0.0.1 for the PostgreSQL layer tests, stopped on exit
+pgbin=/usr/lib/postgresql/15/bin
+pgdata="$(mktemp -d)"
+pgport=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
+as_pg=(); [ "$(id -u)" -eq 0 ] && { chown postgres "$pgdata"; as_pg=(runuser -u postgres --); }
+trap '"${as_pg[@]}" "$pgbin/pg_ctl" -D "$pgdata" -m fast stop >/dev/null 2>&1; rm -rf "$pgdata"' EXIT
+"${as_pg[@]}" "$pgbin/initdb" -D "$pgdata" -U postgres -A trust >/dev/null \
+    && "${as_pg[@]}" "$pgbin/pg_ctl" -D "$pgdata" -l "$pgdata/log" -w \
+        -o "-c listen_addresses=127.0.0.1 -c port=$pgport -k $pgdata" start >/dev/null \
+    && psql -q -h 127.0.0.1 -p "$pgport" -U postgres -c "create extension postgis" \
+    || { echo "PostgreSQL did not start"; echo "0 passed, 1 failed"; exit 1; }
+export NORVOTIX_PG_TEST="Server=127.0.0.1; Port=$pgport; DataBase=postgres; User ID=postgres;"
 
 results="$(pwd)/TestResults"
 rm -rf "$results"

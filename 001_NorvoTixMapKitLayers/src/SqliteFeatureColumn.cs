@@ -6,6 +6,16 @@ namespace NorvoTix.MapKit.Layers
     /// </summary>
     public class SqliteFeatureColumn : FeatureColumn
     {
+        public SqliteFeatureColumn()
+            : this(null, SqliteDataType.Text)
+        {
+        }
+
+        public SqliteFeatureColumn(string name, SqliteDataType dataType)
+            : base(name, dataType.ToString(), 0)
+        {
+        }
+
         /// <summary>
         /// Gets or sets the data type of the column.
         /// </summary>

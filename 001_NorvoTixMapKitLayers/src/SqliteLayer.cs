@@ -1,8 +1,4 @@
-using NorvoTix.MapKit.Data;
 using NorvoTix.MapKit.Geometries;
-using NorvoTix.MapKit.Providers;
-using NorvoTix.MapKit.Rendering;
-using NorvoTix.MapKit.Styles;
 
 namespace NorvoTix.MapKit.Layers
 {

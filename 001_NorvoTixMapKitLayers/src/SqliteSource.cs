@@ -93,7 +93,7 @@ namespace NorvoTix.MapKit.Layers
         /// <value> The editable types. </value>
         public override EditableTypes EditableTypes
         {
-            get { return EditableTypes.Add | EditableTypes.Remove | EditableTypes.Update | EditableTypes.AddColumn; }
+            get { return EditableTypes.FeatureAdding | EditableTypes.FeatureRemoving | EditableTypes.FeatureUpdating | EditableTypes.ColumnAdding; }
         }
 
         /// <summary> 
@@ -151,7 +151,7 @@ namespace NorvoTix.MapKit.Layers
         /// <returns> All features . </returns>
         protected override IEnumerable<Feature> GetFeaturesCore(IEnumerable<string> columns)
         {
-            List<string> combineColumns = columns.ToList();
+            List<string> combineColumns = (columns ?? new string[0]).ToList();
             combineColumns.AddRange(new string[] { this.IdColumn, this.GeometryColumn });            
             // The id and geometry columns are always appended, because ParseFeatureFromDataReader
             // reads them by name.
@@ -240,8 +240,8 @@ namespace NorvoTix.MapKit.Layers
         {            
             switch (dbType)
             {
-                case UnifiedColumnType.Integer:
-                    // Integer maps to Real, and Real maps back to Integer in
+                case UnifiedColumnType.Number:
+                    // Number maps to Real, and Real maps back to Number in
                     // ConvertDataTypeToUnified, so a round trip changes the stored SQLite type.
                     return SqliteDataType.Real;                    
                 case UnifiedColumnType.Binary:
@@ -257,7 +257,7 @@ namespace NorvoTix.MapKit.Layers
             {
                 case SqliteDataType.Integer:
                 case SqliteDataType.Real:
-                    return UnifiedColumnType.Integer;
+                    return UnifiedColumnType.Number;
                 case SqliteDataType.Blob:
                     return UnifiedColumnType.Binary;
                 case SqliteDataType.Null:
@@ -317,9 +317,9 @@ namespace NorvoTix.MapKit.Layers
         private Collection<Feature> GetFeaturesFilterByBound(GeoBound bound, bool isIn, IEnumerable<string> columns, CancellationTokenSource cancellationTokenSource = null, DrawingFilter drawingFilter = null)
         {
             // The id is qualified with the table name because the joined index table has a column
-            // with the same name. Distinct keeps a caller-requested column from being selected
-            // twice.
-            string getColumnString = string.Join(",", columns.Concat(new[] { string.Format("{0}.{1}", this.Table, this.IdColumn), this.GeometryColumn, "minx", "maxx", "miny", "maxy" }).Distinct());
+            // with the same name, so a caller-requested id column is left to that qualified one.
+            // Distinct keeps a caller-requested column from being selected twice.
+            string getColumnString = string.Join(",", columns.Except(new[] { this.IdColumn }).Concat(new[] { string.Format("{0}.{1}", this.Table, this.IdColumn), this.GeometryColumn, "minx", "maxx", "miny", "maxy" }).Distinct());
             string indexTableString = this.GetIndexTableString();
             StringBuilder queryBuilder = new StringBuilder();
             queryBuilder.Append(string.Format("select {0} from {1} ", getColumnString, this.Table));
@@ -369,13 +369,12 @@ namespace NorvoTix.MapKit.Layers
         {
             var id = dataReader[IdColumn].ToString();
             var value = dataReader[GeometryColumn];
-            // A NULL geometry becomes an empty byte array, so Feature always receives a non-null
-            // blob.
-            Feature feature = new Feature(value == DBNull.Value ? new byte[0] : (byte[])value, id);
+            // A NULL geometry gives a feature without geometry.
+            Feature feature = new Feature(value == DBNull.Value ? null : Geometry.ParseWkb((byte[])value), id, (IDictionary<string, string>)null);
             // The filter runs before attribute values are copied, so excluded features cost no
             // per-column work.
             var filterResult = drawingFilter?.Filter(feature);
-            if (filterResult.HasValue && filterResult.Value == DrawingFilterResult.ExcludeFeature)
+            if (filterResult.HasValue && filterResult.Value != DrawingFilterResult.Include)
             {
                 return null;
             }

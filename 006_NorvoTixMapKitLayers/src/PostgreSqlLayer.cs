@@ -24,6 +24,18 @@ namespace NorvoTix.MapKit.Layers
         { }
 
         /// <summary>
+        /// Creates a new instance of PostgreSqlLayer whose geometry column and SRID are read from the database when it opens.
+        /// </summary>
+        /// <param name="connectionString">ADO.NET connection string that will be used to connect to the database. Use the
+        /// CreateConnectionString method to create a valid connection string.</param>
+        /// <param name="schemaName">Schema name of the source table.</param>
+        /// <param name="tableName">Name of the source table.</param>
+        /// <param name="idColumn">Id column name of the source table. This column should contain unique values.</param>
+        public PostgreSqlLayer(string connectionString, string schemaName, string tableName, string idColumn)
+            : this(connectionString, schemaName, tableName, idColumn, null, PostgreSqlSource.UnknownSrid)
+        { }
+
+        /// <summary>
         /// Creates a new instance of PostgreSqlLayer.
         /// </summary>
         /// <param name="connectionString">ADO.NET connection string that will be used to connect to the database. Use the
@@ -124,26 +136,26 @@ namespace NorvoTix.MapKit.Layers
             base.OpenCore();
 
             // Single and multi forms of a type share one dimension. For example, both Point and
-            // MultiPoint give ZeroDimensional, because the count of parts does not change the
+            // MultiPoint give Point, because the count of parts does not change the
             // dimension.
             switch (_pgsqlSource.GeometryType)
             {
                 case WellKnownType.Point:
                 case WellKnownType.MultiPoint:
-                    DimensionType = DimensionType.ZeroDimensional;
+                    DimensionType = DimensionType.Point;
                     break;
                 case WellKnownType.LineString:
                 case WellKnownType.MultiLineString:
-                    DimensionType = DimensionType.OneDimensional;
+                    DimensionType = DimensionType.Linear;
                     break;
                 case WellKnownType.Polygon:
                 case WellKnownType.MultiPolygon:
-                    DimensionType = DimensionType.TwoDimensional;
+                    DimensionType = DimensionType.Area;
                     break;
                 // A collection may hold points, lines and polygons together, so no single
                 // dimension applies to it.
                 case WellKnownType.GeometryCollection:
-                    DimensionType = DimensionType.Mixed;
+                    DimensionType = DimensionType.Hybrid;
                     break;
                 // Any geometry type not listed above gives Unknown rather than an error, so
                 // opening still succeeds for such a table.

@@ -37,6 +37,11 @@ namespace NorvoTix.MapKit.Layers
         {
         }
 
+        public PostgreSqlSource(string connectionString, string schemaName, string tableName, string idColumn)
+            : this(connectionString, schemaName, tableName, idColumn, null, UnknownSrid)
+        {
+        }
+
         public PostgreSqlSource(string connectionString, string schemaName, string tableName, string idColumn, string geometryColumn, int srid)
         {
             ConnectionString = connectionString;
@@ -126,7 +131,7 @@ namespace NorvoTix.MapKit.Layers
                 EnsureSourceInfoCorrect();
             }
 
-            if (GeometryType == WellKnownType.Invalid)
+            if (GeometryType == WellKnownType.Unknown)
             {
                 GeometryType = EnusreGeometryTypeCorrect();
             }
@@ -346,9 +351,9 @@ namespace NorvoTix.MapKit.Layers
                             continue;
                         }
 
-                        // Features the drawing filter does not mark Keep are left out, and only
+                        // Features the drawing filter does not mark Include are left out, and only
                         // after the geometry has been read and parsed.
-                        if ((drawingFilter != null) && (drawingFilter.Filter(feature) != DrawingFilterResult.Keep))
+                        if ((drawingFilter != null) && (drawingFilter.Filter(feature) != DrawingFilterResult.Include))
                         {
                             continue;
                         }
@@ -399,7 +404,7 @@ namespace NorvoTix.MapKit.Layers
             // therefore be lower than the table's row count.
             if (geometryBuffer != null)
             {
-                return new Feature(geometryBuffer, id, attributes);
+                return new Feature(Geometry.ParseWkb(geometryBuffer), id, attributes);
             }
 
             // no geometry, can't be draw
@@ -412,7 +417,7 @@ namespace NorvoTix.MapKit.Layers
 
         public override EditableTypes EditableTypes
         {
-            get { return EditableTypes.Column | EditableTypes.Feature; }
+            get { return EditableTypes.AllColumnChanges | EditableTypes.AllFeatureChanges; }
         }
 
         protected override EditingResult ApplyEditingCore()
@@ -795,7 +800,7 @@ namespace NorvoTix.MapKit.Layers
         }
 
         /// <summary>
-        /// It returns Invalid when the type is missing or is not a WellKnownType name, for example
+        /// It returns Unknown when the type is missing or is not a WellKnownType name, for example
         /// "GEOMETRY" if the enum has no such member. OpenCore then tries again on the next open.
         /// </summary>
         private WellKnownType EnusreGeometryTypeCorrect()
@@ -807,18 +812,18 @@ namespace NorvoTix.MapKit.Layers
                 var geometryType = dbObj.Command.ExecuteScalar() as string;
                 if (string.IsNullOrEmpty(geometryType))
                 {
-                    return WellKnownType.Invalid;
+                    return WellKnownType.Unknown;
                 }
                 else
                 {
-                    var geometryTypeValue = WellKnownType.Invalid;
+                    var geometryTypeValue = WellKnownType.Unknown;
                     if (Enum.TryParse(geometryType, true, out geometryTypeValue))
                     {
                         return geometryTypeValue;
                     }
                     else
                     {
-                        return WellKnownType.Invalid;
+                        return WellKnownType.Unknown;
                     }
                 }
             }

@@ -10,6 +10,7 @@ namespace NorvoTix.MapKit.Layers {
         Number = 0x1,
         Boolean = 0x2,
         Date = 0x3,
-        Memo = 0x4
+        Memo = 0x4,
+        Binary = 0x5
     }
 }
