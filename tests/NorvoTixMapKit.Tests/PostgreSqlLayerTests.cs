@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
+using NorvoTix.MapKit.Symbologies;
 using Npgsql;
 using Xunit;
 
@@ -52,6 +54,31 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void PostgreSqlLayerDrawsItsTableToAnImage()
+        {
+            string table = "parks_" + Guid.NewGuid().ToString("N");
+            Execute($"create table {table} (gid serial primary key, geom geometry(MultiPolygon, 4326)); " +
+                $"insert into {table} (geom) values ('SRID=4326;MULTIPOLYGON(((10 5,40 5,40 15,10 15,10 5)))'), ('SRID=4326;MULTIPOLYGON(((60 60,90 60,90 90,60 90,60 60)))')");
+
+            var layer = new PostgreSqlLayer(connectionString, table, "gid");
+            layer.Styles.Add(new FillStyle(GeoColors.Blue));
+            var image = new GeoImage(100, 100);
+            using (Renderer renderer = Renderer.Open(image, new GeoBound(0, 0, 100, 100), GeoUnit.Meter))
+            {
+                renderer.Clear(GeoColors.White);
+                layer.Open();
+                layer.Draw(renderer);
+            }
+
+            Assert.Equal(DimensionType.Area, layer.DimensionType);
+            // world (x, y) is pixel (x, 100 - y); the trial watermark crosses the middle
+            var bitmap = (Bitmap)image.NativeImage;
+            Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(25, 90).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(85, 15).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(75, 90).ToArgb());
+        }
+
+        [Fact]
         public void OpeningATableThatIsNotInGeometryColumnsFails()
         {
             var source = new PostgreSqlSource(connectionString, "rivers", "gid");
@@ -78,15 +105,20 @@ namespace NorvoTix.MapKit.Tests
         private string CreateRoads()
         {
             string table = "roads_" + Guid.NewGuid().ToString("N");
+            Execute($"create table {table} (gid serial primary key, name varchar(50), lanes int4, geom geometry(LineString, 4326))");
+            return table;
+        }
+
+        private void Execute(string sql)
+        {
             using (var connection = new NpgsqlConnection(connectionString))
             {
                 connection.Open();
-                using (var command = new NpgsqlCommand($"create table {table} (gid serial primary key, name varchar(50), lanes int4, geom geometry(LineString, 4326))", connection))
+                using (var command = new NpgsqlCommand(sql, connection))
                 {
                     command.ExecuteNonQuery();
                 }
             }
-            return table;
         }
 
         private static Feature Road(string name, int lanes, double x1, double y1, double x2, double y2)

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
+using NorvoTix.MapKit.Symbologies;
 using Xunit;
 
 namespace NorvoTix.MapKit.Tests
@@ -53,6 +55,31 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(new[] { "2", "3" }, source.GetFeatures().Select(f => f.Id));
             Assert.Equal("6", source.GetFeatureById("2", RequireColumnsType.All).FieldValues["lanes"]);
             Assert.Equal(new[] { "2" }, source.GetFeaturesIntersectsBound(new GeoBound(29, 29, 33, 33)).Select(f => f.Id));
+        }
+
+        [Fact]
+        public void SqliteLayerDrawsItsTableToAnImage()
+        {
+            SqliteSource created = CreateRoads(SqliteRTreeValueType.Float);
+            created.AddFeature(new Feature(new GeoBound(10, 5, 40, 15), "a", (IDictionary<string, string>)null));
+            created.AddFeature(new Feature(new GeoBound(60, 60, 90, 90), "b", (IDictionary<string, string>)null));
+            created.ApplyEditing();
+
+            var layer = new SqliteLayer(created.ConnectionString, "roads");
+            layer.Styles.Add(new FillStyle(GeoColors.Blue));
+            var image = new GeoImage(100, 100);
+            using (Renderer renderer = Renderer.Open(image, new GeoBound(0, 0, 100, 100), GeoUnit.Meter))
+            {
+                renderer.Clear(GeoColors.White);
+                layer.Open();
+                layer.Draw(renderer);
+            }
+
+            // world (x, y) is pixel (x, 100 - y); the trial watermark crosses the middle
+            var bitmap = (Bitmap)image.NativeImage;
+            Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(25, 90).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(85, 15).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(75, 90).ToArgb());
         }
 
         [Fact]
