@@ -24,7 +24,8 @@ namespace NorvoTix.MapKit.Layers
         { }
 
         /// <summary>
-        /// Creates a new instance of PostgreSqlLayer whose geometry column and SRID are read from the database when it opens.
+        /// Creates a new instance of PostgreSqlLayer whose geometry column and SRID are read from the database
+        /// when it opens.
         /// </summary>
         /// <param name="connectionString">ADO.NET connection string that will be used to connect to the database. Use the
         /// CreateConnectionString method to create a valid connection string.</param>
