@@ -11,19 +11,22 @@ namespace NorvoTix.MapKit.Samples
 {
     /// <summary>
     /// Draws a shapefile to map.png in the working folder: the shapefile given as the first argument or, with none,
-    /// six districts it writes through the core.
+    /// six districts it writes through the core. Given a SQLite file and a table name, or a PostgreSQL connection string,
+    /// a table name and optionally its id column ("gid" if not given), it draws that table instead.
     /// </summary>
     internal static class Program
     {
         private static void Main(string[] args)
         {
-            string shapefile = args.Length > 0 ? args[0] : WriteDistricts(Path.Combine(Path.GetTempPath(), "ConsoleSample", "districts.shp"));
-            var layer = new ShapefileLayer(shapefile);
+            FeatureLayer layer = args.Length < 2 ? new ShapefileLayer(args.Length > 0 ? args[0] : WriteDistricts(Path.Combine(Path.GetTempPath(), "ConsoleSample", "districts.shp")))
+                : File.Exists(args[0]) ? new SqliteLayer(SqliteLayer.CreateConnectionString(args[0]), args[1])
+                : new PostgreSqlLayer(args[0], args[1], args.Length > 2 ? args[2] : "gid");
             layer.Open();
 
             // Class breaks go on the first column whose values are all numbers, labels on the first other column.
             List<Feature> features = layer.Source.GetFeatures(RequireColumnsType.All).ToList();
-            string[] columns = layer.Source.GetColumns().Select(c => c.Name).ToArray();
+            // A database table's id and geometry columns carry no field value.
+            string[] columns = layer.Source.GetColumns().Select(c => c.Name).Where(c => features.All(f => f.FieldValues.ContainsKey(c))).ToArray();
             string numberColumn = columns.FirstOrDefault(c => features.All(f => double.TryParse(f.FieldValues[c], NumberStyles.Float, CultureInfo.InvariantCulture, out _)));
             string labelColumn = columns.FirstOrDefault(c => c != numberColumn);
             bool isArea = features.Any(f => f.Geometry is GeoAreaBase);
