@@ -11,6 +11,7 @@ namespace NorvoTix.MapKit.Layers
     using Symbologies;
     using Utilities;
     using System.Drawing.Imaging;
+    using BitMiracle.LibTiff.Classic;
 
     /// <summary>
     /// Represents a GeoTIFF image.
@@ -150,7 +151,7 @@ namespace NorvoTix.MapKit.Layers
 
             FieldValue[] varPlanarConfig = this.image.GetField(TiffTag.PLANARCONFIG);
             this.planarConfig = (varPlanarConfig == null || varPlanarConfig.Length <= -1) ? 1 : varPlanarConfig[0].ToInt();
-            FieldValue[] geoKeyDirectoryTag = this.image.GetField(TiffTag.GEOKEYDIRECTORY);
+            FieldValue[] geoKeyDirectoryTag = this.image.GetField(TiffTag.GEOTIFF_GEOKEYDIRECTORYTAG);
 
             FieldValue[] varTileLengths = this.image.GetField(TiffTag.TILELENGTH);
             FieldValue[] varTileDepths = this.image.GetField(TiffTag.TILEDEPTH);
@@ -189,12 +190,12 @@ namespace NorvoTix.MapKit.Layers
 
                 if (varTileOffsets != null && varTileOffsets.Length != 0)
                 {
-                    this.varTileOffsetArray = varTileOffsets[0].ToLongArray();
+                    this.varTileOffsetArray = varTileOffsets[0].TolongArray();
                 }
 
                 if (varTileBytecounts != null && varTileBytecounts.Length != 0)
                 {
-                    this.varTilesByteCountsArray = varTileBytecounts[0].ToLongArray();
+                    this.varTilesByteCountsArray = varTileBytecounts[0].TolongArray();
                 }
             }
 
@@ -567,9 +568,9 @@ namespace NorvoTix.MapKit.Layers
                     int alpha = Tiff.GetA(rgba);
 
                     int pos = (y * imageWidth + x) * this.imageByteCount_Bgra32;
-                    imgBytes[pos] = (byte)r;
+                    imgBytes[pos] = (byte)b;
                     imgBytes[pos + 1] = (byte)g;
-                    imgBytes[pos + 2] = (byte)b;
+                    imgBytes[pos + 2] = (byte)r;
                     imgBytes[pos + 3] = (byte)alpha;
                 }
             }
@@ -590,7 +591,7 @@ namespace NorvoTix.MapKit.Layers
             if ((this.rgbaArray == null) || (!((this.imageWidth == this.buffTileWidth) && (this.imageHeight == this.buffTileHeight))))
             {
                 this.rgbaArray = new int[this.imageWidth * this.imageHeight];
-                this.image.ReadRGBAImageOriented(this.imageWidth, this.imageHeight, this.rgbaArray);
+                this.image.ReadRGBAImage(this.imageWidth, this.imageHeight, this.rgbaArray);
             }
 
             int strnBytes = imageWidth * 4;
@@ -884,7 +885,8 @@ namespace NorvoTix.MapKit.Layers
                     if ((modelTransformationValues != null) && (pixelScaleValues != null) &&
                         (modelTransformationValues.Length > 4) && (pixelScaleValues.Length > 1))
                     {
-                        worldFile = new WorldFile(pixelScaleValues[0], pixelScaleValues[1], 0, 0, modelTransformationValues[3], modelTransformationValues[4]);
+                        // the tie point is the outer corner of the first pixel, a world file names its centre
+                        worldFile = new WorldFile(pixelScaleValues[0], pixelScaleValues[1], 0, 0, modelTransformationValues[3] + pixelScaleValues[0] / 2, modelTransformationValues[4] - pixelScaleValues[1] / 2);
                     }
                 }
             }

@@ -35,6 +35,16 @@ namespace NorvoTix.MapKit.Geometries
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="Feature"/> class with no field values.
+        /// </summary>
+        /// <param name="geometry">The geometry.</param>
+        /// <param name="id">The identifier.</param>
+        public Feature(Geometry geometry, string id)
+            : this(geometry, id, (IDictionary<string, string>)null)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="Feature"/> class.
         /// </summary>
         /// <param name="geometry">The geometry.</param>

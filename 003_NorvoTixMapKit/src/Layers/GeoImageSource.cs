@@ -42,6 +42,60 @@ namespace NorvoTix.MapKit.Layers {
 		/// <summary>
 		/// Initializes a new instance of the <see cref="GeoImageSource" /> class.
 		/// </summary>
+		/// <param name="nativeImage">The native image, a System.Drawing.Bitmap here.</param>
+		/// <param name="worldFile">Information about placement and scale of the image.</param>
+		public GeoImageSource(object nativeImage, WorldFile worldFile)
+			: this(nativeImage == null ? null : new GeoImage(nativeImage), worldFile) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="GeoImageSource" /> class.
+		/// </summary>
+		/// <param name="nativeImage">The native image, a System.Drawing.Bitmap here.</param>
+		/// <param name="worldFilePath">The world file path.</param>
+		public GeoImageSource(object nativeImage, string worldFilePath)
+			: this(nativeImage, CreateWorldFileFromFile(worldFilePath)) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="GeoImageSource" /> class with the world file
+		/// beside the image (.pgw for .png, .jgw for .jpg, .tfw for .tif).
+		/// </summary>
+		/// <param name="imageFilePath">The image file path.</param>
+		public GeoImageSource(string imageFilePath)
+			: this(imageFilePath, GetWorldFilePath(imageFilePath)) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="GeoImageSource" /> class.
+		/// </summary>
+		/// <param name="imageFilePath">The image file path.</param>
+		/// <param name="worldFile">Information about placement and scale of the image.</param>
+		public GeoImageSource(string imageFilePath, WorldFile worldFile)
+			: this(CreateImageFromFile(imageFilePath), worldFile) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="GeoImageSource" /> class.
+		/// </summary>
+		/// <param name="imageFilePath">The image file path.</param>
+		/// <param name="worldFilePath">The world file path.</param>
+		public GeoImageSource(string imageFilePath, string worldFilePath)
+			: this(CreateImageFromFile(imageFilePath), worldFilePath) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="GeoImageSource" /> class.
+		/// </summary>
+		/// <param name="image">The geo-image.</param>
+		/// <param name="worldFilePath">The world file path.</param>
+		public GeoImageSource(GeoImage image, string worldFilePath)
+			: this(image, CreateWorldFileFromFile(worldFilePath)) {
+		}
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="GeoImageSource" /> class.
+		/// </summary>
 		/// <param name="image">The geo-image.</param>
 		public GeoImageSource(GeoImage image)
 			: this(image, (WorldFile)null) {
@@ -190,6 +244,15 @@ namespace NorvoTix.MapKit.Layers {
 			}
 
 			return new GeoImage(imageFilePath);
+		}
+
+		/// <summary>
+		/// Reads a world file; a missing file gives no world file, so the image keeps its own bound.
+		/// </summary>
+		/// <param name="worldFilePath">The world file path.</param>
+		/// <returns>The world file, or null.</returns>
+		private static WorldFile CreateWorldFileFromFile(string worldFilePath) {
+			return File.Exists(worldFilePath) ? new WorldFile(worldFilePath) : null;
 		}
 
 		#region IDisposable interface

@@ -195,7 +195,9 @@ namespace NorvoTix.MapKit.Layers
 			var result = new GridInfo();
 			result.ColumnCount = columnCount;
 			result.RowCount = rowCount;
-			result.LowerLeft = new GeoPoint(gridBound.LowerLeft);
+			// Rows run down from MaxY, so a partial last row reaches below the bound, and so does the
+			// lower left.
+			result.LowerLeft = new GeoPoint(gridBound.MinX, gridBound.MaxY - rowCount * cellSize);
 			result.CellSize = cellSize;
 			result.NoDataValue = noData;
 
@@ -283,10 +285,11 @@ namespace NorvoTix.MapKit.Layers
 			}
 
 			GeoBound intersection = gridBound.GetIntersection(bound);
+			// Cells the bound covers only in part count too, at the far edges as at the near ones.
 			var intersectionMinColumn = (int)Math.Floor((intersection.MinX - gridBound.MinX) / GridInfo.CellSize);
-			var intersectionMaxColumn = (int)Math.Floor((intersection.MaxX - gridBound.MinX) / GridInfo.CellSize);
+			var intersectionMaxColumn = Math.Min(GridInfo.ColumnCount, (int)Math.Ceiling((intersection.MaxX - gridBound.MinX) / GridInfo.CellSize));
 			var intersectionMinRow = (int)Math.Floor((gridBound.MaxY - intersection.MaxY) / GridInfo.CellSize);
-			var intersectionMaxRow = (int)Math.Floor((gridBound.MaxY - intersection.MinY) / GridInfo.CellSize);
+			var intersectionMaxRow = Math.Min(GridInfo.RowCount, (int)Math.Ceiling((gridBound.MaxY - intersection.MinY) / GridInfo.CellSize));
 			for (int row = intersectionMinRow; row < intersectionMaxRow; row++)
 			{
 				for (int column = intersectionMinColumn; column < intersectionMaxColumn; column++)
