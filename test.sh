@@ -5,7 +5,9 @@ set -uo pipefail
 cd "$(dirname "$0")"
 
 need=()
-for pkg in libgdiplus; do
+# Mono with its WinForms, Drawing and Xml libraries, and Xvfb, run the WinForms tests (net48).
+for pkg in libgdiplus mono-runtime libmono-system-windows-forms4.0-cil libmono-system-drawing4.0-cil \
+        libmono-system-xml4.0-cil libmono-system-xml-linq4.0-cil libmono-system-core4.0-cil xvfb xauth fonts-dejavu-core; do
     dpkg -s "$pkg" >/dev/null 2>&1 || need+=("$pkg")
 done
 if [ ${#need[@]} -gt 0 ]; then
@@ -21,11 +23,23 @@ dotnet test tests/NorvoTixMapKit.Tests/NorvoTixMapKit.Tests.csproj -c Release --
     --logger "trx;LogFileName=core.trx" --results-directory "$results"
 status=$?
 
+# The WinForms suite runs under Mono in a virtual X display, with the xunit console runner its project restores.
+runner="$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+(cd tests/NorvoTixMapKit.WinForms.Tests/bin/Release/net48 && \
+    xvfb-run -a mono "$runner" NorvoTixMapKit.WinForms.Tests.dll -noshadow -xml "$results/winforms.xml")
+[ $? -eq 0 ] || status=1
+
 passed=0; failed=0
 for trx in "$results"/*.trx; do
     [ -f "$trx" ] || continue
     p=$(grep -o '<Counters [^>]*' "$trx" | grep -o ' passed="[0-9]*"' | grep -o '[0-9]*')
     f=$(grep -o '<Counters [^>]*' "$trx" | grep -o ' failed="[0-9]*"' | grep -o '[0-9]*')
+    passed=$((passed + ${p:-0})); failed=$((failed + ${f:-0}))
+done
+for xml in "$results"/*.xml; do
+    [ -f "$xml" ] || continue
+    p=$(grep -o '<assembly [^>]*' "$xml" | grep -o ' passed="[0-9]*"' | grep -o '[0-9]*')
+    f=$(grep -o '<assembly [^>]*' "$xml" | grep -o ' failed="[0-9]*"' | grep -o '[0-9]*')
     passed=$((passed + ${p:-0})); failed=$((failed + ${f:-0}))
 done
 if [ $status -ne 0 ] && [ $failed -eq 0 ]; then failed=1; fi

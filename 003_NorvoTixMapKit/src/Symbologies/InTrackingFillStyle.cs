@@ -12,6 +12,15 @@ namespace NorvoTix.MapKit.Symbologies
 		private GeoPen dynamicStrokePen;
 
 		/// <summary>
+		/// Initializes a new instance with no brush and no pens; the storage code creates styles
+		/// this way before loading their state.
+		/// </summary>
+		public InTrackingFillStyle ()
+			: this(null, null, null)
+		{
+		}
+
+		/// <summary>
 		/// Initializes a new instance of the NorvoTix.MapKit.Symbologies.InTrackingFillStyle class.
 		/// </summary>
 		/// <param name="fillBrush">Fill brush</param>

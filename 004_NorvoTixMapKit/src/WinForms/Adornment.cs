@@ -129,25 +129,25 @@ namespace NorvoTix.MapKit.WinForms
             ScreenCoordinateF location = null;
             switch (aligment)
             {
-                case GeoAlignment.TopRight:
+                case GeoAlignment.UpperRight:
                     location = new ScreenCoordinateF(screenW - Width, 0f);
                     break;
                 case GeoAlignment.CenterRight:
                     location = new ScreenCoordinateF(screenW - Width, (screenH - Height) * 0.5f);
                     break;
-                case GeoAlignment.BottomRight:
+                case GeoAlignment.LowerRight:
                     location = new ScreenCoordinateF(screenW - Width, screenH - Height);
                     break;
-                case GeoAlignment.TopCenter:
+                case GeoAlignment.UpperCenter:
                     location = new ScreenCoordinateF((screenW - Width) * 0.5f, 0f);
                     break;
                 case GeoAlignment.Center:
                     location = new ScreenCoordinateF((screenW - Width) * 0.5f, (screenH - Height) * 0.5f);
                     break;
-                case GeoAlignment.BottomCenter:
+                case GeoAlignment.LowerCenter:
                     location = new ScreenCoordinateF((screenW - Width) * 0.5f, screenH - Height);
                     break;
-                case GeoAlignment.TopLeft:
+                case GeoAlignment.UpperLeft:
                     location = new ScreenCoordinateF(0f, 0f);
                     break;
                 case GeoAlignment.CenterLeft:

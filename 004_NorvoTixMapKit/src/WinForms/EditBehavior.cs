@@ -55,22 +55,22 @@ namespace NorvoTix.MapKit.WinForms
             GeoColor transWhite = GeoColor.FromRgba(255, 255, 255, 150);
             _memFeatureEditing = new MemoryLayer();
             _memFeatureEditing.Open();
-            _memFeatureEditing.Styles.Add(new FillStyle(transWhite, yellowGreen, 2));
+            _memFeatureEditing.Styles.Add(new FillStyle(new GeoSolidBrush(transWhite), new GeoPen(yellowGreen, 2)));
             _memFeatureEditing.Styles.Add(new LineStyle(GeoColors.White, 4));
             _memFeatureEditing.Styles.Add(new LineStyle(yellowGreen, 2));
-            _memFeatureEditing.Styles.Add(new SymbolStyle(SymbolType.Circle, yellowGreen, GeoColors.White, 1, 12));
+            _memFeatureEditing.Styles.Add(new SymbolStyle(SymbolType.Circle, yellowGreen, new GeoPen(GeoColors.White, 1), 12));
 
             GeoColor blue = GeoColor.FromRgba(88, 170, 211);
             GeoColor lightWhite = GeoColor.FromRgba(255, 255, 255, 180);
             _memFeatureEditted = new MemoryLayer();
             _memFeatureEditted.Open();
-            _memFeatureEditted.Styles.Add(new FillStyle(lightWhite, blue, 2));
+            _memFeatureEditted.Styles.Add(new FillStyle(new GeoSolidBrush(lightWhite), new GeoPen(blue, 2)));
             _memFeatureEditted.Styles.Add(new LineStyle(GeoColors.White, 4));
             _memFeatureEditted.Styles.Add(new LineStyle(blue, 2));
-            _memFeatureEditted.Styles.Add(new SymbolStyle(SymbolType.Circle, blue, GeoColors.White, 1, 12));
+            _memFeatureEditted.Styles.Add(new SymbolStyle(SymbolType.Circle, blue, new GeoPen(GeoColors.White, 1), 12));
 
-            _reshapingStyle = new SymbolStyle(SymbolType.Circle, yellowGreen, GeoColors.White, 1, 12);
-            GeoImage image = new GeoImage(Resources.rotateScale);
+            _reshapingStyle = new SymbolStyle(SymbolType.Circle, yellowGreen, new GeoPen(GeoColors.White, 1), 12);
+            GeoImage image = new GeoImage(Properties.Resources.rotateScale);
             _rotationStyle = new IconStyle(image);
             _rotationStyle.OffsetY = 15;
         }
@@ -200,7 +200,7 @@ namespace NorvoTix.MapKit.WinForms
                 _memberHost.Bitmap = new Bitmap((int)MapInfo.ScreenWidth, (int)MapInfo.ScreenHeight);
             }
 
-            MapHelper.GraphicSmoothHighSpeed(_memberHost.Bitmap);
+            _memberHost.Bitmap.Clear();
             RenderLayer(_memFeatureEditted, _memberHost.Bitmap);
             // The scale, rotation and upper-left corner saved here let the host place the cached
             // bitmap later; the corner is rotated about the map centre so it matches a rotated
@@ -238,7 +238,7 @@ namespace NorvoTix.MapKit.WinForms
                 // behaviors still get the click.
                 if (_inEditingFeatureIds.Count > 0 || editingFeature != null)
                 {
-                    if (!MapHelper.KeyIsPressed(Keys.Shift))
+                    if (!MapHelper.HasKey(Keys.Shift))
                     {
                         _inEditingFeatureIds.Clear();
                     }
@@ -283,7 +283,7 @@ namespace NorvoTix.MapKit.WinForms
 
             if (InEditingModes.HasFlag(InEditingModes.Translate)) MoveTranslate(e);
             if (InEditingModes.HasFlag(InEditingModes.Reshape)) MoveReshape(e);
-            if (InEditingModes.HasFlag(InEditingModes.Rotate) || InEditingModes.HasFlag(InEditingModes.Resize)) MoveResizeRotate(e);
+            if (InEditingModes.HasFlag(InEditingModes.Rotation) || InEditingModes.HasFlag(InEditingModes.Resize)) MoveResizeRotate(e);
 
             return result;
         }
@@ -357,16 +357,16 @@ namespace NorvoTix.MapKit.WinForms
         {
             base.LoadFromXml(state);
 
-            StorageHelper.LoadCollection<Feature>(state, "Features", Features, p => StorageHelper.FromXml<Feature>(p));
-            StorageHelper.LoadCollection<string>(state, "InEditingFeatureIds", InEditingFeatureIds, StorageHelper.ReadValue);
-            StorageHelper.LoadCollection<Style>(state, "InEditingStyles", InEditingStyles, p => StorageHelper.FromXml<Style>(p));
-            StorageHelper.LoadCollection<Style>(state, "EditingStyles", EditingStyles, p => StorageHelper.FromXml<Style>(p));
-            ReshapingStyle = StorageHelper.LoadElement<PointStyle>(state, "ReshapingStyle", null);
-            RotationStyle = StorageHelper.LoadElement<PointStyle>(state, "RotationStyle", null);
-            CanTranslate = StorageHelper.LoadBoolean(state, "CanTranslate");
-            CanResize = StorageHelper.LoadBoolean(state, "CanResize");
-            CanRotate = StorageHelper.LoadBoolean(state, "CanRotate");
-            CanReshape = StorageHelper.LoadBoolean(state, "CanReshape");
+            StorageHelper.ReadCollection<Feature>(state, "Features", Features, p => StorageHelper.LoadStorable<Feature>(p));
+            StorageHelper.ReadCollection<string>(state, "InEditingFeatureIds", InEditingFeatureIds, StorageHelper.LoadText);
+            StorageHelper.ReadCollection<Style>(state, "InEditingStyles", InEditingStyles, p => StorageHelper.LoadStorable<Style>(p));
+            StorageHelper.ReadCollection<Style>(state, "EditingStyles", EditingStyles, p => StorageHelper.LoadStorable<Style>(p));
+            ReshapingStyle = StorageHelper.ReadStorable<PointStyle>(state, "ReshapingStyle", null);
+            RotationStyle = StorageHelper.ReadStorable<PointStyle>(state, "RotationStyle", null);
+            CanTranslate = StorageHelper.ReadBoolean(state, "CanTranslate");
+            CanResize = StorageHelper.ReadBoolean(state, "CanResize");
+            CanRotate = StorageHelper.ReadBoolean(state, "CanRotate");
+            CanReshape = StorageHelper.ReadBoolean(state, "CanReshape");
         }
 
         /// <summary>
@@ -376,16 +376,16 @@ namespace NorvoTix.MapKit.WinForms
         {
             XElement root = base.SaveAsXml();
 
-            StorageHelper.WriteCollection<Feature>(root, "Features", Features, StorageHelper.ToXml);
-            StorageHelper.WriteCollection<string>(root, "InEditingFeatureIds", InEditingFeatureIds, StorageHelper.CreateValueElement);
-            StorageHelper.WriteCollection<Style>(root, "InEditingStyles", InEditingStyles, StorageHelper.ToXml);
-            StorageHelper.WriteCollection<Style>(root, "EditingStyles", EditingStyles, StorageHelper.ToXml);
-            StorageHelper.WriteElement(root, "ReshapingStyle", ReshapingStyle);
-            StorageHelper.WriteElement(root, "RotationStyle", RotationStyle);
-            StorageHelper.WriteBoolean(root, "CanTranslate", CanTranslate);
-            StorageHelper.WriteBoolean(root, "CanResize", CanResize);
-            StorageHelper.WriteBoolean(root, "CanRotate", CanRotate);
-            StorageHelper.WriteBoolean(root, "CanReshape", CanReshape);
+            StorageHelper.AppendEnumerable<Feature>(root, "Features", Features, StorageHelper.SaveStorable);
+            StorageHelper.AppendEnumerable<string>(root, "InEditingFeatureIds", InEditingFeatureIds, StorageHelper.SaveText);
+            StorageHelper.AppendEnumerable<Style>(root, "InEditingStyles", InEditingStyles, StorageHelper.SaveStorable);
+            StorageHelper.AppendEnumerable<Style>(root, "EditingStyles", EditingStyles, StorageHelper.SaveStorable);
+            StorageHelper.AppendStorable(root, "ReshapingStyle", ReshapingStyle);
+            StorageHelper.AppendStorable(root, "RotationStyle", RotationStyle);
+            StorageHelper.AppendBoolean(root, "CanTranslate", CanTranslate);
+            StorageHelper.AppendBoolean(root, "CanResize", CanResize);
+            StorageHelper.AppendBoolean(root, "CanRotate", CanRotate);
+            StorageHelper.AppendBoolean(root, "CanReshape", CanReshape);
 
             return root;
         }
@@ -446,7 +446,7 @@ namespace NorvoTix.MapKit.WinForms
 
             using (Graphics g = Graphics.FromImage(adBitmap))
             {
-                MapHelper.CustomRenderLayer(g, MapInfo, (renderer) =>
+                MapHelper.DrawLayers(g, MapInfo, (renderer) =>
                     {
                         layer.Draw(renderer);
                     });
@@ -485,7 +485,7 @@ namespace NorvoTix.MapKit.WinForms
                 }
             }
 
-            if (_inEditingModes.HasFlag(InEditingModes.Rotate) || _inEditingModes.HasFlag(InEditingModes.Resize))
+            if (_inEditingModes.HasFlag(InEditingModes.Rotation) || _inEditingModes.HasFlag(InEditingModes.Resize))
             {
                 // The handle is drawn exactly at the cursor while dragging, so its offsets are
                 // zeroed for this draw and then restored, because TestResizeRotate relies on them
@@ -741,10 +741,10 @@ namespace NorvoTix.MapKit.WinForms
             {
                 // The pivot for resize and rotate is the centre of the selection extent.
                 _reshapingVertex = extent.GetCentroid();
-                _inEditingModes = InEditingModes.Rotate | InEditingModes.Resize;
+                _inEditingModes = InEditingModes.Rotation | InEditingModes.Resize;
             }
 
-            return _inEditingModes.HasFlag(InEditingModes.Rotate) || _inEditingModes.HasFlag(InEditingModes.Resize);
+            return _inEditingModes.HasFlag(InEditingModes.Rotation) || _inEditingModes.HasFlag(InEditingModes.Resize);
         }
 
         /// <summary>
@@ -827,7 +827,7 @@ namespace NorvoTix.MapKit.WinForms
 
                 switch (feature.Geometry.WellKnownType)
                 {
-                    case WellKnownType.Line:
+                    case WellKnownType.LineString:
                         collections.Add(((GeoLine)feature.Geometry).Coordinates);
                         break;
 
@@ -915,7 +915,7 @@ namespace NorvoTix.MapKit.WinForms
         {
             switch (fs.Geometry.WellKnownType)
             {
-                case WellKnownType.Line:
+                case WellKnownType.LineString:
                     (fs.Geometry as GeoLine).Coordinates.Remove(coo);
                     break;
 
@@ -984,15 +984,15 @@ namespace NorvoTix.MapKit.WinForms
                 case WellKnownType.GeometryCollection:
                     minNum = 1;
                     break;
-                case WellKnownType.Line:
-                case WellKnownType.MultiLine:
+                case WellKnownType.LineString:
+                case WellKnownType.MultiLineString:
                     minNum = 2;
                     break;
                 case WellKnownType.Polygon:
                 case WellKnownType.MultiPolygon:
                     minNum = 4;
                     break;
-                case WellKnownType.Invalid:
+                case WellKnownType.Unknown:
                     break;
             }
 

@@ -58,7 +58,7 @@ namespace NorvoTix.MapKit.WinForms
             var root = base.SaveAsXml();
             // Layers are saved after the base settings and read back in the same order by
             // LoadFromXml.
-            root.WriteCollection("Layers", this.Layers, e => e.SaveAsXml());
+            root.AppendEnumerable("Layers", this.Layers, e => e.SaveAsXml());
             return root;
         }
 
@@ -66,7 +66,7 @@ namespace NorvoTix.MapKit.WinForms
         {
             base.LoadFromXml(state);
             // Loaded layers go into the existing collection rather than a new one.
-            state.ReadCollection("Layers", this.Layers, e => e.GetObject<Layer>());
+            state.ReadCollection("Layers", this.Layers, e => StorageHelper.LoadStorable<Layer>(e));
         }
 
         #endregion Infrastructure

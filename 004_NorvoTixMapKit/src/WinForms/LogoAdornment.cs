@@ -21,7 +21,7 @@ namespace NorvoTix.MapKit.WinForms
 
         public LogoAdornment()
         {
-            Icon = Resources.provider;
+            Icon = Properties.Resources.provider;
             IconDestRect = new Rectangle(0, 0, Icon.Width, Icon.Height);
             // Five extra pixels of width beyond the icon; Text is unset by default, so only the
             // icon is drawn until Text is assigned.
@@ -104,7 +104,7 @@ namespace NorvoTix.MapKit.WinForms
         {
             // The enum default value is treated as "unset" here and mapped to BottomRight, so the
             // base class's bottom-left fallback never applies to this type.
-            GeoAlignment actualAlignment = aligment != default(GeoAlignment) ? aligment : GeoAlignment.BottomRight;
+            GeoAlignment actualAlignment = aligment != default(GeoAlignment) ? aligment : GeoAlignment.LowerRight;
             return base.GetLocation(screenwidth, screenHeight, actualAlignment);
         }
 

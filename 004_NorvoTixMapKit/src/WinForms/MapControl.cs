@@ -10,11 +10,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using NorvoTix.MapKit.Behaviors;
 using NorvoTix.MapKit.Controls;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
-using NorvoTix.MapKit.Rendering;
 using NorvoTix.MapKit.Shared;
 using NorvoTix.MapKit.Symbologies;
 using NorvoTix.MapKit.Utilities;
@@ -56,14 +54,14 @@ namespace NorvoTix.MapKit.WinForms {
 			// The license checking for winforms
 		    GeoCommonHelper.CaughtStatusException += (sender, e) => {
 		        // In order not to broken in winforms
-				var newStatus = LicenseHelper.GetLicenseText();
+				var newStatus = LicenseHelper.GetLicenseKey();
 		        // The runtime result replaces the caught status only when it ranks higher, or
 		        // ranks the same and carries no exception.
 		        var runtimeStatus = ValidatorHelper.GetRuntimeLicenseResult();
-		        var result = LicenseHelper.CheckLicenseAndTransformText(e.StatusData, newStatus).Item1;
+		        var result = LicenseHelper.DecryptCaughtStatus(e.StatusData, newStatus).Item1;
 		        // confirming the status is in compliance with late date
 		        if (runtimeStatus.Status > result.Status || (runtimeStatus.Status == result.Status && runtimeStatus.Exception == null)) {
-		            e.StatusData = LicenseHelper.CreateLicenseText(runtimeStatus, newStatus);
+		            e.StatusData = LicenseHelper.EncryptCaughtStatus(runtimeStatus, newStatus);
 		        }
 		    };
 		}
@@ -113,7 +111,7 @@ namespace NorvoTix.MapKit.WinForms {
 
 			// Event wireup
 			eventManager = new EventManager();
-			eventManager.RegisterControl(this);
+			eventManager.RegisterEvents(this);
 			eventManager.MapDoubleClick += MapControl_MapDoubleClick;
 			eventManager.MapClick += MapControl_MapClick;
 			eventManager.MapMouseDown += MapControl_MapMouseDown;
@@ -180,7 +178,7 @@ namespace NorvoTix.MapKit.WinForms {
 				    // for the delayed draw in XTimer_Tick.
 				    overlayCollection.ForEach(o => {
                         var tileOverlay = o as TileOverlay;
-                        if(tileOverlay != null && tileOverlay.TileMode == TileMode.Static)
+                        if(tileOverlay != null && tileOverlay.TileMode == TileMode.MultiTile)
                             tileOverlay.Draw(mapInfo);                        
 				    });
 					BoundChangedEventArgs eventArgs = new BoundChangedEventArgs(oldBound, CurrentBound);
@@ -540,22 +538,22 @@ namespace NorvoTix.MapKit.WinForms {
 		public void LoadFromXml(XElement state) {
             // Unit and scale limits are restored first and the viewport last, so the restored view
             // is clamped and sized with the loaded settings.
-            MapUnit = state.GetValue<GeoUnit>("MapUnit");
-            MinScale = state.GetValue("MinScale");
-            MaxScale = state.GetValue("MaxScale");
-		    SpatialReference = state.GetValue<SpatialReference>("SpatialReference", null);
+            MapUnit = state.ReadEnum<GeoUnit>("MapUnit");
+            MinScale = state.ReadDouble("MinScale");
+            MaxScale = state.ReadDouble("MaxScale");
+		    SpatialReference = state.ReadStorable<SpatialReference>("SpatialReference");
 
             // Restore the scales collection
-            state.GetElements("Scales", Scales, e => e.DecodeFromXml<ScaleLevel>());
+            state.ReadCollection("Scales", Scales, e => StorageHelper.LoadStorable<ScaleLevel>(e));
 
             // Restore the behavior collection
-            state.GetElements("Behaviors", Behaviors, e => e.DecodeFromXml<MouseBehavior>());
+            state.ReadCollection("Behaviors", Behaviors, e => StorageHelper.LoadStorable<MouseBehavior>(e));
 
             // Restore the overlay collection
-            state.GetElements("Overlays", Overlays, e => e.DecodeFromXml<Overlay>());
+            state.ReadCollection("Overlays", Overlays, e => StorageHelper.LoadStorable<Overlay>(e));
 
 			// Restore the viewport the control
-            Viewport = state.GetValue<MapViewport>("Viewport", null);
+            Viewport = state.ReadStorable<MapViewport>("Viewport");
 		}
 
 		/// <summary>
@@ -565,23 +563,23 @@ namespace NorvoTix.MapKit.WinForms {
 		/// <returns></returns>
 		public XElement SaveAsXml() {
 			// Root node
-			XElement root = StorageHelper.CreateRootElement(this, "MapControl");
+			XElement root = StorageHelper.CreateObjectRoot(this, "MapControl");
 
 			// Create child nodes
-            StorageHelper.SetAttributeValue(root, "MapUnit", MapUnit);
-            root.SetValue("Viewport", Viewport);
-            StorageHelper.SetAttributeValue(root, "MinScale", MinScale);
-            StorageHelper.SetAttributeValue(root, "MaxScale", MaxScale);
-            root.SetValue("SpatialReference", SpatialReference);
+            root.AppendEnum("MapUnit", MapUnit);
+            root.AppendStorable("Viewport", Viewport);
+            root.AppendDouble("MinScale", MinScale);
+            root.AppendDouble("MaxScale", MaxScale);
+            root.AppendStorable("SpatialReference", SpatialReference);
 
 			// Persist the scales collection
-            root.SetElements("Scales", Scales, e=>e.EncodeAsXml());
+            root.AppendEnumerable("Scales", Scales, e=>e.SaveAsXml());
 
 			// Persist the behavior collection
-            root.SetElements("Behaviors", Behaviors, e=>e.EncodeAsXml());
+            root.AppendEnumerable("Behaviors", Behaviors, e=>e.SaveAsXml());
 
 			// Persist the overlay collection
-            root.SetElements("Overlays", Overlays, e=>e.EncodeAsXml());
+            root.AppendEnumerable("Overlays", Overlays, e=>e.SaveAsXml());
 
             return root;
 		}
@@ -637,6 +635,23 @@ namespace NorvoTix.MapKit.WinForms {
 		}
 
 		/// <summary>
+		/// Finds the first layer with specific name and type in the layer overlays.
+		/// </summary>
+		/// <typeparam name="T">The type of layer</typeparam>
+		/// <param name="layerName">Name of the layer.</param>
+		/// <returns>The matched layer, or null.</returns>
+		public T FindLayer<T>(string layerName) where T : Layer {
+			foreach (var overlay in overlayCollection) {
+				var layerOverlay = overlay as LayerOverlay;
+
+				if (layerOverlay != null && layerOverlay.Layers.Contains(layerName)) {
+					return layerOverlay.Layers[layerName] as T;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// Finds the overlay with specific name.
 		/// </summary>
 		/// <typeparam name="T">The type of overlay</typeparam>
@@ -670,7 +685,7 @@ namespace NorvoTix.MapKit.WinForms {
 		/// Refreshes the render control by repainting the current view.
 		/// </summary>
 		public void Refresh() {
-			Refresh(RefreshType.Redraw);
+			Refresh(RefreshType.Reposition);
 		}
 
 		/// <summary>
@@ -684,9 +699,9 @@ namespace NorvoTix.MapKit.WinForms {
 			if (mapUnit == GeoUnit.Unknown || Width == 0 || Height == 0)
 				return;
 
-			// Only RepaintBehavior reloads behaviors and overlays; Redraw only invalidates and
+			// Only Redraw reloads behaviors and overlays; Reposition only invalidates and
 			// repaints from what is already loaded.
-			if (refreshType == RefreshType.RepaintBehavior) {
+			if (refreshType == RefreshType.Redraw) {
 			    mouseBehaviors.ForEach(o => o.Invalidate());
 			    overlayCollection.ForEach(o => o.Refresh());
 			}
@@ -942,7 +957,7 @@ namespace NorvoTix.MapKit.WinForms {
 		                if (behaviorResult.RefreshDelay != null) {
                             DelayForRefresh(behaviorResult.RefreshDelay.Value);
 		                } else {
-                            Refresh(RefreshType.RepaintBehavior);
+                            Refresh(RefreshType.Redraw);
 		                }
 		            }
 
@@ -1075,7 +1090,7 @@ namespace NorvoTix.MapKit.WinForms {
 			// The hit test uses the placement's drawn screen bound for the current bound, size and
 			// rotation, so it matches what the user sees.
 			var placementBound = placement.GetDrawingBound(bound, Width, Height, Viewport.Rotation);
-			return MapHelper.ScreenCoordinateContains(placementBound, eventArgs.ScreenCoordinate);
+			return placementBound.Contains(eventArgs.ScreenCoordinate);
 		}
 		#endregion
 
@@ -1197,7 +1212,7 @@ namespace NorvoTix.MapKit.WinForms {
         /// <param name="layerOverlayName">Name of the layer overlay.</param>
         /// <param name="layers">The layers.</param>
         public void AddDynamicLayers(string layerOverlayName, params Layer[] layers) {
-            AddToLayerOverlay(layerOverlayName, TileMode.Dynamic, layers);
+            AddToLayerOverlay(layerOverlayName, TileMode.SingleTile, layers);
         }
 
         /// <summary>
@@ -1206,7 +1221,7 @@ namespace NorvoTix.MapKit.WinForms {
         /// <param name="layerOverlayName">Name of the layer overlay.</param>
         /// <param name="layers">The layers.</param>
         public void AddStaticLayers(string layerOverlayName, params Layer[] layers) {
-            AddToLayerOverlay(layerOverlayName, TileMode.Static, layers);
+            AddToLayerOverlay(layerOverlayName, TileMode.MultiTile, layers);
         }
 
         /// <summary>

@@ -32,6 +32,8 @@ namespace NorvoTix.MapKit.WinForms
             // auto-properties.
             this._delta = delta;
             MouseButtons = mouseButtons;
+            // The modifier keys held when the event is raised, e.g. Shift for a zoom box.
+            Modifiers = Control.ModifierKeys;
             WorldCoordinate = worldCoordinate;
             this.ScreenCoordinate = screenCoordinate;
         }
@@ -60,5 +62,10 @@ namespace NorvoTix.MapKit.WinForms
         /// 鼠标按钮
         /// </summary>
         public MouseButtons MouseButtons { get; set; }
+
+        /// <summary>
+        /// 修饰键
+        /// </summary>
+        public Keys Modifiers { get; set; }
     }
 }

@@ -44,7 +44,7 @@ namespace NorvoTix.MapKit.WinForms
         {
             // The image is stretched to the rectangle from GetDrawingBound. Because that rectangle
             // comes from Measure, the image is normally drawn at its natural size.
-            g.DrawImage(image.NativeImage, new RectangleF(screenBoundF.MinX, screenBoundF.MinY, screenBoundF.Width, screenBoundF.Height));
+            g.DrawImage((Image)image.NativeImage, new RectangleF(screenBoundF.MinX, screenBoundF.MinY, screenBoundF.Width, screenBoundF.Height));
         }
 
         /// <summary>

@@ -156,8 +156,8 @@ namespace NorvoTix.MapKit.WinForms
         {
             // Name is read back from XML, which changes the key of this mode; reload it only while
             // the mode is outside a keyed collection, or keep the same name.
-            this.Name = state.GetStringValue("Name");
-            this.IsEnabled = state.GetBooleanValue("IsEnabled");
+            this.Name = state.ReadText("Name");
+            this.IsEnabled = state.ReadBoolean("IsEnabled");
         }
 
         /// <summary>
@@ -168,9 +168,9 @@ namespace NorvoTix.MapKit.WinForms
         {
             // The element written here holds the same two values LoadFromXml reads, so save and
             // load stay symmetric.
-            XElement xe = this.CreateXElement("MouseBehavior");
-            xe.SetStringValue("Name", this.Name);
-            xe.SetBooleanValue("IsEnabled", this.IsEnabled);
+            XElement xe = StorageHelper.CreateObjectRoot(this, "MouseBehavior");
+            xe.AppendText("Name", this.Name);
+            xe.AppendBoolean("IsEnabled", this.IsEnabled);
 
             return xe;
         }

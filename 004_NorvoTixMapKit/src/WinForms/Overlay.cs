@@ -144,16 +144,16 @@ namespace NorvoTix.MapKit.WinForms
         /// </summary>
         public void Refresh()
         {
-            Refresh(RefreshType.Normal);
+            Refresh(RefreshType.Redraw);
         }
 
         /// <summary>
-        /// Only Normal invalidates and redraws with the last MapInfo; any other type only asks the
+        /// Only Redraw invalidates and redraws with the last MapInfo; any other type only asks the
         /// host to repaint existing content.
         /// </summary>
         public void Refresh(Controls.RefreshType refreshType)
         {
-            if (refreshType == RefreshType.Normal)
+            if (refreshType == RefreshType.Redraw)
             {
                 // Invalidation runs before Draw so the redraw does not reuse stale content.
                 this.Invalidate(_MapInfo);
@@ -179,19 +179,19 @@ namespace NorvoTix.MapKit.WinForms
         /// </summary>
         public virtual void LoadFromXml(XElement state)
         {
-            Name = state.ReadString("Name");
-            MaxBound = state.ReadObject<GeoBound>("MaxBound", null);
-            IsVisible = state.ReadBool("IsVisible");
+            Name = state.ReadText("Name");
+            MaxBound = state.ReadStorable<GeoBound>("MaxBound");
+            IsVisible = state.ReadBoolean("IsVisible");
             DrawingQuality = state.ReadEnum<DrawingQuality>("DrawingQuality");
         }
 
         public virtual XElement SaveAsXml()
         {
-            var root = this.GetXml("Overlay");
-            root.WriteValue("Name", Name);
-            root.WriteValue("MaxBound", MaxBound);
-            root.WriteValue("IsVisible", IsVisible);
-            root.WriteValue("DrawingQuality", DrawingQuality);
+            var root = StorageHelper.CreateObjectRoot(this, "Overlay");
+            root.AppendText("Name", Name);
+            root.AppendStorable("MaxBound", MaxBound);
+            root.AppendBoolean("IsVisible", IsVisible);
+            root.AppendEnum("DrawingQuality", DrawingQuality);
             return root;
         }
 

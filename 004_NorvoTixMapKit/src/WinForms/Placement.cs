@@ -156,31 +156,31 @@ namespace NorvoTix.MapKit.WinForms
             var anchor = new ScreenCoordinateF();
             switch (aligment)
             {
-                case GeoAlignment.BottomCenter:
+                case GeoAlignment.LowerCenter:
                     anchor = new ScreenCoordinateF((float)size.Width / 2, 0);
                     break;
-                case GeoAlignment.TopCenter:
+                case GeoAlignment.UpperCenter:
                     anchor = new ScreenCoordinateF((float)size.Width / 2, (float)size.Height);
                     break;
-                case GeoAlignment.BottomLeft:
+                case GeoAlignment.LowerLeft:
                     anchor = new ScreenCoordinateF(0, 0);
                     break;
-                case GeoAlignment.MiddleLeft:
+                case GeoAlignment.CenterLeft:
                     anchor = new ScreenCoordinateF(0, (float)size.Height / 2);
                     break;
-                case GeoAlignment.TopLeft:
+                case GeoAlignment.UpperLeft:
                     anchor = new ScreenCoordinateF(0, (float)size.Height);
                     break;
-                case GeoAlignment.BottomRight:
+                case GeoAlignment.LowerRight:
                     anchor = new ScreenCoordinateF((float)size.Width, 0);
                     break;
-                case GeoAlignment.MiddleRight:
+                case GeoAlignment.CenterRight:
                     anchor = new ScreenCoordinateF((float)size.Width, (float)size.Height / 2);
                     break;
-                case GeoAlignment.TopRight:
+                case GeoAlignment.UpperRight:
                     anchor = new ScreenCoordinateF((float)size.Width, (float)size.Height);
                     break;
-                case GeoAlignment.MiddleCenter:
+                case GeoAlignment.Center:
                 default:
                     anchor = new ScreenCoordinateF((float)size.Width / 2, (float)size.Height / 2);
                     break;

@@ -60,7 +60,7 @@ namespace NorvoTix.MapKit.WinForms
         private void Map_CurrentBoundChanged(object sender, Geometries.BoundChangedEventArgs e)
         {
             this.SetScaleBarWidthAndText(this.Map.Viewport.WorldScale);
-            if (PlatformHelper.RunningOnMono())
+            if (PlatformHelper.IsMono())
                 return;
             // Clips the control to the label, so the area outside the bar stays transparent to
             // clicks and painting.

@@ -141,7 +141,7 @@ namespace NorvoTix.MapKit.WinForms
                 }
 
                 // On Mono the plain overload is used, without the shared wrap-mode attributes.
-                if (PlatformHelper.PlatformEqualsToMono())
+                if (PlatformHelper.IsMono())
                 {
                     graphics.DrawImage(_Bitmap, bound);
                 }

@@ -58,7 +58,7 @@ namespace NorvoTix.MapKit.WinForms
         /// Gets or sets how the overlay refresh itself after the map has beed changed, such as panning, zooming etc.
         /// </summary>
         /// <value>
-        /// One of the <see cref="TileMode" /> enumeration values that indicates how the overlay refresh itself after the map has beed changed. The default value is <see cref="TileMode.Direct" />.
+        /// One of the <see cref="TileMode" /> enumeration values that indicates how the overlay refresh itself after the map has beed changed. The default value is <see cref="TileMode.MultiTile" />.
         /// </value>
         public TileMode TileMode
         {
@@ -113,10 +113,10 @@ namespace NorvoTix.MapKit.WinForms
 
             switch (TileMode)
             {
-                case TileMode.HighPerformance:
+                case TileMode.SingleTile:
                     DrawBitmap(mapInfo);
                     return;
-                case TileMode.Direct:
+                case TileMode.MultiTile:
                     DrawTile(mapInfo);
                     return;
             }
@@ -130,14 +130,14 @@ namespace NorvoTix.MapKit.WinForms
         public override XElement SaveAsXml()
         {
             var xElement = base.SaveAsXml();
-            xElement.Set("TileMode", TileMode);
+            xElement.AppendEnum("TileMode", TileMode);
             return xElement;
         }
 
         public override void LoadFromXml(XElement state)
         {
             base.LoadFromXml(state);
-            TileMode = state.Get<TileMode>("TileMode");
+            TileMode = state.ReadEnum<TileMode>("TileMode");
         }
         #endregion //Internal Methods
 
@@ -359,7 +359,7 @@ namespace NorvoTix.MapKit.WinForms
             using (var g = Graphics.FromImage(smallTile))
             {
                 g.Clear(Color.Transparent);
-                MapHelper.RenderWithoutRotation(g, currentMapInfo, renderer => DrawTileCore(renderer, currentMapInfo.SpatialReference, null));
+                MapHelper.DrawLayers(g, currentMapInfo, renderer => DrawTileCore(renderer, currentMapInfo.SpatialReference, null));
             }
 
             tileHost.Bitmap = smallTile;

@@ -34,20 +34,20 @@ namespace NorvoTix.MapKit.WinForms
             _overlayLayer = new MemoryLayer();
             _overlayLayer.DrawingQuality = DrawingQuality.HighQuality;
 
-            _overlayLayer.Styles.Add(new FillStyle(GeoColor.FromRgba(255, 255, 255, 150), GeoColors.Orange, 2));
+            _overlayLayer.Styles.Add(new FillStyle(new GeoSolidBrush(GeoColor.FromRgba(255, 255, 255, 150)), new GeoPen(GeoColors.Orange, 2)));
             // Styles draw in order, so the wide white line sits under the narrower orange one and
             // shows as a white outline.
             _overlayLayer.Styles.Add(new LineStyle(GeoColors.White, 4));
             _overlayLayer.Styles.Add(new LineStyle(GeoColors.Orange, 2));
-            _overlayLayer.Styles.Add(new SymbolStyle(SymbolType.Ellipse, GeoColors.Orange, GeoColors.White, 1, 12));
+            _overlayLayer.Styles.Add(new SymbolStyle(SymbolType.Circle, GeoColors.Orange, new GeoPen(GeoColors.White, 1), 12));
 
             _overlayLayer.Open();
 
             // 当前跟踪中的要素
             var col = GeoColor.FromRgba(255, 255, 255, 180);
             var theme = GeoColor.FromRgba(0, 153, 255, 255);
-            var trackingLayerStyle = new InTrackingFillStyle(col, theme, 2,
-                theme, 2);
+            var trackingLayerStyle = new InTrackingFillStyle(new GeoSolidBrush(col), new GeoPen(theme, 2),
+                new GeoPen(theme, 2));
             trackingLayerStyle.DynamicStrokePen.DashCap = GeoLineCapMode.Triangle;
             // Dash pattern 2,5 means 2 units drawn and then 5 units left blank along the dynamic
             // edge.
@@ -57,7 +57,7 @@ namespace NorvoTix.MapKit.WinForms
             _trackingLayer.Styles.Add(trackingLayerStyle);
             _trackingLayer.Styles.Add(new LineStyle(col, 4));
             _trackingLayer.Styles.Add(new LineStyle(theme, 2));
-            _trackingLayer.Styles.Add(new SymbolStyle(SymbolType.Ellipse, theme, col, 2, 12));
+            _trackingLayer.Styles.Add(new SymbolStyle(SymbolType.Circle, theme, new GeoPen(col, 2), 12));
             _trackingLayer.Open();
         }
 
@@ -125,7 +125,7 @@ namespace NorvoTix.MapKit.WinForms
         public override MouseBehaviorResult OnMapClick(MapMouseEventArgs e)
         {
             MouseBehaviorResult result = base.OnMapClick(e);
-            if (_trackMode == TrackMode.Polygon && _trackingCoordinates.Count == 0 && MapHelper.IsKeyDown(Keys.Alt))
+            if (_trackMode == TrackMode.Polygon && _trackingCoordinates.Count == 0 && MapHelper.HasKey(Keys.Alt))
             {
                 //为叠加要素设置一个起始点
                 _preselectFeature = _overlayLayer.Features.FirstOrDefault(f => f.Geometry is GeoPolygon && f.Geometry.Contains(new GeoPoint(e.WorldCoordinate)));
@@ -282,13 +282,13 @@ namespace NorvoTix.MapKit.WinForms
             // appended.
             Clear();
 
-            state.LoadFromXml("Features", Features, d => d.LoadFromXml<Feature>());
-            state.LoadFromXml("Styles", Styles, d => d.LoadFromXml<Style>());
-            state.LoadFromXml("InTrackingStyles", InTrackingStyles, d => d.LoadFromXml<Style>());
+            state.ReadCollection("Features", Features, d => StorageHelper.LoadStorable<Feature>(d));
+            state.ReadCollection("Styles", Styles, d => StorageHelper.LoadStorable<Style>(d));
+            state.ReadCollection("InTrackingStyles", InTrackingStyles, d => StorageHelper.LoadStorable<Style>(d));
 
             // TrackMode is set last because its setter wipes tracking state. If the loaded mode
             // equals the current one, the setter does nothing.
-            TrackMode = state.GetValue<TrackMode>("TrackMode");
+            TrackMode = state.ReadEnum<TrackMode>("TrackMode");
         }
 
         /// <summary>
@@ -297,11 +297,11 @@ namespace NorvoTix.MapKit.WinForms
         public override XElement SaveAsXml()
         {
             XElement xe = base.SaveAsXml();
-            xe.SetValue("Features", Features, d => d.SaveAsXml());
-            xe.SetValue("Styles", Styles, d => d.SaveAsXml());
-            xe.SetValue("InTrackingStyles", InTrackingStyles, d => d.SaveAsXml());
+            xe.AppendEnumerable("Features", Features, d => d.SaveAsXml());
+            xe.AppendEnumerable("Styles", Styles, d => d.SaveAsXml());
+            xe.AppendEnumerable("InTrackingStyles", InTrackingStyles, d => d.SaveAsXml());
 
-            xe.SetValue("TrackMode", TrackMode);
+            xe.AppendEnum("TrackMode", TrackMode);
 
             return xe;
         }
@@ -353,7 +353,8 @@ namespace NorvoTix.MapKit.WinForms
                     feature = new GeoLine(_trackingCoordinates.Concat(new[] { tempCoordinate }));
                     break;
                 case TrackMode.Polygon:
-                    feature = new GeoPolygon(_trackingCoordinates.Concat(new[] { tempCoordinate }));
+                    // The ring is closed with a copy of its first vertex, as the geometry operations require.
+                    feature = new GeoPolygon(_trackingCoordinates.Concat(new[] { tempCoordinate, _trackingCoordinates[0].Clone() }));
                     break;
             }
 
@@ -419,7 +420,7 @@ namespace NorvoTix.MapKit.WinForms
         {
             // Drawing is skipped entirely when both layers are empty.
             if (!(_overlayLayer.IsEmpty && _trackingLayer.IsEmpty))
-                MapHelper.DrawGraphics(g, mapInfo, worldRenderer =>
+                MapHelper.DrawLayers(g, mapInfo, worldRenderer =>
                 {
                     // The overlay is drawn first, so the shape being tracked appears on top of
                     // finished shapes.

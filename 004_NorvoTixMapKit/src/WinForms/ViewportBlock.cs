@@ -102,7 +102,7 @@ namespace NorvoTix.MapKit.WinForms
             this.messageLabel.Text = centerAsString;
             // Measures the text without wrapping so the clip region below can hug it.
             SizeF textSize = (SizeF)this.messageLabel.GetPreferredSize(new Size(100000, 100000));
-            if (PlatformHelper.RunningOnMono())
+            if (PlatformHelper.IsMono())
                 return;
             // The visible region is cut to the text width plus 5 pixels on the aligned side. Other
             // alignments leave the region as it was.
@@ -123,7 +123,7 @@ namespace NorvoTix.MapKit.WinForms
             SpatialReference spatialReference = null;
             switch (geoUnit)
             {
-                case Geometries.GeoUnit.DecimalDegree:
+                case Geometries.GeoUnit.Degree:
                     spatialReference = SpatialReferences.GetWgs84();
                     break;
 
@@ -131,7 +131,7 @@ namespace NorvoTix.MapKit.WinForms
                     spatialReference = SpatialReferences.GetSphericalMercator();
                     break;
 
-                case Geometries.GeoUnit.UsFoot:
+                case Geometries.GeoUnit.Feet:
                     spatialReference = SpatialReference.ParseSrid(32074);
                     break;
             }
@@ -186,7 +186,7 @@ namespace NorvoTix.MapKit.WinForms
         {
             string pointAsString = string.Empty;
             if (point != null)
-                pointAsString = point.ToString(DecimalDegreeFormat.DecimalDegree, 0);
+                pointAsString = point.ToString(DecimalDegreeFormat.DegreesMinutesSeconds, 0);
             while (pointAsString.Length < PointValueMaxLength)
                 pointAsString += SeperatorChar.ToString();
             return pointAsString;

@@ -45,7 +45,7 @@ namespace NorvoTix.MapKit.WinForms
                 zoomOutButton.Size.Height - 2));
 
             // The region is not applied on Mono.
-            if (PlatformHelper.RunningOnMono())
+            if (PlatformHelper.IsMono())
                 return;
             this.Region = new Region(maskPath);
         }
