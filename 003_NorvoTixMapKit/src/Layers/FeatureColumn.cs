@@ -15,6 +15,14 @@ namespace NorvoTix.MapKit.Layers
         private string dataType;
         private int maxLength;
 
+        /// <summary>
+        /// No name, type or length; the storage code and Clone create columns this way before
+        /// loading their state.
+        /// </summary>
+        public FeatureColumn()
+        {
+        }
+
         public FeatureColumn(string name, string dataType, int maxLength)
         {
             this.name = name;

@@ -18,6 +18,14 @@ namespace NorvoTix.MapKit.Layers
 	{
 		private KeyedCollection<Layer> layers;
 
+		/// <summary>
+		/// An empty group; a group that holds this one creates it this way before loading its state.
+		/// </summary>
+		public LayerGroup()
+			: this(new Layer[0])
+		{
+		}
+
 		public LayerGroup(IEnumerable<Layer> layers)
 		{
 			ValidationHelper.CheckParamIsNotNull(layers, "layers");

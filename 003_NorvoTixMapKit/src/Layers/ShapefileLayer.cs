@@ -8,6 +8,14 @@ namespace NorvoTix.MapKit.Layers
     public class ShapefileLayer : FeatureLayer
     {
         /// <summary>
+        /// A layer with no source yet; a layer group creates its layers this way before loading
+        /// their state, which brings the source.
+        /// </summary>
+        public ShapefileLayer()
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="ShapefileLayer"/> class.
         /// </summary>
         /// <param name="shapefilePath">The path of the .shp file.</param>

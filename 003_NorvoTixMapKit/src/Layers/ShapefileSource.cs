@@ -95,6 +95,15 @@ namespace NorvoTix.MapKit.Layers
         #region Public Constructors
 
         /// <summary>
+        /// A source with no file yet; a feature layer creates its source this way before loading
+        /// its state, which brings the path.
+        /// </summary>
+        public ShapefileSource()
+            : this(null)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of <see cref="T:NorvoTix.MapKit.Layers.ShapeFileSource"/> with a file path.
         /// </summary>
         /// <param name="filePath">File path.</param>
@@ -426,10 +435,9 @@ namespace NorvoTix.MapKit.Layers
         public override void LoadFromXml(XElement state)
         {
             base.LoadFromXml(state);
-            // FileAccess and FilePath are read into the fields directly, bypassing the property
-            // setters, so the index keeps the path and access from construction.
-            fileAccess = StorageHelper.ReadEnum<FileAccess>(state, "FileAccess");
-            filePath = StorageHelper.ReadText(state, "FilePath");
+            // The property setters pass the access and path on to the spatial index.
+            FileAccess = StorageHelper.ReadEnum<FileAccess>(state, "FileAccess");
+            FilePath = StorageHelper.ReadText(state, "FilePath");
             Encoding = StorageHelper.ReadEncoding(state, "Encoding");
         }
 

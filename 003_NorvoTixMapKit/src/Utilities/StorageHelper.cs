@@ -337,6 +337,9 @@ namespace NorvoTix.MapKit.Utilities
                 case "ASCII":
                     encoding = Encoding.ASCII;
                     break;
+                default:
+                    encoding = Encoding.GetEncoding(value);
+                    break;
             }
 
             return encoding;
@@ -375,7 +378,7 @@ namespace NorvoTix.MapKit.Utilities
         {
             if (encoding != null)
             {
-                rootElement.Add(new XElement(objectName) { Value = encoding.EncodingName });
+                rootElement.Add(new XElement(objectName) { Value = encoding.WebName });
             }
         }
 
