@@ -21,8 +21,16 @@ namespace NorvoTix.MapKit.Layers
         {
         }
 
+        /// <summary>
+        /// Uses the worldwide zoom levels of <see cref="ScaleLevels"/>.
+        /// </summary>
         public TileMatrix(GeoBound maxBound, GeoUnit worldUnit, int tileWidth, int tileHeight)
-            : this(maxBound, worldUnit, tileWidth, tileHeight, new ScaleLevels().GetScales())
+            : this(maxBound, worldUnit, tileWidth, tileHeight, new ScaleLevels())
+        {
+        }
+
+        public TileMatrix(GeoBound maxBound, GeoUnit worldUnit, int tileWidth, int tileHeight, ScaleLevels scaleLevels)
+            : this(maxBound, worldUnit, tileWidth, tileHeight, scaleLevels.GetScales())
         {
         }
 
