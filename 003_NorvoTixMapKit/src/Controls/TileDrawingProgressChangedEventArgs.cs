@@ -10,13 +10,13 @@ namespace NorvoTix.MapKit.Controls {
     /// Both values are fixed at construction.
     /// </summary>
     public class TileDrawingProgressChangedEventArgs : EventArgs {
-        public TileDrawingProgressChangedEventArgs([NotNull] TileInfo tileInfo, bool tileCompleted)
+        public TileDrawingProgressChangedEventArgs([NotNull] Tile tileInfo, bool tileCompleted)
             : base() {
             this.TileInfo = tileInfo;
             this.TileCompleted = tileCompleted;
         }
 
-        public TileInfo TileInfo { get; private set; }
+        public Tile TileInfo { get; private set; }
 
         public bool TileCompleted { get; private set; }
     }

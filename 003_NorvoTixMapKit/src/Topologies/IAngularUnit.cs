@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using ProjNet.CoordinateSystems;
 
 namespace NorvoTix.MapKit.Topologies {
     internal interface IAngularUnit : IUnit, IInfo {
