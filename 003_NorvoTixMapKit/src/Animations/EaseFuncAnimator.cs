@@ -50,7 +50,7 @@ namespace NorvoTix.MapKit.Animations
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RunAsync(double duration, MapViewport fromViewport, MapViewport toViewport, Action<MapViewport> viewportChanged,
-            CancellationTokenSource cancellation)
+            CancellationTokenSource cancellation = null)
         {
             double scaleFrom = fromViewport.WorldScale;
             double scaleChange = toViewport.WorldScale - scaleFrom;

@@ -21,6 +21,11 @@ namespace NorvoTix.MapKit.Layers
         {
         }
 
+        public TileMatrix(GeoBound maxBound, GeoUnit worldUnit, int tileWidth, int tileHeight)
+            : this(maxBound, worldUnit, tileWidth, tileHeight, new ScaleLevels().GetScales())
+        {
+        }
+
         public TileMatrix(GeoBound maxBound, GeoUnit worldUnit, int tileWidth, int tileHeight, IEnumerable<double> scales)
         {
             this.Id = Guid.NewGuid().ToString();

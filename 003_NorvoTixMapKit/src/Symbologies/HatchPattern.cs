@@ -13,7 +13,6 @@ using Point = Windows.Foundation.Point;
 using Foundation;
 using UIKit;
 using DrawingPoint = CoreGraphics.CGPoint;
-using Point = System.Windows.Point;
 
 #endif
 

@@ -12,7 +12,6 @@ using Windows.UI.Xaml.Media.Imaging;
 #else
 using UIKit;
 using DrawingPoint = CoreGraphics.CGPoint;
-using Point = System.Windows.Point;
 #endif
 
 namespace NorvoTix.MapKit.Symbologies

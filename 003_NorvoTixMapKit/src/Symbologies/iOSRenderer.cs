@@ -70,7 +70,7 @@ namespace NorvoTix.MapKit.Symbologies
 				GeoSize imageSize = renderTarget.GetSize();
 
                 // Initialize contexts
-                mainContext = GraphicsHelper.CreateBitmapContext(imageSize);
+                mainContext = new CGBitmapContext(IntPtr.Zero, (int)imageSize.Width, (int)imageSize.Height, 8, (int)imageSize.Width * 4, CGColorSpace.CreateDeviceRGB(), CGImageAlphaInfo.PremultipliedLast);
 
                 // Assigns target image output size
                 Width = imageSize.Width;
@@ -99,8 +99,8 @@ namespace NorvoTix.MapKit.Symbologies
             }
 
 			// Copies the rendered picture to the output image
-            ((UIImage)renderTarget.NativeImage)?.Dispose();
-			renderTarget.NativeImage = UIImage.FromImage(((CGBitmapContext)targetContext).ToImage());
+            (renderTarget.NativeImage as IDisposable)?.Dispose();
+			renderTarget.NativeImage = new Bitmap(UIImage.FromImage(((CGBitmapContext)targetContext).ToImage()).AsPNG().AsStream());
 
             // Clear context
             mainContext.Dispose();

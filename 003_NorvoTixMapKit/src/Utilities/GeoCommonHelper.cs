@@ -245,7 +245,7 @@ namespace NorvoTix.MapKit.Utilities
         /// <summary>
         /// The zoom scale in.
         /// </summary>
-        public static double ZoomScaleIn(double scale, IEnumerable<double> scaleLevels)
+        public static double ZoomScaleIn(this double scale, IEnumerable<double> scaleLevels)
         {
             int index = GetSnappedScaleIndex(scale, scaleLevels);
             // The index is clamped, so zooming in at the last level returns that same level rather
@@ -257,7 +257,7 @@ namespace NorvoTix.MapKit.Utilities
         /// <summary>
         /// The zoom scale out.
         /// </summary>
-        public static double ZoomScaleOut(double scale, IEnumerable<double> scaleLevels)
+        public static double ZoomScaleOut(this double scale, IEnumerable<double> scaleLevels)
         {
             int index = GetSnappedScaleIndex(scale, scaleLevels);
             // At index 0 zooming out stays on the first level.

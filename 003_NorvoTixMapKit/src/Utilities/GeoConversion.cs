@@ -47,7 +47,7 @@ namespace NorvoTix.MapKit.Utilities
         /// </summary>
         /// <param name="scale">The scale of the world.</param>
         /// <param name="worldUnit">The unit of the world values.</param>
-        public static double ConvertToResolution(double scale, GeoUnit worldUnit)
+        public static double ConvertToResolution(this double scale, GeoUnit worldUnit)
         {
             return ConvertToResolution(scale, worldUnit, GeoCommonHelper.DotsPerInch);
         }

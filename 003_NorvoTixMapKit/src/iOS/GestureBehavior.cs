@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Linq;
 
 using CoreGraphics;
 
@@ -6,6 +7,7 @@ using UIKit;
 
 using NorvoTix.MapKit.Controls;
 using NorvoTix.MapKit.Shared;
+using NorvoTix.MapKit.Utilities;
 
 namespace NorvoTix.MapKit.iOS
 {
@@ -134,6 +136,18 @@ namespace NorvoTix.MapKit.iOS
 
       protected virtual void RefreshCore()
       {
+      }
+
+      public virtual void LoadFromXml(XElement state)
+      {
+         Name = StorageHelper.ReadText(state, "Name");
+      }
+
+      public virtual XElement SaveAsXml()
+      {
+         var state = StorageHelper.CreateObjectRoot(this, "GestureBehavior");
+         StorageHelper.AppendText(state, "Name", Name);
+         return state;
       }
 
       string IKey.GetKey() { return Name; }

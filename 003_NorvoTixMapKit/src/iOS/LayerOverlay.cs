@@ -10,6 +10,7 @@ using UIKit;
 using NorvoTix.MapKit.Controls;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
+using NorvoTix.MapKit.Shared;
 using NorvoTix.MapKit.Symbologies;
 using NorvoTix.MapKit.Utilities;
 
@@ -66,7 +67,7 @@ namespace NorvoTix.MapKit.iOS
                throw image.Error;
 
             stream = new MemoryStream();
-            image.Save(stream, GeoImageFormat.Png);
+            image.Save(stream);
             // The stream must be rewound after saving, or NSData would read from its end.
             stream.Seek(0, SeekOrigin.Begin);
 

@@ -650,7 +650,7 @@ namespace NorvoTix.MapKit.iOS
                 done += l.DrawnTileCount;
             }
 
-            var args = new DrawingProgressChangedEventArgs (done, total);
+            var args = new DrawingProgressChangedEventArgs (total, done);
 
             this.OnDrawingProgressChanged (args);
         }

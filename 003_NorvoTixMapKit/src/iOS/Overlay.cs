@@ -1,4 +1,5 @@
 using System;
+using System.Xml.Linq;
 using CoreGraphics;
 using Foundation;
 using UIKit;
@@ -6,6 +7,7 @@ using NorvoTix.MapKit.Controls;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Shared;
 using NorvoTix.MapKit.Symbologies;
+using NorvoTix.MapKit.Utilities;
 
 namespace NorvoTix.MapKit.iOS
 {
@@ -104,6 +106,30 @@ namespace NorvoTix.MapKit.iOS
             // The base overlay reports no extent; derived overlays override this when they have
             // one.
             return null;
+        }
+
+        /// <summary>
+        /// 从XML中读取Overlay的状态
+        /// </summary>
+        public virtual void LoadFromXml(XElement state)
+        {
+            Name = StorageHelper.ReadText(state, "Name");
+            MaxBound = StorageHelper.ReadStorable<GeoBound>(state, "MaxBound");
+            IsVisible = StorageHelper.ReadBoolean(state, "IsVisible");
+            DrawingQuality = StorageHelper.ReadEnum<DrawingQuality>(state, "DrawingQuality");
+        }
+
+        /// <summary>
+        /// 将Overlay的状态保存为XML
+        /// </summary>
+        public virtual XElement SaveAsXml()
+        {
+            var state = StorageHelper.CreateObjectRoot(this, "Overlay");
+            StorageHelper.AppendText(state, "Name", Name);
+            StorageHelper.AppendStorable(state, "MaxBound", MaxBound);
+            StorageHelper.AppendBoolean(state, "IsVisible", IsVisible);
+            StorageHelper.AppendEnum(state, "DrawingQuality", DrawingQuality);
+            return state;
         }
 
         string IKey.GetKey()

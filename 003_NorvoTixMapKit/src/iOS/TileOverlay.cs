@@ -9,7 +9,6 @@ using UIKit;
 using NorvoTix.MapKit.Controls;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
-using NorvoTix.MapKit.Renderer;
 using NorvoTix.MapKit.Symbologies;
 using NorvoTix.MapKit.Utilities;
 

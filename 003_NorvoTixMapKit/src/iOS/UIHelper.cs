@@ -6,7 +6,7 @@ namespace NorvoTix.MapKit.iOS
 {
    internal static class UIHelper
    {
-      public static void ClearSubviews(UIView view)
+      public static void ClearSubviews(this UIView view)
       {
          // The loop runs backwards because each removal shrinks Subviews, which a forward index
          // would then skip.
