@@ -80,11 +80,6 @@ namespace CoreGraphics
 			get { return Y + Height; }
 		}
 
-		public CGPoint Location
-		{
-			get { return new CGPoint(X, Y); }
-		}
-
 		public CGSize Size
 		{
 			get { return new CGSize(Width, Height); }
@@ -175,39 +170,23 @@ namespace CoreGraphics
 	public enum CGTextDrawingMode
 	{
 		Fill,
-		Stroke,
-		FillStroke,
-		Invisible,
-		FillClip,
-		StrokeClip,
-		FillStrokeClip,
-		Clip
+		Stroke
 	}
 
 	public enum CGLineCap
 	{
-		Butt,
-		Round,
-		Square
+		Round = 1,
+		Square = 2
 	}
 
 	public enum CGImageAlphaInfo
 	{
-		None,
-		PremultipliedLast,
-		PremultipliedFirst,
-		Last,
-		First,
-		NoneSkipLast,
-		NoneSkipFirst,
-		Only
+		PremultipliedLast = 1
 	}
 
 	public enum CGPatternTiling
 	{
-		NoDistortion,
-		ConstantSpacingMinimalDistortion,
-		ConstantSpacing
+		ConstantSpacingMinimalDistortion = 1
 	}
 
 	public class CGColor : NativeObject

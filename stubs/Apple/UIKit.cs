@@ -19,7 +19,6 @@ namespace UIKit
 	[Flags]
 	public enum UIViewAutoresizing
 	{
-		None = 0,
 		FlexibleLeftMargin = 1,
 		FlexibleWidth = 2,
 		FlexibleRightMargin = 4,
