@@ -4,6 +4,7 @@ namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
 	/// Modified Stereographic of Alaska; centre and ellipsoid (Clarke 1866) or sphere are fixed.
+	/// Pj_Gs48 and Pj_Gs50 set up their own centre and coefficients through Setup.
 	/// </summary>
 	class Pj_Alsk : ProjType
 	{
@@ -38,12 +39,22 @@ namespace NorvoTix.MapKit.Layers
 			if (pjConsts == null) {
 				pjConsts = new PJconsts();
 			}
-			double esphi, chio;
-
 			pjConsts.lam0 = DataConst.DEG_TO_RAD * -152.0;
 			pjConsts.phi0 = DataConst.DEG_TO_RAD * 64.0;
+			return Setup(pjConsts, ABE, ABS, ref pj_Error);
+		}
+
+
+		/// <summary>
+		/// Fixes the ellipsoid (Clarke 1866) with coefficients abe, or the sphere with abs, and
+		/// the conformal latitude of the centre phi0.
+		/// </summary>
+		internal PJconsts Setup(PJconsts pjConsts, Complex[] abe, Complex[] abs, ref int pj_Error)
+		{
+			double esphi, chio;
+
 			if (0 != pjConsts.es) {
-				zcoeff = ABE;
+				zcoeff = abe;
 				pjConsts.a = 6378206.4;
 				pjConsts.e = MyMath.Sqrt(pjConsts.es = 0.00676866, ref pj_Error);
 				// The conformal latitude of the centre.
@@ -51,7 +62,7 @@ namespace NorvoTix.MapKit.Layers
 				chio = 2.0 * MyMath.Atan(MyMath.Tan((DataConst.HALFPI + pjConsts.phi0) * .5, ref pj_Error) *
 					MyMath.Pow((1.0 - esphi) / (1.0 + esphi), pjConsts.e * .5, ref pj_Error), ref pj_Error) - DataConst.HALFPI;
 			} else {
-				zcoeff = ABS;
+				zcoeff = abs;
 				pjConsts.a = 6370997.0;
 				chio = pjConsts.phi0;
 			}
@@ -206,7 +217,7 @@ namespace NorvoTix.MapKit.Layers
 		}
 
 
-		static Complex C(double r, double i)
+		internal static Complex C(double r, double i)
 		{
 			Complex c;
 			c.r = r;

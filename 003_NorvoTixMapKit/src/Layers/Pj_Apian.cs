@@ -3,7 +3,8 @@ using System;
 namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
-	/// Apian Globular I, spherical form only; no inverse.
+	/// Apian Globular I, spherical form only; no inverse. Pj_Bacon draws its meridians through
+	/// Globular.
 	/// </summary>
 	class Pj_Apian : ProjType
 	{
@@ -49,15 +50,24 @@ namespace NorvoTix.MapKit.Layers
 
 		internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)
 		{
+			return Globular(lp.lam, lp.phi, ref pj_Error);
+		}
+
+
+		/// <summary>
+		/// The point of longitude lam at height y.
+		/// </summary>
+		internal static XY Globular(double lam, double y, ref int pj_Error)
+		{
 			XY xy = new XY();
 			double ax, f;
 
-			xy.y = lp.phi;
+			xy.y = y;
 			// Each meridian is a circular arc through the poles; f is the offset of its centre.
-			if ((ax = MyMath.Abs(lp.lam, ref pj_Error)) >= EPS) {
+			if ((ax = MyMath.Abs(lam, ref pj_Error)) >= EPS) {
 				f = 0.5 * (HLFPI2 / ax + ax);
 				xy.x = ax - f + MyMath.Sqrt(f * f - xy.y * xy.y, ref pj_Error);
-				if (lp.lam < 0.0)
+				if (lam < 0.0)
 					xy.x = -xy.x;
 			} else {
 				xy.x = 0.0;

@@ -3,13 +3,10 @@ using System;
 namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
-	/// Bacon Globular, spherical form only; no inverse.
+	/// Bacon Globular, spherical form only; no inverse. The meridians are those of Pj_Apian.
 	/// </summary>
 	class Pj_Bacon : ProjType
 	{
-		const double HLFPI2 = 2.46740110027233965467;
-		const double EPS = 1e-10;
-
 		internal Pj_Bacon(string id, string desc)
 		{
 			this.id = id;
@@ -49,21 +46,7 @@ namespace NorvoTix.MapKit.Layers
 
 		internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)
 		{
-			XY xy = new XY();
-			double ax, f;
-
-			xy.y = DataConst.HALFPI * MyMath.Sin(lp.phi, ref pj_Error);
-			// Each meridian is a circular arc through the poles; f is the offset of its centre.
-			if ((ax = MyMath.Abs(lp.lam, ref pj_Error)) >= EPS) {
-				f = 0.5 * (HLFPI2 / ax + ax);
-				xy.x = ax - f + MyMath.Sqrt(f * f - xy.y * xy.y, ref pj_Error);
-				if (lp.lam < 0.0)
-					xy.x = -xy.x;
-			} else {
-				xy.x = 0.0;
-			}
-
-			return xy;
+			return Pj_Apian.Globular(lp.lam, DataConst.HALFPI * MyMath.Sin(lp.phi, ref pj_Error), ref pj_Error);
 		}
 	}
 }

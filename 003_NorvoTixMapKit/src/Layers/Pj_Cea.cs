@@ -9,12 +9,6 @@ namespace NorvoTix.MapKit.Layers
 	class Pj_Cea : ProjType
 	{
 		const double EPS = 1e-10;
-		const double P00 = .33333333333333333333;
-		const double P01 = .17222222222222222222;
-		const double P02 = .10257936507936507936;
-		const double P10 = .06388888888888888888;
-		const double P11 = .06640211640211640211;
-		const double P20 = .01641501294219154443;
 
 		double qp;
 		double[] apa;
@@ -52,8 +46,8 @@ namespace NorvoTix.MapKit.Layers
 			if (0 != pjConsts.es) {
 				t = MyMath.Sin(t, ref pj_Error);
 				pjConsts.k0 /= MyMath.Sqrt(1.0 - pjConsts.es * t * t, ref pj_Error);
-				apa = authset(pjConsts.es);
-				qp = qsfn(1.0, pjConsts.e, pjConsts.one_es, ref pj_Error);
+				apa = Pj_Laea.pj_authset(pjConsts.es);
+				qp = Pj_Laea.pj_qsfn(1.0, pjConsts.e, pjConsts.one_es, ref pj_Error);
 			}
 			return pjConsts;
 		}
@@ -86,7 +80,7 @@ namespace NorvoTix.MapKit.Layers
 			XY xy = new XY();
 
 			xy.x = pjConsts.k0 * lp.lam;
-			xy.y = .5 * qsfn(MyMath.Sin(lp.phi, ref pj_Error), pjConsts.e, pjConsts.one_es, ref pj_Error) / pjConsts.k0;
+			xy.y = .5 * Pj_Laea.pj_qsfn(MyMath.Sin(lp.phi, ref pj_Error), pjConsts.e, pjConsts.one_es, ref pj_Error) / pjConsts.k0;
 
 			return xy;
 		}
@@ -108,7 +102,7 @@ namespace NorvoTix.MapKit.Layers
 			LP lp = new LP();
 
 			// The authalic latitude comes from y; the series turns it back into the geodetic one.
-			lp.phi = authlat(ComFunc.aasin(2.0 * xy.y * pjConsts.k0 / qp, ref pj_Error), apa, ref pj_Error);
+			lp.phi = Pj_Laea.pj_authlat(ComFunc.aasin(2.0 * xy.y * pjConsts.k0 / qp, ref pj_Error), apa, ref pj_Error);
 			lp.lam = xy.x / pjConsts.k0;
 
 			return lp;
@@ -131,43 +125,6 @@ namespace NorvoTix.MapKit.Layers
 			}
 
 			return lp;
-		}
-
-
-		double qsfn(double sinphi, double e, double one_es, ref int pj_Error)
-		{
-			double con;
-
-			if (e >= DataConst.EPSILON) {
-				con = e * sinphi;
-				return (one_es * (sinphi / (1.0 - con * con) - (.5 / e) * MyMath.Log((1.0 - con) / (1.0 + con), ref pj_Error)));
-			}
-			return (sinphi + sinphi);
-		}
-
-
-		double[] authset(double es)
-		{
-			double t;
-			double[] APA = new double[3];
-
-			APA[0] = es * P00;
-			t = es * es;
-			APA[0] += t * P01;
-			APA[1] = t * P10;
-			t *= es;
-			APA[0] += t * P02;
-			APA[1] += t * P11;
-			APA[2] = t * P20;
-			return APA;
-		}
-
-
-		double authlat(double beta, double[] APA, ref int pj_Error)
-		{
-			double t = beta + beta;
-
-			return (beta + APA[0] * MyMath.Sin(t, ref pj_Error) + APA[1] * MyMath.Sin(t + t, ref pj_Error) + APA[2] * MyMath.Sin(t + t + t, ref pj_Error));
 		}
 	}
 }

@@ -4,22 +4,20 @@ namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
 	/// Modified Stereographic of the 50 United States; centre and ellipsoid (Clarke 1866) or sphere
-	/// are fixed.
+	/// are fixed. The maths is that of Pj_Alsk, with other coefficients.
 	/// </summary>
 	class Pj_Gs50 : ProjType
 	{
-		const double EPSLN = 1e-10;
+		static readonly Complex[] ABE = { Pj_Alsk.C(.9827497, 0.0), Pj_Alsk.C(.0210669, .0053804),
+			Pj_Alsk.C(-.1031415, -.0571664), Pj_Alsk.C(-.0323337, -.0322847), Pj_Alsk.C(.0502303, .1211983),
+			Pj_Alsk.C(.0251805, .0895678), Pj_Alsk.C(-.0012315, -.1416121), Pj_Alsk.C(.0072202, -.1317091),
+			Pj_Alsk.C(-.0194029, .0759677), Pj_Alsk.C(-.0210072, .0834037) };
+		static readonly Complex[] ABS = { Pj_Alsk.C(.9842990, 0.0), Pj_Alsk.C(.0211642, .0037608),
+			Pj_Alsk.C(-.1036018, -.0575102), Pj_Alsk.C(-.0329095, -.0320119), Pj_Alsk.C(.0499471, .1223335),
+			Pj_Alsk.C(.0260460, .0899805), Pj_Alsk.C(.0007388, -.1435792), Pj_Alsk.C(.0075848, -.1334108),
+			Pj_Alsk.C(-.0216473, .0776645), Pj_Alsk.C(-.0225161, .0853673) };
 
-		static readonly Complex[] ABE = { C(.9827497, 0.0), C(.0210669, .0053804), C(-.1031415, -.0571664),
-			C(-.0323337, -.0322847), C(.0502303, .1211983), C(.0251805, .0895678), C(-.0012315, -.1416121),
-			C(.0072202, -.1317091), C(-.0194029, .0759677), C(-.0210072, .0834037) };
-		static readonly Complex[] ABS = { C(.9842990, 0.0), C(.0211642, .0037608), C(-.1036018, -.0575102),
-			C(-.0329095, -.0320119), C(.0499471, .1223335), C(.0260460, .0899805), C(.0007388, -.1435792),
-			C(.0075848, -.1334108), C(-.0216473, .0776645), C(-.0225161, .0853673) };
-
-		Complex[] zcoeff;
-		double cchio;
-		double schio;
+		internal Pj_Alsk alsk;
 
 		internal Pj_Gs50(string id, string desc)
 		{
@@ -41,27 +39,10 @@ namespace NorvoTix.MapKit.Layers
 			if (pjConsts == null) {
 				pjConsts = new PJconsts();
 			}
-			double esphi, chio;
-
 			pjConsts.lam0 = DataConst.DEG_TO_RAD * -120.0;
 			pjConsts.phi0 = DataConst.DEG_TO_RAD * 45.0;
-			if (0 != pjConsts.es) {
-				zcoeff = ABE;
-				pjConsts.a = 6378206.4;
-				pjConsts.e = MyMath.Sqrt(pjConsts.es = 0.00676866, ref pj_Error);
-				// The conformal latitude of the centre.
-				esphi = pjConsts.e * MyMath.Sin(pjConsts.phi0, ref pj_Error);
-				chio = 2.0 * MyMath.Atan(MyMath.Tan((DataConst.HALFPI + pjConsts.phi0) * .5, ref pj_Error) *
-					MyMath.Pow((1.0 - esphi) / (1.0 + esphi), pjConsts.e * .5, ref pj_Error), ref pj_Error) - DataConst.HALFPI;
-			} else {
-				zcoeff = ABS;
-				pjConsts.a = 6370997.0;
-				chio = pjConsts.phi0;
-			}
-			pjConsts.ra = 1.0 / pjConsts.a;
-			schio = MyMath.Sin(chio, ref pj_Error);
-			cchio = MyMath.Cos(chio, ref pj_Error);
-			return pjConsts;
+			alsk = new Pj_Alsk(id, desc);
+			return alsk.Setup(pjConsts, ABE, ABS, ref pj_Error);
 		}
 
 
@@ -73,148 +54,13 @@ namespace NorvoTix.MapKit.Layers
 
 		internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
 		{
-			LP lp = new LP();
-			Complex p, fxy, fpxy, dp;
-			double den, rh, z, sinz, cosz, chi, phi, dphi, esphi;
-			int nn;
-
-			// Newton solve of the polynomial for the stereographic point p.
-			p.r = xy.x;
-			p.i = xy.y;
-			for (nn = 20; nn > 0; --nn) {
-				fxy = zpolyd1(p, zcoeff, out fpxy);
-				fxy.r -= xy.x;
-				fxy.i -= xy.y;
-				den = fpxy.r * fpxy.r + fpxy.i * fpxy.i;
-				dp.r = -(fxy.r * fpxy.r + fxy.i * fpxy.i) / den;
-				dp.i = -(fxy.i * fpxy.r - fxy.r * fpxy.i) / den;
-				p.r += dp.r;
-				p.i += dp.i;
-				if ((MyMath.Abs(dp.r, ref pj_Error) + MyMath.Abs(dp.i, ref pj_Error)) <= EPSLN)
-					break;
-			}
-			if (nn == 0) {
-				pj_Error = -20;
-				return lp;
-			}
-			rh = MyMath.Hypot(p.r, p.i);
-			z = 2.0 * MyMath.Atan(.5 * rh, ref pj_Error);
-			sinz = MyMath.Sin(z, ref pj_Error);
-			cosz = MyMath.Cos(z, ref pj_Error);
-			if (MyMath.Abs(rh, ref pj_Error) <= EPSLN) {
-				lp.phi = pjConsts.phi0;
-				lp.lam = 0.0;
-				return lp;
-			}
-			// Back from the conformal latitude chi to the geodetic one.
-			chi = ComFunc.aasin(cosz * schio + p.i * sinz * cchio / rh, ref pj_Error);
-			phi = chi;
-			for (nn = 20; nn > 0; --nn) {
-				esphi = pjConsts.e * MyMath.Sin(phi, ref pj_Error);
-				dphi = 2.0 * MyMath.Atan(MyMath.Tan((DataConst.HALFPI + chi) * .5, ref pj_Error) *
-					MyMath.Pow((1.0 + esphi) / (1.0 - esphi), pjConsts.e * .5, ref pj_Error), ref pj_Error) - DataConst.HALFPI - phi;
-				phi += dphi;
-				if (MyMath.Abs(dphi, ref pj_Error) <= EPSLN)
-					break;
-			}
-			if (nn == 0) {
-				pj_Error = -20;
-				return lp;
-			}
-			lp.phi = phi;
-			lp.lam = MyMath.Atan2(p.r * sinz, rh * cchio * cosz - p.i * schio * sinz, ref pj_Error);
-
-			return lp;
+			return alsk.Inv(xy, pjConsts, ref pj_Error);
 		}
 
 
 		internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)
 		{
-			XY xy = new XY();
-			Complex p;
-			double sinlon, coslon, esphi, chi, schi, cchi, s;
-
-			// Oblique stereographic of the conformal sphere, then the complex polynomial.
-			sinlon = MyMath.Sin(lp.lam, ref pj_Error);
-			coslon = MyMath.Cos(lp.lam, ref pj_Error);
-			esphi = pjConsts.e * MyMath.Sin(lp.phi, ref pj_Error);
-			chi = 2.0 * MyMath.Atan(MyMath.Tan((DataConst.HALFPI + lp.phi) * .5, ref pj_Error) *
-				MyMath.Pow((1.0 - esphi) / (1.0 + esphi), pjConsts.e * .5, ref pj_Error), ref pj_Error) - DataConst.HALFPI;
-			schi = MyMath.Sin(chi, ref pj_Error);
-			cchi = MyMath.Cos(chi, ref pj_Error);
-			s = 2.0 / (1.0 + schio * schi + cchio * cchi * coslon);
-			p.r = s * cchi * sinlon;
-			p.i = s * (cchio * schi - schio * cchi * coslon);
-			p = zpoly1(p, zcoeff);
-			xy.x = p.r;
-			xy.y = p.i;
-
-			return xy;
-		}
-
-
-		/// <summary>
-		/// z times the polynomial with coefficients C[0..n], by Horner's rule.
-		/// </summary>
-		Complex zpoly1(Complex z, Complex[] C)
-		{
-			Complex a;
-			double t;
-			int n = C.Length - 1;
-
-			a = C[n];
-			while (n-- > 0) {
-				t = a.r;
-				a.r = C[n].r + z.r * t - z.i * a.i;
-				a.i = C[n].i + z.r * a.i + z.i * t;
-			}
-			t = a.r;
-			a.r = z.r * t - z.i * a.i;
-			a.i = z.r * a.i + z.i * t;
-			return a;
-		}
-
-
-		/// <summary>
-		/// As zpoly1, also giving the derivative in der.
-		/// </summary>
-		Complex zpolyd1(Complex z, Complex[] C, out Complex der)
-		{
-			Complex a, b;
-			double t;
-			int n = C.Length - 1;
-			bool first = true;
-
-			a = b = C[n];
-			while (n-- > 0) {
-				if (first) {
-					first = false;
-				} else {
-					t = b.r;
-					b.r = a.r + z.r * t - z.i * b.i;
-					b.i = a.i + z.r * b.i + z.i * t;
-				}
-				t = a.r;
-				a.r = C[n].r + z.r * t - z.i * a.i;
-				a.i = C[n].i + z.r * a.i + z.i * t;
-			}
-			t = b.r;
-			b.r = a.r + z.r * t - z.i * b.i;
-			b.i = a.i + z.r * b.i + z.i * t;
-			t = a.r;
-			a.r = z.r * t - z.i * a.i;
-			a.i = z.r * a.i + z.i * t;
-			der = b;
-			return a;
-		}
-
-
-		static Complex C(double r, double i)
-		{
-			Complex c;
-			c.r = r;
-			c.i = i;
-			return c;
+			return alsk.Fwd(lp, pjConsts, ref pj_Error);
 		}
 	}
 }

@@ -4,7 +4,7 @@ namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
 	/// Lambert azimuthal equal-area (sphere and ellipsoid), in polar, equatorial or oblique
-	/// aspect by lat_0.
+	/// aspect by lat_0. Its authalic latitude helpers serve Pj_Cea and Pj_Leac too.
 	/// </summary>
 	class Pj_Laea : ProjType
 	{
@@ -311,7 +311,7 @@ namespace NorvoTix.MapKit.Layers
 		}
 
 
-		double pj_qsfn(double sinphi, double e, double one_es, ref int pj_Error)
+		internal static double pj_qsfn(double sinphi, double e, double one_es, ref int pj_Error)
 		{
 			if (e >= DataConst.EPSILON) {
 				double con = e * sinphi;
@@ -321,7 +321,7 @@ namespace NorvoTix.MapKit.Layers
 		}
 
 
-		double[] pj_authset(double es)
+		internal static double[] pj_authset(double es)
 		{
 			double t;
 			double[] APA = new double[3];
@@ -338,7 +338,7 @@ namespace NorvoTix.MapKit.Layers
 		}
 
 
-		double pj_authlat(double beta, double[] APA, ref int pj_Error)
+		internal static double pj_authlat(double beta, double[] APA, ref int pj_Error)
 		{
 			double t = beta + beta;
 			return (beta + APA[0] * MyMath.Sin(t, ref pj_Error) + APA[1] * MyMath.Sin(t + t, ref pj_Error) + APA[2] * MyMath.Sin(t + t + t, ref pj_Error));

@@ -58,18 +58,18 @@ namespace NorvoTix.MapKit.Layers
 				double ml1, m1, ml2, m2;
 
 				m1 = pj_msfn(sinphi, cosphi, pjConsts.es, ref pj_Error);
-				ml1 = pj_qsfn(sinphi, pjConsts.e, pjConsts.one_es, ref pj_Error);
+				ml1 = Pj_Laea.pj_qsfn(sinphi, pjConsts.e, pjConsts.one_es, ref pj_Error);
 				if (secant) {
 					sinphi = MyMath.Sin(phi2, ref pj_Error);
 					cosphi = MyMath.Cos(phi2, ref pj_Error);
 					m2 = pj_msfn(sinphi, cosphi, pjConsts.es, ref pj_Error);
-					ml2 = pj_qsfn(sinphi, pjConsts.e, pjConsts.one_es, ref pj_Error);
+					ml2 = Pj_Laea.pj_qsfn(sinphi, pjConsts.e, pjConsts.one_es, ref pj_Error);
 					n = (m1 * m1 - m2 * m2) / (ml2 - ml1);
 				}
 				ec = 1.0 - 0.5 * pjConsts.one_es * MyMath.Log((1.0 - pjConsts.e) / (1.0 + pjConsts.e), ref pj_Error) / pjConsts.e;
 				c = m1 * m1 + n * ml1;
 				dd = 1.0 / n;
-				rho0 = dd * MyMath.Sqrt(c - n * pj_qsfn(MyMath.Sin(pjConsts.phi0, ref pj_Error), pjConsts.e, pjConsts.one_es, ref pj_Error), ref pj_Error);
+				rho0 = dd * MyMath.Sqrt(c - n * Pj_Laea.pj_qsfn(MyMath.Sin(pjConsts.phi0, ref pj_Error), pjConsts.e, pjConsts.one_es, ref pj_Error), ref pj_Error);
 			} else {
 				if (secant)
 					n = 0.5 * (n + MyMath.Sin(phi2, ref pj_Error));
@@ -130,7 +130,7 @@ namespace NorvoTix.MapKit.Layers
 			XY xy = new XY();
 			double rho;
 
-			if ((rho = c - (ellips ? n * pj_qsfn(MyMath.Sin(lp.phi, ref pj_Error), pjConsts.e, pjConsts.one_es, ref pj_Error) :
+			if ((rho = c - (ellips ? n * Pj_Laea.pj_qsfn(MyMath.Sin(lp.phi, ref pj_Error), pjConsts.e, pjConsts.one_es, ref pj_Error) :
 				n2 * MyMath.Sin(lp.phi, ref pj_Error))) < 0.0) {
 				pj_Error = -20;
 				return xy;
@@ -146,16 +146,6 @@ namespace NorvoTix.MapKit.Layers
 		double pj_msfn(double sinphi, double cosphi, double es, ref int pj_Error)
 		{
 			return (cosphi / MyMath.Sqrt(1.0 - es * sinphi * sinphi, ref pj_Error));
-		}
-
-
-		double pj_qsfn(double sinphi, double e, double one_es, ref int pj_Error)
-		{
-			if (e >= DataConst.EPSILON) {
-				double con = e * sinphi;
-				return (one_es * (sinphi / (1.0 - con * con) - (0.5 / e) * MyMath.Log((1.0 - con) / (1.0 + con), ref pj_Error)));
-			}
-			return (sinphi + sinphi);
 		}
 
 

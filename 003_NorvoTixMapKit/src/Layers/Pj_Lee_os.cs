@@ -4,18 +4,16 @@ namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
 	/// Lee oblated stereographic (sphere) for the Pacific: a stereographic projection centred at
-	/// 165 W, 10 S, reshaped by a complex polynomial of degree 3.
+	/// 165 W, 10 S, reshaped by a complex polynomial of degree 3. The maths is that of Pj_Mil_os,
+	/// with other coefficients.
 	/// </summary>
 	class Pj_Lee_os : ProjType
 	{
-		private const double EPSLN = 1.0e-12;
-		private const int N = 2;
 		// Coefficients of the complex polynomial, real and imaginary parts.
 		private static readonly double[] AB_r = { 0.721316, 0.0, -0.0088162 };
 		private static readonly double[] AB_i = { 0.0, 0.0, -0.00617325 };
 
-		private double cchio;
-		private double schio;
+		internal Pj_Mil_os mil_os;
 
 		internal Pj_Lee_os(string id, string desc)
 		{
@@ -37,15 +35,11 @@ namespace NorvoTix.MapKit.Layers
 			if (pjConsts == null) {
 				pjConsts = new PJconsts();
 			}
-			// The centre is fixed; any lon_0/lat_0 given is replaced. es is cleared but e is kept,
-			// so Fwd and Inv still use the conformal latitude of the ellipsoid given, while the
-			// centre itself is taken as on the sphere.
+			// The centre is fixed; any lon_0/lat_0 given is replaced.
 			pjConsts.lam0 = DataConst.DEG_TO_RAD * -165.0;
 			pjConsts.phi0 = DataConst.DEG_TO_RAD * -10.0;
-			pjConsts.es = 0.0;
-			schio = MyMath.Sin(pjConsts.phi0, ref pj_Error);
-			cchio = MyMath.Cos(pjConsts.phi0, ref pj_Error);
-			return pjConsts;
+			mil_os = new Pj_Mil_os(id, desc);
+			return mil_os.Setup(pjConsts, AB_r, AB_i, ref pj_Error);
 		}
 
 
@@ -57,130 +51,13 @@ namespace NorvoTix.MapKit.Layers
 
 		internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
 		{
-			LP lp = new LP();
-			int nn;
-			double pr, pi, fr, fi, fpr, fpi, dpr, dpi;
-			double den, rh = 0.0, z, sinz = 0.0, cosz = 0.0, chi, phi = 0.0, esphi, dphi;
-
-			// Newton's method on the complex polynomial gives the stereographic point.
-			pr = xy.x;
-			pi = xy.y;
-			for (nn = 20; nn != 0; --nn) {
-				pj_zpolyd1(pr, pi, out fr, out fi, out fpr, out fpi);
-				fr -= xy.x;
-				fi -= xy.y;
-				den = fpr * fpr + fpi * fpi;
-				pr += dpr = -(fr * fpr + fi * fpi) / den;
-				pi += dpi = -(fi * fpr - fr * fpi) / den;
-				if ((MyMath.Abs(dpr, ref pj_Error) + MyMath.Abs(dpi, ref pj_Error)) <= EPSLN)
-					break;
-			}
-			if (nn != 0) {
-				rh = MyMath.Hypot(pr, pi);
-				z = 2.0 * MyMath.Atan(0.5 * rh, ref pj_Error);
-				sinz = MyMath.Sin(z, ref pj_Error);
-				cosz = MyMath.Cos(z, ref pj_Error);
-				if (MyMath.Abs(rh, ref pj_Error) <= EPSLN) {
-					lp.lam = 0.0;
-					lp.phi = pjConsts.phi0;
-					return lp;
-				}
-				chi = ComFunc.aasin(cosz * schio + pi * sinz * cchio / rh, ref pj_Error);
-				phi = chi;
-				for (nn = 20; nn != 0; --nn) {
-					esphi = pjConsts.e * MyMath.Sin(phi, ref pj_Error);
-					dphi = 2.0 * MyMath.Atan(MyMath.Tan((DataConst.HALFPI + chi) * 0.5, ref pj_Error) *
-						MyMath.Pow((1.0 + esphi) / (1.0 - esphi), pjConsts.e * 0.5, ref pj_Error), ref pj_Error) - DataConst.HALFPI - phi;
-					phi += dphi;
-					if (MyMath.Abs(dphi, ref pj_Error) <= EPSLN)
-						break;
-				}
-			}
-			if (nn != 0) {
-				lp.phi = phi;
-				lp.lam = MyMath.Atan2(pr * sinz, rh * cchio * cosz - pi * schio * sinz, ref pj_Error);
-			} else {
-				lp.lam = lp.phi = Double.PositiveInfinity;
-				pj_Error = -20;
-			}
-
-			return lp;
+			return mil_os.Inv(xy, pjConsts, ref pj_Error);
 		}
 
 
 		internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)
 		{
-			XY xy = new XY();
-			double sinlon, coslon, esphi, chi, schi, cchi, s, denom, pr, pi;
-
-			sinlon = MyMath.Sin(lp.lam, ref pj_Error);
-			coslon = MyMath.Cos(lp.lam, ref pj_Error);
-			esphi = pjConsts.e * MyMath.Sin(lp.phi, ref pj_Error);
-			chi = 2.0 * MyMath.Atan(MyMath.Tan((DataConst.HALFPI + lp.phi) * 0.5, ref pj_Error) *
-				MyMath.Pow((1.0 - esphi) / (1.0 + esphi), pjConsts.e * 0.5, ref pj_Error), ref pj_Error) - DataConst.HALFPI;
-			schi = MyMath.Sin(chi, ref pj_Error);
-			cchi = MyMath.Cos(chi, ref pj_Error);
-			// The antipode of the centre has no stereographic image.
-			denom = 1.0 + schio * schi + cchio * cchi * coslon;
-			if (denom == 0.0) {
-				pj_Error = -20;
-				return xy;
-			}
-			s = 2.0 / denom;
-			pr = s * cchi * sinlon;
-			pi = s * (cchio * schi - schio * cchi * coslon);
-			pj_zpoly1(pr, pi, out xy.x, out xy.y);
-
-			return xy;
-		}
-
-
-		// z (C[0] + z (C[1] + ... + z C[N])) for the complex z = zr + i zi.
-		void pj_zpoly1(double zr, double zi, out double ar, out double ai)
-		{
-			double t;
-			int n = N;
-
-			ar = AB_r[n];
-			ai = AB_i[n];
-			while (n-- > 0) {
-				t = ar;
-				ar = AB_r[n] + zr * t - zi * ai;
-				ai = AB_i[n] + zr * ai + zi * t;
-			}
-			t = ar;
-			ar = zr * t - zi * ai;
-			ai = zr * ai + zi * t;
-		}
-
-
-		// The same polynomial together with its derivative (br, bi).
-		void pj_zpolyd1(double zr, double zi, out double ar, out double ai, out double br, out double bi)
-		{
-			double t;
-			int n = N;
-			bool first = true;
-
-			ar = br = AB_r[n];
-			ai = bi = AB_i[n];
-			while (n-- > 0) {
-				if (first)
-					first = false;
-				else {
-					t = br;
-					br = ar + zr * t - zi * bi;
-					bi = ai + zr * bi + zi * t;
-				}
-				t = ar;
-				ar = AB_r[n] + zr * t - zi * ai;
-				ai = AB_i[n] + zr * ai + zi * t;
-			}
-			t = br;
-			br = ar + zr * t - zi * bi;
-			bi = ai + zr * bi + zi * t;
-			t = ar;
-			ar = zr * t - zi * ai;
-			ai = zr * ai + zi * t;
+			return mil_os.Fwd(lp, pjConsts, ref pj_Error);
 		}
 	}
 }

@@ -4,16 +4,18 @@ namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
 	/// Miller oblated stereographic (sphere) for Europe and Africa: a stereographic projection
-	/// centred at 20 E, 18 N, reshaped by a complex polynomial of degree 3.
+	/// centred at 20 E, 18 N, reshaped by a complex polynomial of degree 3. Pj_Lee_os sets up
+	/// its own centre and coefficients through Setup; Pj_Nzmg uses the polynomial.
 	/// </summary>
 	class Pj_Mil_os : ProjType
 	{
 		private const double EPSLN = 1.0e-12;
-		private const int N = 2;
 		// Coefficients of the complex polynomial, real and imaginary parts.
 		private static readonly double[] AB_r = { 0.924500, 0.0, 0.019430 };
 		private static readonly double[] AB_i = { 0.0, 0.0, 0.0 };
 
+		private double[] coef_r;
+		private double[] coef_i;
 		private double cchio;
 		private double schio;
 
@@ -42,6 +44,17 @@ namespace NorvoTix.MapKit.Layers
 			// centre itself is taken as on the sphere.
 			pjConsts.lam0 = DataConst.DEG_TO_RAD * 20.0;
 			pjConsts.phi0 = DataConst.DEG_TO_RAD * 18.0;
+			return Setup(pjConsts, AB_r, AB_i, ref pj_Error);
+		}
+
+
+		/// <summary>
+		/// Takes the polynomial with coefficients ab_r + i ab_i and the centre phi0 on the sphere.
+		/// </summary>
+		internal PJconsts Setup(PJconsts pjConsts, double[] ab_r, double[] ab_i, ref int pj_Error)
+		{
+			coef_r = ab_r;
+			coef_i = ab_i;
 			pjConsts.es = 0.0;
 			schio = MyMath.Sin(pjConsts.phi0, ref pj_Error);
 			cchio = MyMath.Cos(pjConsts.phi0, ref pj_Error);
@@ -66,7 +79,7 @@ namespace NorvoTix.MapKit.Layers
 			pr = xy.x;
 			pi = xy.y;
 			for (nn = 20; nn != 0; --nn) {
-				pj_zpolyd1(pr, pi, out fr, out fi, out fpr, out fpi);
+				pj_zpolyd1(pr, pi, coef_r, coef_i, out fr, out fi, out fpr, out fpi);
 				fr -= xy.x;
 				fi -= xy.y;
 				den = fpr * fpr + fpi * fpi;
@@ -129,24 +142,24 @@ namespace NorvoTix.MapKit.Layers
 			s = 2.0 / denom;
 			pr = s * cchi * sinlon;
 			pi = s * (cchio * schi - schio * cchi * coslon);
-			pj_zpoly1(pr, pi, out xy.x, out xy.y);
+			pj_zpoly1(pr, pi, coef_r, coef_i, out xy.x, out xy.y);
 
 			return xy;
 		}
 
 
-		// z (C[0] + z (C[1] + ... + z C[N])) for the complex z = zr + i zi.
-		void pj_zpoly1(double zr, double zi, out double ar, out double ai)
+		// z (C[0] + z (C[1] + ... + z C[n])) for the complex z = zr + i zi and C = C_r + i C_i.
+		internal static void pj_zpoly1(double zr, double zi, double[] C_r, double[] C_i, out double ar, out double ai)
 		{
 			double t;
-			int n = N;
+			int n = C_r.Length - 1;
 
-			ar = AB_r[n];
-			ai = AB_i[n];
+			ar = C_r[n];
+			ai = C_i[n];
 			while (n-- > 0) {
 				t = ar;
-				ar = AB_r[n] + zr * t - zi * ai;
-				ai = AB_i[n] + zr * ai + zi * t;
+				ar = C_r[n] + zr * t - zi * ai;
+				ai = C_i[n] + zr * ai + zi * t;
 			}
 			t = ar;
 			ar = zr * t - zi * ai;
@@ -155,14 +168,15 @@ namespace NorvoTix.MapKit.Layers
 
 
 		// The same polynomial together with its derivative (br, bi).
-		void pj_zpolyd1(double zr, double zi, out double ar, out double ai, out double br, out double bi)
+		internal static void pj_zpolyd1(double zr, double zi, double[] C_r, double[] C_i, out double ar, out double ai,
+			out double br, out double bi)
 		{
 			double t;
-			int n = N;
+			int n = C_r.Length - 1;
 			bool first = true;
 
-			ar = br = AB_r[n];
-			ai = bi = AB_i[n];
+			ar = br = C_r[n];
+			ai = bi = C_i[n];
 			while (n-- > 0) {
 				if (first)
 					first = false;
@@ -172,8 +186,8 @@ namespace NorvoTix.MapKit.Layers
 					bi = ai + zr * bi + zi * t;
 				}
 				t = ar;
-				ar = AB_r[n] + zr * t - zi * ai;
-				ai = AB_i[n] + zr * ai + zi * t;
+				ar = C_r[n] + zr * t - zi * ai;
+				ai = C_i[n] + zr * ai + zi * t;
 			}
 			t = br;
 			br = ar + zr * t - zi * bi;

@@ -100,7 +100,7 @@ namespace NorvoTix.MapKit.Layers
         }
         #endregion override
 
-        private PJconsts setup(PJconsts pjConsts, double p, ref int pj_Error)
+        internal PJconsts setup(PJconsts pjConsts, double p, ref int pj_Error)
         {
             double r, sp;
             double p2 = p + p;

@@ -12,7 +12,6 @@ namespace NorvoTix.MapKit.Layers
 		// Latitudes in the series are counted in units of 1e5 arc seconds.
 		private const double SEC5_TO_RAD = 0.4848136811095359935899141023;
 		private const double RAD_TO_SEC5 = 2.062648062470963551564733573;
-		private const int Nbf = 5;
 		private const int Ntpsi = 9;
 		private const int Ntphi = 8;
 
@@ -66,7 +65,7 @@ namespace NorvoTix.MapKit.Layers
 			pr = xy.y;
 			pi = xy.x;
 			for (nn = 20; nn != 0; --nn) {
-				pj_zpolyd1(pr, pi, out fr, out fi, out fpr, out fpi);
+				Pj_Mil_os.pj_zpolyd1(pr, pi, bf_r, bf_i, out fr, out fi, out fpr, out fpi);
 				fr -= xy.y;
 				fi -= xy.x;
 				den = fpr * fpr + fpi * fpi;
@@ -100,58 +99,9 @@ namespace NorvoTix.MapKit.Layers
 				pr = tpsi[i - 1] + lp.phi * pr;
 			pr *= lp.phi;
 			pi = lp.lam;
-			pj_zpoly1(pr, pi, out xy.y, out xy.x);
+			Pj_Mil_os.pj_zpoly1(pr, pi, bf_r, bf_i, out xy.y, out xy.x);
 
 			return xy;
-		}
-
-
-		// z (C[0] + z (C[1] + ... + z C[Nbf])) for the complex z = zr + i zi.
-		void pj_zpoly1(double zr, double zi, out double ar, out double ai)
-		{
-			double t;
-			int n = Nbf;
-
-			ar = bf_r[n];
-			ai = bf_i[n];
-			while (n-- > 0) {
-				t = ar;
-				ar = bf_r[n] + zr * t - zi * ai;
-				ai = bf_i[n] + zr * ai + zi * t;
-			}
-			t = ar;
-			ar = zr * t - zi * ai;
-			ai = zr * ai + zi * t;
-		}
-
-
-		// The same polynomial together with its derivative (br, bi).
-		void pj_zpolyd1(double zr, double zi, out double ar, out double ai, out double br, out double bi)
-		{
-			double t;
-			int n = Nbf;
-			bool first = true;
-
-			ar = br = bf_r[n];
-			ai = bi = bf_i[n];
-			while (n-- > 0) {
-				if (first)
-					first = false;
-				else {
-					t = br;
-					br = ar + zr * t - zi * bi;
-					bi = ai + zr * bi + zi * t;
-				}
-				t = ar;
-				ar = bf_r[n] + zr * t - zi * ai;
-				ai = bf_i[n] + zr * ai + zi * t;
-			}
-			t = br;
-			br = ar + zr * t - zi * bi;
-			bi = ai + zr * bi + zi * t;
-			t = ar;
-			ar = zr * t - zi * ai;
-			ai = zr * ai + zi * t;
 		}
 	}
 }

@@ -3,18 +3,18 @@ using System;
 namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
-	/// Putnins P6; spherical.
+	/// Putnins P6; spherical. Pj_Putp6p sets its own C_x, C_y, A, B and D.
 	/// </summary>
 	class Pj_Putp6 : ProjType
 	{
 		private const double EPS = 1e-10;
 		private const int NITER = 10;
 		private const double CON_POLE = 1.732050807568877;
-		private const double C_x = 1.01346;
-		private const double C_y = 0.91910;
-		private const double A = 4.0;
-		private const double B = 2.1471437182129378784;
-		private const double D = 2.0;
+		internal double C_x = 1.01346;
+		internal double C_y = 0.91910;
+		internal double A = 4.0;
+		internal double B = 2.1471437182129378784;
+		internal double D = 2.0;
 
 		internal Pj_Putp6(string id, string desc)
 		{

@@ -3,18 +3,11 @@ using System;
 namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
-	/// Putnins P6'; spherical.
+	/// Putnins P6'; spherical. Pj_Putp6 with other constants.
 	/// </summary>
 	class Pj_Putp6p : ProjType
 	{
-		private const double EPS = 1e-10;
-		private const int NITER = 10;
-		private const double CON_POLE = 1.732050807568877;
-		private const double C_x = 0.44329;
-		private const double C_y = 0.80404;
-		private const double A = 6.0;
-		private const double B = 5.61125;
-		private const double D = 3.0;
+		internal Pj_Putp6 putp6;
 
 		internal Pj_Putp6p(string id, string desc)
 		{
@@ -36,8 +29,13 @@ namespace NorvoTix.MapKit.Layers
 			if (pjConsts == null) {
 				pjConsts = new PJconsts();
 			}
-			pjConsts.es = 0.0;
-			return pjConsts;
+			putp6 = new Pj_Putp6(id, desc);
+			putp6.C_x = 0.44329;
+			putp6.C_y = 0.80404;
+			putp6.A = 6.0;
+			putp6.B = 5.61125;
+			putp6.D = 3.0;
+			return putp6.Proj(pjConsts, ref pj_Error);
 		}
 
 
@@ -49,39 +47,13 @@ namespace NorvoTix.MapKit.Layers
 
 		internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
 		{
-			LP lp = new LP();
-			double r;
-
-			lp.phi = xy.y / C_y;
-			r = MyMath.Sqrt(1.0 + lp.phi * lp.phi, ref pj_Error);
-			lp.lam = xy.x / (C_x * (D - r));
-			lp.phi = ComFunc.aasin(((A - r) * lp.phi - MyMath.Log(lp.phi + r, ref pj_Error)) / B, ref pj_Error);
-			return lp;
+			return putp6.Inv(xy, pjConsts, ref pj_Error);
 		}
 
 
 		internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)
 		{
-			XY xy = new XY();
-			double p, r, V;
-			int i;
-
-			// Newton iteration for the auxiliary value t in (A - r) t - ln(t + r) = B sin(phi),
-			// where r = sqrt(1 + t^2); lp.phi holds t.
-			p = B * MyMath.Sin(lp.phi, ref pj_Error);
-			lp.phi *= 1.10265779;
-			for (i = NITER; i > 0; --i) {
-				r = MyMath.Sqrt(1.0 + lp.phi * lp.phi, ref pj_Error);
-				lp.phi -= V = ((A - r) * lp.phi - MyMath.Log(lp.phi + r, ref pj_Error) - p) /
-					(A - 2.0 * r);
-				if (MyMath.Abs(V, ref pj_Error) < EPS)
-					break;
-			}
-			if (i == 0)
-				lp.phi = p < 0.0 ? -CON_POLE : CON_POLE;
-			xy.x = C_x * lp.lam * (D - MyMath.Sqrt(1.0 + lp.phi * lp.phi, ref pj_Error));
-			xy.y = C_y * lp.phi;
-			return xy;
+			return putp6.Fwd(lp, pjConsts, ref pj_Error);
 		}
 	}
 }

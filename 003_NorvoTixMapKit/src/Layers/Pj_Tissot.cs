@@ -3,7 +3,8 @@ using System;
 namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
-	/// Tissot Conic; spherical, standard parallels lat_1 and lat_2.
+	/// Tissot Conic; spherical, standard parallels lat_1 and lat_2. Pj_Vitk1 sets n, rho_c and
+	/// rho_0 its own way and projects through Fwd and Inv.
 	/// </summary>
 	class Pj_Tissot : ProjType
 	{
@@ -88,7 +89,7 @@ namespace NorvoTix.MapKit.Layers
 		/// Reads lat_1 and lat_2: del is half their difference and sig their mean. Returns -41
 		/// when one is missing and -42 when del or sig is zero, else 0.
 		/// </summary>
-		int phi12(PJconsts pjConsts, ref double del, ref int pj_Error)
+		internal int phi12(PJconsts pjConsts, ref double del, ref int pj_Error)
 		{
 			double p1, p2;
 

@@ -3,14 +3,12 @@ using System;
 namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
-	/// Vitkovsky I (equidistant conic); spherical, standard parallels lat_1 and lat_2.
+	/// Vitkovsky I (equidistant conic); spherical, standard parallels lat_1 and lat_2. Only the
+	/// cone differs from Pj_Tissot.
 	/// </summary>
 	class Pj_Vitk1 : ProjType
 	{
-		internal double n;
-		internal double rho_c;
-		internal double rho_0;
-		internal double sig;
+		internal Pj_Tissot tissot;
 
 		internal Pj_Vitk1(string id, string desc)
 		{
@@ -35,13 +33,14 @@ namespace NorvoTix.MapKit.Layers
 			double del = 0.0, cs;
 			int error;
 
-			if ((error = phi12(pjConsts, ref del, ref pj_Error)) != 0) {
+			tissot = new Pj_Tissot(id, desc);
+			if ((error = tissot.phi12(pjConsts, ref del, ref pj_Error)) != 0) {
 				pj_Error = error;
 				return null;
 			}
-			n = (cs = MyMath.Tan(del, ref pj_Error)) * MyMath.Sin(sig, ref pj_Error) / del;
-			rho_c = del / (cs * MyMath.Tan(sig, ref pj_Error)) + sig;
-			rho_0 = rho_c - pjConsts.phi0;
+			tissot.n = (cs = MyMath.Tan(del, ref pj_Error)) * MyMath.Sin(tissot.sig, ref pj_Error) / del;
+			tissot.rho_c = del / (cs * MyMath.Tan(tissot.sig, ref pj_Error)) + tissot.sig;
+			tissot.rho_0 = tissot.rho_c - pjConsts.phi0;
 			pjConsts.es = 0.0;
 			return pjConsts;
 		}
@@ -55,48 +54,13 @@ namespace NorvoTix.MapKit.Layers
 
 		internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
 		{
-			LP lp = new LP();
-			double rho;
-
-			rho = MyMath.Hypot(xy.x, xy.y = rho_0 - xy.y);
-			if (n < 0.0) {
-				rho = -rho;
-				xy.x = -xy.x;
-				xy.y = -xy.y;
-			}
-			lp.lam = MyMath.Atan2(xy.x, xy.y, ref pj_Error) / n;
-			lp.phi = rho_c - rho;
-			return lp;
+			return tissot.Inv(xy, pjConsts, ref pj_Error);
 		}
 
 
 		internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)
 		{
-			XY xy = new XY();
-			double rho = rho_c - lp.phi;
-
-			xy.x = rho * MyMath.Sin(lp.lam *= n, ref pj_Error);
-			xy.y = rho_0 - rho * MyMath.Cos(lp.lam, ref pj_Error);
-			return xy;
-		}
-
-
-		/// <summary>
-		/// Reads lat_1 and lat_2: del is half their difference and sig their mean. Returns -41
-		/// when one is missing and -42 when del or sig is zero, else 0.
-		/// </summary>
-		int phi12(PJconsts pjConsts, ref double del, ref int pj_Error)
-		{
-			double p1, p2;
-
-			if (!ComFunc.GetParam(pjConsts.paras, "tlat_1", ref pj_Error).t ||
-				!ComFunc.GetParam(pjConsts.paras, "tlat_2", ref pj_Error).t)
-				return -41;
-			p1 = ComFunc.GetParam(pjConsts.paras, "rlat_1", ref pj_Error).f;
-			p2 = ComFunc.GetParam(pjConsts.paras, "rlat_2", ref pj_Error).f;
-			del = 0.5 * (p2 - p1);
-			sig = 0.5 * (p2 + p1);
-			return (MyMath.Abs(del, ref pj_Error) < DataConst.EPS10 || MyMath.Abs(sig, ref pj_Error) < DataConst.EPS10) ? -42 : 0;
+			return tissot.Fwd(lp, pjConsts, ref pj_Error);
 		}
 	}
 }

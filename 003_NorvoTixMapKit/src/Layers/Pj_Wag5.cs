@@ -3,14 +3,11 @@ using System;
 namespace NorvoTix.MapKit.Layers
 {
 	/// <summary>
-	/// Wagner V; spherical. The Mollweide construction with fixed constants.
+	/// Wagner V; spherical. The Mollweide construction of Pj_Moll with fixed constants.
 	/// </summary>
 	class Pj_Wag5 : ProjType
 	{
-		private const int MAX_ITER = 30;
-		private const double C_x = 0.90977;
-		private const double C_y = 1.65014;
-		private const double C_p = 3.00896;
+		internal Pj_Moll moll;
 
 		internal Pj_Wag5(string id, string desc)
 		{
@@ -32,6 +29,10 @@ namespace NorvoTix.MapKit.Layers
 			if (pjConsts == null) {
 				pjConsts = new PJconsts();
 			}
+			moll = new Pj_Moll(id, desc);
+			moll.C_x = 0.90977;
+			moll.C_y = 1.65014;
+			moll.C_p = 3.00896;
 			pjConsts.es = 0.0;
 			return pjConsts;
 		}
@@ -45,37 +46,13 @@ namespace NorvoTix.MapKit.Layers
 
 		internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
 		{
-			LP lp = new LP();
-
-			lp.phi = ComFunc.aasin(xy.y / C_y, ref pj_Error);
-			lp.lam = xy.x / (C_x * MyMath.Cos(lp.phi, ref pj_Error));
-			lp.phi += lp.phi;
-			lp.phi = ComFunc.aasin((lp.phi + MyMath.Sin(lp.phi, ref pj_Error)) / C_p, ref pj_Error);
-			return lp;
+			return moll.Inv(xy, pjConsts, ref pj_Error);
 		}
 
 
 		internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)
 		{
-			XY xy = new XY();
-			double k, V;
-			int i;
-
-			// Newton iteration for t in t + sin(t) = C_p sin(phi); the auxiliary angle is t/2.
-			k = C_p * MyMath.Sin(lp.phi, ref pj_Error);
-			for (i = MAX_ITER; i > 0; --i) {
-				lp.phi -= V = (lp.phi + MyMath.Sin(lp.phi, ref pj_Error) - k) /
-					(1.0 + MyMath.Cos(lp.phi, ref pj_Error));
-				if (MyMath.Abs(V, ref pj_Error) < DataConst.EPS07)
-					break;
-			}
-			if (i == 0)
-				lp.phi = (lp.phi < 0.0) ? -DataConst.HALFPI : DataConst.HALFPI;
-			else
-				lp.phi *= 0.5;
-			xy.x = C_x * lp.lam * MyMath.Cos(lp.phi, ref pj_Error);
-			xy.y = C_y * MyMath.Sin(lp.phi, ref pj_Error);
-			return xy;
+			return moll.Fwd(lp, pjConsts, ref pj_Error);
 		}
 	}
 }
