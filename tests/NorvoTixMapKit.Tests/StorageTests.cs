@@ -54,7 +54,7 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(saved.ToString(), reloaded.SaveAsXml().ToString());
             Bitmap before = Draw(layer);
             Bitmap after = Draw(reloaded);
-            // The labels cover the middle of each box; its bottom row keeps the class colour, its edge the outline.
+            // The labels sit in the middle of each box, about pixel row 75; its bottom rows keep the class colour, its edge the outline.
             Assert.Equal(Color.Green.ToArgb(), after.GetPixel(15, 94).ToArgb());
             Assert.Equal(Color.Red.ToArgb(), after.GetPixel(65, 94).ToArgb());
             Assert.Equal(Color.Black.ToArgb(), after.GetPixel(10, 90).ToArgb());
@@ -135,10 +135,10 @@ namespace NorvoTix.MapKit.Tests
             Assert.Contains("but found the end of the text", e.Message);
         }
 
-        /// <summary>A 30 x 10 box from (minX, 5) with a POP and a NAME value; the name is its id.</summary>
+        /// <summary>A 30 x 40 box from (minX, 5) with a POP and a NAME value; the name is its id.</summary>
         private static Feature Box(double minX, string population, string name)
         {
-            return new Feature(new GeoBound(minX, 5, minX + 30, 15), name, new Dictionary<string, string> { { "POP", population }, { "NAME", name } });
+            return new Feature(new GeoBound(minX, 5, minX + 30, 45), name, new Dictionary<string, string> { { "POP", population }, { "NAME", name } });
         }
 
         private static Bitmap Draw(Layer layer)
