@@ -25,8 +25,9 @@ namespace NorvoTix.MapKit.Samples
 
             // Class breaks go on the first column whose values are all numbers, labels on the first other column.
             List<Feature> features = layer.Source.GetFeatures(RequireColumnsType.All).ToList();
-            // A database table's id and geometry columns carry no field value.
-            string[] columns = layer.Source.GetColumns().Select(c => c.Name).Where(c => features.All(f => f.FieldValues.ContainsKey(c))).ToArray();
+            // A table's id column is no value to draw by (a PostgreSQL table keeps it among the field values); geometry columns carry none.
+            string idColumn = (layer as PostgreSqlLayer)?.IdColumn ?? (layer as SqliteLayer)?.IdColumn;
+            string[] columns = layer.Source.GetColumns().Select(c => c.Name).Where(c => c != idColumn && features.All(f => f.FieldValues.ContainsKey(c))).ToArray();
             string numberColumn = columns.FirstOrDefault(c => features.All(f => double.TryParse(f.FieldValues[c], NumberStyles.Float, CultureInfo.InvariantCulture, out _)));
             string labelColumn = columns.FirstOrDefault(c => c != numberColumn);
             bool isArea = features.Any(f => f.Geometry is GeoAreaBase);
@@ -38,7 +39,8 @@ namespace NorvoTix.MapKit.Samples
                 layer.Styles.Add(new ClassBreakStyle(numberColumn, ClassBreakStyle.GetClassBreaks(values.Max(), values.Min(), 5, dimension, GeoColors.DarkRed, GeoColors.LightYellow)));
             }
 
-            layer.Styles.Add(isArea ? new FillStyle(GeoColors.Transparent, GeoColors.DimGray) : (Style)new LineStyle(GeoColors.DimGray, 2));
+            // An area's outline goes over its class colour, a plain line under it.
+            layer.Styles.Insert(isArea ? layer.Styles.Count : 0, isArea ? new FillStyle(GeoColors.Transparent, GeoColors.DimGray) : (Style)new LineStyle(GeoColors.DimGray, 2));
             if (labelColumn != null)
             {
                 layer.Styles.Add(new LabelStyle(labelColumn, new GeoFont("Arial", 10), GeoBrushes.Black, null));
