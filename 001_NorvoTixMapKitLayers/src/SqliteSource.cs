@@ -181,8 +181,15 @@ namespace NorvoTix.MapKit.Layers
         /// <returns> Columns core. </returns>
         protected override Collection<FeatureColumn> GetColumnsCore()
         {
+            return this.GetColumnsCore(null);
+        }
+
+        // A given connection reads the schema as its open transaction sees it.
+        private Collection<FeatureColumn> GetColumnsCore(SQLiteConnection connection)
+        {
             Collection<FeatureColumn> columnNames = new Collection<FeatureColumn>();            
-            using (DBHelper<SQLiteConnection, SQLiteCommand> tool = this.GetNewDbHelper(string.Format(@"pragma table_info(""{0}"")", this.Table)))
+            string sqlString = string.Format(@"pragma table_info(""{0}"")", this.Table);
+            using (DBHelper<SQLiteConnection, SQLiteCommand> tool = connection == null ? this.GetNewDbHelper(sqlString) : this.GetNewDbHelper(connection, sqlString))
             {
                 using (SQLiteDataReader reader = tool.Command.ExecuteReader())
                 {
@@ -475,9 +482,9 @@ namespace NorvoTix.MapKit.Layers
                     throw new NotImplementedException("SQLite supports a limited subset of ALTER TABLE. The ALTER TABLE command in SQLite allows the user to rename a table or to add a new column to an existing table. It is not possible to rename a column, remove a column, or add or remove constraints from a table. Refer this for detail. http://www.sqlite.org/lang_altertable.html"); 
                 }
 
-                // Columns are read again after the schema change, so newly added columns take part
-                // in the inserts and updates.
-                var columns = this.GetColumns();
+                // Columns are read again after the schema change on this connection, so newly added
+                // columns take part in the inserts and updates.
+                var columns = this.GetColumnsCore(connection);
                 this.InsertFeatures(connection, columns, result);
                 this.RemoveFeatures(connection, result);
                 this.UpdateFeatures(connection, columns, result);

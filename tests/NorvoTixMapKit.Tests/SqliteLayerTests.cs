@@ -58,6 +58,20 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void AColumnAddedWithAFeatureInOneTransactionHoldsItsValue()
+        {
+            SqliteSource source = CreateRoads(SqliteRTreeValueType.Float);
+            source.AddColumn(new SqliteFeatureColumn("owner", SqliteDataType.Text));
+            Feature road = Road("a", 2, 0, 0, 4, 4);
+            road.FieldValues["owner"] = "city";
+            source.AddFeature(road);
+            Assert.Equal(2, source.ApplyEditing().SuccessCount);
+
+            Assert.Equal(new[] { "id", "geometry", "name", "lanes", "owner" }, source.GetColumns().Select(c => c.Name));
+            Assert.Equal("city", source.GetFeatureById("1", RequireColumnsType.All).FieldValues["owner"]);
+        }
+
+        [Fact]
         public void SqliteLayerDrawsItsTableToAnImage()
         {
             SqliteSource created = CreateRoads(SqliteRTreeValueType.Float);
