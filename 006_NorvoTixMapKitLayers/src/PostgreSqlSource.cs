@@ -661,7 +661,7 @@ namespace NorvoTix.MapKit.Layers
         private void InsertFeature(Feature feature, DBHelper<NpgsqlConnection, NpgsqlCommand> dbObj)
         {
             const string geometryParaName = "geometry";
-            // The column list is read again for every inserted feature, to learn column types.
+            // The column list is read again for every inserted feature, to learn which keys are table columns.
             Collection<FeatureColumn> columns = GetColumns();
             var sb = new StringBuilder();
             string schemaStr = GetSchemaStr();
@@ -697,16 +697,7 @@ namespace NorvoTix.MapKit.Layers
                     var column = columns.FirstOrDefault(c => c.Name.Equals(columnName, StringComparison.OrdinalIgnoreCase));
                     if (column != null)
                     {
-                        // A column typed int8 always receives null, whatever the feature holds,
-                        // unless its value contains a comma.
-                        if (column.DataType.Equals("int8", StringComparison.OrdinalIgnoreCase))
-                        {
-                            sb.Append(",null");
-                        }
-                        else
-                        {
-                            sb.Append(string.Format(",'{0}'", EscapeLiteral(fieldValue)));
-                        }
+                        sb.Append(string.Format(",'{0}'", EscapeLiteral(fieldValue)));
                     }
 
                 }

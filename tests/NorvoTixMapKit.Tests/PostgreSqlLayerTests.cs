@@ -102,6 +102,18 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(new[] { "Bishop's Gate", "Elm, Oak" }, source.GetFeaturesByIds(new[] { "1", "2" }, new[] { "name" }).OrderBy(f => f.Id).Select(f => f.FieldValues["name"]));
         }
 
+        [Fact]
+        public void AnInt8ValueOfAnAddedFeatureIsStored()
+        {
+            string table = "trees_" + Guid.NewGuid().ToString("N");
+            Execute($"create table {table} (gid serial primary key, height int8, geom geometry(Point, 4326))");
+            var source = new PostgreSqlSource(connectionString, table, "gid");
+            source.AddFeature(new Feature(new GeoPoint(1, 2), "a", new Dictionary<string, string> { { "height", "5" } }));
+            Assert.Equal(1, source.ApplyEditing().SuccessCount);
+
+            Assert.Equal("5", source.GetFeatureById("1", RequireColumnsType.All).FieldValues["height"]);
+        }
+
         private string CreateRoads()
         {
             string table = "roads_" + Guid.NewGuid().ToString("N");
