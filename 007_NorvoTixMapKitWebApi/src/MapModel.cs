@@ -132,9 +132,20 @@ namespace NorvoTix.MapKit.WebApi
         /// <returns>Image.</returns>
         public virtual GeoImage GetImage(GeoBound bound, int width, int height)
         {
-            var image = new System.Drawing.Bitmap(width, height);
-            var renderer = new GdiPlusRenderer(image, bound, MapUnit);
-            renderer.Open();
+            System.Drawing.Bitmap image;
+            GdiPlusRenderer renderer;
+            try
+            {
+                image = new System.Drawing.Bitmap(width, height);
+                renderer = new GdiPlusRenderer(image, bound, MapUnit);
+                renderer.Open();
+            }
+            catch
+            {
+                // Drawing ends the model's use (DrawCore); with no drawing it ends here.
+                IsInUsing = false;
+                throw;
+            }
             Draw(renderer);
             renderer.Close();
             return new GeoImage(image);
