@@ -31,7 +31,9 @@ namespace WebApiSample
         [HttpGet("bound")]
         public IActionResult Bound(string bbox, int width = 256, int height = 256)
         {
-            return this.BoundTile(GetMapModel(), ParseBound(bbox), width, height);
+            // The bound is parsed before the model is taken, so a malformed bbox leaves no model in use.
+            var bound = ParseBound(bbox);
+            return this.BoundTile(GetMapModel(), bound, width, height);
         }
 
         // GET /features?bbox=minX,minY,maxX,maxY
