@@ -333,12 +333,13 @@ namespace NorvoTix.MapKit.Layers
             var yStep = Math.Max(bound.Height / pointCountBySide, 0.00000001);
 
             // Each step is rounded to 8 decimals so accumulated floating error does not add or
-            // drop the last column; the "+ xStep" limit makes the right edge itself get sampled.
-            for (var x = bound.UpperLeft.X; x < bound.LowerRight.X + xStep; x = Math.Round(x + xStep, 8))
+            // drop the last column; the half-step limit makes the right edge itself get sampled
+            // without a rounded step landing past it.
+            for (var x = bound.UpperLeft.X; x < bound.LowerRight.X + xStep / 2; x = Math.Round(x + xStep, 8))
             {
                 // Y runs downward from the upper edge, so this relies on UpperLeft.Y being greater
                 // than or equal to LowerRight.Y.
-                for (var y = bound.UpperLeft.Y; y > bound.LowerRight.Y - yStep; y = Math.Round(y - yStep, 8))
+                for (var y = bound.UpperLeft.Y; y > bound.LowerRight.Y - yStep / 2; y = Math.Round(y - yStep, 8))
                 {
                     list.Add(new GeoCoordinate(x, y));
                 }
