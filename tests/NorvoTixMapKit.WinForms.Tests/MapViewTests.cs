@@ -180,5 +180,21 @@ namespace NorvoTix.MapKit.WinForms.Tests
             Assert.Contains(Enumerable.Range((int)corner.X, logo.Width), x => Enumerable.Range((int)corner.Y, logo.Height).Any(y => image.GetPixel(x, y).A > 0));
             map.Close();
         }
+
+        [Fact]
+        public void ScaleBarMeasuresADegreeMapInMeters()
+        {
+            var map = new MapHost();
+            var scaleBar = new ScaleBar();
+            scaleBar.ConnectTo(map);
+            map.MapUnit = GeoUnit.Degree;
+            map.ZoomTo(new GeoPoint(10, 50), 13999);
+
+            // 1:13999 is 3.7 meters a pixel whatever the map's unit: 250 m takes 67.5 px, 500 m would take 135.
+            Label scaleLabel = (Label)scaleBar.Controls["ScaleBarLabel"];
+            Assert.Equal("250 m.", scaleLabel.Text);
+            Assert.InRange(scaleLabel.Width, 67, 68);
+            map.Close();
+        }
     }
 }

@@ -75,7 +75,7 @@ namespace NorvoTix.MapKit.WinForms
             if (Map == null)
                 return;
 
-            double resolution = GeoConversion.ConvertToResolution(scale, Map.MapUnit);
+            double resolution = GeoConversion.ConvertToResolution(scale, Geometries.GeoUnit.Meter);
             // Because the list is descending, the first fit is the longest bar narrower than the
             // control. If none fits, the label keeps its last width and text.
             foreach (double value in this.scales)
