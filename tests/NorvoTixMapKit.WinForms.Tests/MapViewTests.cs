@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using NorvoTix.MapKit.Controls;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
+using NorvoTix.MapKit.Shared;
 using NorvoTix.MapKit.Symbologies;
 using NorvoTix.MapKit.Utilities;
 using Xunit;
@@ -195,6 +196,20 @@ namespace NorvoTix.MapKit.WinForms.Tests
             Assert.Equal("250 m.", scaleLabel.Text);
             Assert.InRange(scaleLabel.Width, 67, 68);
             map.Close();
+        }
+
+        [Theory]
+        [InlineData(GeoAlignment.LowerCenter, 190, 161)]
+        [InlineData(GeoAlignment.UpperLeft, 200, 191)]
+        [InlineData(GeoAlignment.LowerRight, 180, 161)]
+        public void MarkerPutsItsAnchorPointOnItsLocation(GeoAlignment anchor, float minX, float minY)
+        {
+            // World (2000, 1090) is pixel (200, 191) on the 400 x 300 view of (0, 0)-(4000, 3000).
+            var marker = new Marker { Location = new GeoCoordinate(2000, 1090), Image = new GeoImage(new Bitmap(20, 30)), AnchorAlignment = anchor };
+
+            ScreenBoundF bound = marker.GetDrawingBound(new GeoBound(0, 0, 4000, 3000), 400, 300, 0);
+
+            Assert.Equal(new[] { minX, minY, minX + 20, minY + 30 }, new[] { bound.MinX, bound.MinY, bound.MaxX, bound.MaxY });
         }
     }
 }

@@ -156,28 +156,28 @@ namespace NorvoTix.MapKit.WinForms
             var anchor = new ScreenCoordinateF();
             switch (aligment)
             {
-                case GeoAlignment.LowerCenter:
+                case GeoAlignment.UpperCenter:
                     anchor = new ScreenCoordinateF((float)size.Width / 2, 0);
                     break;
-                case GeoAlignment.UpperCenter:
+                case GeoAlignment.LowerCenter:
                     anchor = new ScreenCoordinateF((float)size.Width / 2, (float)size.Height);
                     break;
-                case GeoAlignment.LowerLeft:
+                case GeoAlignment.UpperLeft:
                     anchor = new ScreenCoordinateF(0, 0);
                     break;
                 case GeoAlignment.CenterLeft:
                     anchor = new ScreenCoordinateF(0, (float)size.Height / 2);
                     break;
-                case GeoAlignment.UpperLeft:
+                case GeoAlignment.LowerLeft:
                     anchor = new ScreenCoordinateF(0, (float)size.Height);
                     break;
-                case GeoAlignment.LowerRight:
+                case GeoAlignment.UpperRight:
                     anchor = new ScreenCoordinateF((float)size.Width, 0);
                     break;
                 case GeoAlignment.CenterRight:
                     anchor = new ScreenCoordinateF((float)size.Width, (float)size.Height / 2);
                     break;
-                case GeoAlignment.UpperRight:
+                case GeoAlignment.LowerRight:
                     anchor = new ScreenCoordinateF((float)size.Width, (float)size.Height);
                     break;
                 case GeoAlignment.Center:
