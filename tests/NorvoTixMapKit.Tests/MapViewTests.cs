@@ -130,6 +130,28 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void PinchAndDoubleTapZoomAboutTheFingersOnAMapAwayFromTheWindowOrigin()
+        {
+            var root = new UIView(new CGRect(0, 0, 600, 400));
+            var map = new MapView(new CGRect(100, 50, 400, 300)) { MapUnit = GeoUnit.Meter };
+            root.AddSubview(map);
+            map.ZoomTo(tenMetresAPoint);
+
+            // the touches are in the map's own points, wherever the map sits in the window
+            GeoCoordinate pinched = WorldAt(map, 200, 150);
+            var pinch = Recognizers<UIPinchGestureRecognizer>(map).Single();
+            pinch.Scale = 2;
+            pinch.Drive(UIGestureRecognizerState.Changed, new CGPoint(200, 150));
+            AssertPoint(pinched.X, pinched.Y, (WorldAt(map, 200, 150).X, WorldAt(map, 200, 150).Y));
+
+            GeoCoordinate tapped = WorldAt(map, 300, 225);
+            Recognizers<UITapGestureRecognizer>(map).Single(t => t.NumberOfTapsRequired == 2).Drive(UIGestureRecognizerState.Ended, new CGPoint(300, 225));
+            NSRunLoop.Current.RunUntil(NSDate.FromTimeIntervalSinceNow(0.4));
+            Assert.Equal(2.5 * scaleOfAMetreAPoint, map.CurrentScale, 6);
+            AssertPoint(tapped.X, tapped.Y, (WorldAt(map, 300, 225).X, WorldAt(map, 300, 225).Y));
+        }
+
+        [Fact]
         public void MarkerAndPopupPointAtTheScreenPointsOfTheirLocations()
         {
             MapView map = CreateMap();

@@ -521,6 +521,15 @@ namespace NorvoTix.MapKit.iOS
         {
             if (!this.isBehaviorsChanged)
                 return;
+
+            // Each behavior's container is sized to the map and put into the event container, so
+            // the behaviors read gesture locations in the map's own coordinates.
+            foreach (var behavior in this.behaviors)
+            {
+                behavior.Container.Frame = this.Bounds;
+                if (!this.eventContainer.Subviews.Any(v => v == behavior.Container))
+                    this.eventContainer.AddSubview(behavior.Container);
+            }
         }
 
         private void SyncPlacementGroupContainers()
