@@ -178,6 +178,17 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void MarkerShowsTheImageViewItIsGiven()
+        {
+            var marker = new Marker(new GeoCoordinate(1000, 2000));
+            var pin = new UIImageView(UIImage.FromBundle("Images/marker.png"));
+
+            marker.Image = pin;
+
+            Assert.Equal(new UIView[] { pin }, marker.Subviews);
+        }
+
+        [Fact]
         public void ScaleBarShowsTheLongestRoundDistanceThatFitsItsWidth()
         {
             MapView map = CreateMap();

@@ -43,6 +43,7 @@ namespace NorvoTix.MapKit.iOS
                 image.Dispose();
                 image = null;
                 image = value;
+                AddSubview(image);
             }
         }
 
