@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using NorvoTix.MapKit.Controls;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
+using NorvoTix.MapKit.Shared;
 using NorvoTix.MapKit.Symbologies;
 using NorvoTix.MapKit.Utilities;
 using Xunit;
@@ -179,6 +180,36 @@ namespace NorvoTix.MapKit.WinForms.Tests
             Assert.Equal(400 - logo.Width, corner.X);
             Assert.Contains(Enumerable.Range((int)corner.X, logo.Width), x => Enumerable.Range((int)corner.Y, logo.Height).Any(y => image.GetPixel(x, y).A > 0));
             map.Close();
+        }
+
+        [Fact]
+        public void ScaleBarMeasuresADegreeMapInMeters()
+        {
+            var map = new MapHost();
+            var scaleBar = new ScaleBar();
+            scaleBar.ConnectTo(map);
+            map.MapUnit = GeoUnit.Degree;
+            map.ZoomTo(new GeoPoint(10, 50), 13999);
+
+            // 1:13999 is 3.7 meters a pixel whatever the map's unit: 250 m takes 67.5 px, 500 m would take 135.
+            Label scaleLabel = (Label)scaleBar.Controls["ScaleBarLabel"];
+            Assert.Equal("250 m.", scaleLabel.Text);
+            Assert.InRange(scaleLabel.Width, 67, 68);
+            map.Close();
+        }
+
+        [Theory]
+        [InlineData(GeoAlignment.LowerCenter, 190, 161)]
+        [InlineData(GeoAlignment.UpperLeft, 200, 191)]
+        [InlineData(GeoAlignment.LowerRight, 180, 161)]
+        public void MarkerPutsItsAnchorPointOnItsLocation(GeoAlignment anchor, float minX, float minY)
+        {
+            // World (2000, 1090) is pixel (200, 191) on the 400 x 300 view of (0, 0)-(4000, 3000).
+            var marker = new Marker { Location = new GeoCoordinate(2000, 1090), Image = new GeoImage(new Bitmap(20, 30)), AnchorAlignment = anchor };
+
+            ScreenBoundF bound = marker.GetDrawingBound(new GeoBound(0, 0, 4000, 3000), 400, 300, 0);
+
+            Assert.Equal(new[] { minX, minY, minX + 20, minY + 30 }, new[] { bound.MinX, bound.MinY, bound.MaxX, bound.MaxY });
         }
     }
 }
