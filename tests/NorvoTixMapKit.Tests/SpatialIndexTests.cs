@@ -41,6 +41,23 @@ namespace NorvoTix.MapKit.Tests
             }
         }
 
+        [Theory]
+        // The query holds the whole tree: every record lies inside it.
+        [InlineData(0, 0, 20, 20)]
+        // The query lies within one node's box: that node's records are still outside it.
+        [InlineData(3.2, 3.2, 3.8, 3.8)]
+        public void RtreeIndexFindsTheRecordsNotInsideABound(double minX, double minY, double maxX, double maxY)
+        {
+            var bounds = Enumerable.Range(0, 400).Select(i => Bound(i.ToString(), i % 20, i / 20, i % 20 + 0.5, i / 20 + 0.5)).ToArray();
+            var query = new GeoBound(minX, minY, maxX, maxY);
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(Path.Combine(folder, "grid.rdx"), RtreeIndexDataType.Rectangle))
+            {
+                index.Open();
+                index.Insert(bounds);
+                Assert.Equal(bounds.Where(b => !query.Contains(b)).Select(b => b.Id).OrderBy(id => id), index.GetRecordsDisjointed(query).Select(r => r.Id).OrderBy(id => id));
+            }
+        }
+
         [Fact]
         public void QuadtreeIndexFindsPointsAndBoundsAndSurvivesSaving()
         {

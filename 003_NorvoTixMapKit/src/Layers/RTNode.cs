@@ -348,12 +348,11 @@ internal virtual int NotContained(RTRectangle rt, ref ArrayList al)
 			int recordCount = GetRecordCount();
 			if(IsContained(rt))
 			{
-				ncnt = GetAllRecordsIDSetInThisNode(ref al);
 				return ncnt;
 			}
 			for(int i=0;i<recordCount;i++)
 			{				
-				if(!GetRecord(i).GetRectangle().IsContains(rt))
+				if(!GetRecord(i).GetRectangle().IsContained(rt))
 				{
 					RTNode subNode = GetSubNode(i);
 					ncnt = ncnt + subNode.NotContained(rt, ref al);
