@@ -211,9 +211,6 @@ namespace NorvoTix.MapKit.Layers
             // deleted while the file keeps its size.
             this.indexFileHandling.Seek(offsetOfShapeRecordInSHPFile + 4);
             this.indexFileHandling.WriteInt32(0, EndianByteOrder.BigEndian);
-
-            // update record count cache
-            this.recordCountCache -= 1;
         }
 
         /// <summary>
