@@ -109,6 +109,31 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(0x1A, dbf[dbf.Length - 1]);
         }
 
+        [Theory]
+        // The highest id is updated after a remove in the same transaction.
+        [InlineData("1", "3", 7, "2,3")]
+        // A moved feature of a file without a spatial index is found where it now is, once.
+        [InlineData(null, "2", 200, "1,2,3")]
+        public void ShapefileEditReadsBackWhereTheFeatureNowIs(string removedId, string movedId, double xy, string allIds)
+        {
+            string path = CreateCities();
+            File.Delete(Path.ChangeExtension(path, ".rdx"));
+            var source = new ShapefileSource(path, FileAccess.ReadWrite);
+            if (removedId != null)
+            {
+                source.RemoveFeature(removedId);
+            }
+
+            source.UpdateFeature(City(xy, xy, "moved", "1", movedId));
+            Assert.Equal(0, source.ApplyEditing().FailureCount);
+            source.Close();
+
+            source.Open();
+            Assert.Equal(new[] { movedId }, Ids(source.GetFeaturesIntersectsBound(new GeoBound(xy - 1, xy - 1, xy + 1, xy + 1))));
+            Assert.Equal(allIds, string.Join(",", Ids(source.GetFeaturesIntersectsBound(new GeoBound(-1000, -1000, 1000, 1000)))));
+            source.Close();
+        }
+
         [Fact]
         public void TransactionsAddUpdateAndDeleteOnAMemorySource()
         {

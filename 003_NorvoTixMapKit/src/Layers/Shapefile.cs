@@ -165,10 +165,7 @@ namespace NorvoTix.MapKit.Layers
             ValidationHelper.CheckIsOpened(IsOpened);
             ValidationHelper.CheckParamIsNotNull(geometry, nameof(geometry));
 
-            // The record number written into the record is always count + 1, even when editing an
-            // existing id.
-            var recordNumber = GetCount() + 1;
-            var record = new ShapefileRecord(recordNumber, shapefileHeader.FileType, geometry);
+            var record = new ShapefileRecord(recordId, shapefileHeader.FileType, geometry);
             var recordBytes = record.GetBytes();
             // Records always go at the current end of file, so the index offset is the old
             // FileLength. The length field excludes the 8-byte record header: a 36-byte record is

@@ -211,9 +211,11 @@ namespace NorvoTix.MapKit.Layers
                     continue;
                 }
 
-                // Null shapes and types without a bound, such as the default case in
-                // ReadNextRecordHeader, are skipped without being yielded.
-                if (recordHeader.ShapeType == ShapefileType.NullShape || recordHeader.Bound == null)
+                // Null shapes, types without a bound, such as the default case in
+                // ReadNextRecordHeader, and copies the index no longer points at (an edited
+                // record's earlier bytes) are skipped without being yielded.
+                if (recordHeader.ShapeType == ShapefileType.NullShape || recordHeader.Bound == null
+                    || shapefileIndex.GetRecord(recordHeader.Id)?.Offset != recordHeader.Offset)
                 {
                     this.fileStream.Seek(nextPosition, SeekOrigin.Begin);
                     continue;
