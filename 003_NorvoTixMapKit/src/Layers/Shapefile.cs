@@ -119,7 +119,7 @@ namespace NorvoTix.MapKit.Layers
 
             shapefileHandling.Seek(0);
             shapefileHandling.WriteBytes(headerBytes, headerBytes.Length);
-            // Both files share the same header bytes, as in Create.
+            // Both files share the same header bytes, as in Create; the index puts its own length in.
             shapefileIndex.WriteHeader(headerBytes);
         }
 

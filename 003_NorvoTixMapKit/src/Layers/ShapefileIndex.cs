@@ -224,6 +224,9 @@ namespace NorvoTix.MapKit.Layers
 
             indexFileHandling.Seek(0);
             indexFileHandling.WriteBytes(headerBytes, headerBytes.Length);
+            // The length field holds this file's own length in 16-bit words, not the .shp file's.
+            indexFileHandling.Seek(24);
+            indexFileHandling.WriteInt32(indexFileHandling.Length() / 2, EndianByteOrder.BigEndian);
 
             // Resetting both caches forces the count and entries to be read from disk again after
             // the header changes.
