@@ -990,7 +990,7 @@ namespace NorvoTix.MapKit.Layers
             DbfRecord record = dbfFile.Read(0);
             while (record != null)
             {
-                var newRecord = new DbfRecord(tempDbfFile.Header);
+                var newRecord = new DbfRecord(tempDbfFile.Header, new string[tempDbfFile.Header.ColumnCount], -1, record.IsDeleted);
 
                 // only copy the existed columns, ignore columns that should be deleted.
                 for (int i = 0; i < record.ColumnCount; i++)
