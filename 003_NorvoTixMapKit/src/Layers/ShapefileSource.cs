@@ -1268,8 +1268,9 @@ namespace NorvoTix.MapKit.Layers
             // Without a usable index, every record's bounding box is tested first and only the
             // matching records are loaded and tested on their full geometry. An unhandled query
             // mode leaves matchRelation null, so the query throws once it is enumerated.
+            // A box that meets the query can hold a disjoint shape: Disjointed keeps every box not inside it.
             return shapefile.GetRecordBounds()
-                .Where(b => matchRelation.Invoke(b, geometry))
+                .Where(b => spatialQueryMode == SpatialQueryMode.Disjointed ? !geometry.Contains(b) : matchRelation.Invoke(b, geometry))
                 .Select(b => shapefile.GetRecord(int.Parse(b.Id, NumberFormatInfo.InvariantInfo)))
                 .Where(r => matchRelation.Invoke(r.Geometry, geometry))
                 .Select(r => new Feature(r.Geometry, r.Id.ToString(CultureInfo.InvariantCulture), GetDataFromDbf(r.Id, columns)));
