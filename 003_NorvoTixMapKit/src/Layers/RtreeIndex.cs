@@ -258,15 +258,14 @@ namespace NorvoTix.MapKit.Layers
             int successCount = 0;
             foreach (var id in featureIds)
             {
-                // The record is looked up by its id to get the stored rectangle, because Delete
-                // finds entries by rectangle and not by id.
+                // The record is looked up by its id and then removed as stored, point or
+                // rectangle, because the tree finds entries by location and not by id.
                 ArrayList records = new ArrayList();
                 GetRoot().GetAllRecordsIDSetInThisNode(ref records);
                 RTRecord record = records.Cast<RTRecord>().FirstOrDefault(r => this.idsEngine.GetId((int)r.Data) == id);
                 if (record != null)
                 {
-                    var bound = RTHelpFunc.ToBound(record.GetRectangle());
-                    if (Delete(bound))
+                    if (GetRoot().Remove(record))
                     {
                         successCount++;
                     }
