@@ -211,9 +211,6 @@ namespace NorvoTix.MapKit.Layers
             // deleted while the file keeps its size.
             this.indexFileHandling.Seek(offsetOfShapeRecordInSHPFile + 4);
             this.indexFileHandling.WriteInt32(0, EndianByteOrder.BigEndian);
-
-            // update record count cache
-            this.recordCountCache -= 1;
         }
 
         /// <summary>
@@ -227,6 +224,9 @@ namespace NorvoTix.MapKit.Layers
 
             indexFileHandling.Seek(0);
             indexFileHandling.WriteBytes(headerBytes, headerBytes.Length);
+            // The length field holds this file's own length in 16-bit words, not the .shp file's.
+            indexFileHandling.Seek(24);
+            indexFileHandling.WriteInt32(indexFileHandling.Length() / 2, EndianByteOrder.BigEndian);
 
             // Resetting both caches forces the count and entries to be read from disk again after
             // the header changes.

@@ -990,7 +990,7 @@ namespace NorvoTix.MapKit.Layers
             DbfRecord record = dbfFile.Read(0);
             while (record != null)
             {
-                var newRecord = new DbfRecord(tempDbfFile.Header);
+                var newRecord = new DbfRecord(tempDbfFile.Header, new string[tempDbfFile.Header.ColumnCount], -1, record.IsDeleted);
 
                 // only copy the existed columns, ignore columns that should be deleted.
                 for (int i = 0; i < record.ColumnCount; i++)
@@ -1268,8 +1268,9 @@ namespace NorvoTix.MapKit.Layers
             // Without a usable index, every record's bounding box is tested first and only the
             // matching records are loaded and tested on their full geometry. An unhandled query
             // mode leaves matchRelation null, so the query throws once it is enumerated.
+            // A box that meets the query can hold a disjoint shape: Disjointed keeps every box not inside it.
             return shapefile.GetRecordBounds()
-                .Where(b => matchRelation.Invoke(b, geometry))
+                .Where(b => spatialQueryMode == SpatialQueryMode.Disjointed ? !geometry.Contains(b) : matchRelation.Invoke(b, geometry))
                 .Select(b => shapefile.GetRecord(int.Parse(b.Id, NumberFormatInfo.InvariantInfo)))
                 .Where(r => matchRelation.Invoke(r.Geometry, geometry))
                 .Select(r => new Feature(r.Geometry, r.Id.ToString(CultureInfo.InvariantCulture), GetDataFromDbf(r.Id, columns)));
