@@ -17,8 +17,10 @@ namespace OSGeo.OGR
 		private const string DegreeText = "0.0174532925199433";
 		private const double Degree = 0.0174532925199433;
 
-		private static readonly string[] projections = { "longlat", "merc", "tmerc", "utm", "lcc", "aea", "stere", "sterea", "ups", "laea", "eqc", "cea", "aeqd", "omerc", "somerc" };
-		private static readonly string[] parameterKeys = { "lat_0", "lat_1", "lat_2", "lat_ts", "lon_0", "lonc", "alpha", "gamma", "k", "x_0", "y_0" };
+		private static readonly string[] projections = { "longlat", "merc", "tmerc", "utm", "lcc", "aea", "stere", "sterea", "ups", "laea", "eqc", "cea", "aeqd", "omerc", "somerc",
+			"aitoff", "cass", "nzmg", "bonne", "crast", "eck1", "eck2", "eck3", "eck4", "eck5", "eck6", "eqdc", "gall", "geos", "gnom", "goode", "imw_p", "krovak", "labrd", "loxim", "mbtfpq",
+			"mill", "moll", "nsper", "ortho", "poly", "robin", "sinu", "gstmerc", "tcea", "tpeqd", "vandg", "wag1", "wag2", "wag3", "wag4", "wag5", "wag6", "wag7", "wintri", "wink1", "wink2" };
+		private static readonly string[] parameterKeys = { "lat_0", "lat_1", "lat_2", "lat_ts", "lon_0", "lon_1", "lon_2", "lonc", "alpha", "azi", "gamma", "h", "k", "x_0", "y_0" };
 
 		private static readonly Dictionary<string, double> meridians = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase)
 		{
@@ -40,6 +42,23 @@ namespace OSGeo.OGR
 			new Ellipsoid("WGS72", 6378135, 298.26, "WGS 72", "WGS_1972"),
 			new Ellipsoid("clrk80", 6378249.145, 293.4663, "Clarke 1880 (RGS)", "Clarke_1880_RGS"),
 			new Ellipsoid("clrk80ign", 6378249.2, 293.466021293627, "Clarke 1880 (IGN)", "Clarke_1880_IGN"),
+			new Ellipsoid("GSK2011", 6378136.5, 298.2564151, "GSK-2011", "GSK-2011"),
+			new Ellipsoid("aust_SA", 6378160, 298.25, "Australian Natl & S. Amer. 1969", "Australian_Natl_S_Amer_1969"),
+			new Ellipsoid("IAU76", 6378140, 298.257, "IAU 1976", "IAU_1976"),
+			new Ellipsoid("GRS67", 6378160, 298.247167427, "GRS 67(IUGG 1967)", "GRS_67_IUGG_1967"),
+			new Ellipsoid("evrst30", 6377276.345, 300.8017, "Everest 1830", "Everest_1830"),
+			new Ellipsoid("evrst48", 6377304.063, 300.8017, "Everest 1948", "Everest_1948"),
+			new Ellipsoid("evrst69", 6377295.664, 300.8017, "Everest 1969", "Everest_1969"),
+			new Ellipsoid("evrstSS", 6377298.556, 300.8017, "Everest (Sabah & Sarawak)", "Everest_Sabah_Sarawak"),
+			new Ellipsoid("helmert", 6378200, 298.3, "Helmert 1906", "Helmert_1906"),
+			new Ellipsoid("bess_nam", 6377483.865, 299.1528128, "Bessel 1841 (Namibia)", "Bessel_1841_Namibia"),
+			new Ellipsoid("NWL9D", 6378145, 298.25, "Naval Weapons Lab., 1965", "Naval_Weapons_Lab_1965"),
+			new Ellipsoid("hough", 6378270, 297, "Hough", "Hough"),
+			new Ellipsoid("fschr60", 6378166, 298.3, "Fischer (Mercury Datum) 1960", "Fischer_Mercury_Datum_1960"),
+			new Ellipsoid("fschr60m", 6378155, 298.3, "Modified Fischer 1960", "Modified_Fischer_1960"),
+			new Ellipsoid("fschr68", 6378150, 298.3, "Fischer 1968", "Fischer_1968"),
+			new Ellipsoid("walbeck", 6376896, 302.780000181656, "Walbeck", "Walbeck"),
+			new Ellipsoid("sphere", 6370997, 0, "Normal Sphere (r=6370997)", "Normal_Sphere_r_6370997"),
 		};
 
 		// The last entry has no PROJ.4 name: ETRS89 is read from WKT as GRS80 with a null shift.
@@ -58,7 +77,13 @@ namespace OSGeo.OGR
 			new Datum(null, "GRS80", new double[] { 0, 0, 0, 0, 0, 0, 0 }, "European_Terrestrial_Reference_System_1989", "D_ETRS_1989", "ETRS89", "GCS_ETRS_1989"),
 		};
 
-		// PROJ.4 name and WKT name (OGC or ESRI) of each method and its parameters; a parameter without default is written only when set.
+		// PROJ.4 name and WKT name (OGC or ESRI) of each method and its parameters; a parameter without default is written only when set,
+		// one whose key is no PROJ.4 key (as "aux") always with its default.
+		private static readonly Parameter[] ogcMeridian = { P("lon_0", "central_meridian", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) };
+		private static readonly Parameter[] ogcCenter = { P("lon_0", "longitude_of_center", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) };
+		private static readonly Parameter[] ogcOrigin = { P("lat_0", "latitude_of_origin", 0), P("lon_0", "central_meridian", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) };
+		private static readonly Parameter[] esriMeridian = { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0) };
+
 		private static readonly Method[] ogcMethods =
 		{
 			new Method("merc", "Mercator_1SP", new[] { P("lon_0", "central_meridian", 0), P("k", "scale_factor", 1), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
@@ -76,6 +101,47 @@ namespace OSGeo.OGR
 			new Method("aeqd", "Azimuthal_Equidistant", new[] { P("lat_0", "latitude_of_center", 0), P("lon_0", "longitude_of_center", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
 			new Method("omerc", "Hotine_Oblique_Mercator", new[] { P("lat_0", "latitude_of_center", 0), P("lonc", "longitude_of_center", 0), P("alpha", "azimuth", 0), P("gamma", "rectified_grid_angle", null), P("k", "scale_factor", 1), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
 			new Method("omerc", "Hotine_Oblique_Mercator_Azimuth_Center", new[] { P("lat_0", "latitude_of_center", 0), P("lonc", "longitude_of_center", 0), P("alpha", "azimuth", 0), P("gamma", "rectified_grid_angle", null), P("k", "scale_factor", 1), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("aitoff", "Aitoff", ogcMeridian),
+			new Method("cass", "Cassini_Soldner", ogcOrigin),
+			new Method("nzmg", "New_Zealand_Map_Grid", ogcOrigin),
+			new Method("bonne", "Bonne", new[] { P("lat_1", "standard_parallel_1", null), P("lon_0", "central_meridian", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("crast", "Craster_Parabolic", ogcMeridian),
+			new Method("eck1", "Eckert_I", ogcMeridian),
+			new Method("eck2", "Eckert_II", ogcMeridian),
+			new Method("eck3", "Eckert_III", ogcMeridian),
+			new Method("eck4", "Eckert_IV", ogcMeridian),
+			new Method("eck5", "Eckert_V", ogcMeridian),
+			new Method("eck6", "Eckert_VI", ogcMeridian),
+			new Method("eqdc", "Equidistant_Conic", new[] { P("lat_0", "latitude_of_center", 0), P("lon_0", "longitude_of_center", 0), P("lat_1", "standard_parallel_1", null), P("lat_2", "standard_parallel_2", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("gall", "Gall_Stereographic", ogcMeridian),
+			new Method("geos", "Geostationary_Satellite", new[] { P("lon_0", "central_meridian", 0), P("h", "satellite_height", null), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("gnom", "Gnomonic", ogcOrigin),
+			new Method("goode", "Goode_Homolosine", ogcMeridian),
+			new Method("imw_p", "International_Map_of_the_World_Polyconic", new[] { P("lon_0", "central_meridian", 0), P("lat_1", "Latitude_Of_1st_Point", null), P("lat_2", "Latitude_Of_2nd_Point", null), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("krovak", "Krovak", new[] { P("lat_0", "latitude_of_center", 49.5), P("lon_0", "longitude_of_center", 24.8333333333333), P("alpha", "azimuth", 30.2881397527778), P("pseudo", "pseudo_standard_parallel_1", 78.5), P("k", "scale_factor", 0.9999), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("labrd", "Laborde_Oblique_Mercator", new[] { P("lat_0", "latitude_of_center", 0), P("lon_0", "longitude_of_center", 0), P("azi", "azimuth", 0), P("k", "scale_factor", 1), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("loxim", "Loximuthal", new[] { P("lat_1", "latitude_of_origin", 0), P("lon_0", "central_meridian", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("mbtfpq", "Flat_Polar_Quartic", ogcMeridian),
+			new Method("mill", "Miller_Cylindrical", ogcCenter),
+			new Method("moll", "Mollweide", ogcMeridian),
+			new Method("ortho", "Orthographic", ogcOrigin),
+			new Method("poly", "Polyconic", ogcOrigin),
+			new Method("robin", "Robinson", ogcCenter),
+			new Method("sinu", "Sinusoidal", ogcCenter),
+			new Method("gstmerc", "Gauss_Schreiber_Transverse_Mercator", new[] { P("lat_0", "latitude_of_origin", 0), P("lon_0", "central_meridian", 0), P("k", "scale_factor", 1), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("tcea", "Transverse_Cylindrical_Equal_Area", new[] { P("lat_0", "latitude_of_origin", 0), P("lon_0", "central_meridian", 0), P("k", "scale_factor", 1), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("tpeqd", "Two_Point_Equidistant", new[] { P("lat_1", "Latitude_Of_1st_Point", 0), P("lon_1", "Longitude_Of_1st_Point", 0), P("lat_2", "Latitude_Of_2nd_Point", 0), P("lon_2", "Longitude_Of_2nd_Point", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("vandg", "VanDerGrinten", ogcMeridian),
+			new Method("wag1", "Wagner_I", ogcMeridian),
+			new Method("wag2", "Wagner_II", ogcMeridian),
+			new Method("wag3", "Wagner_III", new[] { P("lat_ts", "latitude_of_origin", 0), P("lon_0", "central_meridian", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("wag4", "Wagner_IV", ogcMeridian),
+			new Method("wag5", "Wagner_V", ogcMeridian),
+			new Method("wag6", "Wagner_VI", ogcMeridian),
+			new Method("wag7", "Wagner_VII", ogcMeridian),
+			new Method("wintri", "Winkel_Tripel", new[] { P("lon_0", "central_meridian", 0), P("lat_1", "standard_parallel_1", null), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("wink1", "Winkel_I", new[] { P("lon_0", "central_meridian", 0), P("lat_ts", "standard_parallel_1", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
+			new Method("wink2", "Winkel_II", new[] { P("lon_0", "central_meridian", 0), P("lat_1", "standard_parallel_1", 0), P("x_0", "false_easting", 0), P("y_0", "false_northing", 0) }),
 		};
 
 		private static readonly Method[] esriMethods =
@@ -95,6 +161,43 @@ namespace OSGeo.OGR
 			new Method("aeqd", "Azimuthal_Equidistant", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("lat_0", "Latitude_Of_Origin", 0) }),
 			new Method("omerc", "Hotine_Oblique_Mercator_Azimuth_Natural_Origin", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("k", "Scale_Factor", 1), P("alpha", "Azimuth", 0), P("lonc", "Longitude_Of_Center", 0), P("lat_0", "Latitude_Of_Center", 0), P("gamma", "XY_Plane_Rotation", null) }, "Rectified_Skew_Orthomorphic_Natural_Origin"),
 			new Method("omerc", "Hotine_Oblique_Mercator_Azimuth_Center", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("k", "Scale_Factor", 1), P("alpha", "Azimuth", 0), P("lonc", "Longitude_Of_Center", 0), P("lat_0", "Latitude_Of_Center", 0), P("gamma", "XY_Plane_Rotation", null) }, "Rectified_Skew_Orthomorphic_Center"),
+			new Method("aitoff", "Aitoff", esriMeridian),
+			new Method("cass", "Cassini", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("scale", "Scale_Factor", 1), P("lat_0", "Latitude_Of_Origin", 0) }),
+			new Method("nzmg", "New_Zealand_Map_Grid", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Longitude_Of_Origin", 0), P("lat_0", "Latitude_Of_Origin", 0) }),
+			new Method("bonne", "Bonne", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("lat_1", "Standard_Parallel_1", null) }),
+			new Method("crast", "Craster_Parabolic", esriMeridian),
+			new Method("eck1", "Eckert_I", esriMeridian),
+			new Method("eck2", "Eckert_II", esriMeridian),
+			new Method("eck3", "Eckert_III", esriMeridian),
+			new Method("eck4", "Eckert_IV", esriMeridian),
+			new Method("eck5", "Eckert_V", esriMeridian),
+			new Method("eck6", "Eckert_VI", esriMeridian),
+			new Method("eqdc", "Equidistant_Conic", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("lat_1", "Standard_Parallel_1", null), P("lat_2", "Standard_Parallel_2", 0), P("lat_0", "Latitude_Of_Origin", 0) }),
+			new Method("gall", "Gall_Stereographic", esriMeridian),
+			new Method("geos", "Geostationary_Satellite", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Longitude_Of_Center", 0), P("h", "Height", null), P("option", "Option", 0) }),
+			new Method("gnom", "Gnomonic", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Longitude_Of_Center", 0), P("lat_0", "Latitude_Of_Center", 0) }),
+			new Method("goode", "Goode_Homolosine", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("option", "Option", 0) }),
+			new Method("krovak", "Krovak", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("pseudo", "Pseudo_Standard_Parallel_1", 78.5), P("k", "Scale_Factor", 0.9999), P("alpha", "Azimuth", 30.2881397527778),
+				P("lon_0", "Longitude_Of_Center", 24.8333333333333), P("lat_0", "Latitude_Of_Center", 49.5), P("xs", "X_Scale", -1), P("ys", "Y_Scale", 1), P("rotation", "XY_Plane_Rotation", 90) }),
+			new Method("labrd", "Laborde_Oblique_Mercator", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("k", "Scale_Factor", 1), P("azi", "Azimuth", 0), P("lon_0", "Longitude_Of_Center", 0), P("lat_0", "Latitude_Of_Center", 0) }),
+			new Method("loxim", "Loximuthal", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("lat_1", "Central_Parallel", 0) }),
+			new Method("mbtfpq", "Flat_Polar_Quartic", esriMeridian),
+			new Method("mill", "Miller_Cylindrical", esriMeridian),
+			new Method("moll", "Mollweide", esriMeridian),
+			new Method("nsper", "Vertical_Near_Side_Perspective", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Longitude_Of_Center", 0), P("lat_0", "Latitude_Of_Center", 0), P("h", "Height", null) }),
+			new Method("ortho", "Local", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("scale", "Scale_Factor", 1), P("azimuth", "Azimuth", 0), P("lon_0", "Longitude_Of_Center", 0), P("lat_0", "Latitude_Of_Center", 0) }),
+			new Method("poly", "Polyconic", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("lat_0", "Latitude_Of_Origin", 0) }),
+			new Method("robin", "Robinson", esriMeridian),
+			new Method("sinu", "Sinusoidal", esriMeridian),
+			new Method("tcea", "Transverse_Cylindrical_Equal_Area", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("k", "Scale_Factor", 1), P("lat_0", "Latitude_Of_Origin", 0) }),
+			new Method("tpeqd", "Two_Point_Equidistant", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lat_1", "Latitude_Of_1st_Point", 0), P("lat_2", "Latitude_Of_2nd_Point", 0), P("lon_1", "Longitude_Of_1st_Point", 0), P("lon_2", "Longitude_Of_2nd_Point", 0) }),
+			new Method("vandg", "Van_der_Grinten_I", esriMeridian),
+			new Method("wag4", "Wagner_IV", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("origin", "Latitude_Of_Origin", 0) }),
+			new Method("wag5", "Wagner_V", esriMeridian),
+			new Method("wag7", "Wagner_VII", esriMeridian),
+			new Method("wintri", "Winkel_Tripel", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("lat_1", "Standard_Parallel_1", null) }),
+			new Method("wink1", "Winkel_I", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("lat_ts", "Standard_Parallel_1", 0) }),
+			new Method("wink2", "Winkel_II", new[] { P("x_0", "False_Easting", 0), P("y_0", "False_Northing", 0), P("lon_0", "Central_Meridian", 0), P("lat_1", "Standard_Parallel_1", 0) }),
 		};
 
 		private readonly NumberFormatInfo format;
@@ -163,7 +266,7 @@ namespace OSGeo.OGR
 				if (parameter == null)
 					continue;
 				double value = ParseNumber(node.Text(1));
-				if (parameter.Key == "x_0" || parameter.Key == "y_0")
+				if (parameter.Key == "x_0" || parameter.Key == "y_0" || parameter.Key == "h")
 					value = toMeter == 1 ? value : Math.Round(value * toMeter, 9);
 				else if (parameter.Key != "k" && parameter.Key != "aux" && angle != 1)
 					value = Math.Round(value * angle, 12);
@@ -564,8 +667,10 @@ namespace OSGeo.OGR
 					if (noUoff)
 						return esri ? "Hotine_Oblique_Mercator_Azimuth_Natural_Origin" : "Hotine_Oblique_Mercator";
 					return "Hotine_Oblique_Mercator_Azimuth_Center";
-				default:
+				case "somerc":
 					return "Hotine_Oblique_Mercator_Azimuth_Center";
+				default:
+					return (esri ? esriMethods.Concat(ogcMethods) : ogcMethods).First(m => m.Proj == proj).Name;
 			}
 		}
 
@@ -598,7 +703,7 @@ namespace OSGeo.OGR
 			}
 			if (IsPolar() && !values.ContainsKey("lat_ts"))
 				values["lat_ts"] = values["lat_0"];
-			foreach (string key in new[] { "x_0", "y_0" })
+			foreach (string key in new[] { "x_0", "y_0", "h" })
 			{
 				if (values.ContainsKey(key) && toMeter != 1)
 					values[key] = Math.Round(values[key] / toMeter, 9);
@@ -794,6 +899,9 @@ namespace OSGeo.OGR
 				new Unit("ft", 0.3048, "foot", "Foot"),
 				new Unit("us-ft", 1200.0 / 3937, "US survey foot", "Foot_US"),
 				new Unit("km", 1000, "kilometre", "Kilometer"),
+				new Unit("ch", 20.1168, "chain", "chain"),
+				new Unit("link", 0.201168, "link", "link"),
+				new Unit("ind-yd", 0.91439523, "Indian yard (1937)", "Indian yard (1937)"),
 			};
 
 			internal readonly string Key, Name, EsriName;
