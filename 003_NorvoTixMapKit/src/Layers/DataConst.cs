@@ -44,6 +44,7 @@ namespace NorvoTix.MapKit.Layers
         internal const double SIXTH = .1666666666666666667;
         internal const double RA4 = .04722222222222222222;
         internal const double RA6 = .02215608465608465608;
+        internal const double RV4 = .06944444444444444444;
         internal const double RV6 = .04243827160493827160;
 
         #endregion

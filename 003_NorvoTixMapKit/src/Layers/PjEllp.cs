@@ -111,7 +111,7 @@ namespace NorvoTix.MapKit.Layers
 				pjconsts.a *= 1.0 - pjconsts.es * (DataConst.SIXTH + pjconsts.es * (DataConst.RA4 + pjconsts.es * DataConst.RA6));
 				pjconsts.es = 0.0;
 			} else if (ComFunc.GetParam(pj_consts.paras,"tR_V",ref pj_Error).t) { /* sphere--vol. of ellipsoid */
-				pjconsts.a *= 1.0 - pjconsts.es * (DataConst.SIXTH + pjconsts.es * (DataConst.RA4 + pjconsts.es * DataConst.RV6));
+				pjconsts.a *= 1.0 - pjconsts.es * (DataConst.SIXTH + pjconsts.es * (DataConst.RV4 + pjconsts.es * DataConst.RV6));
 				pjconsts.es = 0.0;
 			} else if (ComFunc.GetParam(pj_consts.paras,"tR_a",ref pj_Error).t) {/* sphere--arithmetic mean */
 				pjconsts.a = .5 * (maj + min);
