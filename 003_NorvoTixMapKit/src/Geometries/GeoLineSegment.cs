@@ -265,11 +265,11 @@ namespace NorvoTix.MapKit.Geometries
 
             // solve special case (if the line is horizontal) 
             if (tempy1 == tempy2)
-                tempy1 *= 1.0000000001;
+                tempy1 += 0.0000000001 * Math.Max(1, Math.Abs(tempy1));
 
             // solve special case (if the line is vertical) 
             if (tempx1 == tempx2)
-                tempx1 *= 1.0000000001;
+                tempx1 += 0.0000000001 * Math.Max(1, Math.Abs(tempx1));
 
             double maxX = Math.Max(tempx1, tempx2);
             double minX = Math.Min(tempx1, tempx2);
