@@ -71,6 +71,33 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(proj4.Split(' ').OrderBy(p => p), back.Split(' ').OrderBy(p => p));
         }
 
+        [Theory]
+        // echo 9.5 50.5 | cs2cs -f %.6f +proj=longlat +datum=WGS84 +to +proj=tmerc +lat_0=0 +lon_0=9 +k=1 +x_0=3500000 +y_0=0 +ellps=bessel +towgs84=598.1,73.7,418.2,0.202,0.045,-2.455,6.7 +units=m +no_defs
+        [InlineData("31467", 9.5, 50.5, 3535548.716972, 5596143.842715)]
+        // echo -90 40 | cs2cs -f %.6f +proj=longlat +datum=WGS84 +to +proj=laea +lat_0=45 +lon_0=-100 +x_0=0 +y_0=0 +ellps=sphere +units=m +no_defs
+        [InlineData("2163", -90, 40, 850045.515520, -504360.089264)]
+        // echo -80 45 | cs2cs -f %.6f +proj=longlat +datum=WGS84 +to +proj=aea +lat_0=40 +lon_0=-96 +lat_1=20 +lat_2=60 +x_0=0 +y_0=0 +ellps=GRS80 +towgs84=0,0,0,0,0,0,0 +units=m +no_defs
+        [InlineData("102008", -80, 45, 1180749.059858, 690579.547888)]
+        // echo 10 50 | cs2cs -f %.6f +proj=longlat +datum=WGS84 +to +proj=sinu +R=6371000 +units=m
+        [InlineData("+proj=sinu +R=6371000 +units=m", 10, 50, 714747.211071, 5559746.332228)]
+        // echo -80 45 | cs2cs -f %.6f +proj=longlat +datum=WGS84 +to +proj=eqdc +lat_1=20 +lat_2=60 +lon_0=-96 +ellps=GRS80 +units=m
+        [InlineData("+proj=eqdc +lat_1=20 +lat_2=60 +lon_0=-96 +ellps=GRS80 +units=m", -80, 45, 1180383.275209, 5089062.031023)]
+        // echo 10.5 50.5 | cs2cs -f %.6f +proj=longlat +datum=WGS84 +to +proj=cass +lat_0=50 +lon_0=10 +x_0=40000 +y_0=10000 +ellps=bessel +units=m
+        [InlineData("+proj=cass +lat_0=50 +lon_0=10 +x_0=40000 +y_0=10000 +ellps=bessel +units=m", 10.5, 50.5, 75470.125951, 65730.041506)]
+        public void ReferenceByCodeOrProj4ReprojectsAsCs2csAlsoAfterItsWktRoundTrip(string reference, double lon, double lat, double x, double y)
+        {
+            SpatialReference target = reference.StartsWith("+") ? SpatialReference.ParseProj4(reference) : SpatialReference.ParseSrid(int.Parse(reference));
+            SpatialReference back = SpatialReference.ParseProj4(SpatialReference.ConvertWktToProj4(SpatialReference.ConvertProj4ToWkt(target.Proj4)));
+
+            Assert.Equal(GeoUnit.Meter, target.Unit);
+            foreach (SpatialReference spatialReference in new[] { target, back })
+            {
+                GeoPoint projected = new Proj4Projection(SpatialReferences.GetWgs84(), spatialReference).ConvertToTarget(new GeoPoint(lon, lat));
+                Assert.Equal(x, projected.X, 3);
+                Assert.Equal(y, projected.Y, 3);
+            }
+        }
+
         [Fact]
         public void UnknownEpsgCodeGivesAnEmptyReferenceThatDoesNotReproject()
         {
