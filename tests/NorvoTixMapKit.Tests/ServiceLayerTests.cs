@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
 using NorvoTix.MapKit.Symbologies;
@@ -62,6 +63,21 @@ namespace NorvoTix.MapKit.Tests
             Bitmap map = Draw(layer, world, 512, 512);
 
             Assert.Equal(Color.FromArgb(red, green, blue).ToArgb(), map.GetPixel(x, y).ToArgb());
+        }
+
+        [Fact]
+        public void AProjectionSharedByParallelDrawsGivesEveryCallTheSingleThreadAnswer()
+        {
+            // Longitude/latitude to the tiles' spherical mercator. Four points in five lie on a pole, which the engine
+            // cannot place: it gives them as infinity and keeps its error code in its state meanwhile.
+            GeoCoordinate[] points = Enumerable.Range(0, 1000).Select(i => new GeoCoordinate(i % 360 - 180, i % 5 == 0 ? 80 - i % 160 : 90)).ToArray();
+            GeoCoordinate[] expected = new Proj4Projection(SpatialReference.ParseSrid(4326), SpatialReference.ParseSrid(900913)).ConvertToTarget(points);
+            var shared = new Proj4Projection(SpatialReference.ParseSrid(4326), SpatialReference.ParseSrid(900913));
+
+            Task<GeoCoordinate[][]>[] threads = Enumerable.Range(0, 8).Select(t => Task.Factory.StartNew(
+                () => Enumerable.Range(0, 50).Select(i => shared.ConvertToTarget(points)).ToArray(), TaskCreationOptions.LongRunning)).ToArray();
+
+            Assert.All(threads.SelectMany(t => t.Result), answer => Assert.Equal(expected, answer));
         }
 
         [Fact]

@@ -66,22 +66,27 @@ namespace NorvoTix.MapKit.Layers
                 return input;
             }
 
-            ProjType fromProjType = GetProjType(from.Proj4);
-            ProjType toProjType = GetProjType(to.Proj4);
-
-            // The engine takes and gives geographic coordinates in radians.
-            double fromFactor = fromProjType.pjConsts.isLatlong ? DegreeToRadian : 1;
-            double toFactor = toProjType.pjConsts.isLatlong ? DegreeToRadian : 1;
-            ProjUV[] uv = input.Select(c => new ProjUV { u = c.X * fromFactor, v = c.Y * fromFactor }).ToArray();
-            double[] z = new double[uv.Length];
-
-            int error = gisSystem.Pj_Transform(fromProjType, toProjType, uv.Length, 1, uv, z);
-            if (error != 0)
+            // The system and the dictionary are built lazily, and the system keeps each call's error
+            // (some projections their working values) in fields: parallel draws convert one at a time.
+            lock (projTypes)
             {
-                throw new InvalidOperationException(string.Format("The coordinates cannot be reprojected from \"{0}\" to \"{1}\" (error {2}).", from.Proj4, to.Proj4, error));
-            }
+                ProjType fromProjType = GetProjType(from.Proj4);
+                ProjType toProjType = GetProjType(to.Proj4);
 
-            return uv.Select(p => new GeoCoordinate(p.u / toFactor, p.v / toFactor)).ToArray();
+                // The engine takes and gives geographic coordinates in radians.
+                double fromFactor = fromProjType.pjConsts.isLatlong ? DegreeToRadian : 1;
+                double toFactor = toProjType.pjConsts.isLatlong ? DegreeToRadian : 1;
+                ProjUV[] uv = input.Select(c => new ProjUV { u = c.X * fromFactor, v = c.Y * fromFactor }).ToArray();
+                double[] z = new double[uv.Length];
+
+                int error = gisSystem.Pj_Transform(fromProjType, toProjType, uv.Length, 1, uv, z);
+                if (error != 0)
+                {
+                    throw new InvalidOperationException(string.Format("The coordinates cannot be reprojected from \"{0}\" to \"{1}\" (error {2}).", from.Proj4, to.Proj4, error));
+                }
+
+                return uv.Select(p => new GeoCoordinate(p.u / toFactor, p.v / toFactor)).ToArray();
+            }
         }
 
         private ProjType GetProjType(string proj4)
