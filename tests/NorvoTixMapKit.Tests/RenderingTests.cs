@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
@@ -23,6 +25,24 @@ namespace NorvoTix.MapKit.Tests
 
             Assert.Equal(Argb(GeoColors.Blue), image.GetPixel(25, 90).ToArgb());
             Assert.Equal(Argb(GeoColors.White), image.GetPixel(75, 90).ToArgb());
+        }
+
+        [Fact]
+        public void StyleThemeSavedToAFileShowsItsFillWithoutOutline()
+        {
+            // BaseLand, the first style, fills with no outline. Its thumbnail is 50 pixels wide from x = 85, at a height
+            // the title above it sets, so its middle column is searched for the fill colour.
+            var theme = new DefaultStyleTheme();
+            string file = Path.Combine(Path.GetTempPath(), "ntx-theme-" + Guid.NewGuid().ToString("N") + ".png");
+            theme.SaveTo(file);
+            int[] column;
+            using (var sheet = new Bitmap(file))
+            {
+                column = Enumerable.Range(0, sheet.Height).Select(y => sheet.GetPixel(110, y).ToArgb()).ToArray();
+            }
+            File.Delete(file);
+
+            Assert.Contains(Argb(((GeoSolidBrush)((FillStyle)theme.Styles[0]).FillBrush).Color), column);
         }
 
         [Fact]

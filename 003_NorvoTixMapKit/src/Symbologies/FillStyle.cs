@@ -138,9 +138,9 @@ namespace NorvoTix.MapKit.Symbologies
         {
             double width = size.Width;
             double height = size.Height;
-            // The thumbnail reads outlinePen.Thickness, so it needs a non-null pen. A one-unit pen
-            // shrinks the drawing area by one.
-            if (outlinePen.Thickness == 1)
+            // A style without an outline draws its circle with no pen. A one-unit pen shrinks the
+            // drawing area by one.
+            if (outlinePen?.Thickness == 1)
             {
                 width -= 1;
                 height -= 1;
@@ -154,7 +154,7 @@ namespace NorvoTix.MapKit.Symbologies
             // The radius leaves room for the outline on both sides. For 32×32 with thickness 2,
             // the center is (16, 16) and the radius is (32 − 4) / 2 = 14. With thickness 1 the
             // area is 31, the center is (15.5, 15.5) and the radius is 14.5.
-            var circle = new GeoEllipse(new GeoPoint(width / 2.0, height / 2.0), (System.Math.Min(width, height) - outlinePen.Thickness * 2) / 2.0);
+            var circle = new GeoEllipse(new GeoPoint(width / 2.0, height / 2.0), (System.Math.Min(width, height) - (outlinePen?.Thickness ?? 0) * 2) / 2.0);
             // The thumbnail draws with no offset and an inherited level, so the style's OffsetX,
             // OffsetY and Level are ignored here.
             renderer.DrawArea(circle, outlinePen, fillBrush, 0, 0, RenderingLevel.Inherit);

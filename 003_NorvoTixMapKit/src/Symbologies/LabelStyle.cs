@@ -420,7 +420,7 @@ namespace NorvoTix.MapKit.Symbologies
                 GeoAlignment tempAlignment = this.Alignment;
                 this.Alignment = GeoAlignment.Center;
                 Feature feature = new Feature(new GeoPoint(size.Width * 0.5, size.Height * 0.5));
-                feature.FieldValues.Add(dataColumn, "T");
+                feature.FieldValues.Add(dataColumn ?? string.Empty, "T");
                 DrawOneFeature(feature, renderer);
                 renderer.Close();
                 this.Alignment = tempAlignment;
