@@ -56,8 +56,8 @@ namespace NorvoTix.MapKit.Layers
                 values = values.Select(c => Math.Round(c, round.Value));
             }
             	
-			// Except also removes duplicates. NaN, which marks cells the interpolation could not
-			// fill, is dropped along with NoDataValue. With rounding on, NoDataValue is only
+			// Except also removes duplicates. NoDataValue, which marks cells the interpolation could
+			// not fill, is dropped along with NaN. With rounding on, NoDataValue is only
 			// matched when it survives rounding unchanged.
 			return values.Distinct()
 				.Except(new double[] { double.NaN, GridInfo.NoDataValue })
@@ -208,8 +208,8 @@ namespace NorvoTix.MapKit.Layers
 				for (int column = 0; column < columnCount; column++)
 				{
 					// The computed points share the grid's row/column layout, so values copy
-					// across index for index.
-					cellValues[row, column] = calculatedPoints[row, column].Value;
+					// across index for index; a cell the interpolation cannot fill gets noData.
+					cellValues[row, column] = double.IsNaN(calculatedPoints[row, column].Value) ? noData : calculatedPoints[row, column].Value;
 				}
 			}
 
