@@ -195,7 +195,7 @@ namespace NorvoTix.MapKit.Symbologies {
           // A missing column yields an empty string, which fails to parse unless a
           // GottenFieldValue handler supplies a value. Features with unparsable values are
           // skipped.
-          var fieldValue = feature.FieldValues.ContainsKey(this.dataColumn) ? feature.FieldValues[this.dataColumn] : string.Empty;
+          var fieldValue = this.dataColumn != null && feature.FieldValues.ContainsKey(this.dataColumn) ? feature.FieldValues[this.dataColumn] : string.Empty;
           var args = new GottenFieldValueEventArgs(fieldValue, feature);
           OnGottenFieldValue(args);
           var intensity = 0d;
