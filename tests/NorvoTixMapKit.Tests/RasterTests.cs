@@ -47,6 +47,20 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void TiledGeoTiffFillsABoundThatStartsInsideATile()
+        {
+            // Pixels 10-26 across and 12-28 down, all red: the bound starts inside the first tile and ends in the
+            // second tile column and row, 6.25 map pixels a pixel.
+            var layer = new GeoTiffLayer(WriteGeoTiff("map.tif", true, true), null);
+
+            Bitmap image = Draw(new GeoBound(110, 32, 126, 48), layer);
+
+            Assert.Equal(Color.Red.ToArgb(), image.GetPixel(87, 12).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), image.GetPixel(12, 87).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), image.GetPixel(87, 87).ToArgb());
+        }
+
+        [Fact]
         public void PngIsDrawnWhereTheWorldFileBesideItPlacesIt()
         {
             string path = WritePng("photo.png");

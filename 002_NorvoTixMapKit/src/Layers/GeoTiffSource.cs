@@ -644,12 +644,16 @@ namespace NorvoTix.MapKit.Layers
 
             // Get the number of tiles row and column to draw
             int startTileX = this.image.ComputeTile(screenX, screenY, 0, this.varSamplesPerPixel);
-            int endTileX = this.image.ComputeTile(screenEndX, screenY, 0, this.varSamplesPerPixel);
+            int endTileX = this.image.ComputeTile(screenEndX + this.varTileWidth - 1, screenY, 0, this.varSamplesPerPixel);
 
             int tileToCaptureStartingX = screenStartX % this.varTileWidth;
             int tileToCaptureStartingY = screenStartY % this.varTileHeight;
             float widthDiff = tileToCaptureStartingX * scaleX;
             float heightDiff = tileToCaptureStartingY * scaleY;
+
+            // the blocks are read from the corner of the first tile, so the last tile row and column are reached
+            screenX = screenStartX -= tileToCaptureStartingX;
+            screenY = screenStartY -= tileToCaptureStartingY;
 
             // draw image with
             int drawingTilesWidth = (endTileX - startTileX) * this.varTileWidth;
@@ -685,7 +689,7 @@ namespace NorvoTix.MapKit.Layers
                             while (screenY <= screenEndY)
                             {
                                 GeoTiffTileInfo info = new GeoTiffTileInfo(screenX, screenY, screenStartX, screenStartY, screenEndX, screenEndY, screenStartPositionX, screenStartPositionY, drawingWholeImageWidth, drawingWholeImageHeight, drawingWholeRenderer);
-                                Task.Factory.StartNew(this.DrawWholeImageWithTasks, info, TaskCreationOptions.AttachedToParent);
+                                this.DrawWholeImageWithTasks(info);
 
                                 screenX += 2 * this.varTileWidth;
                                 screenStartPositionX = screenStartPositionX + drawingWholeImageWidth;
