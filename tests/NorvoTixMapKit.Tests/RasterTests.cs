@@ -44,6 +44,8 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(Color.Lime.ToArgb(), image.GetPixel(20, 3).ToArgb());
             Assert.Equal(Color.Red.ToArgb(), image.GetPixel(10, 20).ToArgb());
             Assert.Equal(Color.White.ToArgb(), image.GetPixel(80, 20).ToArgb());
+            // A map beside the image draws none of it.
+            Assert.Equal(Color.White.ToArgb(), Draw(new GeoBound(300, 0, 400, 100), layer).GetPixel(10, 10).ToArgb());
         }
 
         [Fact]

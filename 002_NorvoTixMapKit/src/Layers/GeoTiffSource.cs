@@ -330,6 +330,11 @@ namespace NorvoTix.MapKit.Layers
                     finalImage = this.nupg_ReadImage((int)screenF.MinX, (int)screenF.MinY, (int)screenF.Width, (int)screenF.Height, width, height);
                 }
             }
+            else
+            {
+                // a bound that misses the image gets a blank image over the whole drawing
+                return new GeoImage(imageWidth, imageHeight) { Bound = drawingBound };
+            }
 
             finalImage.Bound = adjustBound;
             return finalImage;
