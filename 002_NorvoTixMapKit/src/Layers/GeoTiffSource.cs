@@ -495,7 +495,7 @@ namespace NorvoTix.MapKit.Layers
             Dictionary<short, double> returnDict = new Dictionary<short, double>();
             foreach (KeyValuePair<short, ScreenBoundF> eachKeyValue in imageLevels)
             {
-                returnDict.Add(eachKeyValue.Key, boundsToCapture.Width / eachKeyValue.Value.Width);
+                returnDict.Add(eachKeyValue.Key, boundsToCapture.Height / eachKeyValue.Value.Height);
             }
 
             return returnDict;
