@@ -51,8 +51,8 @@ namespace NorvoTix.MapKit.Layers
         {
 	        ResolutionX = worldBound.Width/imageWidth;
 	        ResolutionY = worldBound.Height / imageHeight;
-	        Left = worldBound.MinX;
-	        Top = worldBound.MaxY;
+	        Left = worldBound.MinX + ResolutionX * 0.5;
+	        Top = worldBound.MaxY - ResolutionY * 0.5;
         }
 
         public WorldFile(double resolutionX, double resolutionY, double rotationX, double rotationY, double left, double top)
