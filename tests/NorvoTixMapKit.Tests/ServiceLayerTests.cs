@@ -94,6 +94,11 @@ namespace NorvoTix.MapKit.Tests
             Draw(cached, world, 512, 512);
             Draw(cached, world, 512, 512);
             Assert.Equal(4, cachedRequests());
+            // Turned off after it has drawn, the cache no longer answers: each draw fetches its four tiles.
+            ((TileServiceSource)cached.Source).TileCacheCapability = 0;
+            Draw(cached, world, 512, 512);
+            Draw(cached, world, 512, 512);
+            Assert.Equal(12, cachedRequests());
 
             var uncached = new OpenStreetMapLayer();
             ((TileServiceSource)uncached.Source).TileCacheCapability = 0;

@@ -79,7 +79,15 @@ namespace NorvoTix.MapKit.Layers
         public int TileCacheCapability
         {
             get { return imageCache.MaxCapacity; }
-            set { imageCache.MaxCapacity = value; }
+            set
+            {
+                imageCache.MaxCapacity = value;
+                // Tiles cached before are dropped, so each later draw fetches its tiles and releases them.
+                if (value == 0)
+                {
+                    imageCache.Clear();
+                }
+            }
         }
 
         #endregion
