@@ -88,6 +88,25 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void ValueStyleReloadsItsColumnAndDrawsTheSameImage()
+        {
+            var layer = new MemoryLayer();
+            layer.Columns.Add(new FeatureColumn("NAME", "String", 10));
+            layer.Features.Add(Box(10, "30", "Alpha"));
+            layer.Features.Add(Box(60, "80", "Beta"));
+            layer.Styles.Add(new ValueStyle("NAME", new ValueItem("Alpha", new FillStyle(GeoColors.Green)), new ValueItem("Beta", new FillStyle(GeoColors.Red))));
+
+            var reloaded = new MemoryLayer();
+            reloaded.LoadFromXml(XElement.Parse(layer.SaveAsXml().ToString()));
+
+            Bitmap before = Draw(layer);
+            Bitmap after = Draw(reloaded);
+            Assert.Equal(Color.Green.ToArgb(), after.GetPixel(25, 90).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), after.GetPixel(75, 90).ToArgb());
+            Assert.Empty(from x in Enumerable.Range(0, 100) from y in Enumerable.Range(0, 100) where before.GetPixel(x, y) != after.GetPixel(x, y) select x);
+        }
+
+        [Fact]
         public void SpatialReferenceAndProjectionReloadWithTheirDefinitions()
         {
             SpatialReference utm = SpatialReference.ParseSrid(32632);

@@ -261,6 +261,7 @@ namespace NorvoTix.MapKit.Symbologies
         public override void LoadFromXml(XElement state)
         {
             base.LoadFromXml(state);
+            DataColumn = state.ReadText("DataColumn");
             state.ReadCollection("ValueItems", ValueItems, StorageHelper.LoadStorable<ValueItem>);
         }
 
@@ -268,6 +269,7 @@ namespace NorvoTix.MapKit.Symbologies
         public override XElement SaveAsXml()
         {
             XElement root = base.SaveAsXml();
+            root.AppendText("DataColumn", DataColumn);
             root.AppendEnumerable("ValueItems", ValueItems, StorageHelper.SaveStorable);
             return root;
         }
