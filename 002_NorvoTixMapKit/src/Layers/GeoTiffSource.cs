@@ -330,6 +330,11 @@ namespace NorvoTix.MapKit.Layers
                     finalImage = this.nupg_ReadImage((int)screenF.MinX, (int)screenF.MinY, (int)screenF.Width, (int)screenF.Height, width, height);
                 }
             }
+            else
+            {
+                // a bound that misses the image gets a blank image over the whole drawing
+                return new GeoImage(imageWidth, imageHeight) { Bound = drawingBound };
+            }
 
             finalImage.Bound = adjustBound;
             return finalImage;
@@ -490,7 +495,7 @@ namespace NorvoTix.MapKit.Layers
             Dictionary<short, double> returnDict = new Dictionary<short, double>();
             foreach (KeyValuePair<short, ScreenBoundF> eachKeyValue in imageLevels)
             {
-                returnDict.Add(eachKeyValue.Key, boundsToCapture.Width / eachKeyValue.Value.Width);
+                returnDict.Add(eachKeyValue.Key, boundsToCapture.Height / eachKeyValue.Value.Height);
             }
 
             return returnDict;
@@ -644,12 +649,16 @@ namespace NorvoTix.MapKit.Layers
 
             // Get the number of tiles row and column to draw
             int startTileX = this.image.ComputeTile(screenX, screenY, 0, this.varSamplesPerPixel);
-            int endTileX = this.image.ComputeTile(screenEndX, screenY, 0, this.varSamplesPerPixel);
+            int endTileX = this.image.ComputeTile(screenEndX + this.varTileWidth - 1, screenY, 0, this.varSamplesPerPixel);
 
             int tileToCaptureStartingX = screenStartX % this.varTileWidth;
             int tileToCaptureStartingY = screenStartY % this.varTileHeight;
             float widthDiff = tileToCaptureStartingX * scaleX;
             float heightDiff = tileToCaptureStartingY * scaleY;
+
+            // the blocks are read from the corner of the first tile, so the last tile row and column are reached
+            screenX = screenStartX -= tileToCaptureStartingX;
+            screenY = screenStartY -= tileToCaptureStartingY;
 
             // draw image with
             int drawingTilesWidth = (endTileX - startTileX) * this.varTileWidth;
@@ -685,7 +694,7 @@ namespace NorvoTix.MapKit.Layers
                             while (screenY <= screenEndY)
                             {
                                 GeoTiffTileInfo info = new GeoTiffTileInfo(screenX, screenY, screenStartX, screenStartY, screenEndX, screenEndY, screenStartPositionX, screenStartPositionY, drawingWholeImageWidth, drawingWholeImageHeight, drawingWholeRenderer);
-                                Task.Factory.StartNew(this.DrawWholeImageWithTasks, info, TaskCreationOptions.AttachedToParent);
+                                this.DrawWholeImageWithTasks(info);
 
                                 screenX += 2 * this.varTileWidth;
                                 screenStartPositionX = screenStartPositionX + drawingWholeImageWidth;
