@@ -201,6 +201,11 @@ namespace NorvoTix.MapKit.Tests
             // at 0.4 m a point, 25 m is 62.5 points and 50 m would be 125
             map.ZoomTo(new GeoPoint(0, 0), 0.4 * scaleOfAMetreAPoint);
             Assert.Equal("25 m.", scaleBar.TextView.Text);
+
+            // a scale is the same ratio in any map unit, so a degree map shows the same bar
+            map.MapUnit = GeoUnit.Degree;
+            map.ZoomTo(new GeoPoint(10, 50), 100 * scaleOfAMetreAPoint);
+            Assert.Equal("10 km.", scaleBar.TextView.Text);
         }
 
         [Fact]

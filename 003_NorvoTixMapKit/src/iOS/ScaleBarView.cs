@@ -184,7 +184,7 @@ namespace NorvoTix.MapKit.iOS
 		private void SyncUI()
 		{
 			// Update barwidth
-			var resoltuion = GeoConversion.ConvertToResolution(this.Scale, this.MapView.MapUnit);
+			var resoltuion = GeoConversion.ConvertToResolution(this.Scale, GeoUnit.Meter);
 			// Takes the first (largest) distance whose length in pixels is narrower than the view.
 			// For example, at 100 m per pixel and 120 wide, 10000 m gives 100 px and the label "10
 			// km.". If none fit, the bar and text keep their old values.
