@@ -151,9 +151,9 @@ namespace NorvoTix.MapKit.Wpf
         {
             if (base.Map != null)
             {
-                // The resolution is map units per pixel, so distance divided by resolution gives
-                // the bar length in pixels.
-                double num = GeoConversion.ConvertToResolution(scale, base.Map.MapUnit);
+                // The resolution is metres per pixel, whatever the map unit, so distance in metres
+                // divided by resolution gives the bar length in pixels.
+                double num = GeoConversion.ConvertToResolution(scale, GeoUnit.Meter);
                 // The list runs from largest to smallest, so the first distance that fits under
                 // MaxWidth is the largest round distance the bar can show. If none fits, the
                 // previous width and text stay as they were.
