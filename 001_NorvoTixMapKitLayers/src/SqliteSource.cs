@@ -564,7 +564,7 @@ namespace NorvoTix.MapKit.Layers
                 // Every non-key column is written on each update. Values missing from a feature
                 // are set to an empty string rather than kept.
                 var updateColumns = columns.Select(c => c.Name).Except(new string[] { this.IdColumn, this.GeometryColumn }).ToArray();                    
-                string sqlColumns = ", " + string.Join(",", updateColumns.Select(n => string.Format("{0} = @{1}", n, n)));
+                string sqlColumns = updateColumns.Length > 0 ? ", " + string.Join(",", updateColumns.Select(n => string.Format("{0} = @{1}", n, n))) : string.Empty;
 
                 string updateFeatureSqlString = string.Format("UPDATE {0} SET {1} = @{2} {3} WHERE {4} = @{5}", 
                                                                 this.Table, 
