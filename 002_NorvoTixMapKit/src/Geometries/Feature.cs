@@ -94,9 +94,9 @@ namespace NorvoTix.MapKit.Geometries
                 char separator = fieldValues.FirstOrDefault()?.Contains(":") == true ? ':' : '=';
                 foreach (string text in fieldValues)
                 {
-                    string[] items = text.Split(separator);
-                    // First and last pieces are used, so "Name:a:b" stores "a"→... key "Name",
-                    // value "b", and text with no separator stores itself as both key and value.
+                    string[] items = text.Split(new[] { separator }, 2);
+                    // The text is split at the first separator only, so "Name:a:b" stores key "Name",
+                    // value "a:b", and text with no separator stores itself as both key and value.
                     _fieldValues[items.First()] = items.Last();
                 }
             }
