@@ -1054,15 +1054,15 @@ namespace NorvoTix.MapKit.Geometries
             var selfRightBottomX = self.LowerRight.X;
             var selfRightBottomY = self.LowerRight.Y;
 
-            // Each edge of the result takes the other bound's edge when it lies strictly inside
+            // Each edge of the result takes the other bound's edge when it lies inside or on
             // this bound's range, and this bound's edge otherwise. With self X 0..10 and other X
             // 5..20, the minimum X becomes 5 and the maximum X stays 10, giving 5..10. The four
             // starting values above are always overwritten here.
-            minA = otherLeftTopX > selfLeftTopX && otherLeftTopX < selfRightBottomX ? otherLeftTopX : selfLeftTopX;
-            maxA = otherRightBottomY > selfRightBottomY && otherRightBottomY < selfLeftTopY ? otherRightBottomY : selfRightBottomY;
+            minA = otherLeftTopX >= selfLeftTopX && otherLeftTopX <= selfRightBottomX ? otherLeftTopX : selfLeftTopX;
+            maxA = otherRightBottomY >= selfRightBottomY && otherRightBottomY <= selfLeftTopY ? otherRightBottomY : selfRightBottomY;
 
-            minB = otherRightBottomX > selfLeftTopX && otherRightBottomX < selfRightBottomX ? otherRightBottomX : selfRightBottomX;
-            maxB = otherLeftTopY > selfRightBottomY && otherLeftTopY < selfLeftTopY ? otherLeftTopY : selfLeftTopY;
+            minB = otherRightBottomX >= selfLeftTopX && otherRightBottomX <= selfRightBottomX ? otherRightBottomX : selfRightBottomX;
+            maxB = otherLeftTopY >= selfRightBottomY && otherLeftTopY <= selfLeftTopY ? otherLeftTopY : selfLeftTopY;
 
             // The arguments are passed as (minX, minY, maxX, maxY) despite the local names, so
             // minA and minB are X values and maxA and maxB are Y values. The constructor reorders
