@@ -24,7 +24,7 @@ namespace NorvoTix.MapKit.Geometries
         /// </summary>
         [MethodImplAttribute(MethodImplOptions.NoInlining)]
         public GeoMultiPolygon()
-            : this(null)
+            : this((IEnumerable<GeoPolygon>)null)
         {
         }
 
