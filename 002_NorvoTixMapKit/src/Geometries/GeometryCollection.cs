@@ -229,9 +229,9 @@ namespace NorvoTix.MapKit.Geometries
             var minDistance = double.MaxValue;
             foreach (var gmt in this._geometries)
             {
-                // Distances are always compared in meters regardless of sourceUnit, so members of
-                // mixed size rank on one scale; only the returned point uses sourceUnit.
-                var distance = gmt.GetDistanceTo(target, GeoUnit.Meter, LengthUnit.Meter);
+                // Distances are measured with sourceUnit and compared in meters, so members of
+                // mixed size rank on one scale.
+                var distance = gmt.GetDistanceTo(target, sourceUnit, LengthUnit.Meter);
                 if (minDistance > distance)
                 {
                     minDistance = distance;
