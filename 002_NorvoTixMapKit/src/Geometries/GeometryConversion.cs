@@ -375,10 +375,11 @@ namespace NorvoTix.MapKit.Geometries
         {
             var geometry = new GeoPolygon();
             var count = ReadInt(binaryReader, endianByteOrder);
-            geometry.OuterRing = ReadLinearRing(binaryReader, endianByteOrder);
+            if (count > 0)
+                geometry.OuterRing = ReadLinearRing(binaryReader, endianByteOrder);
 
-            // With a ring count of 1 or less, no inner rings are read, but an outer ring is always
-            // read even when the count is 0.
+            // With a ring count of 1 or less, no inner rings are read, and with a count of 0 no
+            // outer ring is read either.
             for (var i = 0; i < count - 1; i++)
             {
                 geometry.InnerRings.Add(ReadLinearRing(binaryReader, endianByteOrder));
