@@ -248,7 +248,7 @@ namespace NorvoTix.MapKit.Layers
 
             XDocument doc = null;
             // A metadata file that is missing or older than the cache duration is fetched again;
-            // otherwise the file on disk is read without taking the lock.
+            // otherwise the file on disk is read under the read lock.
             if (CheckTimeOut(metadataFile))
             {
                 DeleteMapsMetadata(metadataFile);
@@ -256,7 +256,19 @@ namespace NorvoTix.MapKit.Layers
             }
             else
             {
-                doc = XDocument.Load(metadataFile);
+                ReadWriteLockSlim.EnterReadLock();
+                try
+                {
+                    if (File.Exists(metadataFile))
+                        doc = XDocument.Load(metadataFile);
+                }
+                finally
+                {
+                    ReadWriteLockSlim.ExitReadLock();
+                }
+
+                if (doc == null)
+                    doc = DownloadMetadataServer(metadataFile);
             }
 
             BingMapsMetadata metadata = null;
@@ -303,7 +315,7 @@ namespace NorvoTix.MapKit.Layers
             try
             {
                 // The write lock serialises saves from the parallel tile threads that share this
-                // path; reads in GetBingMapsMetadata do not take the lock.
+                // path; reads in GetBingMapsMetadata take the read lock.
                 ReadWriteLockSlim.EnterWriteLock();
                 CreatePathDir(path);
                 doc.Save(path);
@@ -328,10 +340,9 @@ namespace NorvoTix.MapKit.Layers
             var fileInfo = new FileInfo(path);
             if (fileInfo.Exists)
             {
-                // Age is measured from the file's creation time; deleting the file before each
-                // save resets it. For example, a file 1.2 days old with a 1-day duration is
-                // refetched.
-                bool timeOut = TimeSpan.FromTicks(DateTime.Now.Ticks - fileInfo.CreationTime.Ticks).TotalDays > BingMapsCacheDuration ? true : false;    // 超过 1 天
+                // Age is measured from the file's last write time; each save resets it. For
+                // example, a file 1.2 days old with a 1-day duration is refetched.
+                bool timeOut = TimeSpan.FromTicks(DateTime.Now.Ticks - fileInfo.LastWriteTime.Ticks).TotalDays > BingMapsCacheDuration ? true : false;    // 超过 1 天
                 return timeOut;
             }
             else
