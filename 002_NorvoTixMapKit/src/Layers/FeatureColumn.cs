@@ -53,14 +53,16 @@ namespace NorvoTix.MapKit.Layers
 
         /// <summary>
         /// Copies through an XML round trip, so a subclass copy holds only what its SaveAsXml and
-        /// LoadFromXml carry. The runtime type needs a public parameterless constructor for
+        /// LoadFromXml carry. A subclass runtime type needs a public parameterless constructor for
         /// Activator.CreateInstance.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual FeatureColumn Clone()
         {
             XElement state = this.SaveAsXml();
-            FeatureColumn clone = (FeatureColumn) Activator.CreateInstance(base.GetType());
+            FeatureColumn clone = base.GetType() == typeof(FeatureColumn)
+                ? new FeatureColumn(null, null, 0)
+                : (FeatureColumn) Activator.CreateInstance(base.GetType());
             clone.LoadFromXml(state);
             return clone;
         }
