@@ -390,7 +390,7 @@ namespace NorvoTix.MapKit.Layers
                     // In this code f is used as the squared eccentricity rather than the
                     // flattening: one_es = 1 - f. For WGS84, f ≈ 0.00669438 gives one_es ≈
                     // 0.99330562.
-                    projType.PJConst.a_orig    = projType.PJConst.f;
+                    projType.PJConst.a_orig    = projType.PJConst.da;
                     // The value returned by Ln0OO is stored as lna.
                     projType.PJConst.lna       = MyMath.Ln0OO(projType.PJConst.f, ref this.m_ErrorCode);
                     projType.PJConst.ra        = 1.0 / projType.PJConst.da;
