@@ -248,6 +248,7 @@ namespace NorvoTix.MapKit.Layers
             {
                 System.IO.MemoryStream mStream = new System.IO.MemoryStream();
                 mStream.Write(myArray, 0, lLen);
+                mStream.Position = 0;
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter myBF = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                 myct = (CTable)myBF.Deserialize(mStream);
             }
@@ -285,6 +286,7 @@ namespace NorvoTix.MapKit.Layers
             {
                 System.IO.MemoryStream mStream = new System.IO.MemoryStream();
                 mStream.Write(myArray, 0, myArray.Length);
+                mStream.Position = 0;
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter myBF = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                 myct.PDIDArray = (FLP[])myBF.Deserialize(mStream);
             }
@@ -435,7 +437,7 @@ namespace NorvoTix.MapKit.Layers
             }
             else this.ellipseVal = null;
 
-            this.pjConst.SemiMajorAxis = ComFunc.GetPValue(p.Params, "da", ref errno).DVal;
+            if (!ComFunc.GetPValue(p.Params, "tR", ref errno).Exist) this.pjConst.SemiMajorAxis = ComFunc.GetPValue(p.Params, "da", ref errno).DVal;
             if (ComFunc.GetPValue(p.Params, "tes", ref errno).Exist) this.pjConst.EccentricitySquared = ComFunc.GetPValue(p.Params, "des", ref errno).DVal;
             else if (ComFunc.GetPValue(p.Params, "te", ref errno).Exist)
             {
@@ -515,8 +517,8 @@ namespace NorvoTix.MapKit.Layers
                 f = this.pjConst.EccentricitySquared;
                 e = this.pjConst.SemiMajorAxis;
                 tmp = 1.0 - f * tmp * tmp;
-                if (bVal) this.pjConst.SemiMajorAxis = 0.5 * (1.0 - f + tmp) / (tmp * MyMath.Sqrt(tmp, ref errno));
-                else this.pjConst.SemiMajorAxis = MyMath.Sqrt(1.0 - f, ref errno) / tmp;
+                if (bVal) this.pjConst.SemiMajorAxis = e * 0.5 * (1.0 - f + tmp) / (tmp * MyMath.Sqrt(tmp, ref errno));
+                else this.pjConst.SemiMajorAxis = e * MyMath.Sqrt(1.0 - f, ref errno) / tmp;
                 this.pjConst.EccentricitySquared = 0.0;
             }
 
@@ -540,7 +542,7 @@ namespace NorvoTix.MapKit.Layers
             }
             else
             {
-                if (pjConst.Params.ContainsKey("ellps"))
+                if (pjConst.Params.ContainsKey("ellps") || this.dt != null)
                 {
                     string dEllipsePara = this.ellipseVal.SizeParameter;
                     if (!string.IsNullOrEmpty(dEllipsePara))
