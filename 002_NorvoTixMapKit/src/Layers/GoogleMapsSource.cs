@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
@@ -137,7 +138,7 @@ namespace NorvoTix.MapKit.Layers
 
             var query = string.Empty;
             // Latitude (Y) goes before longitude (X) in the center parameter.
-            query += string.Format("center={0},{1}&zoom={2}&size={3}x{4}&", center.Y, center.X, zoom, TileWidth, TileHeight);
+            query += string.Format(CultureInfo.InvariantCulture, "center={0},{1}&zoom={2}&size={3}x{4}&", center.Y, center.X, zoom, TileWidth, TileHeight);
             query += string.Format("maptype={0}&", MapsType.ToString().ToLowerInvariant());
             query += string.Format("format={0}&", GetImageFormat());
             query += "sensor=false&";
