@@ -180,28 +180,25 @@ namespace NorvoTix.MapKit.Layers
 
             GeoBound thisBound = this.GetBoundCore();
 
-            // When the query box misses the grid entirely, the result is empty.
-            if (thisBound.Disjoints(bound))
-            {
-                return features;
-            }
+            // When the query box misses the grid entirely, every cell lies outside it.
+            bool disjoint = thisBound.Disjoints(bound);
 
-            GeoBound intersection = thisBound.GetIntersection(bound);
+            GeoBound intersection = disjoint ? thisBound : thisBound.GetIntersection(bound);
 
             // Whole-cell offsets of the overlap, taken from the grid's left edge for columns and
             // its top edge for rows. For example, grid MinX 0, CellSize 10 and overlap MinX 25
             // give floor(2.5) = 2.
             int minColumn = (int)Math.Floor((intersection.MinX - thisBound.MinX) / this.GridInfo.CellSize);
-            int maxColumn = (int)Math.Floor((intersection.MaxX - thisBound.MinX) / this.GridInfo.CellSize);
+            int maxColumn = (int)Math.Ceiling((intersection.MaxX - thisBound.MinX) / this.GridInfo.CellSize);
             int minRow = (int)Math.Floor((thisBound.MaxY - intersection.MaxY) / this.GridInfo.CellSize);
-            int maxRow = (int)Math.Floor((thisBound.MaxY - intersection.MinY) / this.GridInfo.CellSize);
+            int maxRow = (int)Math.Ceiling((thisBound.MaxY - intersection.MinY) / this.GridInfo.CellSize);
 
             for (int row = 0; row < this.GridInfo.RowCount; row++)
             {
                 for (int column = 0; column < this.GridInfo.ColumnCount; column++)
                 {
                     // continue if intersected
-                    if (row >= minRow && row < maxRow && column >= minColumn && column < maxColumn)
+                    if (!disjoint && row >= minRow && row < maxRow && column >= minColumn && column < maxColumn)
                     {
                         continue;
                     }
@@ -307,7 +304,7 @@ namespace NorvoTix.MapKit.Layers
             // plain value array kept by GridInfo.
             GridPoint[,] points = GenerateGridPoints(gridPoints, gridBound, cellSize, noData, interpolation);
 
-            int rowCount = (int)Math.Ceiling(gridBound.Width / cellSize);
+            int rowCount = (int)Math.Ceiling(gridBound.Height / cellSize);
             int columnCount = (int)Math.Ceiling(gridBound.Width / cellSize);
 
             GridInfo info = new GridInfo();
@@ -343,20 +340,21 @@ namespace NorvoTix.MapKit.Layers
         public static GridPoint[,] GenerateGridPoints(IEnumerable<GridPoint> gridPoints, GeoBound gridBound, double cellSize, double noData, GridInterpolation interpolation)
         {
             // create points
-            int rowCount = (int)Math.Ceiling(gridBound.Width / cellSize);
+            int rowCount = (int)Math.Ceiling(gridBound.Height / cellSize);
             int columnCount = (int)Math.Ceiling(gridBound.Width / cellSize);
-            GridPoint[,] points = new GridPoint[columnCount, rowCount];
+            GridPoint[,] points = new GridPoint[rowCount, columnCount];
 
             // Counts the work items still running. Each one decrements it, and the item that
             // reaches zero releases the wait below.
             int taskCount = rowCount * columnCount;
 
-            // Not signalled at first, so WaitOne blocks until the last queued cell has finished.
-            ManualResetEvent resetEvent = new ManualResetEvent(false);
+            // Not signalled at first unless there are no cells, so WaitOne blocks until the last
+            // queued cell has finished.
+            ManualResetEvent resetEvent = new ManualResetEvent(taskCount == 0);
 
-            for (int row = 0; row < columnCount; row++)
+            for (int row = 0; row < rowCount; row++)
             {
-                for (int column = 0; column < rowCount; column++)
+                for (int column = 0; column < columnCount; column++)
                 {
                     // Cell edges run from the top-left corner: columns step right from MinX and
                     // rows step down from MaxY. For example, with MaxY 100 and CellSize 10, row 2
@@ -423,11 +421,11 @@ namespace NorvoTix.MapKit.Layers
 
             // Whole-cell offsets of the overlap, taken from the grid's left and top edges. For
             // example, an overlap whose right edge lies 35 from the grid's left edge, with
-            // CellSize 10, gives floor(3.5) = 3, used as an exclusive limit.
+            // CellSize 10, gives ceiling(3.5) = 4, used as an exclusive limit.
             int minRow = (int)Math.Floor((intersection.MinX - cellBound.MinX) / this.GridInfo.CellSize);
-            int maxRow = (int)Math.Floor((intersection.MaxX - cellBound.MinX) / this.GridInfo.CellSize);
+            int maxRow = (int)Math.Ceiling((intersection.MaxX - cellBound.MinX) / this.GridInfo.CellSize);
             int minColumn = (int)Math.Floor((cellBound.MaxY - intersection.MaxY) / this.GridInfo.CellSize);
-            int maxColumn = (int)Math.Floor((cellBound.MaxY - intersection.MinY) / this.GridInfo.CellSize);
+            int maxColumn = (int)Math.Ceiling((cellBound.MaxY - intersection.MinY) / this.GridInfo.CellSize);
 
             for (int row = minColumn; row < maxColumn; row++)
             {
