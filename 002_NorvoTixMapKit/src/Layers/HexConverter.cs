@@ -79,6 +79,8 @@ namespace NorvoTix.MapKit.Layers
                                 else
                                 {
                                     retVal = string.Empty;
+                                    bool negative = dec < 0;
+                                    dec = Math.Abs(Math.Truncate(dec));
                                     // Remainders are prepended, so digits come out most
                                     // significant first. Example: 31 to base 2 gives "11111".
                                     while (dec > 0)
@@ -94,6 +96,10 @@ namespace NorvoTix.MapKit.Layers
                                     if (retVal.Length == 0)
                                     {
                                         retVal = "0";
+                                    }
+                                    else if (negative)
+                                    {
+                                        retVal = "-" + retVal;
                                     }
                                 }
                             }
