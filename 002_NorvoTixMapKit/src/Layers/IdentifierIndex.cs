@@ -102,15 +102,21 @@ namespace NorvoTix.MapKit.Layers
         public void Build(IEnumerable<Feature> features)
         {
             // The projection is lazy, so GetBound runs only while the derived Build enumerates.
-            // Unlike Insert and Update, this overload does not skip features without a bound.
+            // Like Insert and Update, this overload skips features without a bound.
             this.Build(features.Select(f =>
             {
                 GeoBound bound = f.GetBound();
+
+                if (bound == null)
+                {
+                    return null;
+                }
+
                 // Copying the feature id onto its bound lets records be found and removed later by
                 // feature id.
                 bound.Id = f.Id;
                 return bound;
-            }));
+            }).Where(b => b != null));
         }
 
         public abstract void Build(IEnumerable<GeoBound> bounds);
