@@ -151,7 +151,7 @@ namespace NorvoTix.MapKit.Layers
                     // Set target spatial reference if needed
                     bool isChanged = false;
 
-                    if (layer.Projection?.TargetSpatialReference == null)
+                    if (layer.Projection != null && layer.Projection.TargetSpatialReference == null)
                     {
                         isChanged = true;
                         layer.Projection.TargetSpatialReference = targetSpatialReference;
