@@ -36,7 +36,7 @@ namespace NorvoTix.MapKit.Layers
 
             // idx may equal the last used index, so it allows an overwrite of an existing record
             // but never a write past the end.
-            if (idx < 0 || idx > numRecords)
+            if (idx < 0 || idx >= numRecords)
             {
                 throw new ArgumentOutOfRangeException("idx", "Index is out of range!");
             }
