@@ -89,6 +89,7 @@ internal class RTLeafPage : RTDataPage {
             // written.
             dataInserted = Compact();
             if (!dataInserted) return dataInserted;
+            if (wCnO33EAH2t.A7OO4jEEfcm < recSize) return false;
             dataInserted = AddElement(record);
         }
         return dataInserted;
