@@ -87,7 +87,7 @@ namespace NorvoTix.MapKit.Layers
                     if (node == null)
                         continue;
 
-                    b = node.CheckConsistency();
+                    b = b && node.CheckConsistency();
                 }
             }
 
