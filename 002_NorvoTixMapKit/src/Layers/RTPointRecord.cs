@@ -106,7 +106,7 @@ namespace NorvoTix.MapKit.Layers
         }
 
         /// <summary>
-        /// Checks if this rectangle contains the parameter rectangle.
+        /// Checks if the parameter rectangle contains this point.
         /// </summary>
         internal override bool IsContained(RTRectangle r)
         {
@@ -118,7 +118,7 @@ namespace NorvoTix.MapKit.Layers
             // one rectangle against a single coordinate pair.
             RTRectangle mbr = RecordMBR();
 
-            bool blResult = mbr.Contains(r);
+            bool blResult = r.Contains(mbr);
 
             return blResult;
         }
