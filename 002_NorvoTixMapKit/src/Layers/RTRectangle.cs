@@ -224,7 +224,7 @@ namespace NorvoTix.MapKit.Layers
             contains = true;
 
             if ((point.yE8O4rys9h6 < Min.yE8O4rys9h6 ||
-                 point.yE8O4rys9h6 > Max.yE8O4rys9h6) &&
+                 point.yE8O4rys9h6 > Max.yE8O4rys9h6) ||
                 (point.OZ9O4BMRkD6 < Min.OZ9O4BMRkD6 ||
                  point.OZ9O4BMRkD6 > Max.OZ9O4BMRkD6))
             {
