@@ -172,9 +172,9 @@ namespace NorvoTix.MapKit.Layers
                 _BufferStart = _Address;
                 _BufferEnd = _BufferStart + 512;
 
-                _Buffer = new byte[512];
+                _Buffer = new byte[Math.Max( 512, 4 + len )];
                 aIdsStream.Seek( _BufferStart, SeekOrigin.Begin );
-                aIdsStream.Read( _Buffer, 0, 512 );
+                aIdsStream.Read( _Buffer, 0, _Buffer.Length );
             }
 
             i32_Offset = _Address + 4 - _BufferStart;
