@@ -217,7 +217,7 @@ namespace NorvoTix.MapKit.Layers
             var array = bounds.ToArray();
 
             // 创建文件.
-            CreateEmptyIndexFile(tempRdxPath, this.dataType.HasValue ? this.dataType.Value : RtreeIndexDataType.Point);
+            CreateEmptyIndexFile(tempRdxPath, this.dataType.HasValue ? this.dataType.Value : RtreeIndexDataType.Rectangle, this.IsOpened ? (RtreePageSize)(Array.IndexOf(new[] { 4096, 8192, 16384, 32768 }, this.rtreeFile.PageSize) + 1) : RtreePageSize.Default, this.IsOpened ? this.DataFormat : RtreeIndexDataFormat.Float);
             // Both handles are closed before the temp files are opened, so any file that was open
             // is released first.
             this.rtreeFile.CloseFile();
@@ -250,6 +250,7 @@ namespace NorvoTix.MapKit.Layers
                         File.Delete(tempRdxPath);
                         File.Delete(tempRdsPath);
 
+                        this.Open(true);
                         return;
                     }
 
