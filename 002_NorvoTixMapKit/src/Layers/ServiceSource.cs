@@ -82,9 +82,9 @@ namespace NorvoTix.MapKit.Layers
                 {
                     retryCount--;
                     var request = WebRequest.Create(uri) as HttpWebRequest;
-                    // The method is always GET here, whatever Verb holds; a handler of
+                    // The method is taken from Verb; a handler of
                     // SendingRequest can still replace or alter the request.
-                    request.Method = "GET";
+                    request.Method = this.Verb;
                     request.Credentials = this.Credentials;
                     SendingWebRequestEventArgs e = new SendingWebRequestEventArgs(request);
                     OnSendingRequest(e);
