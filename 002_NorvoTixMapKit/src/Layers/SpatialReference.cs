@@ -218,9 +218,10 @@ namespace NorvoTix.MapKit.Layers
         /// <param name="proj4">Proj4 format of the spatial reference.</param>
         public void LoadProj4(string proj4)
         {
-            // The field is assigned directly, so isBaseParamsInited is not set; a coordinate
-            // system parsed earlier is kept and not rebuilt from this Proj4.
+            // The flag is set so that a coordinate system parsed earlier is rebuilt from this
+            // Proj4.
             this.proj4 = proj4;
+            this.isBaseParamsInited = true;
             // Reading ConcreteInternal here parses the new Proj4, so the multiplicator is set only
             // for a linear unit; for a geographic system it keeps its previous value.
             var linear = this.ConcreteInternal?.GetUnits(this.ConcreteInternal.Dimension) as LinearUnit;
