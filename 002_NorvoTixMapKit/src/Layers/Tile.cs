@@ -81,9 +81,18 @@ namespace NorvoTix.MapKit.Layers
         /// </returns>
         public override int GetHashCode()
         {
-            // The hash comes from the base object rather than from the fields Equals compares, so
-            // equal tiles can hash differently in sets and dictionaries.
-            return base.GetHashCode();
+            // The hash is built from integer fields that Equals compares, so equal tiles hash the
+            // same in sets and dictionaries.
+            unchecked
+            {
+                var hash = 17;
+                hash = (hash * 31) + this.Row;
+                hash = (hash * 31) + this.Column;
+                hash = (hash * 31) + this.Zoom;
+                hash = (hash * 31) + this.Width;
+                hash = (hash * 31) + this.Height;
+                return hash;
+            }
         }
 
         /// <summary>
