@@ -185,6 +185,8 @@ namespace NorvoTix.MapKit.Layers
                     {
                         // A tile that failed still holds a placeholder image, so it is drawn and
                         // its error is carried onto the merged image.
+                        if (tile.Image == null)
+                            continue;
                         if (tile.Image.Error != null)
                             image.Error = tile.Image.Error;
                         renderer.DrawImage(tile.Image, new GeoPoint(tile.Bound.UpperLeft), new GeoSize(tile.Width, tile.Height));
