@@ -45,9 +45,9 @@ namespace NorvoTix.MapKit.Layers {
         /// values come only from unqualified attributes.
         /// </summary>
         internal void Init(XElement wms, IDictionary<string, XNamespace> namespaces) {
-            // Only the "CRS" attribute is read, so a box that names its system under another
-            // attribute ends up with a null Crs.
-            this.Crs = wms.Attribute("CRS")?.Value;
+            // The "CRS" attribute is read first, then the older "SRS" attribute; a box that names
+            // its system under neither ends up with a null Crs.
+            this.Crs = wms.Attribute("CRS")?.Value ?? wms.Attribute("SRS")?.Value;
             // Parsing uses the invariant culture so "12.5" reads the same on every machine locale.
             // A missing attribute passes null, which double.Parse rejects, so each box needs all
             // four coordinates.
