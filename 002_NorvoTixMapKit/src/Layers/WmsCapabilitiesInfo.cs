@@ -20,7 +20,7 @@ namespace NorvoTix.MapKit.Layers {
         /// <summary>
         /// Initializes a new instance of the <see cref="WmsCapabilitiesInfo"/> class.
         /// </summary>
-        public WmsCapabilitiesInfo() : this((Uri)null) {
+        public WmsCapabilitiesInfo() {
         }
 
         /// <summary>
