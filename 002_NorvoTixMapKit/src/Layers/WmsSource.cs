@@ -277,10 +277,10 @@ namespace NorvoTix.MapKit.Layers
                 Directory.CreateDirectory(dir);
             }
 
-            // The file is opened before the download. If the request fails, an empty or partial
-            // file is left at cachePath, and the existence check will then skip the download on
-            // later calls.
-            using (FileStream fileStream = File.OpenWrite(cachePath))
+            // The download is written to a side file and moved to cachePath only when complete,
+            // so a failed request leaves no file at cachePath and later calls try again.
+            string partialPath = cachePath + ".part";
+            using (FileStream fileStream = File.Create(partialPath))
             {
                 var requestResult = GetStreamFormUri(capabilitiesUri);
                 if (requestResult.Error != null)
@@ -291,6 +291,8 @@ namespace NorvoTix.MapKit.Layers
                 Stream webStream = requestResult.Stream;
                 WriteStream(webStream, fileStream);
             }
+
+            File.Move(partialPath, cachePath);
         }
 
         private GeoBound CreateGeoBoundFromBboxInfo(WmsLayerInfo layer)
@@ -317,9 +319,9 @@ namespace NorvoTix.MapKit.Layers
                 case WmsAxisOrder.YX:
                     // In YX order each corner is written as "lat,lon". For example, the bound x
                     // 10..20 and y 40..50 becomes "40,10,50,20".
-                    return string.Format("{0},{1},{2},{3}", bound.MinY, bound.MinX, bound.MaxY, bound.MaxX);
+                    return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", bound.MinY, bound.MinX, bound.MaxY, bound.MaxX);
                 default:
-                    return string.Format("{0},{1},{2},{3}", bound.MinX, bound.MinY, bound.MaxX, bound.MaxY);
+                    return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", bound.MinX, bound.MinY, bound.MaxX, bound.MaxY);
             }
         }
 
