@@ -78,9 +78,8 @@ namespace NorvoTix.MapKit.Layers
         public WmtsSource(Uri uri)
         {
             _uri = uri;
-            // Tiles are cached by column, row and level only, so a tile cached under one Layer,
-            // Style or TileMatrixSet is returned for another with the same column, row and level
-            // until CloseCore clears the cache.
+            // Tiles are cached by column, row and level only, so the cache is cleared when Layer,
+            // Style or TileMatrixSet changes and when CloseCore runs.
             _cache = new MemoryCache<GeoImage>() { MaxCapacity = 64 };
             Layers = new KeyedCollection<WmtsLayerInfo>(StringComparer.OrdinalIgnoreCase);
             _parameters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -117,7 +116,7 @@ namespace NorvoTix.MapKit.Layers
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => _layer;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set => _layer = value;
+            set { if (_layer != value) _cache?.Clear(); _layer = value; }
         }
 
         public string Style
@@ -125,7 +124,7 @@ namespace NorvoTix.MapKit.Layers
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => _style;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set => _style = value;
+            set { if (_style != value) _cache?.Clear(); _style = value; }
         }
 
         public string TileMatrixSet
@@ -133,7 +132,7 @@ namespace NorvoTix.MapKit.Layers
             [MethodImpl(MethodImplOptions.NoInlining)]
             get => _tileMatrixSet;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set => _tileMatrixSet = value;
+            set { if (_tileMatrixSet != value) _cache?.Clear(); _tileMatrixSet = value; }
         }
 
         public WmtsEncoding Encoding
@@ -334,7 +333,7 @@ namespace NorvoTix.MapKit.Layers
                 default:
                     // Any encoding other than RESTful builds a KVP request by appending the query
                     // to AbsoluteUri.
-                    uriString = Uri.AbsoluteUri + "?service=WMTS&request=GetCapabilities";
+                    uriString = Uri.AbsoluteUri + (string.IsNullOrEmpty(Uri.Query) ? "?" : "&") + "service=WMTS&request=GetCapabilities";
                     break;
             }
 
@@ -344,12 +343,15 @@ namespace NorvoTix.MapKit.Layers
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override XElement SaveAsXml()
         {
-            // Only Uri and Encoding are added to the base state; Layer, Style, Format,
-            // TileMatrixSet, AxisOrder, DotsPerInch, Parameters and Dimensions are neither saved
-            // nor restored.
+            // Uri, Encoding, Layer, Style, Format and TileMatrixSet are added to the base state;
+            // AxisOrder, DotsPerInch, Parameters and Dimensions are neither saved nor restored.
             var element = base.SaveAsXml();
             element.SetUriValue("Uri", Uri);
             element.SetEnumValue("Encoding", Encoding);
+            element.SetElementValue("Layer", Layer);
+            element.SetElementValue("Style", Style);
+            element.SetElementValue("Format", Format);
+            element.SetElementValue("TileMatrixSet", TileMatrixSet);
             return element;
         }
 
@@ -359,6 +361,10 @@ namespace NorvoTix.MapKit.Layers
             base.LoadFromXml(state);
             Uri = state.GetUriValue("Uri");
             Encoding = state.GetEnumValue<WmtsEncoding>("Encoding");
+            Layer = (string)state.Element("Layer");
+            Style = (string)state.Element("Style");
+            Format = (string)state.Element("Format");
+            TileMatrixSet = (string)state.Element("TileMatrixSet");
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -386,14 +392,14 @@ namespace NorvoTix.MapKit.Layers
                 valueMap["Style"] = Style;
                 valueMap["TileCol"] = drawingTile.Column.ToString(CultureInfo.InvariantCulture);
                 valueMap["TileRow"] = drawingTile.Row.ToString(CultureInfo.InvariantCulture);
-                // The template receives the level index, not the matrix Id.
-                valueMap["TileMatrix"] = level.ToString(CultureInfo.InvariantCulture);
+                // The template receives the matrix Id of the drawing level.
+                valueMap["TileMatrix"] = TileMatrixSets[TileMatrixSet].TileMatrixes[level].Id;
                 valueMap["TileMatrixSet"] = TileMatrixSet;
                 foreach (var item in targetLayerInfo.Dimensions)
                 {
                     // The Dimensions lookup ignores case; a value set in Dimensions takes
                     // precedence over the capabilities default.
-                    var name = item.Id.ToLowerInvariant();
+                    var name = item.Id;
                     if (!_dimensions.ContainsKey(name))
                         valueMap[name] = item.Default;
                     else
@@ -402,7 +408,7 @@ namespace NorvoTix.MapKit.Layers
                 foreach (var pair in valueMap)
                 {
                     // string.Replace is case-sensitive, so placeholders must match the keys as
-                    // written here, with dimension names in lower case. The braces keep
+                    // written here, with dimension names as their identifiers. The braces keep
                     // {TileMatrix} from matching inside {TileMatrixSet}.
                     resourceUrl = resourceUrl.Replace($"{{{ pair.Key }}}", pair.Value);
                 }
@@ -450,7 +456,7 @@ namespace NorvoTix.MapKit.Layers
             valueMap["style"] = Style;
             valueMap["format"] = Format.ToLowerInvariant();
             valueMap["tilematrixset"] = TileMatrixSet;
-            valueMap["tilematrix"] = level.ToString(CultureInfo.InvariantCulture);
+            valueMap["tilematrix"] = TileMatrixSets[TileMatrixSet].TileMatrixes[level].Id;
             valueMap["tilerow"] = drawingTile.Row.ToString(CultureInfo.InvariantCulture);
             valueMap["tilecol"] = drawingTile.Column.ToString(CultureInfo.InvariantCulture);
             foreach (var pair in _parameters)
@@ -477,9 +483,10 @@ namespace NorvoTix.MapKit.Layers
             // With no matching layer nothing is drawn; with no limits every tile is kept.
             if (layerInfo == null) return drawingTiles;
             if (layerInfo.TileMatrixLimits.Count == 0) return new List<Tile>(tileMatrixResult.Tiles);
-            // When limits exist, one must carry exactly this matrix Id; Equals here compares
-            // case-sensitively.
+            // When no limit carries exactly this matrix Id every tile is kept; Equals here
+            // compares case-sensitively.
             var tileMatrixLimit = layerInfo.TileMatrixLimits.FirstOrDefault(l => l.Id.Equals(tileMatrixId));
+            if (tileMatrixLimit == null) return new List<Tile>(tileMatrixResult.Tiles);
 
             foreach (var tile in tileMatrixResult.Tiles)
             {
