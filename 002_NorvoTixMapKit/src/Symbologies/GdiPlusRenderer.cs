@@ -243,6 +243,8 @@ namespace NorvoTix.MapKit.Symbologies
         {
             var graphics = GetGraphics(renderingLevel);
             Bitmap bitmap = (Bitmap)image.NativeImage;
+            if (bitmap == null)
+                return;
             float drawOriginX = screenPoint.X + screenOffsetX;
             float drawOriginY = screenPoint.Y + screenOffsetY;
 
