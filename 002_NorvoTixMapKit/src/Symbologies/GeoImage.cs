@@ -72,10 +72,11 @@ namespace NorvoTix.MapKit.Symbologies {
                 if (!File.Exists(value))
                     return;
 
-                // The file is opened for reading only while decoding, which can leave a GDI+
-                // bitmap that still depends on a closed stream.
-                using (var stream = new FileStream(value, FileMode.Open)) {
-                    _bitmap = new Bitmap(stream);
+                // The file is opened for reading only while decoding, and the decoded image is
+                // copied so the bitmap does not depend on the closed stream.
+                using (var stream = new FileStream(value, FileMode.Open, FileAccess.Read))
+                using (var loaded = new Bitmap(stream)) {
+                    _bitmap = new Bitmap(loaded);
                 }
             }
         }
@@ -93,7 +94,9 @@ namespace NorvoTix.MapKit.Symbologies {
                 Save(stream);
                 // The stream must be rewound, or the Bitmap constructor reads from its end.
                 stream.Position = 0;
-                var imageClone = new GeoImage(stream);
+                GeoImage imageClone;
+                using (var loaded = new Bitmap(stream))
+                    imageClone = new GeoImage(new Bitmap(loaded));
                 imageClone.Bound = this.Bound;
                 CustomData.ForEach((item) => {
                     imageClone.CustomData[item.Key] = item.Value;
