@@ -40,9 +40,9 @@ namespace NorvoTix.MapKit.Symbologies
         /// <exception cref="System.ArgumentNullException">gradientStops cannot be null.</exception>
         public GeoLinearGradientBrush(IEnumerable<GeoGradientStop> gradientStops, float linearLength, double angle)
         {
-            // C# remainder keeps the sign of the dividend, so a negative angle stays negative
-            // here; for example, -90 gives -90, not 270.
-            var a = angle % 360;
+            // C# remainder keeps the sign of the dividend, so the result is shifted into the
+            // range [0, 360); for example, -90 gives 270.
+            var a = ((angle % 360) + 360) % 360;
             // The gradient always starts at the origin, and the end point is derived from the
             // length and angle.
             _startPoint = new ScreenCoordinateF(0, 0);
@@ -61,7 +61,7 @@ namespace NorvoTix.MapKit.Symbologies
                 // length: with 45 degrees and length 10, the end point is (10, 10).
                 var alpha = a / 180 * Math.PI;
                 float y = (float) Math.Abs(Math.Tan(alpha) * linearLength);
-                if (angle > 180 && angle < 360)
+                if (a > 180 && a < 360)
                 {
                     y = -y;
                 }
