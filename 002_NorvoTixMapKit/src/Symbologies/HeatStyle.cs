@@ -254,7 +254,9 @@ namespace NorvoTix.MapKit.Symbologies {
           }
         }
         // The whole coloured layer is faded by Alpha, where 255 keeps the palette's own alpha.
-        colorBitmap = ApplyOpacity(colorBitmap, this.Alpha / 255f);
+        var paletteBitmap = colorBitmap;
+        colorBitmap = ApplyOpacity(paletteBitmap, this.Alpha / 255f);
+        paletteBitmap.Dispose();
         grayBitmap.Dispose();
       }
       else {
@@ -343,9 +345,8 @@ namespace NorvoTix.MapKit.Symbologies {
       colblend.Positions = new[] { 0.0f, 1.0f };
       // The centre alpha is 255 times the intensity, capped at the alpha argument of 200. This
       // leaves headroom so overlaps can still raise the sum. For example, an intensity of 0.5
-      // gives 127 and 1.0 gives 200. Negative intensities give a negative alpha, which
-      // Color.FromArgb rejects.
-      var calpha = (int) (255 * intensity);
+      // gives 127 and 1.0 gives 200. Negative or undefined intensities give an alpha of 0.
+      var calpha = intensity > 0 ? (int) (255 * Math.Min(intensity, 1f)) : 0;
       colblend.Colors = new Color[] {
         Color.FromArgb(0, Color.Black),
         (calpha > alpha) ? Color.FromArgb(alpha, Color.Black) : Color.FromArgb(calpha, Color.Black),
