@@ -631,14 +631,13 @@ namespace NorvoTix.MapKit.Symbologies
 
         private Collection<LabelCandidate> GetMultiLabelInfoOnGeometryCollection(Feature feature, Renderer renderer)
         {
-            Collection<LabelCandidate> result = null;
+            Collection<LabelCandidate> result = new Collection<LabelCandidate>();
             var requiredColumns = GetRequiredColumns();
             var gc = (GeometryCollection)feature.Geometry;
 
             foreach (var item in gc.Geometries)
             {
-                // Returns null for an empty collection, not an empty list, so Draw's foreach would
-                // throw in that case.
+                // An empty collection yields an empty list.
                 if (result == null)
                     result = new Collection<LabelCandidate>();
 
@@ -951,7 +950,7 @@ namespace NorvoTix.MapKit.Symbologies
             {
                 tempValue = feature.FieldValues[DataColumn].Trim();
             }
-            else if (requiredColumns.Count > 1)
+            else if (requiredColumns.Count > 1 || (requiredColumns.Count == 1 && dataColumn.Contains('[')))
             {
                 tempValue = dataColumn;
                 requiredColumns.ForEach(requiredColumn =>
