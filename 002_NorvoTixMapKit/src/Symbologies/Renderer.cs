@@ -219,6 +219,7 @@ namespace NorvoTix.MapKit.Symbologies
         /// </summary>
         public virtual void Clear(GeoBrush brush)
         {
+            Open();
             // Width and Height are doubles and are narrowed to float here because screen
             // coordinates are float.
             var w = (float)Width;
@@ -524,6 +525,7 @@ namespace NorvoTix.MapKit.Symbologies
         /// </summary>
         private Collection<ScreenCoordinateF> ConvertToScreenCoordinates(IEnumerable<GeoCoordinate> coordinates)
         {
+            Open();
             var screenCoordinates = new Collection<ScreenCoordinateF>();
             foreach (var coordinate in coordinates)
             {
