@@ -380,6 +380,7 @@ namespace NorvoTix.MapKit.Symbologies
         public override void LoadFromXml(XElement state)
         {
             base.LoadFromXml(state);
+            this.DataColumn = StorageHelper.ReadString(state, "DataColumn");
             // Loaded items go into the existing collection, after any items already there.
             StorageHelper.LoadStorables(state, "ValueItems", this.ValueItems, e => StorageHelper.ReadStorable<ValueItem>(e));
         }
@@ -388,6 +389,7 @@ namespace NorvoTix.MapKit.Symbologies
         public override XElement SaveAsXml()
         {
             XElement state = base.SaveAsXml();
+            StorageHelper.WriteString(state, "DataColumn", this.DataColumn);
             StorageHelper.SaveStorables(state, "ValueItems", this.ValueItems, StorageHelper.WriteStorable);
             return state;
         }
