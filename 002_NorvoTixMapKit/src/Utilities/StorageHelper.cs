@@ -223,6 +223,7 @@ namespace NorvoTix.MapKit.Utilities
 					result = System.Text.Encoding.UTF8;
 					break;
 				default:
+					result = new[] { System.Text.Encoding.ASCII, System.Text.Encoding.BigEndianUnicode, System.Text.Encoding.Unicode, System.Text.Encoding.UTF32, System.Text.Encoding.UTF7, System.Text.Encoding.UTF8 }.FirstOrDefault(e => e.EncodingName == s);
 					break;
 			}
 
