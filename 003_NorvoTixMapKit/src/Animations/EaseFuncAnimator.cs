@@ -22,9 +22,9 @@ namespace NorvoTix.MapKit.Animations
             // At 60 frames per second the interval is about 16.67 ms; a 500 ms duration gives 30
             // steps.
             double interval = 1000.0 / fps;
-            // Durations shorter than one interval give zero steps, yet tick still runs once with
-            // steps equal to 0.
-            int steps = (int)(duration / interval);
+            // Durations shorter than one interval still give one step, so tick runs once on the
+            // target.
+            int steps = Math.Max(1, (int)(duration / interval));
             int i = 1;
 
             NSTimer.CreateRepeatingScheduledTimer(
@@ -32,9 +32,9 @@ namespace NorvoTix.MapKit.Animations
                 {
                     if (cancellation != null && cancellation.IsCancellationRequested)
                     {
-                        // Cancellation stops the timer, but the current tick still runs once
-                        // afterwards.
+                        // Cancellation stops the timer, and the current tick does not run.
                         t.Invalidate();
+                        return;
                     }
 
                     // i runs from 1 to steps, so the final call passes i equal to steps, which
