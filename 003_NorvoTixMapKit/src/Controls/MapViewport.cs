@@ -104,7 +104,7 @@ namespace NorvoTix.MapKit.Controls
         /// <returns>Hash code.</returns>
         public override int GetHashCode()
         {
-            return worldCenter.GetHashCode() ^ worldScale.GetHashCode() ^ rotation.GetHashCode();
+            return (worldCenter?.GetHashCode() ?? 0) ^ worldScale.GetHashCode() ^ rotation.GetHashCode();
         }
 
         /// <summary>
