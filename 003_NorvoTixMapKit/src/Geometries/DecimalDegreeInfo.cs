@@ -53,9 +53,9 @@ namespace NorvoTix.MapKit.Geometries
             double absValue = Math.Abs(decimalDegrees);
             if (decimalDegrees >= 0)
             {
-                // Degrees are truncated toward zero, so the sign lives only in degrees. For
+                // Degrees are truncated toward zero, so the sign normally lives in degrees. For
                 // example, -12.5 gives degrees -12, minutes 30, seconds 0. A value between -1 and
-                // 0 gives degrees 0 and loses its sign.
+                // 0 gives degrees 0, so its sign is carried by minutes and seconds instead.
                 this.degrees = (short)Math.Floor(decimalDegrees);
             }
             else
@@ -71,6 +71,11 @@ namespace NorvoTix.MapKit.Geometries
             // Seconds come from the leftover fraction of minutes. For example, 12.5125 gives
             // 0.5125 × 60 = 30.75 minutes, which is 30 minutes and 45 seconds.
             this.seconds = Math.Round(((temp - Math.Floor(temp)) * 60), NUMBER_OF_DECIMALS);
+            if (this.degrees == 0 && decimalDegrees < 0)
+            {
+                this.minutes = -this.minutes;
+                this.seconds = -this.seconds;
+            }
 
             DecimalDegreeInfo.Validate(this.degrees, this.minutes, this.seconds);
         }
@@ -112,9 +117,9 @@ namespace NorvoTix.MapKit.Geometries
                     }
                     if (indexS >= 0)
                     {
-                        // Seconds are read as two characters after the minute mark and cut to an
-                        // integer, so any fraction of a second is dropped.
-                        this.seconds = (int)Double.Parse(degreesMinutesSeconds.Substring(indexM + 2, 2),
+                        // Seconds are read from two characters after the minute mark up to the
+                        // seconds mark, keeping any fraction of a second.
+                        this.seconds = Double.Parse(degreesMinutesSeconds.Substring(indexM + 2, indexS - indexM - 2),
                             System.Globalization.CultureInfo.InvariantCulture);
                     }
                 }
@@ -208,20 +213,36 @@ namespace NorvoTix.MapKit.Geometries
         /// <returns>The computed sum of the decimal values </returns>
         public static DecimalDegreeInfo operator +(DecimalDegreeInfo dms1, DecimalDegreeInfo dms2)
         {
-            int tempDegrees = dms1.Degrees + dms2.Degrees;
-            int tempMinutes = dms1.Minutes + dms2.Minutes;
+            int sign1 = DecimalDegreeInfo.SignOf(dms1);
+            int sign2 = DecimalDegreeInfo.SignOf(dms2);
+            int tempMinutes = sign1 * (Math.Abs(dms1.Degrees) * 60 + Math.Abs(dms1.Minutes)) + sign2 * (Math.Abs(dms2.Degrees) * 60 + Math.Abs(dms2.Minutes));
             // Carries move upward. For example, 50" + 20" = 70" becomes 1' 10", and minutes
             // summing to 75 become 15' with 1º carried.
-            double tempSeconds = dms1.seconds + dms2.Seconds;
+            double tempSeconds = sign1 * Math.Abs(dms1.seconds) + sign2 * Math.Abs(dms2.Seconds);
+            int sign = (tempMinutes * 60 + tempSeconds < 0) ? -1 : 1;
+            tempMinutes *= sign;
+            tempSeconds *= sign;
 
             // Math.Floor makes negative seconds borrow correctly. For example, -10" gives
             // extraMinutes -1 and finalSeconds 50.
             int extraMinutes = System.Convert.ToInt32(Math.Floor(tempSeconds / 60));
             double finalSeconds = tempSeconds - (extraMinutes * 60);
-            // With a negative minute sum, C# % and / truncate toward zero, so finalMinutes can
-            // come out negative.
+            // The sum is worked out as a magnitude, so % and / see a non-negative minute count,
+            // and the sign is put back afterwards.
             int finalMinutes = (tempMinutes + extraMinutes) % 60;
-            int finalDegrees = tempDegrees + ((tempMinutes + extraMinutes) / 60);
+            int finalDegrees = (tempMinutes + extraMinutes) / 60;
+            if (sign < 0)
+            {
+                if (finalDegrees != 0)
+                {
+                    finalDegrees = -finalDegrees;
+                }
+                else
+                {
+                    finalMinutes = -finalMinutes;
+                    finalSeconds = -finalSeconds;
+                }
+            }
 
             return new DecimalDegreeInfo(finalDegrees, finalMinutes, finalSeconds);
         }
@@ -320,15 +341,15 @@ namespace NorvoTix.MapKit.Geometries
                     break;
                 case DecimalDegreeFormat.DegreesMinutes:
                     {
-                        // Minutes are written as "minutes." plus the seconds/60 fraction with its
-                        // leading zeros and separators trimmed. For example, 30 minutes and 45
+                        // Minutes are written with the seconds/60 fraction added and rounded to
+                        // the requested decimals. For example, 30 minutes and 45
                         // seconds gives seconds/60 = 0.75, printed as "30.75". Degrees are passed
-                        // as a string, so D2 padding does not apply to them.
+                        // as a string, so D2 padding does not apply to them; a negative value
+                        // under one degree prints as "-0".
                         result = String.Format(CultureInfo.InvariantCulture,
                             "{0:D2}º {1}'",
-                            Convert.ToString(this.degrees, System.Globalization.CultureInfo.InvariantCulture),
-                            Convert.ToString(this.minutes, System.Globalization.CultureInfo.InvariantCulture) + "." +
-                            Convert.ToString(Math.Round(this.seconds / 60, decimals), System.Globalization.CultureInfo.InvariantCulture).TrimStart("0,.".ToCharArray()));
+                            this.degrees == 0 && (this.minutes < 0 || this.seconds < 0.0) ? "-0" : Convert.ToString(this.degrees, System.Globalization.CultureInfo.InvariantCulture),
+                            Convert.ToString(Math.Abs(Math.Round(this.minutes + this.seconds / 60, decimals)), System.Globalization.CultureInfo.InvariantCulture));
                     }
                     break;
             }
@@ -375,7 +396,7 @@ namespace NorvoTix.MapKit.Geometries
             if (degrees >= 0)
             {
                 // For negative degrees the minute fraction is subtracted, so -12º 30' gives -12.5.
-                // When degrees are 0, the sign of a negative value is lost.
+                // When degrees are 0, the sign is carried by minutes and seconds.
                 dd = (double)degrees + minuteFraction / 60;
             }
             else
@@ -394,6 +415,16 @@ namespace NorvoTix.MapKit.Geometries
         /// <param name="seconds">The decimal degree to be checked for validity</param>
         private static void Validate(int degrees, int minutes, double seconds)
         {
+        }
+
+        /// <summary>
+        /// Returns -1 when any part of the value is negative; otherwise 1.
+        /// </summary>
+        /// <param name="dms">The value whose sign is returned</param>
+        /// <returns>-1 or 1</returns>
+        private static int SignOf(DecimalDegreeInfo dms)
+        {
+            return (dms.degrees < 0 || dms.minutes < 0 || dms.seconds < 0.0) ? -1 : 1;
         }
         #endregion
     }
