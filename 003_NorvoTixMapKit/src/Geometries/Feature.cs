@@ -180,8 +180,8 @@ namespace NorvoTix.MapKit.Geometries
         /// <returns></returns>
         public Feature Clone(IEnumerable<string> cloningColumns)
         {
-            // This throws when the geometry is null, because Clone is called without a null check.
-            var cloneGeometry = geometry.Clone();
+            // A feature with no geometry gives a clone with no geometry.
+            var cloneGeometry = geometry?.Clone();
             var cloneFieldValues = new Dictionary<string, string>();
             if (cloningColumns != null)
             {
