@@ -593,7 +593,7 @@ namespace NorvoTix.MapKit.Geometries
 
         /// <summary>
         /// Only called for a partial overlap. Each edge takes the target's value when it falls
-        /// strictly inside the source's span, and the source's value otherwise.
+        /// within the source's span, ends included, and the source's value otherwise.
         /// </summary>
         private static GeoBound GetIntersectionBetweenTwoBounds(GeoBound source, GeoBound target)
         {
@@ -612,19 +612,19 @@ namespace NorvoTix.MapKit.Geometries
             double thisLowerRightX = source.LowerRight.X;
             double thisLowerRightY = source.LowerRight.Y;
 
-            minX = (targetUpperLeftX > thisUpperLeftX && targetUpperLeftX < thisLowerRightX)
+            minX = (targetUpperLeftX >= thisUpperLeftX && targetUpperLeftX <= thisLowerRightX)
                        ? targetUpperLeftX
                        : thisUpperLeftX;
 
-            maxY = (targetUpperLeftY > thisLowerRightY && targetUpperLeftY < thisUpperLeftY)
+            maxY = (targetUpperLeftY >= thisLowerRightY && targetUpperLeftY <= thisUpperLeftY)
                        ? targetUpperLeftY
                        : thisUpperLeftY;
 
-            maxX = (targetLowerRightX > thisUpperLeftX && targetLowerRightX < thisLowerRightX)
+            maxX = (targetLowerRightX >= thisUpperLeftX && targetLowerRightX <= thisLowerRightX)
                        ? targetLowerRightX
                        : thisLowerRightX;
 
-            double miny = (targetLowerRightY > thisLowerRightY && targetLowerRightY < thisUpperLeftY)
+            double miny = (targetLowerRightY >= thisLowerRightY && targetLowerRightY <= thisUpperLeftY)
                               ? targetLowerRightY
                               : thisLowerRightY;
 
