@@ -55,7 +55,7 @@ namespace NorvoTix.MapKit.Geometries
             {
                 LengthUnit unit = MeasurementUtils.ConvertToDistanceUnit(sourceUnit);
 
-                double resultDistance = GeoConversion.ConvertLength(distance, unit, targetUnit);
+                double resultDistance = GeoConversion.ConvertLength(distance, targetUnit, unit);
 
                 // The cast to float reduces the bearing's precision. That is acceptable after
                 // normalization because the bearing is at most 360.
