@@ -261,7 +261,7 @@ namespace NorvoTix.MapKit.Geometries
                         }
                     }
                 }
-                else
+                else if (anotherPoint == null)
                 {
                     // For any other shape the work is handed to the target, which must not call
                     // back here for a point or it would recurse without end.
