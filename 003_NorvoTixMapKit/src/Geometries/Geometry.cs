@@ -706,7 +706,7 @@ namespace NorvoTix.MapKit.Geometries
             var stringBuilder = new StringBuilder();
             for (int i = 0; i < coordinatesWkt.Length; i++)
             {
-                string wkt = coordinatesWkt[i];
+                string wkt = coordinatesWkt[i].Trim();
                 GeoCoordinate point = GetCoordinateFormWkt(wkt);
                 point.Translate(distance, distanceUnit, angle, sourceUnit);
                 coordinatesWkt[i] = SetCoordinateToWkt(wkt, point);
@@ -1165,10 +1165,9 @@ namespace NorvoTix.MapKit.Geometries
             var point = new GeoCoordinate();
             var startIndex = coordinateWkt.IndexOf("(", StringComparison.OrdinalIgnoreCase);
             var endIndex = coordinateWkt.Length;
-            // The first space in the fragment splits X from Y, so the fragment must be trimmed and
-            // hold no space before the X value; the first fragment "POINT (1 2" has one after the
-            // type name.
-            var spaceIndex = coordinateWkt.IndexOf(" ", StringComparison.OrdinalIgnoreCase);
+            // The first space after the opening parenthesis splits X from Y, so the fragment must
+            // be trimmed; a space after the type name, as in "POINT (1 2", is skipped.
+            var spaceIndex = coordinateWkt.IndexOf(" ", startIndex + 1, StringComparison.OrdinalIgnoreCase);
 
             // Skips every '(' after the first so X starts after the innermost opening parenthesis;
             // "POLYGON((1 2" yields X text "1". Without a '(' the index is -1 and the scan starts
@@ -1381,10 +1380,9 @@ namespace NorvoTix.MapKit.Geometries
                 var current = geometry.Coordinates[i];
                 double x = Math.Abs(current.X - start.X);
                 double y = Math.Abs(current.Y - start.Y);
-                // A line vertex is kept only when it moves more than the tolerance on both axes,
-                // so purely horizontal or vertical steps are dropped here, unlike rings, which
-                // need only one axis.
-                if (x / resolution > tolerance && y / resolution > tolerance)
+                // A line vertex is kept when it moves more than the tolerance on either axis,
+                // as for rings.
+                if (x / resolution > tolerance || y / resolution > tolerance)
                 {
                     result.Coordinates.Add(current.Clone());
                     start = current;
