@@ -292,7 +292,7 @@ namespace NorvoTix.MapKit.Geometries
             vectorTo[2] = Math.Sin(toY);
 
             // The dot product of the two unit vectors gives the angle between them.
-            double theta2 = Math.Acos(vectorFrom[0] * vectorTo[0] + vectorFrom[1] * vectorTo[1] + vectorFrom[2] * vectorTo[2]);
+            double theta2 = Math.Acos(Math.Min(1.0, vectorFrom[0] * vectorTo[0] + vectorFrom[1] * vectorTo[1] + vectorFrom[2] * vectorTo[2]));
             // Identical points give a zero angle, and the division by sin(theta2) below would
             // fail. A plain two-point line is returned instead.
             if (theta2 == 0)
