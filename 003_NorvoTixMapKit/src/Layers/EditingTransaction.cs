@@ -200,9 +200,9 @@ namespace NorvoTix.MapKit.Layers
         {
             ValidationHelper.CheckParamIsNotNull(newColumn, "newFeatureSourceColumn");
 
-            // Dictionary.Add throws when the same column name is updated twice in one transaction.
-            // It also throws when columnName is null, since only newColumn is checked.
-            this.updatedColumns.Add(columnName, newColumn);
+            // A later update of the same column name replaces the earlier one in this transaction.
+            // The indexer throws when columnName is null, since only newColumn is checked.
+            this.updatedColumns[columnName] = newColumn;
         }
 
         /// <summary>
