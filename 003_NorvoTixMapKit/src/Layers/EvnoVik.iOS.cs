@@ -55,7 +55,7 @@ namespace NorvoTix.MapKit.Layers {
 		private global::System.Xml.Linq.XDocument rootDocument;
 		[System.Runtime.CompilerServices. MethodImpl (System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public WmsCapabilitiesInfo ()
-			: this ((global::System.Uri)null)
+			: base ()
 		{
 		}
 
