@@ -577,13 +577,20 @@ namespace NorvoTix.MapKit.Layers
         /// <returns>The bound.</returns>
         protected virtual GeoBound GetBoundCore()
         {
-            var bound = new GeoBound(double.MinValue, double.MinValue, double.MinValue, double.MinValue);
+            GeoBound bound = null;
             foreach (var feature in this.GetFeaturesCore(null))
             {
-                bound.Expand(feature.Geometry);
+                if (bound == null)
+                {
+                    bound = (GeoBound)feature.Geometry.GetBound().Clone();
+                }
+                else
+                {
+                    bound.Expand(feature.Geometry);
+                }
             }
 
-            return bound;
+            return bound ?? new GeoBound(double.MinValue, double.MinValue, double.MinValue, double.MinValue);
         }
 
         /// <summary>
@@ -878,6 +885,11 @@ namespace NorvoTix.MapKit.Layers
                     {
                         return features;
                     }
+                }
+
+                if (this.filteredIds.Contains(filteredBound.Id))
+                {
+                    continue;
                 }
 
                 // A feature the drawing filter already holds is reused. Otherwise it is fetched by
@@ -1671,10 +1683,12 @@ namespace NorvoTix.MapKit.Layers
                     result = this.GetFeaturesByCondition(geometry, columnsWithFilterColumn, f => f.Geometry.Crosses(geometry));
                     break;
                 case SpatialQueryMode.Disjointed:
-                    // A feature counts as disjoint when it lies outside the query geometry's
-                    // bounding box. For geometry that is not a bound, each of those features is
-                    // also checked for exact disjointness.
-                    result = this.GetFeaturesOutsideBoundCore(geometry.GetBound(), columnsWithFilterColumn);
+                    // For a bound, a feature counts as disjoint when it lies outside the bound.
+                    // For geometry that is not a bound, every feature is checked for exact
+                    // disjointness.
+                    result = geometry is GeoBound
+                        ? this.GetFeaturesOutsideBoundCore(geometry.GetBound(), columnsWithFilterColumn)
+                        : this.GetFeaturesCore(columnsWithFilterColumn);
                     if (!(geometry is GeoBound))
                     {
                         result = result.Where(f => f.Geometry.Disjoints(geometry));
