@@ -446,7 +446,7 @@ namespace NorvoTix.MapKit.Layers
                     }
                     else if(string.IsNullOrEmpty(projObj.pjConsts.paras["ellps"]))
                     {
-                        projObj.pjConsts.paras.Add("ellps", pjDatum.ellipseId);
+                        projObj.pjConsts.paras["ellps"] = pjDatum.ellipseId;
                     }
                 }
 
