@@ -91,11 +91,13 @@ namespace NorvoTix.MapKit.Layers
             Build(features.Select(f =>
             {
                 GeoBound bound = f.GetBound();
+                if (bound == null)
+                    return null;
                 // The bound overloads see only bounds, so each one is tagged with its feature id
                 // here.
                 bound.Id = f.Id;
                 return bound;
-            }));
+            }).Where(b => b != null));
         }
 
         public abstract void Build(IEnumerable<GeoBound> bounds);
