@@ -94,7 +94,7 @@ namespace NorvoTix.MapKit.Layers
 			ValidationHelper.CheckParamIsNotNull(renderer, "renderer");
 			// Each child's progress event is cancelled as soon as the group's token asks for
 			// cancellation, so a long child draw can stop part way.
-			EventHandler<DrawingProgressChangedEventArgs> drawingProgressChangedEventHandler = (s, e) => e.Cancel = cancellationTokenSource.IsCancellationRequested;
+			EventHandler<DrawingProgressChangedEventArgs> drawingProgressChangedEventHandler = (s, e) => e.Cancel = cancellationTokenSource != null && cancellationTokenSource.IsCancellationRequested;
 
 			DrawLayers(
 				renderer,
@@ -121,7 +121,7 @@ namespace NorvoTix.MapKit.Layers
 					// A layer with no target spatial reference borrows the group's only for this
 					// draw and gets null back in the finally block, so its saved state is
 					// unchanged.
-					if (layer.Projection?.TargetSpatialReference == null)
+					if (layer.Projection != null && layer.Projection.TargetSpatialReference == null)
 					{
 						isChanged = true;
                         layer.Projection.TargetSpatialReference = targetSpatialReference;
