@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace NorvoTix.MapKit.Layers
@@ -21,6 +22,18 @@ namespace NorvoTix.MapKit.Layers
 		/// The fs.
 		/// </summary>
 		FileStream fs;
+
+		private sealed class NadBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type t = typeof(CTable).Assembly.GetType (typeName);
+				if (t == null) {
+					throw new SerializationException ("Unexpected type: " + typeName);
+				}
+				return t;
+			}
+		}
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="NorvoTix.MapKit.Layers.NadInfo"/> class.
@@ -82,6 +95,7 @@ namespace NorvoTix.MapKit.Layers
                 ms.Write (buffer, 0, cSize);
                 ms.Position = 0;
                 BinaryFormatter formatter = new BinaryFormatter ();
+                formatter.Binder = new NadBinder ();
                 ct = (CTable)formatter.Deserialize (ms);
             }
             else{
@@ -117,16 +131,14 @@ namespace NorvoTix.MapKit.Layers
 		/// <param name="ct">Ct.</param>
 		internal bool Nad_CTable_Load(CTable ct)
 		{
-			fs.Seek (GetObjectSize (ct), SeekOrigin.Begin);
+			fs.Seek (0, SeekOrigin.Begin);
 			int length = ct.conversionMatrixLimits.lam * ct.conversionMatrixLimits.phi;
-			int flpLength = GetObjectSize (new FLP());
-			byte[] buffer = new byte[length * flpLength];
-			if (flpLength * length == fs.Read (buffer, 0, buffer.Length)) {
-				MemoryStream ms = new MemoryStream ();
-				ms.Write (buffer, 0, buffer.Length);
-				ms.Position = 0;
-                BinaryFormatter formatter = new BinaryFormatter ();
-				ct.conversionMatrix =(FLP[])formatter.Deserialize (ms);
+			BinaryFormatter formatter = new BinaryFormatter ();
+			formatter.Binder = new NadBinder ();
+			formatter.Deserialize (fs);
+			FLP[] matrix = formatter.Deserialize (fs) as FLP[];
+			if (matrix != null && matrix.Length == length) {
+				ct.conversionMatrix = matrix;
 			}
 			else{
 				ct.conversionMatrix = null;
