@@ -174,7 +174,7 @@ namespace NorvoTix.MapKit.Layers
 			}
 			else
 			{
-				if (pjconsts.paras.ContainsKey("ellps"))
+				if (Ellps != null)
 				{
 					string major = Ellps.major;
 					if (!string.IsNullOrEmpty(major))
@@ -190,7 +190,10 @@ namespace NorvoTix.MapKit.Layers
 					if(!string.IsNullOrEmpty(ellParam))
 					{
 						string[] ellParamStr = ellParam.Split('=');
-						pjconsts.paras.Add(ellParamStr[0],ellParamStr[1]);
+						if (!pjconsts.paras.ContainsKey(ellParamStr[0]))
+						{
+							pjconsts.paras.Add(ellParamStr[0],ellParamStr[1]);
+						}
 					}
 
 
