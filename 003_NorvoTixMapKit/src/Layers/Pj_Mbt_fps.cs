@@ -43,11 +43,11 @@ namespace NorvoTix.MapKit.Layers
 			double k, V, t;
 			int i;
 
-			// Newton iteration on C1*sin(phi/C1_2) + sin(phi) = C3*sin(phi_in), running at most
+			// Newton iteration on C1*sin(phi/C2) + sin(phi) = C3*sin(phi_in), running at most
 			// MAX_ITER10 passes. Running out of passes raises no error.
 			k = DataConst.C3_Mbt_fps * MyMath.Sin(lp.phi, ref pj_Error);
 			for (i = DataConst.MAX_ITER10; i > 0; --i) {
-				t = lp.phi / DataConst.C1_2_Mbt_fps;
+				t = lp.phi / DataConst.C2_Mbt_fps;
 				lp.phi -= V = (DataConst.C1_Mbt_fps * MyMath.Sin(t, ref pj_Error) + MyMath.Sin(lp.phi, ref pj_Error) - k) /
 					(DataConst.C1_2_Mbt_fps * MyMath.Cos(t, ref pj_Error) + MyMath.Cos(lp.phi, ref pj_Error));
 				if (MyMath.Abs(V, ref pj_Error) < DataConst.EPS07)
