@@ -316,11 +316,11 @@ namespace NorvoTix.MapKit.Layers
                     case "Pj_Nzmg":
                         link = new Pj_Nzmg(projId, projDesc);
                         break;
-                    // Another ob_tran can be chained as the linked projection. It then reads the
-                    // same parameter list for its own so_proj.
+                    // Another ob_tran cannot be chained as the linked projection. It would read the
+                    // same parameter list for its own so_proj, so it fails like an unlisted id.
                     case "Pj_Ob_tran":
-                        link = new Pj_Ob_tran(projId, projDesc);
-                        break;
+                        pj_Error = -37;
+                        return null;
                     case "Pj_Ocea":
                         link = new Pj_Ocea(projId, projDesc);
                         break;
