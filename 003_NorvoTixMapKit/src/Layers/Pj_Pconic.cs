@@ -145,7 +145,7 @@ namespace NorvoTix.MapKit.Layers
             XY xy = new XY();
             double rho;
 
-            rho = c2 * (c1 - MyMath.Tan(lp.phi, ref pj_Error));
+            rho = c2 * (c1 - MyMath.Tan(lp.phi - sig, ref pj_Error));
             // lp.lam is scaled by n in place here, and the Cos on the next line relies on that.
             xy.x = rho * MyMath.Sin(lp.lam *= n, ref pj_Error);
             xy.y = rho_0 - rho * MyMath.Cos(lp.lam, ref pj_Error);
