@@ -54,6 +54,8 @@ namespace NorvoTix.MapKit.Layers
 			}
 			double cosphi, sinphi;
 			int secant;
+			phi1 = 0.0;
+			phi2 = 0.0;
 
 			if (pjConsts.paras.ContainsKey("lat_1") && !string.IsNullOrEmpty(pjConsts.paras["lat_1"]))	/* standard parallels */
 			{
