@@ -33,8 +33,11 @@ namespace NorvoTix.MapKit.Layers
             // Unlike data pages, the header is read directly from the file stream at offset 0
             // rather than from a page buffer.
             fileStream.Seek(0, SeekOrigin.Begin);
-            m_Reader?.Close();
-            m_Reader = new BinaryReader(fileStream);
+            if (m_Reader == null || m_Reader.BaseStream != fileStream)
+            {
+                m_Reader?.Close();
+                m_Reader = new BinaryReader(fileStream);
+            }
             return fileHeader.Read(m_Reader);
         }
 
