@@ -69,9 +69,9 @@ internal bool Check()
 					RTNode subNode = GetSubNode(i);
 					if(subNode!=null)
 					{
-						// Each child's result overwrites the flag, so the value returned reflects
-						// the last child checked.
-						bValid = subNode.Check();
+						// Each child is checked, and any invalid child makes the whole result
+						// invalid.
+						bValid = subNode.Check() && bValid;
 					}
 				}
 			}			
