@@ -200,8 +200,11 @@ namespace NorvoTix.MapKit.Layers
             // sequence is enumerated only one time.
             var boundsArray = bounds.ToArray();
             // The new temporary file takes this instance's data type, and falls back to rectangles
-            // when no type has been set.
-            CreateEmptyIndexFile(idxFilename, this.dataType ?? RtreeIndexDataType.Rectangle);
+            // when no type has been set. An open index also keeps its page size (held in bytes,
+            // so mapped back to its member) and data format.
+            CreateEmptyIndexFile(idxFilename, this.dataType ?? RtreeIndexDataType.Rectangle,
+                this.IsOpened ? (RtreePageSize)(Array.IndexOf(new[] { 4096, 8192, 16384, 32768 }, this.rTreeFile.PageSize) + 1) : RtreePageSize.Default,
+                this.IsOpened ? this.DataFormat : RtreeIndexDataFormat.Float);
 
             // Both files are closed before reopening so the inserts below go into the temporary
             // files and not into the live ones.
