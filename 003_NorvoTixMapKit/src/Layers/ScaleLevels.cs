@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Linq;
 
 using MapKit.Core.Shared.Shared;
@@ -140,7 +141,7 @@ namespace NorvoTix.MapKit.Layers
             foreach (XElement scale in state.Elements(XmlWriterUtility.EleStScaleLevel))
             {
                 string name = scale.Attribute(XmlWriterUtility.AttStName).Value;
-                double value = Convert.ToDouble(scale.Attribute(XmlWriterUtility.AttStValue).Value);
+                double value = Convert.ToDouble(scale.Attribute(XmlWriterUtility.AttStValue).Value, CultureInfo.InvariantCulture);
 
                 // Entries are added in document order.
                 this.Add(new KeyValuePair<string, double>(name, value));
@@ -206,7 +207,7 @@ namespace NorvoTix.MapKit.Layers
                     new XAttribute(XmlWriterUtility.AttStValue, this.Town)),
                 new XElement(
                     XmlWriterUtility.EleStScaleLevel,
-                    new XAttribute(XmlWriterUtility.AttStName, "NeighBorhood"),
+                    new XAttribute(XmlWriterUtility.AttStName, "Neighborhood"),
                     new XAttribute(XmlWriterUtility.AttStValue, this.Neighborhood)),
                 new XElement(
                     XmlWriterUtility.EleStScaleLevel,
