@@ -122,11 +122,14 @@ namespace NorvoTix.MapKit.Layers
         /// <param name="state">The state that contains information used to initialize the object.</param>
         public override void LoadFromXml(XElement state)
         {
-            // The base call restores Source from "Source", and serviceSource is then read from its
-            // own "ServiceSource" element, so the two fields can end up pointing to different
-            // instances.
+            // The base call restores Source from "Source", and serviceSource is then taken from it,
+            // falling back to its own "ServiceSource" element, so both fields point to one instance.
             base.LoadFromXml(state);
-            serviceSource = StorageHelper.ReadStorable<ServiceSource>(state, "ServiceSource");
+            serviceSource = Source as ServiceSource ?? StorageHelper.ReadStorable<ServiceSource>(state, "ServiceSource");
+            if (Source != serviceSource)
+            {
+                Source = serviceSource;
+            }
         }
 
         /// <summary>
