@@ -264,9 +264,9 @@ namespace NorvoTix.MapKit.Layers
                 || this.fileStream.Position + recordHeader?.ContentLength < this.fileStream.Length)
             {
                 recordHeader = this.ReadNextRecordHeader();
-                // Records whose header has no bound are read rather than skipped. Only null shapes
-                // and disjoint bounds jump ahead to the next record.
-                if (recordHeader.ShapeType == ShapefileType.NullShape || (recordHeader.Bound != null && bound.Disjoints(recordHeader.Bound)))
+                // Null shapes, records whose header has no bound, and disjoint bounds jump ahead
+                // to the next record.
+                if (recordHeader.ShapeType == ShapefileType.NullShape || recordHeader.Bound == null || bound.Disjoints(recordHeader.Bound))
                 {
                     this.fileStream.Seek(recordHeader.Offset + recordHeader.ContentLength + 8, SeekOrigin.Begin);
                     continue;
@@ -308,11 +308,11 @@ namespace NorvoTix.MapKit.Layers
             byte[] bytes = null;
             // By this point ReadNextRecordHeader has already consumed the shape type and its
             // bound. For other shapes that is 4 + 32 = 36 bytes of the content; for a point it is
-            // 4 + 16, yet only 4 are subtracted here.
+            // 4 + 16 = 20.
             if (shapefileRecordHeader.ShapeType != ShapefileType.Point)
                 bytes = binaryReader.ReadBytes(shapefileRecordHeader.ContentLength - 36);
             else
-                bytes = binaryReader.ReadBytes(shapefileRecordHeader.ContentLength - 4);
+                bytes = binaryReader.ReadBytes(shapefileRecordHeader.ContentLength - 20);
 
             ShapefileRecord record = new ShapefileRecord();
 
