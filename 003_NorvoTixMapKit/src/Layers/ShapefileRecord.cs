@@ -124,6 +124,12 @@ namespace NorvoTix.MapKit.Layers
         private byte[] GetBytesFromGeometry(Geometry geometry)
         {
             byte[] bytes = null;
+            if (geometry == null)
+            {
+                // A null-shape record has no body after the shape type.
+                return new byte[0];
+            }
+
             // Unlisted types leave bytes null, and GetBytes then throws on bytes.Length.
             switch (geometry.WellKnownType)
             {
@@ -161,8 +167,10 @@ namespace NorvoTix.MapKit.Layers
                         {
                             bytes = this.GetBytesFromGeometry(child);
                         }
-
-                        bytes.Concat(this.GetBytesFromGeometry(child));
+                        else
+                        {
+                            bytes = bytes.Concat(this.GetBytesFromGeometry(child)).ToArray();
+                        }
                     }
                     break;
             }
