@@ -235,6 +235,8 @@ namespace NorvoTix.MapKit.Layers
 		public void LoadProj4(string proj4)
 		{
 			this.proj4 = proj4;
+			this.invalid = true;
+			this.unitMultiplicator = 0;
 			LinearUnit linearUnit = ConcreteInternal?.GetUnits(ConcreteInternal.Dimension) as LinearUnit;
 			if (linearUnit != null)
 			{
@@ -435,8 +437,7 @@ namespace NorvoTix.MapKit.Layers
         /// <param name="state">The state.</param>
         public virtual void LoadFromXml(System.Xml.Linq.XElement state)
         {
-            proj4 = state.Value;
-			invalid = true;
+            LoadProj4(state.Value);
         }
 
         /// <summary>
