@@ -41,7 +41,16 @@ namespace NorvoTix.MapKit.Layers
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + Row;
+                hash = hash * 31 + Column;
+                hash = hash * 31 + Zoom;
+                hash = hash * 31 + Width;
+                hash = hash * 31 + Height;
+                return hash;
+            }
         }
 
         public override string ToString()
