@@ -143,10 +143,11 @@ namespace NorvoTix.MapKit.Layers
                 // placeholder image on the tile, so one failing tile does not abort the others.
                 System.Threading.Tasks.Parallel.ForEach(matrixResult.Tiles, tile => SetTileImgeAndCheck(tile, cancellationTokenSource));
             }
-            var image = MergeTileImages(matrixResult).ClipTo(drawingBound, imageWidth, imageHeight);
             // Only the first tile error is reported on the returned image. Other tiles may have
             // failed as well.
-            image.Error = matrixResult.Tiles.FirstOrDefault(t => t.Image?.Error != null)?.Image?.Error;
+            var firstError = matrixResult.Tiles.FirstOrDefault(t => t.Image?.Error != null)?.Image?.Error;
+            var image = MergeTileImages(matrixResult).ClipTo(drawingBound, imageWidth, imageHeight);
+            image.Error = firstError;
             return image;
         }
 
@@ -169,13 +170,16 @@ namespace NorvoTix.MapKit.Layers
                     try
                     {
                         // A tile may carry the no-image placeholder together with an error. It is
-                        // still drawn, and the error is copied onto the merged image.
+                        // still drawn, and the error is copied onto the merged image. A fetch that
+                        // returned no stream leaves tile.Image null, and that tile is skipped.
+                        if (tile.Image == null)
+                        {
+                            continue;
+                        }
                         if (tile.Image.Error != null)
                         {
                             rawImage.Error = tile.Image.Error;
                         }
-                        // When the cache was full and a fetch returned no stream, tile.Image can
-                        // be null at this point.
                         renderer.DrawImage(tile.Image, new GeoPoint(tile.Bound.UpperLeft), new GeoSize(tile.Width, tile.Height));
                     }
                     finally
