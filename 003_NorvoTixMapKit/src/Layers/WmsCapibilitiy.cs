@@ -89,9 +89,9 @@ namespace NorvoTix.MapKit.Layers
     {
       XNamespace smNs = namespaces["sm"];
 
-      // The element name uses the "ContactOrganisation" spelling, so a differently spelled element
+      // The element name uses the "ContactOrganization" spelling, so a differently spelled element
       // is not matched.
-      this.Organization = personPrimaryElement.Element(smNs + "ContactOrganisation")?.Value;
+      this.Organization = personPrimaryElement.Element(smNs + "ContactOrganization")?.Value;
       this.Person = personPrimaryElement.Element(smNs + "ContactPerson")?.Value;
     }
   }
