@@ -133,8 +133,8 @@ namespace NorvoTix.MapKit.Layers
             var ub = new UriBuilder(Uri);
             // An existing query on the base address is kept and the request parameters are
             // appended. For example "?map=a" becomes "?map=a&REQUEST=GETMAP&...". The leading '?'
-            // is not trimmed, and UriBuilder handles it.
-            var urlWithoutQuery = Uri.Query.Trim('&');
+            // is trimmed, and UriBuilder adds it back.
+            var urlWithoutQuery = Uri.Query.TrimStart('?').Trim('&');
             urlWithoutQuery = string.IsNullOrEmpty(urlWithoutQuery) ? urlWithoutQuery : urlWithoutQuery + "&";
             // Keys and values are joined without URL encoding, so values with '&', '=' or spaces
             // go into the query unchanged.
