@@ -597,9 +597,8 @@ namespace NorvoTix.MapKit.Layers
                 pairs["Style"] = this.Style;
                 pairs["TileCol"] = drawingTile.Column.ToString(CultureInfo.InvariantCulture);
                 pairs["TileRow"] = drawingTile.Row.ToString(CultureInfo.InvariantCulture);
-                // The TileMatrix placeholder receives the numeric level index, not the matrix
-                // identifier.
-                pairs["TileMatrix"] = drawingLevel.ToString(CultureInfo.InvariantCulture);
+                // The TileMatrix placeholder receives the identifier of the drawing matrix.
+                pairs["TileMatrix"] = this.TileMatrixSets[this.TileMatrixSet].TileMatrixes[drawingLevel].Id;
                 pairs["TileMatrixSet"] = this.TileMatrixSet;
 
                 foreach (var dim in layer.Dimensions)
@@ -610,11 +609,11 @@ namespace NorvoTix.MapKit.Layers
                     // capabilities is used.
                     if (this.Dimensions.ContainsKey(lowered))
                     {
-                        pairs[lowered] = this.Dimensions[lowered];
+                        pairs[dim.Id] = this.Dimensions[lowered];
                     }
                     else
                     {
-                        pairs[lowered] = dim.Default;
+                        pairs[dim.Id] = dim.Default;
                     }
                 }
 
@@ -622,7 +621,7 @@ namespace NorvoTix.MapKit.Layers
                 {
                     // Replace is case-sensitive, so a placeholder is filled only where the
                     // template spells it exactly as the key here, such as {TileCol}. Dimension
-                    // placeholders are matched in lower case.
+                    // placeholders are matched as declared in the capabilities.
                     resourceUrl = resourceUrl.Replace(string.Format("{{{0}}}", pair.Key), pair.Value);
                 }
 
@@ -631,14 +630,14 @@ namespace NorvoTix.MapKit.Layers
 
             // Use url pattern
             // resource/layer/style/tms/tilematrix/row/col.format
-            var uriBuilder = new StringBuilder(this.Uri.AbsoluteUri);
+            var uriBuilder = new StringBuilder(this.Uri.AbsoluteUri.TrimEnd('/') + "/");
             uriBuilder.Append("1.0.0/");
             uriBuilder.Append(string.Format("{0}/", this.Layer));
             uriBuilder.Append(string.Format("{0}/", this.Style));
             uriBuilder.Append(string.Format("{0}/", this.TileMatrixSet));
             uriBuilder.Append(string.Format("{0}/", drawingLevel));
             uriBuilder.Append(string.Format("{0}/", drawingTile.Row.ToString(CultureInfo.InvariantCulture)));
-            uriBuilder.Append(string.Format("{0}/", drawingTile.Column.ToString(CultureInfo.InvariantCulture)));
+            uriBuilder.Append(string.Format("{0}", drawingTile.Column.ToString(CultureInfo.InvariantCulture)));
             // For example, a Format of "image/png" yields ".png". A null Format throws here.
             uriBuilder.Append(string.Format(".{0}", this.Format.Split('/').LastOrDefault().ToLowerInvariant()));
 
@@ -680,7 +679,7 @@ namespace NorvoTix.MapKit.Layers
             queryPair["style"] = this.Style;
             queryPair["format"] = this.Format.ToLowerInvariant();
             queryPair["tilematrixset"] = this.TileMatrixSet;
-            queryPair["tilematrix"] = drawingLevel.ToString(CultureInfo.InvariantCulture);
+            queryPair["tilematrix"] = this.TileMatrixSets[this.TileMatrixSet].TileMatrixes[drawingLevel].Id;
             queryPair["tilerow"] = drawingTile.Row.ToString(CultureInfo.InvariantCulture);
             queryPair["tilecol"] = drawingTile.Column.ToString(CultureInfo.InvariantCulture);
 
