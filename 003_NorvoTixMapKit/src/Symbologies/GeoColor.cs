@@ -469,7 +469,7 @@ namespace NorvoTix.MapKit.Symbologies
             // Alpha is interpolated linearly and separately from the HSL ramp. For example, going
             // from 0 to 255 over three colors steps by 127.5, giving 0, 127.5 and 255.
             // Convert.ToByte rounds the 127.5 to the even value 128.
-            var alphaIncreaseRatio = ((double)(endColor.Alpha - startColor.Alpha)) / ((double)(colorCount - 1));
+            var alphaIncreaseRatio = ((double)(endColor.Alpha - startColor.Alpha)) / ((double)Math.Max(colorCount - 1, 1));
 
             var startColorHsl = ToHsl(startColor);
             var endColorHsl = ToHsl(endColor);
@@ -856,14 +856,14 @@ namespace NorvoTix.MapKit.Symbologies
                 // other way and wraps past 0 or 1. For example, going from 0.2 to 0.8 with four
                 // colors, counterclockwise gives 0.2, 0.4, 0.6, 0.8 and clockwise gives 0.2, 0.0,
                 // 0.8, 0.6.
-                ratio = (targetElementValue - fromElementValue) / (colorCount - 1);
+                ratio = (targetElementValue - fromElementValue) / Math.Max(colorCount - 1, 1);
             }
             else
             {
                 // colorCount - 1 is the number of steps, so the first element is the start value
                 // and the last lands on the target (or its wrapped opposite). Both ends are in
                 // 0..1, so the total offset i * ratio never goes beyond ±1.
-                ratio = (fromElementValue - targetElementValue) / (colorCount - 1);
+                ratio = (fromElementValue - targetElementValue) / Math.Max(colorCount - 1, 1);
             }
 
             var elements = new Collection<double>();
