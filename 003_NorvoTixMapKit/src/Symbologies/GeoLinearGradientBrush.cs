@@ -31,9 +31,13 @@ namespace NorvoTix.MapKit.Symbologies
 
         public GeoLinearGradientBrush(IEnumerable<GeoGradientStop> gradientStops, float linearLength, double angle)
         {
-            // C# % keeps the sign, so -90 stays -90 rather than becoming 270 and falls outside
-            // every range check below.
+            // C# % keeps the sign, so a negative result is shifted by 360; -90 becomes 270 and
+            // falls inside the range checks below.
             var processedAngle = angle % 360;
+            if (processedAngle < 0)
+            {
+                processedAngle += 360;
+            }
             startPoint = new ScreenCoordinateF(0, 0);
             // Exactly 180 is handled apart because tan(180°) is about zero and the sign rules
             // below would leave the end point on the wrong side.
