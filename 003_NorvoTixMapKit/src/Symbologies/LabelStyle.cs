@@ -553,14 +553,12 @@ namespace NorvoTix.MapKit.Symbologies
                         var imageHalfHeight = (float)imageSize.Height / 2;
                         // An icon that would stick out past any screen edge is left out, but its
                         // text is still drawn.
-                        if (labelInfoInMask.ScreenPosition.X - imageHalfWidth < 0 || labelInfoInMask.ScreenPosition.Y - imageHalfHeight < 0
-                            || labelInfoInMask.ScreenPosition.X + imageHalfWidth > renderer.Width || labelInfoInMask.ScreenPosition.Y + imageHalfHeight > renderer.Height)
+                        if (!(labelInfoInMask.ScreenPosition.X - imageHalfWidth < 0 || labelInfoInMask.ScreenPosition.Y - imageHalfHeight < 0
+                            || labelInfoInMask.ScreenPosition.X + imageHalfWidth > renderer.Width || labelInfoInMask.ScreenPosition.Y + imageHalfHeight > renderer.Height))
                         {
-                            continue;
+                            // The icon is centred on the text anchor, shifted by the style offsets.
+                            renderer.DrawImage(this.icon, coords[0], imageSize, 0, new ScreenCoordinateF(0, 0), OffsetX - imageHalfWidth, OffsetY - imageHalfHeight, Level);
                         }
-
-                        // The icon is centred on the text anchor, shifted by the style offsets.
-                        renderer.DrawImage(this.icon, coords[0], imageSize, 0, new ScreenCoordinateF(0, 0), OffsetX - imageHalfWidth, OffsetY - imageHalfHeight, Level);
                     }
 
                     renderer.DrawText(coords, labelInfoInMask.Text, this.outlinePen, this.brush, this.font, (float)labelInfoInMask.AngleInDegree, OffsetX, OffsetY, this.Level);
@@ -1051,7 +1049,7 @@ namespace NorvoTix.MapKit.Symbologies
             {
                 labelingSeed = feature.FieldValues[this.DataColumn].Trim();
             }
-            else if (requiredColumns.Count > 1)
+            else if (requiredColumns.Count > 1 || (requiredColumns.Count == 1 && this.dataColumn.Contains('[')))
             {
                 var tempValue = this.dataColumn;
                 requiredColumns.ForEach(requiredColumn =>
