@@ -193,6 +193,7 @@ namespace NorvoTix.MapKit.Symbologies
 					// DrawPath consumes the current path. This is why the hatch pass below has to
 					// add the path again.
 					c.DrawPath(drawingMode);
+					c.SetLineDash(0, new nfloat[0]);
 				}
 
 				// For hatch brush
@@ -227,10 +228,9 @@ namespace NorvoTix.MapKit.Symbologies
 
 			// Create the brush
 			if (fillBrush != null) {
-				// The fill brush is cast straight to GeoSolidBrush, so any other brush type throws
-				// InvalidCastException here.
-				var geoSolidBrush = (GeoSolidBrush)fillBrush;
-				c.SetFillColor(GetCGColor(geoSolidBrush.Color));
+				// The fill colour is resolved the same way as for areas, so hatch brushes use
+				// their BackColor.
+				c.SetFillColor(GetCGColor(fillBrush));
 			}
 
 			// Create the pen
@@ -447,7 +447,7 @@ namespace NorvoTix.MapKit.Symbologies
 					UIGraphics.PushContext(c);
 
 					c.SaveState();
-					c.TranslateCTM(0, (nfloat)Height);
+					c.TranslateCTM(screenOffsetX, (nfloat)Height - screenOffsetY);
 					c.ScaleCTM(1, -1);
 
 					// Outline
