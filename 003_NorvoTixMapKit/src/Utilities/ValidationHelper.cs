@@ -262,9 +262,9 @@ namespace NorvoTix.MapKit.Utilities
         {
             double previousValue = double.MinValue;
 
-            for (int i = 1; i < classBreaks.Count - 1; ++i)
+            for (int i = 0; i < classBreaks.Count; ++i)
             {
-                if (classBreaks[i].Value <= previousValue)
+                if (i > 0 && classBreaks[i].Value <= previousValue)
                 {
                     throw new ArgumentException("The class breaks you have provided are invalid");
                 }
