@@ -920,7 +920,7 @@ namespace NorvoTix.MapKit.iOS
                 var center = this.CurrentCenter;
                 var newScale = this.CurrentScale.ZoomScaleIn(this.Scales.GetScales());
 
-                var newViewport = new MapViewport(center, newScale, this.Rotation);
+                var newViewport = new MapViewport(center, newScale, this.Viewport.Rotation);
                 ChangeViewportWithAnimation(200, this.Viewport, newViewport);
             }
             else
@@ -950,7 +950,7 @@ namespace NorvoTix.MapKit.iOS
                 var center = this.CurrentCenter;
                 var newScale = this.CurrentScale.ZoomScaleOut(this.Scales.GetScales());
 
-                var newViewport = new MapViewport(center, newScale, this.Rotation);
+                var newViewport = new MapViewport(center, newScale, this.Viewport.Rotation);
                 ChangeViewportWithAnimation(200, this.Viewport, newViewport);
             }
             else
