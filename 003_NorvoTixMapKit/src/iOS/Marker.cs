@@ -39,11 +39,12 @@ namespace NorvoTix.MapKit.iOS
             {
                 if (image == value)
                     return;
-                image.RemoveFromSuperview();
-                image.Dispose();
+                image?.RemoveFromSuperview();
+                image?.Dispose();
                 image = null;
                 image = value;
-                AddSubview(image);
+                if (image != null)
+                    AddSubview(image);
             }
         }
 
