@@ -206,13 +206,13 @@ namespace NorvoTix.MapKit.iOS
 		/// <returns></returns>
 		private String GetFormattedDistanceText(double distanceInMeter)
 		{
-			// Distances of 1000 m and over drop three digits: 5000 becomes "5 km.", and 250
-			// becomes "250 m.".
+			// Distances of 1000 m and over are shown in kilometres: 5000 becomes "5 km.", 2500
+			// becomes "2.5 km.", and 250 becomes "250 m.".
 			var text = distanceInMeter.ToString(CultureInfo.InvariantCulture);
-			// Meter to Kilometer, remove last 3 characters and add km
+			// Meter to Kilometer, divide by 1000 and add km
 			if (text.Length > 3)
 			{
-				text = text.Remove(text.Length - 3);
+				text = (distanceInMeter / 1000).ToString(CultureInfo.InvariantCulture);
 				text += " km.";
 			}
 			else
