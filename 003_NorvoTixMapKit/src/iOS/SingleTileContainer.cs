@@ -36,7 +36,7 @@ namespace NorvoTix.MapKit.iOS
         {
             var t = CGAffineTransform.MakeIdentity();
             t.Rotate((nfloat)mapInfo.Rotation);
-            Transform = t;
+            Transform = CGAffineTransform.MakeIdentity();
             // Centres a drawing larger than the screen. For example, a 1200-wide drawing on an
             // 800-wide screen gives x = -200, leaving 200 points hidden on each side.
             var x = -(mapInfo.DrawingSize.Width - mapInfo.ScreenWidth) / 2;
@@ -44,6 +44,7 @@ namespace NorvoTix.MapKit.iOS
             var w = mapInfo.DrawingSize.Width;
             var h = mapInfo.DrawingSize.Height;
             Frame = new CGRect(x, y, w, h);
+            Transform = t;
             Viewport = new MapViewport(mapInfo.CurrentCenter, mapInfo.CurrentScale, mapInfo.Rotation);
         }
 
