@@ -128,7 +128,7 @@ namespace NorvoTix.MapKit.Utilities
 
         /// <summary>
         /// Inverse of the float[] SetValue: "1.5,2,3" gives {1.5f, 2f, 3f}. An empty element text
-        /// throws, because Split yields one empty string.
+        /// gives an empty array.
         /// </summary>
         internal static float[] GetValueAsSingleArray(this XElement parentNode, string nodeName)
         {
@@ -137,7 +137,7 @@ namespace NorvoTix.MapKit.Utilities
             {
                 return null;
             }
-            return element.Value.Split(new char[] { ',' }).Select<string, float>(s => Convert.ToSingle(s, NumberFormatInfo.InvariantInfo)).ToArray<float>();
+            return element.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select<string, float>(s => Convert.ToSingle(s, NumberFormatInfo.InvariantInfo)).ToArray<float>();
         }
 
         /// <summary>
@@ -258,6 +258,9 @@ namespace NorvoTix.MapKit.Utilities
                     encoding = System.Text.Encoding.UTF8;
                     break;
 
+                default:
+                    encoding = new[] { System.Text.Encoding.ASCII, System.Text.Encoding.BigEndianUnicode, System.Text.Encoding.Unicode, System.Text.Encoding.UTF32, System.Text.Encoding.UTF7, System.Text.Encoding.UTF8 }.FirstOrDefault(e => e.EncodingName == encodingName);
+                    break;
             }
             
             return encoding;
@@ -292,8 +295,8 @@ namespace NorvoTix.MapKit.Utilities
         }
 
         /// <summary>
-        /// EncodingName is the display name and can differ from the switch keys in
-        /// GetValueAsEncoding, so the written value may not map back to the same encoding.
+        /// EncodingName is the display name and differs from the switch keys in
+        /// GetValueAsEncoding, which maps it back to the encoding of that name.
         /// </summary>
         internal static void SetPropertyEncoding(this XElement parentNode, string nodeName, Encoding encoding)
         {            
