@@ -243,7 +243,7 @@ namespace NorvoTix.MapKit.WinForms
                         _inEditingFeatureIds.Clear();
                     }
 
-                    if (editingFeature != null)
+                    if (editingFeature != null && !_inEditingFeatureIds.Contains(editingFeature.Id))
                     {
                         _inEditingFeatureIds.Add(editingFeature.Id);
                     }
@@ -960,11 +960,12 @@ namespace NorvoTix.MapKit.WinForms
         static void EditCoordinate(GeoCoordinate coo, GeoRing ring)
         {
             ring.Coordinates.Remove(coo);
+            if (ring.Coordinates.Count == 0) return;
             var cooLast = ring.Coordinates.Last();
             if (coo.Equals(cooLast))
             {
                 ring.Coordinates.Remove(cooLast);
-                ring.Coordinates.Add(ring.Coordinates.First().Clone());
+                if (ring.Coordinates.Count > 0) ring.Coordinates.Add(ring.Coordinates.First().Clone());
             }
         }
 
