@@ -233,10 +233,10 @@ namespace NorvoTix.MapKit.WinForms
         private void OnMouseDown(object sender, MouseEventArgs e)
         {
             Point location = e.Location;
-            // Unlike the OR test in mouse-up and mouse-move, this counts as a move only when both
-            // axes shift by at least DragThreshold. A second press 3 px right and 10 px down still
-            // counts as a double-click.
-            bool isMinDrag = Math.Abs(location.X - currentMousePoint.X) >= DragThreshold && Math.Abs(location.Y - currentMousePoint.Y) >= DragThreshold;
+            // Like the OR test in mouse-up and mouse-move, this counts as a move when either
+            // axis shifts by more than DragThreshold. A second press 3 px right and 10 px down
+            // does not count as a double-click.
+            bool isMinDrag = Math.Abs(location.X - currentMousePoint.X) > DragThreshold || Math.Abs(location.Y - currentMousePoint.Y) > DragThreshold;
 
             // Only the first press of a sequence records the anchor point and starts the timer. A
             // press while the timer runs never moves the anchor.
