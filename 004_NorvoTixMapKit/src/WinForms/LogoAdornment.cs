@@ -52,7 +52,11 @@ namespace NorvoTix.MapKit.WinForms
         public string Text
         {
             get { return text; }
-            set { text = value; }
+            set
+            {
+                text = value;
+                Invalidate();
+            }
         }
 
         public Rectangle TextDestRect
@@ -115,6 +119,10 @@ namespace NorvoTix.MapKit.WinForms
             if (cachedBitmap == null)
             {
                 Invalidate();
+            }
+            if (cachedBitmap == null)
+            {
+                return;
             }
             RectangleF bounds = Measure(mapInfo.ScreenWidth, mapInfo.ScreenHeight);
             graphics.DrawImage(cachedBitmap, bounds);
