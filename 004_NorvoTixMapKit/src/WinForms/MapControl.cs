@@ -341,7 +341,7 @@ namespace NorvoTix.MapKit.WinForms {
                     // Assigning the same reference again is ignored. A new reference resets
                     // MapUnit, which also marks MaxBound dirty.
                     spatialReference = value;
-                    MapUnit = spatialReference.Unit;
+                    if (spatialReference != null) MapUnit = spatialReference.Unit;
 				}
 			}
 		}
