@@ -93,11 +93,11 @@ namespace NorvoTix.MapKit.WinForms
         private string ConvertToStringWithUnit(double scale)
         {
             string valueAsString = scale.ToString(CultureInfo.InvariantCulture);
-            // Values over three digits are shown in km by dropping the last three digits, for
+            // Values over three digits are shown in km by dividing by 1000, for
             // example 5000 becomes "5 km." and 500 becomes "500 m.".
             if (valueAsString.Length > 3)
             {
-                valueAsString = valueAsString.Remove(valueAsString.Length - 3);
+                valueAsString = (scale / 1000).ToString(CultureInfo.InvariantCulture);
                 valueAsString += " km.";
             }
             else
