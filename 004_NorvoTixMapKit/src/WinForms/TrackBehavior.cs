@@ -77,6 +77,11 @@ namespace NorvoTix.MapKit.WinForms
                 // the work in progress.
                 _trackMode = value;
                 _interactiveCoordinate = null;
+                if (_preselectFeature != null)
+                {
+                    _overlayLayer.Features.Add(_preselectFeature);
+                    _preselectFeature = null;
+                }
                 _trackingCoordinates.Clear();
                 _trackingLayer.Features.Clear();
                 Refresh();
