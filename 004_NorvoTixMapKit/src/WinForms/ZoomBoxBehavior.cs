@@ -50,15 +50,19 @@ namespace NorvoTix.MapKit.WinForms
             if (isStart)
             {
                 isStart = false;
-                // endPoint is written only on mouse move, so a click with no drag uses the
-                // previous value or the default.
-                GeoBound bound = new GeoBound(startPoint.X, startPoint.Y, endPoint.X, endPoint.Y);
-                GeoCoordinate c = bound.GetCentroid().ToCoordinate();
-                // Scale is chosen so the selected extent fills the screen size at the map's unit.
-                double scale = GeoCommonHelper.GetScale(bound, new GeoSize(MapInfo.ScreenWidth, MapInfo.ScreenHeight), MapInfo.MapUnit);
-                // Rotation is kept; only centre and scale come from the box.
-                result.Viewport = new MapViewport(new GeoPoint(c.X, c.Y), scale, MapInfo.Rotation);
-                result.NeedToRefresh = true;
+                // The release point closes the box; a click with no drag gives an empty box and no zoom.
+                endPoint = e.WorldCoordinate;
+                sEnd = e.ScreenCoordinate;
+                if (startPoint.X != endPoint.X || startPoint.Y != endPoint.Y)
+                {
+                    GeoBound bound = new GeoBound(startPoint.X, startPoint.Y, endPoint.X, endPoint.Y);
+                    GeoCoordinate c = bound.GetCentroid().ToCoordinate();
+                    // Scale is chosen so the selected extent fills the screen size at the map's unit.
+                    double scale = GeoCommonHelper.GetScale(bound, new GeoSize(MapInfo.ScreenWidth, MapInfo.ScreenHeight), MapInfo.MapUnit);
+                    // Rotation is kept; only centre and scale come from the box.
+                    result.Viewport = new MapViewport(new GeoPoint(c.X, c.Y), scale, MapInfo.Rotation);
+                    result.NeedToRefresh = true;
+                }
                 result.Handled = true;
             }
 
