@@ -225,12 +225,12 @@ namespace NorvoTix.MapKit.Wpf
 
 			// A height column that is present takes precedence. If its value fails to parse or is
 			// not positive, the default is used even when a levels column exists. A parsed value
-			// is scaled by MetersPerLevel, and the result is truncated.
+			// is used as the height in metres.
 			if (!string.IsNullOrEmpty(HeightColumn) && feature.FieldValues.ContainsKey(HeightColumn))
 			{
 				int height;
 				if (int.TryParse(feature.FieldValues[HeightColumn], NumberStyles.Number, CultureInfo.InvariantCulture, out height) && height > 0)
-					result = (int)(height * MetersPerLevel);
+					result = height;
 			}
 			else if (!string.IsNullOrEmpty(LevelsColumn) && feature.FieldValues.ContainsKey(LevelsColumn))
 			{
