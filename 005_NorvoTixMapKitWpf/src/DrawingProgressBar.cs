@@ -16,12 +16,11 @@ namespace NorvoTix.MapKit.Wpf
     public class DrawingProgressBar : MapTool
     {
         /// <summary>
-        /// These animations are static, so every instance shares them. Each constructor adds
-        /// another Completed handler, so the handler from every instance created runs when one
-        /// animation completes.
+        /// These animations belong to each instance, so only this instance's Completed handler
+        /// runs when one of its animations completes.
         /// </summary>
-        private static readonly DoubleAnimation _collapse = new DoubleAnimation(1, 0, new Duration(TimeSpan.FromMilliseconds(500)), FillBehavior.Stop);
-        private static readonly DoubleAnimation _visible = new DoubleAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(500)), FillBehavior.Stop);
+        private readonly DoubleAnimation _collapse = new DoubleAnimation(1, 0, new Duration(TimeSpan.FromMilliseconds(500)), FillBehavior.Stop);
+        private readonly DoubleAnimation _visible = new DoubleAnimation(0, 1, new Duration(TimeSpan.FromMilliseconds(500)), FillBehavior.Stop);
 
         /// <summary>
         /// The AutoHide Property.
@@ -69,7 +68,7 @@ namespace NorvoTix.MapKit.Wpf
         {
             DefaultStyleKey = typeof(DrawingProgressBar);
 
-            // These handlers stay attached to the shared animations and are never removed.
+            // These handlers are attached to this instance's own animations.
             _collapse.Completed += _animationCompletedHandler;
             _visible.Completed += _animationCompletedHandler;
 
@@ -180,7 +179,7 @@ namespace NorvoTix.MapKit.Wpf
             // 0, the double division gives NaN or infinity instead of throwing.
             this.Progress = (double)e.DrawnCount / e.TotalCount * 100;
 
-            if (this.AutoHide)
+            if (this.AutoHide && _progressBar != null)
             {
                 // The bar fades out only when it is fully visible and at exactly 100. A fade-in
                 // starts only when it is hidden and not at 100, so a fade already under way is not
