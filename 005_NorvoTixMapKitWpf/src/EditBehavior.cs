@@ -129,7 +129,10 @@ namespace NorvoTix.MapKit.Wpf
 
                     if (notInEditingFeature != null)
                     {
-                        inEditingFeatureIds.Add(notInEditingFeature.Id);
+                        if (!inEditingFeatureIds.Contains(notInEditingFeature.Id))
+                        {
+                            inEditingFeatureIds.Add(notInEditingFeature.Id);
+                        }
                         // feature 可能出现转至，因此取包围盒
                         if (inEditingBound == null)
                         {
