@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -26,6 +27,9 @@ namespace NorvoTix.MapKit.Wpf
 
         private static readonly double MIN_DRAY_DISTANCE;
 
+        private static readonly List<WeakReference<EventManager>> keyDownTargets = new List<WeakReference<EventManager>>();
+        private static bool keyDownRegistered;
+
         private bool isDoubleClick;
 
         private MapControl map;
@@ -42,8 +46,16 @@ namespace NorvoTix.MapKit.Wpf
         {
             this.map = map;
             // Registered on the Window class, so key presses in any window raise MapKeyDown, not
-            // only those aimed at the map. Each call to Initialize adds one more handler.
-            System.Windows.EventManager.RegisterClassHandler(typeof(Window), Keyboard.KeyDownEvent, new KeyEventHandler((s, e) => OnMapKeyDown(new MapKeyDownEventArgs(e.Key))));
+            // only those aimed at the map. The class handler is registered once and managers are held weakly.
+            lock (keyDownTargets)
+            {
+                if (!keyDownRegistered)
+                {
+                    System.Windows.EventManager.RegisterClassHandler(typeof(Window), Keyboard.KeyDownEvent, new KeyEventHandler(OnWindowKeyDown));
+                    keyDownRegistered = true;
+                }
+                keyDownTargets.Add(new WeakReference<EventManager>(this));
+            }
             this.map.EventContainer.MouseWheel += (s, e) =>
                 {
                     Point point = e.GetPosition(this.map.EventContainer);
@@ -61,6 +73,27 @@ namespace NorvoTix.MapKit.Wpf
             this.map.EventContainer.ManipulationDelta += OnMouseManipulationDelta;
             this.map.EventContainer.ManipulationInertiaStarting += OnManipulationInertiaStarting;
             this.map.EventContainer.ManipulationCompleted += OnMouseManipulationCompleted;
+        }
+
+        private static void OnWindowKeyDown(object sender, KeyEventArgs e)
+        {
+            List<EventManager> targets = new List<EventManager>();
+            lock (keyDownTargets)
+            {
+                keyDownTargets.RemoveAll(r => { EventManager m; return !r.TryGetTarget(out m); });
+                foreach (WeakReference<EventManager> r in keyDownTargets)
+                {
+                    EventManager m;
+                    if (r.TryGetTarget(out m))
+                    {
+                        targets.Add(m);
+                    }
+                }
+            }
+            foreach (EventManager m in targets)
+            {
+                m.OnMapKeyDown(new MapKeyDownEventArgs(e.Key));
+            }
         }
 
         private void OnMouseManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
