@@ -234,12 +234,12 @@ namespace NorvoTix.MapKit.Wpf
             // because _placementGroupsContainer comes from it.
             if (!PlacementGroups.Contains(_placements))
             {
+               var isPlacementGroupsChanged = _isPlacementGroupsChanged;
                PlacementGroups.Add(_placements);
                _placementGroupsContainer.Children.Add(_placements.Container);
-               // The flag is cleared so the next refresh does not clear and rebuild the container
-               // that was just filled by hand; any other pending placement group change is dropped
-               // along with it.
-               _isPlacementGroupsChanged = false;
+               // The flag is restored so the next refresh does not rebuild the container just for
+               // this group; any other pending placement group change still rebuilds it.
+               _isPlacementGroupsChanged = isPlacementGroupsChanged;
                _placements.Draw(GetMapInfo());
             }
             return _placements;
@@ -292,10 +292,9 @@ namespace NorvoTix.MapKit.Wpf
             // lies between Scales[index] and Scales[index + 1]. With scales 1000 and 500 and a
             // current scale of 750, the fraction is 0.5 and the result is 0 + 2 - 0.5 = 1.5.
             var index = GeoCommonHelper.GetSnappedScaleIndex(Viewport.WorldScale, Scales.GetScales());
-            index = Scales[index].Scale < Viewport.WorldScale && index > 0 ? index - 1 : index;
+            index = (Scales[index].Scale < Viewport.WorldScale || index == Scales.Count - 1) && index > 0 ? index - 1 : index;
             var currentScale = Scales[index].Scale;
-            // At the last level nextScale equals currentScale, so the division yields NaN or
-            // infinity.
+            // At the last level the index steps back one, so nextScale is the last scale.
             var nextScale = index < Scales.Count - 1 ? Scales[index + 1].Scale : Scales[Scales.Count - 1].Scale;
             var fraction = (Viewport.WorldScale - nextScale) / (currentScale - nextScale);
             var result = index + 2 - fraction;
@@ -310,6 +309,7 @@ namespace NorvoTix.MapKit.Wpf
          [MethodImpl(MethodImplOptions.NoInlining)]
          set
          {
+            _previousViewport = null;
             SetValue(ViewportProperty, value);
             ComputedCurrentBound();
          }
@@ -561,7 +561,7 @@ namespace NorvoTix.MapKit.Wpf
             }
          }
          else
-            _overlaysContainer.Children.Cast<FrameworkElement>().Concat(_behaviorsContainer.Children.Cast<FrameworkElement>()).Concat(_placementGroupsContainer.Children.Cast<FrameworkElement>()).ForEach(element => targetMatrixs[element] = Matrix.Identity);
+            _overlaysContainer.Children.Cast<FrameworkElement>().Concat(_behaviorsContainer.Children.Cast<FrameworkElement>()).Concat(_placementGroupsContainer.Children.Cast<FrameworkElement>()).Where(element => element.RenderTransform is MatrixTransform && !element.RenderTransform.IsFrozen).ForEach(element => targetMatrixs[element] = Matrix.Identity);
          _isOverlappedArranging = !_isOverlappedArranging;
          targetMatrixs.ForEach(item =>
          {
@@ -979,7 +979,7 @@ namespace NorvoTix.MapKit.Wpf
                      // Only the last requested viewport is committed when its animation ends; if a
                      // later behaviour result replaced _previousViewport, an older animation
                      // completes without committing or raising ViewportChangeCompleted.
-                     if (result.Viewport.Value == _previousViewport.Value)
+                     if (result.Viewport == _previousViewport)
                      {
                         this.SetValue(MapControl.ViewportProperty, result.Viewport.Value);
                         OnViewportChangeCompleted(new ViewportChangeCompletedEventArgs(Viewport));
@@ -1109,6 +1109,7 @@ namespace NorvoTix.MapKit.Wpf
          // worldScale/Viewport.WorldScale (for example 0.5 when halving the scale) is passed with
          // the old center and the origin to compute where the center must move.
          var center = GeoCommonHelper.GetWorldCenterAfterZooming(Viewport.WorldCenter, worldScale/Viewport.WorldScale, worldOrigin);
+         _previousViewport = null;
          // SetValue is used directly rather than the Viewport setter, so each animation step does
          // not restart the 300 ms delay timer.
          this.SetValue(ViewportProperty, new MapViewport(center, worldScale, Viewport.Rotation));
