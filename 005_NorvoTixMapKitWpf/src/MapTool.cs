@@ -35,7 +35,7 @@ namespace NorvoTix.MapKit.Wpf
                 // time.
                 if (this.Map != value)
                 {
-                    this.ConnectTo(value);
+                    base.SetValue(MapProperty, value);
                 }
             }
         }
