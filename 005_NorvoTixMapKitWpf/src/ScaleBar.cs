@@ -43,14 +43,14 @@ namespace NorvoTix.MapKit.Wpf
             base.BorderBrush = new SolidColorBrush(Colors.White);
             this.scaleBucket = new Collection<double>();
             // Builds a descending list of round distances in metres: 10000000, 5000000, 2000000,
-            // 1000000, 500000 and so on down to 10. Values whose first two digits are even are
-            // halved, and the others are divided by 2.5, so 5000000 (leading "50") becomes 2000000
-            // but 1000000 (leading "10") also becomes 500000.
+            // 1000000, 500000 and so on down to 10. Values whose first two digits are "50" are
+            // divided by 2.5, and the others are halved, so 5000000 (leading "50") becomes 2000000
+            // and 1000000 (leading "10") becomes 500000.
             double item = 1.0E7;
             this.scaleBucket.Add(item);
             while (item > 10.0)
             {
-                if ((double.Parse(item.ToString(CultureInfo.InvariantCulture).Substring(0, 2), CultureInfo.InvariantCulture) % 2.0) == 0.0)
+                if (double.Parse(item.ToString(CultureInfo.InvariantCulture).Substring(0, 2), CultureInfo.InvariantCulture) != 50.0)
                 {
                     item /= 2.0;
                 }
