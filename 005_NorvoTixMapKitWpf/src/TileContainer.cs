@@ -150,7 +150,9 @@ namespace NorvoTix.MapKit.Wpf
                     var drawingVisual = new DrawingVisual();
                     using (var dc = drawingVisual.RenderOpen())
                         dc.DrawImage(_source, new Rect(0, 0, Width, Height));
+                    if (_drawingVisual != null) RemoveVisualChild(_drawingVisual);
                     _drawingVisual = drawingVisual;
+                    AddVisualChild(_drawingVisual);
                     InvalidateVisual();
                 }
             }
