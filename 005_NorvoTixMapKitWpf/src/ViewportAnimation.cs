@@ -11,7 +11,7 @@ namespace NorvoTix.MapKit.Wpf
     public class ViewportAnimation : AnimationTimeline
     {
         public static readonly DependencyProperty FromProperty
-            = DependencyProperty.Register("From", typeof(MapViewport), typeof(ViewportAnimation), new PropertyMetadata(new MapViewport(new GeoPoint(0, 0), 1.0, 0.0)));
+            = DependencyProperty.Register("From", typeof(MapViewport?), typeof(ViewportAnimation), new PropertyMetadata(null));
 
         public static readonly DependencyProperty ToProperty
             = DependencyProperty.Register("To", typeof(MapViewport), typeof(ViewportAnimation), new PropertyMetadata(new MapViewport(new GeoPoint(0, 0), 1.0, 0.0)));
@@ -46,7 +46,7 @@ namespace NorvoTix.MapKit.Wpf
         {
             get
             {
-                return (MapViewport)GetValue(FromProperty);
+                return (MapViewport?)GetValue(FromProperty);
             }
 
             set
@@ -55,19 +55,21 @@ namespace NorvoTix.MapKit.Wpf
             }
         }
 
-        private IEasingFunction easingFunction;
+        // A dependency property, so the clones a clock is made from keep the easing.
+        public static readonly DependencyProperty EasingFunctionProperty
+            = DependencyProperty.Register("EasingFunction", typeof(IEasingFunction), typeof(ViewportAnimation));
 
         public IEasingFunction EasingFunction
         {
-            get { return this.easingFunction; }
-            set { this.easingFunction = value; }
+            get { return (IEasingFunction)GetValue(EasingFunctionProperty); }
+            set { SetValue(EasingFunctionProperty, value); }
         }
 
         protected override Freezable CreateInstanceCore()
         {
-            // Returns this rather than a new instance, so clones made by the freezable machinery
+            // Returns a new instance, so clones made by the freezable machinery do not
             // share this object and its state.
-            return this;
+            return new ViewportAnimation();
         }
 
         public override object GetCurrentValue(object defaultOriginValue, object defaultDestinationValue, AnimationClock animationClock)
@@ -78,10 +80,10 @@ namespace NorvoTix.MapKit.Wpf
                 return null;
             }
 
-            double progress = this.easingFunction != null ? this.easingFunction.Ease(animationClock.CurrentProgress.Value) : animationClock.CurrentProgress.Value;
-            // A null From starts from the default MapViewport rather than the current value passed
-            // in.
-            var from = this.From ?? new MapViewport();
+            double progress = this.EasingFunction != null ? this.EasingFunction.Ease(animationClock.CurrentProgress.Value) : animationClock.CurrentProgress.Value;
+            // A null From starts from the current value passed in, or the default MapViewport
+            // if that is not a viewport.
+            var from = this.From ?? (defaultOriginValue as MapViewport?) ?? new MapViewport();
             if (this.To != null)
             {
                 var to = this.To.Value;
