@@ -168,11 +168,12 @@ namespace NorvoTix.MapKit.Wpf
         {
             DrawingContext drawingContext = getDrawingContext(renderingLevel);
 
-            // The text is measured once and centred on every anchor point. A 40 by 12 label
-            // anchored at (100, 50) is drawn from (80, 44).
+            // The text is measured once, scaled by DotsPerInchEnlargeRatio and centred on every
+            // anchor point. At a ratio of one, a 40 by 12 label anchored at (100, 50) is drawn
+            // from (80, 44).
             ScreenBoundF textSize = MeasureText(text, font);
-            double textWidthHalf = textSize.Width * 0.5;
-            double textHeightHalf = textSize.Height * 0.5;
+            double textWidthHalf = textSize.Width * 0.5 * DotsPerInchEnlargeRatio;
+            double textHeightHalf = textSize.Height * 0.5 * DotsPerInchEnlargeRatio;
 
             foreach (ScreenCoordinateF currentAnchorPoint in screenPath)
             {
