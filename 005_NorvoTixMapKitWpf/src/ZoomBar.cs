@@ -167,9 +167,9 @@ namespace NorvoTix.MapKit.Wpf
             {              
                 var scales = Map.Scales.GetScales().OrderByDescending(s=>s).ToArray();
                 // This finds the first preset strictly below the current scale, which is the next
-                // smaller preset. The last preset is never chosen.
+                // smaller preset. The last preset can be chosen as well.
                 var currentindex = Array.IndexOf(scales, scales.FirstOrDefault(i => (int)i < (int)Scale));           
-                if(currentindex >= 0 && currentindex<scales.Length-1)
+                if(currentindex >= 0 && currentindex<scales.Length)
                     Map.ZoomToScaleByOrigin(scales[currentindex], true);
             }
         }
