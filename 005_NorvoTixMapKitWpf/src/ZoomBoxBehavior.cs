@@ -134,7 +134,11 @@ namespace NorvoTix.MapKit.Wpf
         {
             var result = base.OnMapMouseUp(e);
 
-            if (_isDragging)
+            if (_isDragging && _zoomBox.Width == 0 && _zoomBox.Height == 0)
+            {
+                result.Handled = true;
+            }
+            else if (_isDragging)
             {
                 // The corners come from the box rather than the mouse-up point, so the box as last
                 // drawn sets the zoom area.
