@@ -104,11 +104,11 @@ namespace NorvoTix.MapKit.Geometries
                 char seperator = fieldValues.FirstOrDefault()?.Contains(":") == true ? ':' : '=';
                 foreach (string item in fieldValues)
                 {
-                    // For "k=v=w" the key is "k" and the value is "w" because only the first and
-                    // last parts are kept. An entry with no separator gives the whole string as
-                    // both key and value. A null entry after the first throws. A repeated key
-                    // keeps the last value.
-                    var array = item.Split(seperator);
+                    // For "k=v=w" the key is "k" and the value is "v=w" because the entry is
+                    // split at the first separator only. An entry with no separator gives the
+                    // whole string as both key and value. A null entry after the first throws. A
+                    // repeated key keeps the last value.
+                    var array = item.Split(new[] { seperator }, 2);
                     this.fieldValues[array.First()] = array.Last();
                 }
             }
