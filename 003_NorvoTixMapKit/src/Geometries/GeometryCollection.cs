@@ -260,7 +260,7 @@ namespace NorvoTix.MapKit.Geometries
         }
 
         /// <summary>
-        /// Members are ranked by distance in meters whatever sourceUnit is, and only the nearest
+        /// Members are ranked by distance measured with sourceUnit in meters, and only the nearest
         /// member's closest point is computed. Ties keep the earlier member, and an empty
         /// collection returns null.
         /// </summary>
@@ -270,7 +270,7 @@ namespace NorvoTix.MapKit.Geometries
             double distance = double.MaxValue;
             foreach (var geometry in geometries)
             {
-                double geoDist = geometry.GetDistanceTo(target, GeoUnit.Meter, LengthUnit.Meter);
+                double geoDist = geometry.GetDistanceTo(target, sourceUnit, LengthUnit.Meter);
                 if (distance > geoDist)
                 {
                     distance = geoDist;
