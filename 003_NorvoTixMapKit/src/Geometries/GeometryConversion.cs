@@ -380,9 +380,12 @@ namespace NorvoTix.MapKit.Geometries
 
             var m = ReadInt(binaryReader, byteOrder);
 
-            // The outer ring is read before the count is used. A stored count of 0 or 1 therefore
-            // still gives exactly one outer ring and no inner rings.
-            geom.OuterRing = ReadRing(binaryReader, byteOrder);
+            // A stored count of 0 gives an empty polygon with no ring read; a count of 1 gives
+            // one outer ring and no inner rings.
+            if (m > 0)
+            {
+                geom.OuterRing = ReadRing(binaryReader, byteOrder);
+            }
 
             // With m = 3 this loop adds 2 inner rings, matching the InnerRings.Count + 1 written
             // by WritePolygon.
