@@ -238,9 +238,9 @@ namespace NorvoTix.MapKit.Utilities
         public static void ValidateClassBreaks(Collection<ClassBreak> classBreaks)
         {
             double preValue = double.MinValue;
-            for (int i = 1; i < classBreaks.Count - 1; i++)
+            for (int i = 0; i < classBreaks.Count; i++)
             {
-                if (classBreaks[i].Value <= preValue)
+                if (i > 0 && classBreaks[i].Value <= preValue)
                 {
                     throw new ArgumentException("The class breaks you have provided are invalid");
                 }
