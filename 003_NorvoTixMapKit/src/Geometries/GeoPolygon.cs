@@ -508,7 +508,7 @@ namespace NorvoTix.MapKit.Geometries
                 // Rings are ranked by this distance, and the closest point is computed only for a
                 // ring that improves the minimum. With no rings producing a distance below
                 // MaxValue, the result stays null.
-                var dis = polyline.GetDistanceTo(target, GeoUnit.Meter, LengthUnit.Meter);
+                var dis = polyline.GetDistanceTo(target, sourceUnit, LengthUnit.Meter);
                 if (dis < minDis)
                 {
                     minDis = dis;
