@@ -131,6 +131,15 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(SquareWithHole, clone.ToWkt());
         }
 
+        [Fact]
+        public void FieldValueKeepsTheTextAfterItsFirstSeparator()
+        {
+            var feature = new Feature(new GeoPoint(1, 2), "1", new[] { "opens:08:30", "name:Gate" });
+
+            Assert.Equal("08:30", feature.FieldValues["opens"]);
+            Assert.Equal("Gate", feature.FieldValues["name"]);
+        }
+
         [Theory]
         [InlineData("", typeof(ArgumentNullException))]
         [InlineData("POINT(1)", typeof(ArgumentException))]
