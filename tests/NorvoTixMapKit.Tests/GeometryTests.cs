@@ -140,6 +140,12 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal("Gate", feature.FieldValues["name"]);
         }
 
+        [Fact]
+        public void CrossingOfTwoDifferentPointsIsEmpty()
+        {
+            Assert.Empty(new GeoPoint(1, 2).GetCrossing(new GeoPoint(3, 4)));
+        }
+
         [Theory]
         [InlineData("", typeof(ArgumentNullException))]
         [InlineData("POINT(1)", typeof(ArgumentException))]
