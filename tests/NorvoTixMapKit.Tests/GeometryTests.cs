@@ -146,6 +146,16 @@ namespace NorvoTix.MapKit.Tests
             Assert.Empty(new GeoPoint(1, 2).GetCrossing(new GeoPoint(3, 4)));
         }
 
+        [Fact]
+        public void PointInMetersMovesByTheGivenDistanceInKilometers()
+        {
+            var point = new GeoPoint(0, 0);
+
+            point.Translate(1, LengthUnit.Kilometer, 90, GeoUnit.Meter);
+
+            Assert.Equal(1000, Math.Sqrt(point.X * point.X + point.Y * point.Y), 6);
+        }
+
         [Theory]
         [InlineData("", typeof(ArgumentNullException))]
         [InlineData("POINT(1)", typeof(ArgumentException))]
