@@ -156,6 +156,14 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(1000, Math.Sqrt(point.X * point.X + point.Y * point.Y), 6);
         }
 
+        [Fact]
+        public void IntersectionOfSideBySideBoundsIsTheirSharedEdge()
+        {
+            GeoBound edge = new GeoBound(0, 0, 10, 10).GetIntersection(new GeoBound(10, 0, 20, 10));
+
+            Assert.Equal(new[] { 10.0, 0, 10, 10 }, new[] { edge.MinX, edge.MinY, edge.MaxX, edge.MaxY });
+        }
+
         [Theory]
         [InlineData("", typeof(ArgumentNullException))]
         [InlineData("POINT(1)", typeof(ArgumentException))]
