@@ -164,6 +164,14 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(new[] { 10.0, 0, 10, 10 }, new[] { edge.MinX, edge.MinY, edge.MaxX, edge.MaxY });
         }
 
+        [Fact]
+        public void DecimalDegreesKeepTheSignBelowOneDegreeAndWhenAdded()
+        {
+            Assert.Equal(-0.5, new DecimalDegreeInfo(-0.5).ToDegree(), 9);
+            // -10.5 + -10.75 = -21.25, that is -21 degrees 15 minutes.
+            Assert.Equal(-21.25, (new DecimalDegreeInfo(-10.5) + new DecimalDegreeInfo(-10.75)).ToDegree(), 9);
+        }
+
         [Theory]
         [InlineData("", typeof(ArgumentNullException))]
         [InlineData("POINT(1)", typeof(ArgumentException))]
