@@ -301,8 +301,9 @@ namespace NorvoTix.MapKit.Layers {
 					this.linkedProjection = new Pj_Nzmg(projectionId, projectionDescription);
 					break;
 				case "Pj_Ob_tran":
-					this.linkedProjection = new Pj_Ob_tran(projectionId, projectionDescription);
-					break;
+					// A nested ob_tran would read the same parameter list and recurse forever.
+					b = -37;
+					return null;
 				case "Pj_Ocea":
 					this.linkedProjection = new Pj_Ocea(projectionId, projectionDescription);
 					break;
