@@ -222,8 +222,9 @@ namespace NorvoTix.MapKit.Layers
             // Proj4.
             this.proj4 = proj4;
             this.isBaseParamsInited = true;
+            this.unitMultiplicator = 0.0;
             // Reading ConcreteInternal here parses the new Proj4, so the multiplicator is set only
-            // for a linear unit; for a geographic system it keeps its previous value.
+            // for a linear unit; for a geographic system it stays 0.
             var linear = this.ConcreteInternal?.GetUnits(this.ConcreteInternal.Dimension) as LinearUnit;
             if (linear != null)
                 this.unitMultiplicator = linear.MetersPerUnit;
@@ -423,10 +424,9 @@ namespace NorvoTix.MapKit.Layers
         /// restore state of an object.</param>
         public virtual void LoadFromXml(XElement state)
         {
-            // The whole element value is the Proj4 text; the flag forces the coordinate system to
-            // be rebuilt from it on next use.
-            this.proj4 = state.Value;
-            this.isBaseParamsInited = true;
+            // The whole element value is the Proj4 text; loading it rebuilds the coordinate system
+            // and the unit multiplicator.
+            this.LoadProj4(state.Value);
         }
 
         /// <summary>
