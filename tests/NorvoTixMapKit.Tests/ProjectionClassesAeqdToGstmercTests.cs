@@ -5,12 +5,14 @@ using Xunit;
 namespace NorvoTix.MapKit.Tests
 {
     /// <summary>
-    /// Projects one point with each class from Pj_Aeqd to Pj_Gstmerc and compares it with the
+    /// Projects one point with each class from Pj_Aea to Pj_Gstmerc and compares it with the
     /// output of the proj program, then projects it back where the class has an inverse.
     /// </summary>
     public class ProjectionClassesAeqdToGstmercTests
     {
         [Theory]
+        // echo -80 45 | proj -f '%.6f' +proj=aea +lat_1=30 +lon_0=-96 +a=6370997
+        [InlineData("Aea", "+lat_1=30 +lon_0=-96 +a=6370997", -80, 45, 1429283.043267, 5044288.211867, true)]
         // echo -90 45 | proj -f '%.6f' +proj=aeqd +lat_0=40 +lon_0=-100 +a=6378137 +rf=298.257223563
         [InlineData("Aeqd", "+lat_0=40 +lon_0=-100 +a=6378137 +rf=298.257223563", -90, 45, 787629.893198, 601246.602479, true)]
         // echo 10 50 | proj -f '%.6f' +proj=airy +lat_0=45 +a=6370997
@@ -91,6 +93,7 @@ namespace NorvoTix.MapKit.Tests
         {
             return label switch
             {
+                "Aea" => new Pj_Aea("Aea", "desc"),
                 "Aeqd" => new Pj_Aeqd("Aeqd", "desc"),
                 "Airy" => new Pj_Airy("Airy", "desc"),
                 "Aitoff" => new Pj_Aitoff("Aitoff", "desc"),

@@ -53,6 +53,8 @@ namespace NorvoTix.MapKit.Tests
         [InlineData("Loxim", "+a=6370997 +lat_1=40", 30, 45, 2457351.262703, 555974.371423, true)]
         // echo -24 10 | proj -f '%.6f' +proj=lsat +a=6378137 +rf=298.257222101 +lsat=5 +path=100
         [InlineData("Lsat", "+a=6378137 +rf=298.257222101 +lsat=5 +path=100", -24, 10, 41256316.801654, -3042736.260755, true)]
+        // echo 30 45 | proj -f '%.6f' +proj=mbt_fps +a=6370997
+        [InlineData("Mbt_fps", "+a=6370997", 30, 45, 2569433.755165, 5276238.314665, true)]
         // echo 25 40 | proj -f '%.6f' +proj=mil_os +a=6378137 +rf=298.257223563
         [InlineData("Mil_os", "+a=6378137 +rf=298.257223563", 25, 40, 406194.591922, 2274483.777227, true)]
         // echo 30 45 | proj -f '%.6f' +proj=nicol +a=6370997
@@ -92,6 +94,7 @@ namespace NorvoTix.MapKit.Tests
                 "Lonlat" => new Pj_Lonlat(label, "desc"),
                 "Loxim" => new Pj_Loxim(label, "desc"),
                 "Lsat" => new Pj_Lsat(label, "desc"),
+                "Mbt_fps" => new Pj_Mbt_fps(label, "desc"),
                 "Mil_os" => new Pj_Mil_os(label, "desc"),
                 "Nicol" => new Pj_Nicol(label, "desc"),
                 "Nsper" => new Pj_Nsper(label, "desc"),

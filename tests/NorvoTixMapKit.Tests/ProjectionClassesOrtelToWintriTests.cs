@@ -15,6 +15,8 @@ namespace NorvoTix.MapKit.Tests
         [InlineData("Ortel", "+a=6370997", 40, 30, 4028596.0217, 3335846.2285, false)]
         // echo 25 50 | proj -f '%.4f' +proj=ortho +a=6378137 +rf=298.257223563 +lat_0=40 +lon_0=10
         [InlineData("Ortho", "+a=6378137 +rf=298.257223563 +lat_0=40 +lon_0=10", 25, 50, 1063193.4615, 1195654.3320, true)]
+        // echo -80 45 | proj -f '%.4f' +proj=pconic +a=6370997 +lat_1=20 +lat_2=60 +lon_0=-96
+        [InlineData("Pconic", "+a=6370997 +lat_1=20 +lat_2=60 +lon_0=-96", -80, 45, 1180311.5305, 5653497.6304, true)]
         // echo -80 45 | proj -f '%.4f' +proj=poly +a=6378137 +rf=298.257223563 +lat_0=30 +lon_0=-96
         [InlineData("Poly", "+a=6378137 +rf=298.257223563 +lat_0=30 +lon_0=-96", -80, 45, 1253367.1447, 1788980.4911, true)]
         // echo -60 -40 | proj -f '%.4f' +proj=putp4p +a=6370997
@@ -106,6 +108,7 @@ namespace NorvoTix.MapKit.Tests
             {
             "Ortel" => new Pj_Ortel(label, "desc"),
             "Ortho" => new Pj_Ortho(label, "desc"),
+            "Pconic" => new Pj_Pconic(label, "desc"),
             "Poly" => new Pj_Poly(label, "desc"),
             "Putp4p" => new Pj_Putp4p(label, "desc"),
             "Putp5" => new Pj_Putp5(label, "desc"),
