@@ -47,6 +47,30 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void NamedEllipsoidWithItsOwnFlatteningGivenAgainReprojects()
+        {
+            var projection = new Proj4Projection(SpatialReferences.GetWgs84(), SpatialReference.ParseProj4("+proj=merc +ellps=GRS80 +rf=298.257222101 +units=m"));
+
+            // echo 10 50 | cs2cs -f %.6f +proj=longlat +datum=WGS84 +to +proj=merc +ellps=GRS80 +rf=298.257222101 +units=m
+            GeoPoint mercator = projection.ConvertToTarget(new GeoPoint(10, 50));
+            Assert.Equal(1113194.907933, mercator.X, 3);
+            Assert.Equal(6413524.594003, mercator.Y, 3);
+        }
+
+        [Fact]
+        public void LoadingAnotherProj4OrSavedXmlRebuildsUnitAndMultiplicator()
+        {
+            SpatialReference reference = SpatialReference.ParseProj4("+proj=utm +zone=32 +datum=WGS84 +units=m +no_defs");
+            reference.LoadProj4("+proj=longlat +datum=WGS84 +no_defs");
+            Assert.Equal(GeoUnit.Degree, reference.Unit);
+            Assert.Equal(0, reference.UnitMultiplicator);
+
+            var reloaded = new SpatialReference();
+            reloaded.LoadFromXml(SpatialReference.ParseProj4("+proj=utm +zone=32 +datum=WGS84 +units=us-ft +no_defs").SaveAsXml());
+            Assert.Equal(0.3048006096, reloaded.UnitMultiplicator, 9);
+        }
+
+        [Fact]
         public void PolygonKeepsItsRingsWhenReprojected()
         {
             var projection = new Proj4Projection(SpatialReferences.GetWgs84(), SpatialReferences.GetSphericalMercator());
