@@ -228,10 +228,11 @@ namespace NorvoTix.MapKit.Layers
                     if (eArgs.Cancel)
                     {
                         // On cancel the temporary files are closed before deleting them; the live
-                        // index files keep their previous contents.
+                        // index files keep their previous contents and are opened again.
                         this.CloseCore();
                         File.Delete(idxFilename);
                         File.Delete(rdsFilename);
+                        this.Open(true);
                         return;
                     }
 
