@@ -131,9 +131,9 @@ namespace NorvoTix.MapKit.Layers
             {
                 startIndex = v;
                 endIndex = startIndex + 512;
-                cache = new byte[512];
+                cache = new byte[Math.Max(512, 4 + byteCount)];
                 this.binaryReaderStream.Seek(startIndex, SeekOrigin.Begin);
-                this.binaryReaderStream.Read(cache, 0, 512);
+                this.binaryReaderStream.Read(cache, 0, cache.Length);
             }
 
             index = v + 4 - startIndex;
