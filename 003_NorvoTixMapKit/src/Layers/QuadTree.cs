@@ -82,6 +82,9 @@ namespace NorvoTix.MapKit.Layers
                     errorReturn = myInt64.ToString();
                 else
                 {
+                    // Only the whole part is converted, and a negative value keeps its sign.
+                    bool negative = myInt64 <= -1;
+                    myInt64 = Math.Abs(Math.Truncate(myInt64));
                     // Zero needs an explicit "0" because the loop below would add nothing.
                     errorReturn = myInt64 == 0 ? "0" : "";
                     while (myInt64 > 0)
@@ -92,6 +95,8 @@ namespace NorvoTix.MapKit.Layers
                         myInt64 = (myInt64 - i) / baseOut;
                         errorReturn = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ".Substring(i, 1) + errorReturn;
                     }
+                    if (negative)
+                        errorReturn = "-" + errorReturn;
                 }
             }
             catch (Exception er)
