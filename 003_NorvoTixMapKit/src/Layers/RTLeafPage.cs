@@ -128,6 +128,8 @@ namespace NorvoTix.MapKit.Layers
 
                 if (rlt == false)
                     return rlt;
+                if (pageHeader.pageFreeSpace < neededSpace)
+                    return false;
                 //插入记录
                 rlt = SimpleInsertRecord(rec);
             }
