@@ -41,6 +41,19 @@ namespace NorvoTix.MapKit.Tests
             }
         }
 
+        [Fact]
+        public void RtreeIndexBuildKeepsPageSizeAndDoublePrecision()
+        {
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(Path.Combine(folder, "fine.rdx"), RtreeIndexDataType.Rectangle, RtreePageSize.KB4, RtreeIndexDataFormat.Double))
+            {
+                index.Open();
+                RtreePageSize pageSize = index.PageSize;
+                index.Build(new[] { Bound("1", 0, 0, 1, 1) });
+                Assert.Equal(pageSize, index.PageSize);
+                Assert.Equal(RtreeIndexDataFormat.Double, index.DataFormat);
+            }
+        }
+
         [Theory]
         // The query holds the whole tree: every record lies inside it.
         [InlineData(0, 0, 20, 20)]
