@@ -54,6 +54,19 @@ namespace NorvoTix.MapKit.Tests
             }
         }
 
+        [Fact]
+        public void RtreeIndexStaysUsableAfterACancelledBuild()
+        {
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(Path.Combine(folder, "kept.rdx"), RtreeIndexDataType.Rectangle))
+            {
+                index.Open();
+                index.Insert(Bound("1", 0, 0, 1, 1));
+                index.BuildingSpatialIndexProgressChanged += (sender, e) => e.Cancel = true;
+                index.Build(new[] { Bound("2", 5, 5, 6, 6) });
+                Assert.Equal(new[] { "1" }, index.GetRecordsIntersecting(new GeoBound(0, 0, 10, 10)).Select(r => r.Id));
+            }
+        }
+
         [Theory]
         // The query holds the whole tree: every record lies inside it.
         [InlineData(0, 0, 20, 20)]
