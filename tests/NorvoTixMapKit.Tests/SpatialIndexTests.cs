@@ -67,6 +67,18 @@ namespace NorvoTix.MapKit.Tests
             }
         }
 
+        [Fact]
+        public void RtreeIndexReturnsALongId()
+        {
+            string id = new string('x', 600);
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(Path.Combine(folder, "long.rdx"), RtreeIndexDataType.Rectangle))
+            {
+                index.Open();
+                index.Insert(Bound(id, 0, 0, 1, 1));
+                Assert.Equal(id, index.GetRecordsIntersecting(new GeoBound(0, 0, 1, 1)).Single().Id);
+            }
+        }
+
         [Theory]
         // The query holds the whole tree: every record lies inside it.
         [InlineData(0, 0, 20, 20)]
