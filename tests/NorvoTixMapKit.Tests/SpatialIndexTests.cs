@@ -116,6 +116,14 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(new[] { "line" }, loaded.GetRecordsIntersecting(search).Select(r => r.Id));
         }
 
+        [Fact]
+        public void QuadtreeIndexBuildSkipsFeaturesWithoutGeometry()
+        {
+            var index = new QuadtreeIndex();
+            index.Build(new[] { new Feature(), new Feature(new GeoPoint(3, 3), "point") });
+            Assert.Equal(new[] { "point" }, index.GetRecordsIntersecting(new GeoBound(1, 1, 4, 4)).Select(r => r.Id));
+        }
+
         private static GeoBound Bound(string id, double minX, double minY, double maxX, double maxY)
         {
             return new GeoBound(minX, minY, maxX, maxY) { Id = id };
