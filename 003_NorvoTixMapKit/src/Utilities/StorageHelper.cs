@@ -205,7 +205,7 @@ namespace NorvoTix.MapKit.Utilities
                 return null;
             }
 
-            return element.Value.Split(',').Select(s => float.Parse(s, NumberFormatInfo.InvariantInfo)).ToArray();
+            return element.Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, NumberFormatInfo.InvariantInfo)).ToArray();
         }
 
         /// <summary>
