@@ -127,7 +127,7 @@ namespace NorvoTix.MapKit.Utilities
 
 		internal static float[] GetFloats(this XElement element, string name)
 		{
-			return element.Element(name)?.Value.Split(',').Select(s => float.Parse(s, NumberFormatInfo.InvariantInfo)).ToArray();
+			return element.Element(name)?.Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, NumberFormatInfo.InvariantInfo)).ToArray();
 		}
 
 		internal static double GetDouble(this XElement element, string name)
