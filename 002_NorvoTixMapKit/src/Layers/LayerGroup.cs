@@ -109,7 +109,7 @@ namespace NorvoTix.MapKit.Layers
         {
             // Prepare drawing progress event handler
             EventHandler<DrawingProgressChangedEventArgs> drawingProgressChangedEventHandler =
-                (s, e) => e.Cancel = cancellationTokenSource.IsCancellationRequested;
+                (s, e) => e.Cancel = cancellationTokenSource != null && cancellationTokenSource.IsCancellationRequested;
 
             ValidationHelper.ValidateParameterNotNull(renderer, nameof(renderer));
 
