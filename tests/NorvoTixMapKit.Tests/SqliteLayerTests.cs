@@ -134,6 +134,23 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(new[] { "2" }, source.GetFeaturesOutsideBound(bound).Select(f => f.Id));
         }
 
+        [Fact]
+        public void FeatureOfATableWithOnlyItsIdAndGeometryIsUpdated()
+        {
+            string path = Path.Combine(folder, "shapes.sqlite");
+            SqliteSource.CreateFile(path);
+            SqliteSource source = SqliteSource.Create(SqliteSource.CreateConnectionString(path), "shapes", new SqliteFeatureColumn[0], SqliteRTreeValueType.Float);
+            source.AddFeature(new Feature(new GeoBound(0, 0, 4, 4), "a", (IDictionary<string, string>)null));
+            source.ApplyEditing();
+
+            Feature moved = source.GetFeatureById("1");
+            moved.Geometry = new GeoBound(30, 30, 34, 34);
+            source.UpdateFeature(moved);
+            Assert.Equal(1, source.ApplyEditing().SuccessCount);
+
+            Assert.Equal(new[] { "1" }, source.GetFeaturesIntersectsBound(new GeoBound(29, 29, 35, 35)).Select(f => f.Id));
+        }
+
         private SqliteSource CreateRoads(SqliteRTreeValueType rtreeValueType)
         {
             string path = Path.Combine(folder, "roads.sqlite");
