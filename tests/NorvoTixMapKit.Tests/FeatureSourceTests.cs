@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using NorvoTix.MapKit.Geometries;
@@ -176,6 +177,45 @@ namespace NorvoTix.MapKit.Tests
 
             Assert.Equal(0, result.SuccessCount + result.FailureCount);
             Assert.Empty(source.Features);
+        }
+
+        [Fact]
+        public void ColumnUpdatedTwiceInOneTransactionTakesTheLaterDefinition()
+        {
+            var source = new MemorySource();
+            var name = new FeatureColumn("NAME", "String", 10);
+            source.Columns.Add(name);
+            source.UpdateColumn(name, new FeatureColumn("NAME", "String", 20));
+            source.UpdateColumn(name, new FeatureColumn("NAME", "String", 30));
+            EditingResult result = source.ApplyEditing();
+
+            Assert.Equal(1, result.SuccessCount);
+            Assert.Equal(30, source.GetColumns().Single().MaxLength);
+        }
+
+        [Fact]
+        public void HiddenFeatureSmallOnScreenIsNotDrawn()
+        {
+            var source = new MemorySource();
+            source.Features.Add(new Feature(new GeoPoint(5, 5), "a", (IDictionary<string, string>)null));
+            source.Features.Add(new Feature(new GeoPoint(50, 50), "b", (IDictionary<string, string>)null));
+            source.FilteredIds.Add("a");
+
+            Collection<Feature> features = source.GetFeaturesToDraw(new GeoBound(0, 0, 100, 100), new string[0], 100, 100, null);
+
+            Assert.Equal(new[] { "b" }, Ids(features));
+        }
+
+        [Fact]
+        public void DisjointQueryReturnsAFeatureInsideTheBoundingBoxButOutsideTheShape()
+        {
+            var source = new MemorySource();
+            source.Features.Add(new Feature(new GeoPoint(1, 1), "in", (IDictionary<string, string>)null));
+            source.Features.Add(new Feature(new GeoPoint(8, 8), "box", (IDictionary<string, string>)null));
+            source.Features.Add(new Feature(new GeoPoint(20, 20), "out", (IDictionary<string, string>)null));
+            var triangle = new GeoPolygon(new[] { new GeoCoordinate(0, 0), new GeoCoordinate(10, 0), new GeoCoordinate(0, 10), new GeoCoordinate(0, 0) });
+
+            Assert.Equal(new[] { "box", "out" }, Ids(source.SpatialQuery(triangle, SpatialQueryMode.Disjointed)));
         }
 
         [Fact]
