@@ -142,6 +142,17 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void PenWithAnEmptyDashPatternReloads()
+        {
+            var pen = new GeoPen(GeoColors.Black) { DashPattern = new float[0] };
+
+            var reloaded = new GeoPen();
+            reloaded.LoadFromXml(XElement.Parse(pen.SaveAsXml().ToString()));
+
+            Assert.Empty(reloaded.DashPattern);
+        }
+
+        [Fact]
         public void CutOffGeometryInASavedFeatureIsRejected()
         {
             var layer = new MemoryLayer();
