@@ -214,7 +214,7 @@ namespace NorvoTix.MapKit.Layers
             var metadataFilePath = GetMetadataFilePath();
             XDocument metadataXml = null;
             // The metadata file is refreshed when it is missing or more than metadataTimeoutInDays
-            // old, measured from its creation time.
+            // old, measured from its last write time.
             if (IsFileOutOfDate(metadataFilePath))
             {
                 RemoveFileIfExist(metadataFilePath);
@@ -222,7 +222,16 @@ namespace NorvoTix.MapKit.Layers
             }
             else
             {
-                metadataXml = XDocument.Load(metadataFilePath);
+                // Read under the same lock as the writes, so another thread's delete or save is
+                // never seen half done; a file deleted meanwhile is requested again.
+                lock (string.Intern(metadataFilePath))
+                {
+                    if (File.Exists(metadataFilePath))
+                    {
+                        metadataXml = XDocument.Load(metadataFilePath);
+                    }
+                }
+                metadataXml = metadataXml ?? RequestMetadata(metadataFilePath);
             }
             BingMapsMetadata metadata = null;
             if (metadataXml != null)
@@ -266,7 +275,7 @@ namespace NorvoTix.MapKit.Layers
             var metadataCacheFileInfo = new FileInfo(filePath);
             if (metadataCacheFileInfo.Exists)
             {
-                return TimeSpan.FromTicks(DateTime.Now.Ticks - metadataCacheFileInfo.CreationTime.Ticks).TotalDays > metadataTimeoutInDays;
+                return TimeSpan.FromTicks(DateTime.Now.Ticks - metadataCacheFileInfo.LastWriteTime.Ticks).TotalDays > metadataTimeoutInDays;
             }
             return true;
         }
