@@ -111,24 +111,22 @@ namespace NorvoTix.MapKit.Layers
 			var result = new Collection<Feature>();
 
 			GeoBound gridBound = GetBoundCore();
-			if (gridBound.Disjoints(bound))
-			{
-				return result;
-			}
+			// A bound that misses the grid leaves every cell outside it.
+			bool disjoint = gridBound.Disjoints(bound);
 
-			GeoBound intersection = gridBound.GetIntersection(bound);
+			GeoBound intersection = disjoint ? gridBound : gridBound.GetIntersection(bound);
 			// These lines convert the overlap into cell indices. Columns count from MinX, and rows
 			// count down from MaxY, so row 0 is the top row. For example, with MinX 0, cell size
 			// 10 and an overlap MinX of 25, the result is column 2.
 			var intersectionMinColumn = (int)Math.Floor((intersection.MinX - gridBound.MinX) / GridInfo.CellSize);
-			var intersectionMaxColumn = (int)Math.Floor((intersection.MaxX - gridBound.MinX) / GridInfo.CellSize);
+			var intersectionMaxColumn = (int)Math.Ceiling((intersection.MaxX - gridBound.MinX) / GridInfo.CellSize);
 			var intersectionMinRow = (int)Math.Floor((gridBound.MaxY - intersection.MaxY) / GridInfo.CellSize);
-			var intersectionMaxRow = (int)Math.Floor((gridBound.MaxY - intersection.MinY) / GridInfo.CellSize);
+			var intersectionMaxRow = (int)Math.Ceiling((gridBound.MaxY - intersection.MinY) / GridInfo.CellSize);
 			for (int row = 0; row < GridInfo.RowCount; row++)
 			{
 				for (int column = 0; column < GridInfo.ColumnCount; column++)
 				{
-					if (row < intersectionMinRow || row >= intersectionMaxRow
+					if (disjoint || row < intersectionMinRow || row >= intersectionMaxRow
 						|| column < intersectionMinColumn || column >= intersectionMaxColumn)
 					{
 						GeoBound cellBound = GetCellBound(row, column, gridBound);
@@ -228,7 +226,7 @@ namespace NorvoTix.MapKit.Layers
 			// to zero releases the wait below, so the method returns only after every cell is
 			// written.
 			int taskCount = rowCount * columnCount;
-			var resetEvent = new ManualResetEvent(false);
+			var resetEvent = new ManualResetEvent(taskCount == 0);
 			WaitCallback workItem = delegate(object obj)
 			{
 				var item = (CalculateGridCellState)obj;
