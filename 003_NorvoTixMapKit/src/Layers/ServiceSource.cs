@@ -77,7 +77,7 @@ namespace NorvoTix.MapKit.Layers
 				{
 					retryCount--;
 					var request = WebRequest.Create(uri) as HttpWebRequest;
-					request.Method = "GET";
+					request.Method = Verb;
 					request.Credentials = Credentials;
 					// A handler may change or replace the request; a cancelled event, or no request,
 					// ends the loop without an attempt.
