@@ -141,6 +141,29 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(1, requests);
         }
 
+        [Fact]
+        public void ATileTheServerLacksFailsTheDrawAlsoWithoutTheTileCache()
+        {
+            var layer = new OpenStreetMapLayer();
+            ((TileServiceSource)layer.Source).TileCacheCapability = 0;
+            layer.SendingRequest += (sender, e) => e.Request = WebRequest.Create(server.Url + "/missing");
+
+            var error = Assert.Throws<WebException>(() => Draw(layer, world, 512, 512));
+
+            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)error.Response).StatusCode);
+        }
+
+        [Fact]
+        public void TilesWhoseRequestsAreCancelledAreLeftOutOfTheDraw()
+        {
+            var layer = new OpenStreetMapLayer();
+            layer.SendingRequest += (sender, e) => e.Cancel = true;
+
+            Bitmap map = Draw(layer, world, 512, 512);
+
+            Assert.Equal(512, map.Width);
+        }
+
         private Func<int> Count(ServiceLayer layer)
         {
             int requests = 0;
