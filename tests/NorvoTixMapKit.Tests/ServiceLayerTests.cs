@@ -164,6 +164,17 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(512, map.Width);
         }
 
+        [Fact]
+        public void ALoadedLayerPassesItsSettingsToTheSourceThatDraws()
+        {
+            var layer = new OpenStreetMapLayer();
+            layer.LoadFromXml(new OpenStreetMapLayer().SaveAsXml());
+
+            layer.RetryCount = 7;
+
+            Assert.Equal(7, ((ServiceSource)layer.Source).RetryCount);
+        }
+
         private Func<int> Count(ServiceLayer layer)
         {
             int requests = 0;
