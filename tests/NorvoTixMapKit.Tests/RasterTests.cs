@@ -134,6 +134,17 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(new[] { "0-0", "0-1", "1-0", "1-1" }, ids.OrderBy(id => id));
         }
 
+        [Fact]
+        public void GridCellsOutsideABoundAreTheOnesItDoesNotMeet()
+        {
+            var points = new[] { new GridPoint(0, 0, 10), new GridPoint(40, 0, 20), new GridPoint(0, 40, 30), new GridPoint(40, 40, 40) };
+            var source = new GridSource(GridSource.GenerateGridInfo(points, new GeoBound(0, 0, 40, 40), 20));
+
+            // A bound inside the upper left cell leaves the other three outside; one beside the grid leaves all four.
+            Assert.Equal(new[] { "0-1", "1-0", "1-1" }, source.GetFeaturesOutsideBound(new GeoBound(5, 25, 15, 35)).Select(f => f.Id).OrderBy(id => id));
+            Assert.Equal(4, source.GetFeaturesOutsideBound(new GeoBound(100, 100, 110, 110)).Count());
+        }
+
         /// <summary>
         /// A 64 x 32 RGB GeoTIFF in strips of 8 rows or tiles of 16 x 16: the top 8 rows green, below them red on the
         /// left half and blue on the right. With geo-keys it is placed at (100, 60), one unit a pixel, in UTM 31N.
