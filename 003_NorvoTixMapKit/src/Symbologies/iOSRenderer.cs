@@ -381,6 +381,7 @@ namespace NorvoTix.MapKit.Symbologies
 
 				c.AddPath(graphicsPath);
 				c.DrawPath(CGPathDrawingMode.Stroke);
+				c.SetLineDash(0, new nfloat[0]);
 			} finally {
 				graphicsPath?.Dispose();
 			}
