@@ -189,6 +189,19 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void MarkerTakesAnImageViewAfterItsImageWasCleared()
+        {
+            var marker = new Marker(new GeoCoordinate(1000, 2000));
+            var pin = new UIImageView(UIImage.FromBundle("Images/marker.png"));
+
+            marker.Image = null;
+            Assert.Empty(marker.Subviews);
+            marker.Image = pin;
+
+            Assert.Equal(new UIView[] { pin }, marker.Subviews);
+        }
+
+        [Fact]
         public void ScaleBarShowsTheLongestRoundDistanceThatFitsItsWidth()
         {
             MapView map = CreateMap();
@@ -206,6 +219,17 @@ namespace NorvoTix.MapKit.Tests
             map.MapUnit = GeoUnit.Degree;
             map.ZoomTo(new GeoPoint(10, 50), 100 * scaleOfAMetreAPoint);
             Assert.Equal("10 km.", scaleBar.TextView.Text);
+        }
+
+        [Fact]
+        public void ScaleBarShowsTwoAndAHalfKilometresInKilometres()
+        {
+            MapView map = CreateMap();
+            var scaleBar = new ScaleBarView(map);
+
+            // at 25 m a point, 2.5 km is 100 of the bar's 120 points and 5 km would be 200
+            map.ZoomTo(new GeoPoint(0, 0), 25 * scaleOfAMetreAPoint);
+            Assert.Equal("2.5 km.", scaleBar.TextView.Text);
         }
 
         [Fact]
