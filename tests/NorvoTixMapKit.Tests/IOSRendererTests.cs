@@ -33,5 +33,18 @@ namespace NorvoTix.MapKit.Tests
             var bitmap = Assert.IsType<Bitmap>(image.NativeImage);
             Assert.Equal((300, 200), (bitmap.Width, bitmap.Height));
         }
+
+        [Fact]
+        public void IOSRendererDrawsAnEllipseWithAHatchBrush()
+        {
+            var image = new GeoImage(300, 200);
+
+            using (var renderer = new iOSRenderer(image, new GeoBound(0, 0, 3000, 2000), GeoUnit.Meter))
+            {
+                renderer.Open();
+                renderer.DrawEllipse(new ScreenCoordinateF(150, 100), 20, 20, null, new GeoHatchBrush(GeoHatchStyle.Horizontal, new GeoColor(0, 0, 0), new GeoColor(255, 255, 255)));
+                Assert.Null(renderer.Error);
+            }
+        }
     }
 }
