@@ -58,6 +58,19 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void LabelStyleFillsATemplateWithOneColumn()
+        {
+            var point = new Feature(new GeoPoint(50, 10), "p", new Dictionary<string, string> { { "NAME", "Alpha" } });
+            var style = new LabelStyle("No. [NAME]", new GeoFont("Arial", 10), GeoBrushes.Black, null);
+            var texts = new List<string>();
+            style.GottenFieldValue += (s, e) => texts.Add(e.RequestingFieldValue);
+
+            Draw(style, point);
+
+            Assert.Equal(new[] { "No. Alpha" }, texts);
+        }
+
+        [Fact]
         public void ClassBreakAndValueStylesPickTheColourOfEachFeature()
         {
             var classBreaks = new ClassBreakStyle("POP", new[]
@@ -73,6 +86,24 @@ namespace NorvoTix.MapKit.Tests
             Bitmap byValue = Draw(values, Box(10, "KIND", "lake"), Box(60, "KIND", "park"));
             Assert.Equal(Argb(GeoColors.Blue), byValue.GetPixel(25, 90).ToArgb());
             Assert.Equal(Argb(GeoColors.Green), byValue.GetPixel(75, 90).ToArgb());
+        }
+
+        [Fact]
+        public void ColourRampOfOneColourIsItsStartColour()
+        {
+            var start = new GeoColor(255, 0, 0, 0);
+
+            Assert.Equal(Argb(start), Argb(GeoColor.GetColors(start, new GeoColor(0, 0, 255, 255), 1).Single()));
+        }
+
+        [Fact]
+        public void LinearGradientWithANegativeAngleRunsTowardNegativeY()
+        {
+            // -45 degrees is 315, so the end point lies toward negative y
+            var brush = new GeoLinearGradientBrush(new GeoGradientStop[0], 10, -45);
+
+            Assert.Equal(10, brush.EndPoint.X, 3);
+            Assert.Equal(-10, brush.EndPoint.Y, 3);
         }
 
         [Fact]
