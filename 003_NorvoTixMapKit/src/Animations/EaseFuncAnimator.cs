@@ -72,8 +72,8 @@ namespace NorvoTix.MapKit.Animations
                 double x = easeFunc.GetCurrent(i, 0, xChange, step) + xFrom;
                 double y = easeFunc.GetCurrent(i, 0, yChange, step) + yFrom;
 
-                // Rotation is always reset to 0 in each interim viewport.
-                viewportChanged?.Invoke(new MapViewport(new GeoPoint(x, y), scale, 0));
+                // Each interim viewport keeps the target's rotation.
+                viewportChanged?.Invoke(new MapViewport(new GeoPoint(x, y), scale, toViewport.Rotation));
             }, cancellation);
         }
     }
