@@ -648,10 +648,12 @@ namespace NorvoTix.MapKit.Wpf
         private static void RemoveVertexFromRing(GeoCoordinate vertex, GeoRing ring)
         {
             ring.Coordinates.Remove(vertex);
+            if (ring.Coordinates.Count == 0) return;
             var lastVertex = ring.Coordinates.Last();
             if (vertex.Equals(lastVertex))
             {
                 ring.Coordinates.Remove(lastVertex);
+                if (ring.Coordinates.Count == 0) return;
                 var firstVertex = ring.Coordinates.First();
                 ring.Coordinates.Add(firstVertex.Clone());
             }
