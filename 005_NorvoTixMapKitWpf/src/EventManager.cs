@@ -188,9 +188,9 @@ namespace NorvoTix.MapKit.Wpf
                     };
             }
             Point currentPoint = e.Manipulators.First().GetPosition(map.EventContainer);
-            // Both axes must reach the drag distance to count as moved. A second tap offset along
-            // only one axis still counts as in place.
-            bool moved = Math.Abs(currentPoint.X - _startPoint.X) >= MIN_DRAY_DISTANCE && Math.Abs(currentPoint.Y - _startPoint.Y) >= MIN_DRAY_DISTANCE;
+            // Either axis passing the drag distance counts as moved, as in the release and move
+            // checks. A second tap offset along only one axis is not in place.
+            bool moved = Math.Abs(currentPoint.X - _startPoint.X) > MIN_DRAY_DISTANCE || Math.Abs(currentPoint.Y - _startPoint.Y) > MIN_DRAY_DISTANCE;
             // With one contact and no timer running, this is a first press. The point is
             // remembered and the click window starts.
             if (e.Manipulators.Count() == 1 && !_eventTimer.IsEnabled)
@@ -257,8 +257,7 @@ namespace NorvoTix.MapKit.Wpf
                 ScreenCoordinateF position = new ScreenCoordinateF((float)move.X, (float)move.Y);
                 GeoCoordinate coordinate = GetWorldCoordinate(position);
 
-                // Unlike the check in OnMouseManipulationStarting, movement on either axis counts
-                // here.
+                // As in OnMouseManipulationStarting, movement on either axis counts here.
                 bool moved = Math.Abs(move.X - _startPoint.X) > MIN_DRAY_DISTANCE || Math.Abs(move.Y - _startPoint.Y) > MIN_DRAY_DISTANCE;
                 // Moving past the drag distance after one quick tap settles it as a single click
                 // at the press point, without waiting for the timer.
