@@ -59,6 +59,11 @@ namespace NorvoTix.MapKit.Wpf
                 // A null _endCoord makes GetResultGeometry return null, so no preview is drawn
                 // until the next click or mouse move.
                 _endCoord = null;
+                if (_sourceFeature != null)
+                {
+                    _memoryLayer.Features.Add(_sourceFeature);
+                    _sourceFeature = null;
+                }
                 _geoCoords.Clear();
                 _inTrackingLayer.Features.Clear();
                 _inTrackingRenderTargetBitmap?.Clear();
