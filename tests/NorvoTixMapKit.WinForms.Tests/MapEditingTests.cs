@@ -97,6 +97,25 @@ namespace NorvoTix.MapKit.WinForms.Tests
         }
 
         [Fact]
+        public void DoubleClickCoveringEveryVertexOfASmallShapeDeletesIt()
+        {
+            var map = new MapHost();
+            EditBehavior edit = map.Behaviors.EditBehavior;
+            var shape = new Feature(new GeoBound(1000, 1000, 1040, 1040));
+            edit.Features.Add(shape);
+            map.Prepare(edit);
+            edit.Invalidate();
+            edit.OnMapClick(map.At(102, 198));
+            Assert.Equal(shape.Id, edit.InEditingFeatureIds.Single());
+
+            // The shape spans 4 px, well inside the 15 px tolerance: every vertex goes, and so does the shape.
+            Assert.True(edit.OnMapDoubleClick(map.At(102, 198)).Handled);
+            Assert.Empty(edit.Features);
+            Assert.Empty(edit.InEditingFeatureIds);
+            map.Close();
+        }
+
+        [Fact]
         public void MarkerTakesAClickOnItsImageAndPopupStandsAtItsWorldPosition()
         {
             var map = new MapHost();
