@@ -189,5 +189,21 @@ namespace NorvoTix.MapKit.WinForms.Tests
             map.Close();
             copy.Close();
         }
+
+        [Fact]
+        public void LoadFromXmlWithoutASpatialReferenceClearsTheOneSet()
+        {
+            var map = new MapHost();
+            XElement saved = map.SaveAsXml();
+            var copy = new MapHost();
+            copy.SpatialReference = SpatialReferences.GetWgs84();
+
+            copy.LoadFromXml(XElement.Parse(saved.ToString()));
+
+            Assert.Null(copy.SpatialReference);
+            Assert.Equal(GeoUnit.Meter, copy.MapUnit);
+            map.Close();
+            copy.Close();
+        }
     }
 }
