@@ -145,6 +145,15 @@ namespace NorvoTix.MapKit.WinForms.Tests
             Assert.Equal(1500, map.CurrentCenter.Y, 3);
             Assert.Equal(1000, map.CurrentBound.MinY, 3);
             Assert.Equal(2000, map.CurrentBound.MaxY, 3);
+
+            // A Shift-click released where it was pressed spans no box and leaves the view as it is.
+            map.Prepare(zoomBox);
+            start = map.At(50, 50);
+            start.Modifiers = Keys.Shift;
+            zoomBox.OnMapMouseDown(start);
+            MouseBehaviorResult click = zoomBox.OnMapMouseUp(map.At(50, 50));
+            Assert.True(click.Handled);
+            Assert.Null(click.Viewport);
             map.Close();
         }
 
