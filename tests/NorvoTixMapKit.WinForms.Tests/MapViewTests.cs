@@ -171,6 +171,9 @@ namespace NorvoTix.MapKit.WinForms.Tests
             Label scaleLabel = (Label)scaleBar.Controls["ScaleBarLabel"];
             Assert.Equal("1 km.", scaleLabel.Text);
             Assert.InRange(scaleLabel.Width, 49, 50);
+            // Forty meters a pixel: 5 km would take 125 px, 2.5 km takes 62.5 and keeps its half kilometer.
+            map.ZoomTo(new GeoBound(0, 0, 16000, 12000));
+            Assert.Equal("2.5 km.", scaleLabel.Text);
             string view = block.Controls["ViewportLabel"].Text;
             Assert.StartsWith("Center : ", view);
             Assert.Contains("Scale : " + map.CurrentScale.ToString("N0", System.Globalization.CultureInfo.InvariantCulture), view);
