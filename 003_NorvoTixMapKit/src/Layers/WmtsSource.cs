@@ -131,7 +131,8 @@ namespace NorvoTix.MapKit.Layers
             // source is opened.
             this.Uri = uri;
 
-            // Holds at most 64 tile images, keyed by column, row and zoom. CloseCore clears it.
+            // Holds at most 64 tile images, keyed by column, row and zoom. CloseCore and a change
+            // of Layer, Style or TileMatrixSet clear it.
             this.imageCache = new MemoryCache<GeoImage> { MaxCapacity = 64 };
 
             // All lookups by identifier or parameter name ignore case.
@@ -201,6 +202,7 @@ namespace NorvoTix.MapKit.Layers
 
             set
             {
+                if (this.layer != value) this.imageCache?.Clear();
                 this.layer = value;
             }
         }
@@ -217,6 +219,7 @@ namespace NorvoTix.MapKit.Layers
 
             set
             {
+                if (this.style != value) this.imageCache?.Clear();
                 this.style = value;
             }
         }
@@ -233,6 +236,7 @@ namespace NorvoTix.MapKit.Layers
 
             set
             {
+                if (this.tileMatrixSet != value) this.imageCache?.Clear();
                 this.tileMatrixSet = value;
             }
         }
@@ -525,8 +529,8 @@ namespace NorvoTix.MapKit.Layers
                     break;
 
                 default:
-                    // The KVP request is appended directly to the address.
-                    uri = this.Uri.AbsoluteUri + "?service=WMTS&request=GetCapabilities";
+                    // The KVP request is appended to the address, after any query it already has.
+                    uri = this.Uri.AbsoluteUri + (string.IsNullOrEmpty(this.Uri.Query) ? "?" : "&") + "service=WMTS&request=GetCapabilities";
                     break;
             }
 
@@ -539,11 +543,15 @@ namespace NorvoTix.MapKit.Layers
         /// <returns></returns>
         public override XElement SaveAsXml()
         {
-            // Of this class's settings, only Uri and Encoding are written here. LoadFromXml reads
-            // the same two names, so the keys must stay in step.
+            // Of this class's settings, Uri, Encoding, Layer, Style, Format and TileMatrixSet are
+            // written here. LoadFromXml reads the same names, so the keys must stay in step.
             var state = base.SaveAsXml();
             StorageHelper.AppendUri(state, "Uri", this.Uri);
             StorageHelper.AppendEnum(state, "Encoding", this.Encoding);
+            StorageHelper.AppendText(state, "Layer", this.Layer);
+            StorageHelper.AppendText(state, "Style", this.Style);
+            StorageHelper.AppendText(state, "Format", this.Format);
+            StorageHelper.AppendText(state, "TileMatrixSet", this.TileMatrixSet);
 
             return state;
         }
@@ -558,6 +566,10 @@ namespace NorvoTix.MapKit.Layers
 
             this.Uri = StorageHelper.ReadUri(state, "Uri");
             this.Encoding = StorageHelper.ReadEnum<WmtsEncoding>(state, "Encoding");
+            this.Layer = StorageHelper.ReadText(state, "Layer");
+            this.Style = StorageHelper.ReadText(state, "Style");
+            this.Format = StorageHelper.ReadText(state, "Format");
+            this.TileMatrixSet = StorageHelper.ReadText(state, "TileMatrixSet");
         }
 
         /// <summary>
