@@ -207,12 +207,15 @@ namespace NorvoTix.MapKit.Layers
                 throw result.Error;
             }
 
-            // OpenWrite does not truncate an existing file; here it only runs when the file did
-            // not exist.
-            using (var fs = File.OpenWrite(capabilitiesFilePath))
+            // The document is written to a side file and moved into place only when complete, so
+            // a caller that finds the file never reads a partly written one.
+            var partialFilePath = capabilitiesFilePath + ".part";
+            using (var fs = File.Create(partialFilePath))
             {
                 WriteStream(result.Stream, fs);
             }
+
+            File.Move(partialFilePath, capabilitiesFilePath);
         }
 
         private GeoBound GetBBoxInfoFromLayer(WmsLayerInfo layerInfo)
