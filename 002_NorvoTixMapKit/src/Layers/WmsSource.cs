@@ -198,8 +198,8 @@ namespace NorvoTix.MapKit.Layers
 
             var builder = new UriBuilder(Uri);
             // Trimming '&' before adding one keeps a query such as "?a=1&" from producing "&&".
-            // Uri.Query keeps its leading '?', and UriBuilder accepts that.
-            var query = Uri.Query.Trim('&');
+            // Uri.Query keeps its leading '?', which is trimmed because UriBuilder adds it back.
+            var query = Uri.Query.TrimStart('?').Trim('&');
             query = string.IsNullOrEmpty(query) ? query : query + "&";
             // Keys and values are joined without escaping, so values that contain '&' or '='
             // change the query.
