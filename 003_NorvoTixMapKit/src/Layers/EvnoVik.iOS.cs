@@ -32,9 +32,9 @@ namespace NorvoTix.MapKit.Layers {
 		[System.Runtime.CompilerServices. MethodImpl (System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		internal void Parse (global::System.Xml.Linq.XElement bboxElement, global::System.Collections.Generic.IDictionary<string, global::System.Xml.Linq.XNamespace> namespaces)
 		{
-			// Crs is null when the attribute is absent. This does not stop the coordinates from
-			// being read.
-			Crs = bboxElement.Attribute ("CRS")?.Value;
+			// Crs comes from the "CRS" attribute, or the older "SRS" one, and is null when both are
+			// absent. This does not stop the coordinates from being read.
+			Crs = bboxElement.Attribute ("CRS")?.Value ?? bboxElement.Attribute ("SRS")?.Value;
 			// Coordinates are parsed with the invariant culture so "12.5" reads the same on every
 			// device locale. A missing or non-numeric attribute throws instead of yielding zero.
 			MinX = double.Parse (bboxElement.Attribute ("minx")?.Value, global::System.Globalization.NumberFormatInfo.InvariantInfo);
