@@ -201,6 +201,7 @@ namespace NorvoTix.MapKit.Symbologies
         /// </summary>
         public virtual void Clear(GeoBrush brush)
         {
+            Open();
             var width = (float)Width;
             var height = (float)Height;
 
@@ -645,6 +646,7 @@ namespace NorvoTix.MapKit.Symbologies
         /// </summary>
         private Collection<ScreenCoordinateF> ConvertToscreenCoordinates(IEnumerable<GeoCoordinate> coordinates)
         {
+            Open();
             var screenCoordinates = new Collection<ScreenCoordinateF>();
 
             foreach (var worldCoord in coordinates)
