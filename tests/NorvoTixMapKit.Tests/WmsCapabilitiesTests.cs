@@ -32,6 +32,21 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void BoundingBoxOfWms111TakesItsSystemFromTheSrsAttribute()
+        {
+            XDocument document = XDocument.Parse(
+                "<WMT_MS_Capabilities version=\"1.1.1\"><Service><Name>OGC:WMS</Name><Title>Test</Title></Service>" +
+                "<Capability><Request><GetMap><Format>image/png</Format></GetMap></Request>" +
+                "<Layer><Title>Root</Title><SRS>EPSG:4326</SRS>" +
+                "<BoundingBox SRS=\"EPSG:4326\" minx=\"-10\" miny=\"-20\" maxx=\"30\" maxy=\"40\"/></Layer></Capability></WMT_MS_Capabilities>");
+
+            WmsBboxInfo box = WmsCapabilitiesInfo.Parse(document).Capability.Layer.Bboxes.Single();
+
+            Assert.Equal("EPSG:4326", box.Crs);
+            Assert.Equal(-10, box.MinX);
+        }
+
+        [Fact]
         public void CapabilityWithoutRequestIsRejected()
         {
             XDocument document = XDocument.Parse("<WMS_Capabilities version=\"1.3.0\" xmlns=\"http://www.opengis.net/wms\"><Capability><Layer><Name>a</Name></Layer></Capability></WMS_Capabilities>");
