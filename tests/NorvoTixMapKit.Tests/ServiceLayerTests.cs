@@ -66,6 +66,25 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void WmtsSourceSavedAndLoadedKeepsItsLayerStyleFormatAndMatrixSet()
+        {
+            var saved = new WmtsSource(new Uri(server.Url + "/wmts")) { Layer = "grid", Style = "default", TileMatrixSet = "GoogleMapsCompatible", Format = "image/png" };
+
+            var loaded = new WmtsSource();
+            loaded.LoadFromXml(saved.SaveAsXml());
+
+            Assert.Equal(new[] { "grid", "default", "GoogleMapsCompatible", "image/png" }, new[] { loaded.Layer, loaded.Style, loaded.TileMatrixSet, loaded.Format });
+        }
+
+        [Fact]
+        public void WmtsCapabilitiesRequestKeepsTheQueryOfTheServiceAddress()
+        {
+            var source = new WmtsSource(new Uri(server.Url + "/wmts?key=abc"));
+
+            Assert.Equal(server.Url + "/wmts?key=abc&service=WMTS&request=GetCapabilities", source.GetCapabilitiesUri(WmtsEncoding.Kvp).AbsoluteUri);
+        }
+
+        [Fact]
         public void AProjectionSharedByParallelDrawsGivesEveryCallTheSingleThreadAnswer()
         {
             // Longitude/latitude to the tiles' spherical mercator. Four points in five lie on a pole, which the engine
