@@ -107,6 +107,28 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void HeatStyleDrawsAValueBelowItsMinimumIntensityAsNoHeat()
+        {
+            var style = new HeatStyle { DataColumn = "HEAT", MinIntensity = 10, MaxIntensity = 20, Radius = 10 };
+
+            Bitmap image = Draw(style, new Feature(new GeoPoint(50, 10), "p", new Dictionary<string, string> { { "HEAT", "5" } }));
+
+            Assert.Equal(Argb(GeoColors.White), image.GetPixel(50, 90).ToArgb());
+        }
+
+        [Fact]
+        public void ARendererNotOpenedYetClearsTheWholeImage()
+        {
+            var image = new GeoImage(100, 100);
+            using (Renderer renderer = new GdiPlusRenderer(image, new GeoBound(0, 0, 100, 100), GeoUnit.Meter))
+            {
+                renderer.Clear(new GeoSolidBrush(GeoColors.Blue));
+            }
+
+            Assert.Equal(Argb(GeoColors.Blue), ((Bitmap)image.NativeImage).GetPixel(75, 90).ToArgb());
+        }
+
+        [Fact]
         public void UnlicensedImageCarriesTheTrialWatermark()
         {
             Assert.NotEqual(LicenseStatus.Full, LicenseHelper.GetLicenseStatus());
