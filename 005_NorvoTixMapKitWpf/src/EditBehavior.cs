@@ -129,7 +129,10 @@ namespace NorvoTix.MapKit.Wpf
 
                     if (notInEditingFeature != null)
                     {
-                        inEditingFeatureIds.Add(notInEditingFeature.Id);
+                        if (!inEditingFeatureIds.Contains(notInEditingFeature.Id))
+                        {
+                            inEditingFeatureIds.Add(notInEditingFeature.Id);
+                        }
                         // feature 可能出现转至，因此取包围盒
                         if (inEditingBound == null)
                         {
@@ -645,10 +648,12 @@ namespace NorvoTix.MapKit.Wpf
         private static void RemoveVertexFromRing(GeoCoordinate vertex, GeoRing ring)
         {
             ring.Coordinates.Remove(vertex);
+            if (ring.Coordinates.Count == 0) return;
             var lastVertex = ring.Coordinates.Last();
             if (vertex.Equals(lastVertex))
             {
                 ring.Coordinates.Remove(lastVertex);
+                if (ring.Coordinates.Count == 0) return;
                 var firstVertex = ring.Coordinates.First();
                 ring.Coordinates.Add(firstVertex.Clone());
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
@@ -26,6 +27,9 @@ namespace NorvoTix.MapKit.Wpf
 
         private static readonly double MIN_DRAY_DISTANCE;
 
+        private static readonly List<WeakReference<EventManager>> keyDownTargets = new List<WeakReference<EventManager>>();
+        private static bool keyDownRegistered;
+
         private bool isDoubleClick;
 
         private MapControl map;
@@ -42,8 +46,16 @@ namespace NorvoTix.MapKit.Wpf
         {
             this.map = map;
             // Registered on the Window class, so key presses in any window raise MapKeyDown, not
-            // only those aimed at the map. Each call to Initialize adds one more handler.
-            System.Windows.EventManager.RegisterClassHandler(typeof(Window), Keyboard.KeyDownEvent, new KeyEventHandler((s, e) => OnMapKeyDown(new MapKeyDownEventArgs(e.Key))));
+            // only those aimed at the map. The class handler is registered once and managers are held weakly.
+            lock (keyDownTargets)
+            {
+                if (!keyDownRegistered)
+                {
+                    System.Windows.EventManager.RegisterClassHandler(typeof(Window), Keyboard.KeyDownEvent, new KeyEventHandler(OnWindowKeyDown));
+                    keyDownRegistered = true;
+                }
+                keyDownTargets.Add(new WeakReference<EventManager>(this));
+            }
             this.map.EventContainer.MouseWheel += (s, e) =>
                 {
                     Point point = e.GetPosition(this.map.EventContainer);
@@ -61,6 +73,27 @@ namespace NorvoTix.MapKit.Wpf
             this.map.EventContainer.ManipulationDelta += OnMouseManipulationDelta;
             this.map.EventContainer.ManipulationInertiaStarting += OnManipulationInertiaStarting;
             this.map.EventContainer.ManipulationCompleted += OnMouseManipulationCompleted;
+        }
+
+        private static void OnWindowKeyDown(object sender, KeyEventArgs e)
+        {
+            List<EventManager> targets = new List<EventManager>();
+            lock (keyDownTargets)
+            {
+                keyDownTargets.RemoveAll(r => { EventManager m; return !r.TryGetTarget(out m); });
+                foreach (WeakReference<EventManager> r in keyDownTargets)
+                {
+                    EventManager m;
+                    if (r.TryGetTarget(out m))
+                    {
+                        targets.Add(m);
+                    }
+                }
+            }
+            foreach (EventManager m in targets)
+            {
+                m.OnMapKeyDown(new MapKeyDownEventArgs(e.Key));
+            }
         }
 
         private void OnMouseManipulationCompleted(object sender, ManipulationCompletedEventArgs e)
@@ -155,9 +188,9 @@ namespace NorvoTix.MapKit.Wpf
                     };
             }
             Point currentPoint = e.Manipulators.First().GetPosition(map.EventContainer);
-            // Both axes must reach the drag distance to count as moved. A second tap offset along
-            // only one axis still counts as in place.
-            bool moved = Math.Abs(currentPoint.X - _startPoint.X) >= MIN_DRAY_DISTANCE && Math.Abs(currentPoint.Y - _startPoint.Y) >= MIN_DRAY_DISTANCE;
+            // Either axis passing the drag distance counts as moved, as in the release and move
+            // checks. A second tap offset along only one axis is not in place.
+            bool moved = Math.Abs(currentPoint.X - _startPoint.X) > MIN_DRAY_DISTANCE || Math.Abs(currentPoint.Y - _startPoint.Y) > MIN_DRAY_DISTANCE;
             // With one contact and no timer running, this is a first press. The point is
             // remembered and the click window starts.
             if (e.Manipulators.Count() == 1 && !_eventTimer.IsEnabled)
@@ -224,8 +257,7 @@ namespace NorvoTix.MapKit.Wpf
                 ScreenCoordinateF position = new ScreenCoordinateF((float)move.X, (float)move.Y);
                 GeoCoordinate coordinate = GetWorldCoordinate(position);
 
-                // Unlike the check in OnMouseManipulationStarting, movement on either axis counts
-                // here.
+                // As in OnMouseManipulationStarting, movement on either axis counts here.
                 bool moved = Math.Abs(move.X - _startPoint.X) > MIN_DRAY_DISTANCE || Math.Abs(move.Y - _startPoint.Y) > MIN_DRAY_DISTANCE;
                 // Moving past the drag distance after one quick tap settles it as a single click
                 // at the press point, without waiting for the timer.

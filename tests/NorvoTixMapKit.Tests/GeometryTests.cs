@@ -131,6 +131,47 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(SquareWithHole, clone.ToWkt());
         }
 
+        [Fact]
+        public void FieldValueKeepsTheTextAfterItsFirstSeparator()
+        {
+            var feature = new Feature(new GeoPoint(1, 2), "1", new[] { "opens:08:30", "name:Gate" });
+
+            Assert.Equal("08:30", feature.FieldValues["opens"]);
+            Assert.Equal("Gate", feature.FieldValues["name"]);
+        }
+
+        [Fact]
+        public void CrossingOfTwoDifferentPointsIsEmpty()
+        {
+            Assert.Empty(new GeoPoint(1, 2).GetCrossing(new GeoPoint(3, 4)));
+        }
+
+        [Fact]
+        public void PointInMetersMovesByTheGivenDistanceInKilometers()
+        {
+            var point = new GeoPoint(0, 0);
+
+            point.Translate(1, LengthUnit.Kilometer, 90, GeoUnit.Meter);
+
+            Assert.Equal(1000, Math.Sqrt(point.X * point.X + point.Y * point.Y), 6);
+        }
+
+        [Fact]
+        public void IntersectionOfSideBySideBoundsIsTheirSharedEdge()
+        {
+            GeoBound edge = new GeoBound(0, 0, 10, 10).GetIntersection(new GeoBound(10, 0, 20, 10));
+
+            Assert.Equal(new[] { 10.0, 0, 10, 10 }, new[] { edge.MinX, edge.MinY, edge.MaxX, edge.MaxY });
+        }
+
+        [Fact]
+        public void DecimalDegreesKeepTheSignBelowOneDegreeAndWhenAdded()
+        {
+            Assert.Equal(-0.5, new DecimalDegreeInfo(-0.5).ToDegree(), 9);
+            // -10.5 + -10.75 = -21.25, that is -21 degrees 15 minutes.
+            Assert.Equal(-21.25, (new DecimalDegreeInfo(-10.5) + new DecimalDegreeInfo(-10.75)).ToDegree(), 9);
+        }
+
         [Theory]
         [InlineData("", typeof(ArgumentNullException))]
         [InlineData("POINT(1)", typeof(ArgumentException))]

@@ -66,6 +66,25 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void WmtsSourceSavedAndLoadedKeepsItsLayerStyleFormatAndMatrixSet()
+        {
+            var saved = new WmtsSource(new Uri(server.Url + "/wmts")) { Layer = "grid", Style = "default", TileMatrixSet = "GoogleMapsCompatible", Format = "image/png" };
+
+            var loaded = new WmtsSource();
+            loaded.LoadFromXml(saved.SaveAsXml());
+
+            Assert.Equal(new[] { "grid", "default", "GoogleMapsCompatible", "image/png" }, new[] { loaded.Layer, loaded.Style, loaded.TileMatrixSet, loaded.Format });
+        }
+
+        [Fact]
+        public void WmtsCapabilitiesRequestKeepsTheQueryOfTheServiceAddress()
+        {
+            var source = new WmtsSource(new Uri(server.Url + "/wmts?key=abc"));
+
+            Assert.Equal(server.Url + "/wmts?key=abc&service=WMTS&request=GetCapabilities", source.GetCapabilitiesUri(WmtsEncoding.Kvp).AbsoluteUri);
+        }
+
+        [Fact]
         public void AProjectionSharedByParallelDrawsGivesEveryCallTheSingleThreadAnswer()
         {
             // Longitude/latitude to the tiles' spherical mercator. Four points in five lie on a pole, which the engine
@@ -139,6 +158,40 @@ namespace NorvoTix.MapKit.Tests
 
             Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)error.Response).StatusCode);
             Assert.Equal(1, requests);
+        }
+
+        [Fact]
+        public void ATileTheServerLacksFailsTheDrawAlsoWithoutTheTileCache()
+        {
+            var layer = new OpenStreetMapLayer();
+            ((TileServiceSource)layer.Source).TileCacheCapability = 0;
+            layer.SendingRequest += (sender, e) => e.Request = WebRequest.Create(server.Url + "/missing");
+
+            var error = Assert.Throws<WebException>(() => Draw(layer, world, 512, 512));
+
+            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)error.Response).StatusCode);
+        }
+
+        [Fact]
+        public void TilesWhoseRequestsAreCancelledAreLeftOutOfTheDraw()
+        {
+            var layer = new OpenStreetMapLayer();
+            layer.SendingRequest += (sender, e) => e.Cancel = true;
+
+            Bitmap map = Draw(layer, world, 512, 512);
+
+            Assert.Equal(512, map.Width);
+        }
+
+        [Fact]
+        public void ALoadedLayerPassesItsSettingsToTheSourceThatDraws()
+        {
+            var layer = new OpenStreetMapLayer();
+            layer.LoadFromXml(new OpenStreetMapLayer().SaveAsXml());
+
+            layer.RetryCount = 7;
+
+            Assert.Equal(7, ((ServiceSource)layer.Source).RetryCount);
         }
 
         private Func<int> Count(ServiceLayer layer)

@@ -41,6 +41,44 @@ namespace NorvoTix.MapKit.Tests
             }
         }
 
+        [Fact]
+        public void RtreeIndexBuildKeepsPageSizeAndDoublePrecision()
+        {
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(Path.Combine(folder, "fine.rdx"), RtreeIndexDataType.Rectangle, RtreePageSize.KB4, RtreeIndexDataFormat.Double))
+            {
+                index.Open();
+                RtreePageSize pageSize = index.PageSize;
+                index.Build(new[] { Bound("1", 0, 0, 1, 1) });
+                Assert.Equal(pageSize, index.PageSize);
+                Assert.Equal(RtreeIndexDataFormat.Double, index.DataFormat);
+            }
+        }
+
+        [Fact]
+        public void RtreeIndexStaysUsableAfterACancelledBuild()
+        {
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(Path.Combine(folder, "kept.rdx"), RtreeIndexDataType.Rectangle))
+            {
+                index.Open();
+                index.Insert(Bound("1", 0, 0, 1, 1));
+                index.BuildingSpatialIndexProgressChanged += (sender, e) => e.Cancel = true;
+                index.Build(new[] { Bound("2", 5, 5, 6, 6) });
+                Assert.Equal(new[] { "1" }, index.GetRecordsIntersecting(new GeoBound(0, 0, 10, 10)).Select(r => r.Id));
+            }
+        }
+
+        [Fact]
+        public void RtreeIndexReturnsALongId()
+        {
+            string id = new string('x', 600);
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(Path.Combine(folder, "long.rdx"), RtreeIndexDataType.Rectangle))
+            {
+                index.Open();
+                index.Insert(Bound(id, 0, 0, 1, 1));
+                Assert.Equal(id, index.GetRecordsIntersecting(new GeoBound(0, 0, 1, 1)).Single().Id);
+            }
+        }
+
         [Theory]
         // The query holds the whole tree: every record lies inside it.
         [InlineData(0, 0, 20, 20)]
@@ -76,6 +114,14 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(new[] { "line", "point" }, loaded.GetRecordsIntersecting(search).Select(r => r.Id).OrderBy(id => id));
             Assert.Equal(1, loaded.Remove(new[] { "point" }));
             Assert.Equal(new[] { "line" }, loaded.GetRecordsIntersecting(search).Select(r => r.Id));
+        }
+
+        [Fact]
+        public void QuadtreeIndexBuildSkipsFeaturesWithoutGeometry()
+        {
+            var index = new QuadtreeIndex();
+            index.Build(new[] { new Feature(), new Feature(new GeoPoint(3, 3), "point") });
+            Assert.Equal(new[] { "point" }, index.GetRecordsIntersecting(new GeoBound(1, 1, 4, 4)).Select(r => r.Id));
         }
 
         private static GeoBound Bound(string id, double minX, double minY, double maxX, double maxY)

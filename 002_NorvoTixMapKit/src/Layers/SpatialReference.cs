@@ -218,11 +218,13 @@ namespace NorvoTix.MapKit.Layers
         /// <param name="proj4">Proj4 format of the spatial reference.</param>
         public void LoadProj4(string proj4)
         {
-            // The field is assigned directly, so isBaseParamsInited is not set; a coordinate
-            // system parsed earlier is kept and not rebuilt from this Proj4.
+            // The flag is set so that a coordinate system parsed earlier is rebuilt from this
+            // Proj4.
             this.proj4 = proj4;
+            this.isBaseParamsInited = true;
+            this.unitMultiplicator = 0.0;
             // Reading ConcreteInternal here parses the new Proj4, so the multiplicator is set only
-            // for a linear unit; for a geographic system it keeps its previous value.
+            // for a linear unit; for a geographic system it stays 0.
             var linear = this.ConcreteInternal?.GetUnits(this.ConcreteInternal.Dimension) as LinearUnit;
             if (linear != null)
                 this.unitMultiplicator = linear.MetersPerUnit;
@@ -422,10 +424,9 @@ namespace NorvoTix.MapKit.Layers
         /// restore state of an object.</param>
         public virtual void LoadFromXml(XElement state)
         {
-            // The whole element value is the Proj4 text; the flag forces the coordinate system to
-            // be rebuilt from it on next use.
-            this.proj4 = state.Value;
-            this.isBaseParamsInited = true;
+            // The whole element value is the Proj4 text; loading it rebuilds the coordinate system
+            // and the unit multiplicator.
+            this.LoadProj4(state.Value);
         }
 
         /// <summary>

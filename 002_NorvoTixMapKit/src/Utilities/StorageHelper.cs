@@ -127,7 +127,7 @@ namespace NorvoTix.MapKit.Utilities
 
 		internal static float[] GetFloats(this XElement element, string name)
 		{
-			return element.Element(name)?.Value.Split(',').Select(s => float.Parse(s, NumberFormatInfo.InvariantInfo)).ToArray();
+			return element.Element(name)?.Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, NumberFormatInfo.InvariantInfo)).ToArray();
 		}
 
 		internal static double GetDouble(this XElement element, string name)
@@ -223,6 +223,7 @@ namespace NorvoTix.MapKit.Utilities
 					result = System.Text.Encoding.UTF8;
 					break;
 				default:
+					result = new[] { System.Text.Encoding.ASCII, System.Text.Encoding.BigEndianUnicode, System.Text.Encoding.Unicode, System.Text.Encoding.UTF32, System.Text.Encoding.UTF7, System.Text.Encoding.UTF8 }.FirstOrDefault(e => e.EncodingName == s);
 					break;
 			}
 

@@ -104,11 +104,11 @@ namespace NorvoTix.MapKit.Geometries
                 char seperator = fieldValues.FirstOrDefault()?.Contains(":") == true ? ':' : '=';
                 foreach (string item in fieldValues)
                 {
-                    // For "k=v=w" the key is "k" and the value is "w" because only the first and
-                    // last parts are kept. An entry with no separator gives the whole string as
-                    // both key and value. A null entry after the first throws. A repeated key
-                    // keeps the last value.
-                    var array = item.Split(seperator);
+                    // For "k=v=w" the key is "k" and the value is "v=w" because the entry is
+                    // split at the first separator only. An entry with no separator gives the
+                    // whole string as both key and value. A null entry after the first throws. A
+                    // repeated key keeps the last value.
+                    var array = item.Split(new[] { seperator }, 2);
                     this.fieldValues[array.First()] = array.Last();
                 }
             }
@@ -180,8 +180,8 @@ namespace NorvoTix.MapKit.Geometries
         /// <returns></returns>
         public Feature Clone(IEnumerable<string> cloningColumns)
         {
-            // This throws when the geometry is null, because Clone is called without a null check.
-            var cloneGeometry = geometry.Clone();
+            // A feature with no geometry gives a clone with no geometry.
+            var cloneGeometry = geometry?.Clone();
             var cloneFieldValues = new Dictionary<string, string>();
             if (cloningColumns != null)
             {

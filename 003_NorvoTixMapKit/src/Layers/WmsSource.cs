@@ -133,8 +133,8 @@ namespace NorvoTix.MapKit.Layers
             var ub = new UriBuilder(Uri);
             // An existing query on the base address is kept and the request parameters are
             // appended. For example "?map=a" becomes "?map=a&REQUEST=GETMAP&...". The leading '?'
-            // is not trimmed, and UriBuilder handles it.
-            var urlWithoutQuery = Uri.Query.Trim('&');
+            // is trimmed, and UriBuilder adds it back.
+            var urlWithoutQuery = Uri.Query.TrimStart('?').Trim('&');
             urlWithoutQuery = string.IsNullOrEmpty(urlWithoutQuery) ? urlWithoutQuery : urlWithoutQuery + "&";
             // Keys and values are joined without URL encoding, so values with '&', '=' or spaces
             // go into the query unchanged.
@@ -207,12 +207,15 @@ namespace NorvoTix.MapKit.Layers
                 throw result.Error;
             }
 
-            // OpenWrite does not truncate an existing file; here it only runs when the file did
-            // not exist.
-            using (var fs = File.OpenWrite(capabilitiesFilePath))
+            // The document is written to a side file and moved into place only when complete, so
+            // a caller that finds the file never reads a partly written one.
+            var partialFilePath = capabilitiesFilePath + ".part";
+            using (var fs = File.Create(partialFilePath))
             {
                 WriteStream(result.Stream, fs);
             }
+
+            File.Move(partialFilePath, capabilitiesFilePath);
         }
 
         private GeoBound GetBBoxInfoFromLayer(WmsLayerInfo layerInfo)

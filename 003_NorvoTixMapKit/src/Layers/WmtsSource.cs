@@ -131,7 +131,8 @@ namespace NorvoTix.MapKit.Layers
             // source is opened.
             this.Uri = uri;
 
-            // Holds at most 64 tile images, keyed by column, row and zoom. CloseCore clears it.
+            // Holds at most 64 tile images, keyed by column, row and zoom. CloseCore and a change
+            // of Layer, Style or TileMatrixSet clear it.
             this.imageCache = new MemoryCache<GeoImage> { MaxCapacity = 64 };
 
             // All lookups by identifier or parameter name ignore case.
@@ -201,6 +202,7 @@ namespace NorvoTix.MapKit.Layers
 
             set
             {
+                if (this.layer != value) this.imageCache?.Clear();
                 this.layer = value;
             }
         }
@@ -217,6 +219,7 @@ namespace NorvoTix.MapKit.Layers
 
             set
             {
+                if (this.style != value) this.imageCache?.Clear();
                 this.style = value;
             }
         }
@@ -233,6 +236,7 @@ namespace NorvoTix.MapKit.Layers
 
             set
             {
+                if (this.tileMatrixSet != value) this.imageCache?.Clear();
                 this.tileMatrixSet = value;
             }
         }
@@ -525,8 +529,8 @@ namespace NorvoTix.MapKit.Layers
                     break;
 
                 default:
-                    // The KVP request is appended directly to the address.
-                    uri = this.Uri.AbsoluteUri + "?service=WMTS&request=GetCapabilities";
+                    // The KVP request is appended to the address, after any query it already has.
+                    uri = this.Uri.AbsoluteUri + (string.IsNullOrEmpty(this.Uri.Query) ? "?" : "&") + "service=WMTS&request=GetCapabilities";
                     break;
             }
 
@@ -539,11 +543,15 @@ namespace NorvoTix.MapKit.Layers
         /// <returns></returns>
         public override XElement SaveAsXml()
         {
-            // Of this class's settings, only Uri and Encoding are written here. LoadFromXml reads
-            // the same two names, so the keys must stay in step.
+            // Of this class's settings, Uri, Encoding, Layer, Style, Format and TileMatrixSet are
+            // written here. LoadFromXml reads the same names, so the keys must stay in step.
             var state = base.SaveAsXml();
             StorageHelper.AppendUri(state, "Uri", this.Uri);
             StorageHelper.AppendEnum(state, "Encoding", this.Encoding);
+            StorageHelper.AppendText(state, "Layer", this.Layer);
+            StorageHelper.AppendText(state, "Style", this.Style);
+            StorageHelper.AppendText(state, "Format", this.Format);
+            StorageHelper.AppendText(state, "TileMatrixSet", this.TileMatrixSet);
 
             return state;
         }
@@ -558,6 +566,10 @@ namespace NorvoTix.MapKit.Layers
 
             this.Uri = StorageHelper.ReadUri(state, "Uri");
             this.Encoding = StorageHelper.ReadEnum<WmtsEncoding>(state, "Encoding");
+            this.Layer = StorageHelper.ReadText(state, "Layer");
+            this.Style = StorageHelper.ReadText(state, "Style");
+            this.Format = StorageHelper.ReadText(state, "Format");
+            this.TileMatrixSet = StorageHelper.ReadText(state, "TileMatrixSet");
         }
 
         /// <summary>
@@ -597,9 +609,8 @@ namespace NorvoTix.MapKit.Layers
                 pairs["Style"] = this.Style;
                 pairs["TileCol"] = drawingTile.Column.ToString(CultureInfo.InvariantCulture);
                 pairs["TileRow"] = drawingTile.Row.ToString(CultureInfo.InvariantCulture);
-                // The TileMatrix placeholder receives the numeric level index, not the matrix
-                // identifier.
-                pairs["TileMatrix"] = drawingLevel.ToString(CultureInfo.InvariantCulture);
+                // The TileMatrix placeholder receives the identifier of the drawing matrix.
+                pairs["TileMatrix"] = this.TileMatrixSets[this.TileMatrixSet].TileMatrixes[drawingLevel].Id;
                 pairs["TileMatrixSet"] = this.TileMatrixSet;
 
                 foreach (var dim in layer.Dimensions)
@@ -610,11 +621,11 @@ namespace NorvoTix.MapKit.Layers
                     // capabilities is used.
                     if (this.Dimensions.ContainsKey(lowered))
                     {
-                        pairs[lowered] = this.Dimensions[lowered];
+                        pairs[dim.Id] = this.Dimensions[lowered];
                     }
                     else
                     {
-                        pairs[lowered] = dim.Default;
+                        pairs[dim.Id] = dim.Default;
                     }
                 }
 
@@ -622,7 +633,7 @@ namespace NorvoTix.MapKit.Layers
                 {
                     // Replace is case-sensitive, so a placeholder is filled only where the
                     // template spells it exactly as the key here, such as {TileCol}. Dimension
-                    // placeholders are matched in lower case.
+                    // placeholders are matched as declared in the capabilities.
                     resourceUrl = resourceUrl.Replace(string.Format("{{{0}}}", pair.Key), pair.Value);
                 }
 
@@ -631,14 +642,14 @@ namespace NorvoTix.MapKit.Layers
 
             // Use url pattern
             // resource/layer/style/tms/tilematrix/row/col.format
-            var uriBuilder = new StringBuilder(this.Uri.AbsoluteUri);
+            var uriBuilder = new StringBuilder(this.Uri.AbsoluteUri.TrimEnd('/') + "/");
             uriBuilder.Append("1.0.0/");
             uriBuilder.Append(string.Format("{0}/", this.Layer));
             uriBuilder.Append(string.Format("{0}/", this.Style));
             uriBuilder.Append(string.Format("{0}/", this.TileMatrixSet));
             uriBuilder.Append(string.Format("{0}/", drawingLevel));
             uriBuilder.Append(string.Format("{0}/", drawingTile.Row.ToString(CultureInfo.InvariantCulture)));
-            uriBuilder.Append(string.Format("{0}/", drawingTile.Column.ToString(CultureInfo.InvariantCulture)));
+            uriBuilder.Append(string.Format("{0}", drawingTile.Column.ToString(CultureInfo.InvariantCulture)));
             // For example, a Format of "image/png" yields ".png". A null Format throws here.
             uriBuilder.Append(string.Format(".{0}", this.Format.Split('/').LastOrDefault().ToLowerInvariant()));
 
@@ -680,7 +691,7 @@ namespace NorvoTix.MapKit.Layers
             queryPair["style"] = this.Style;
             queryPair["format"] = this.Format.ToLowerInvariant();
             queryPair["tilematrixset"] = this.TileMatrixSet;
-            queryPair["tilematrix"] = drawingLevel.ToString(CultureInfo.InvariantCulture);
+            queryPair["tilematrix"] = this.TileMatrixSets[this.TileMatrixSet].TileMatrixes[drawingLevel].Id;
             queryPair["tilerow"] = drawingTile.Row.ToString(CultureInfo.InvariantCulture);
             queryPair["tilecol"] = drawingTile.Column.ToString(CultureInfo.InvariantCulture);
 
