@@ -30,10 +30,10 @@ namespace NorvoTix.MapKit.Layers
             // taken as given and argument order alone does not decide which corner becomes Min.
             RTHelpFunc.cI6O3HY0lMl(ref minX, ref minY, ref maxX,
                 ref maxY);
-            Min.yE8O4rys9h6 = minX;
-            Min.OZ9O4BMRkD6 = minY;
-            Max.yE8O4rys9h6 = maxX;
-            Max.OZ9O4BMRkD6 = maxY;
+            Min.X = minX;
+            Min.Y = minY;
+            Max.X = maxX;
+            Max.Y = maxY;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -42,42 +42,42 @@ namespace NorvoTix.MapKit.Layers
             // The first four branches handle a point beyond a corner on both axes and return the
             // straight-line distance to that corner. For a box (0,0)-(2,2) and the point (5,6),
             // this is sqrt(3^2 + 4^2) = 5.
-            if (point.yE8O4rys9h6 < Min.yE8O4rys9h6 &&
-                point.OZ9O4BMRkD6 > Max.OZ9O4BMRkD6)
+            if (point.X < Min.X &&
+                point.Y > Max.Y)
             {
-                return Math.Sqrt(Math.Pow(Min.yE8O4rys9h6 - point.yE8O4rys9h6, 2) +
-                                 Math.Pow(point.OZ9O4BMRkD6 - Max.OZ9O4BMRkD6, 2));
+                return Math.Sqrt(Math.Pow(Min.X - point.X, 2) +
+                                 Math.Pow(point.Y - Max.Y, 2));
             }
-            if (point.yE8O4rys9h6 > Max.yE8O4rys9h6 &&
-                point.OZ9O4BMRkD6 > Max.OZ9O4BMRkD6)
+            if (point.X > Max.X &&
+                point.Y > Max.Y)
             {
-                return Math.Sqrt(Math.Pow(point.yE8O4rys9h6 - Max.yE8O4rys9h6, 2) +
-                                 Math.Pow(point.OZ9O4BMRkD6 - Max.OZ9O4BMRkD6, 2));
+                return Math.Sqrt(Math.Pow(point.X - Max.X, 2) +
+                                 Math.Pow(point.Y - Max.Y, 2));
             }
-            if (point.yE8O4rys9h6 > Max.yE8O4rys9h6 &&
-                point.OZ9O4BMRkD6 < Min.OZ9O4BMRkD6)
+            if (point.X > Max.X &&
+                point.Y < Min.Y)
             {
-                return Math.Sqrt(Math.Pow(point.yE8O4rys9h6 - Max.yE8O4rys9h6, 2) +
-                                 Math.Pow(Min.OZ9O4BMRkD6 - point.OZ9O4BMRkD6, 2));
+                return Math.Sqrt(Math.Pow(point.X - Max.X, 2) +
+                                 Math.Pow(Min.Y - point.Y, 2));
             }
-            if (point.yE8O4rys9h6 < Min.yE8O4rys9h6 &&
-                point.OZ9O4BMRkD6 < Min.OZ9O4BMRkD6)
+            if (point.X < Min.X &&
+                point.Y < Min.Y)
             {
-                return Math.Sqrt(Math.Pow(Min.yE8O4rys9h6 - point.yE8O4rys9h6, 2)
-                                 + Math.Pow(Min.OZ9O4BMRkD6 - point.OZ9O4BMRkD6, 2));
+                return Math.Sqrt(Math.Pow(Min.X - point.X, 2)
+                                 + Math.Pow(Min.Y - point.Y, 2));
             }
             // Here the point is beyond the box on exactly one axis, so the answer is a single-axis
             // gap, taken as the smaller of the distances to the two edges on that axis.
-            if (point.yE8O4rys9h6 < Min.yE8O4rys9h6 ||
-                point.yE8O4rys9h6 > Max.yE8O4rys9h6)
+            if (point.X < Min.X ||
+                point.X > Max.X)
             {
-                return Math.Min(Math.Abs(Min.yE8O4rys9h6 - point.yE8O4rys9h6),
-                    Math.Abs(point.yE8O4rys9h6 - Max.yE8O4rys9h6));
+                return Math.Min(Math.Abs(Min.X - point.X),
+                    Math.Abs(point.X - Max.X));
             }
-            if (point.OZ9O4BMRkD6 < Min.OZ9O4BMRkD6 || point.OZ9O4BMRkD6 > Max.OZ9O4BMRkD6)
+            if (point.Y < Min.Y || point.Y > Max.Y)
             {
-                return Math.Min(Math.Abs(Min.OZ9O4BMRkD6 - point.OZ9O4BMRkD6),
-                    Math.Abs(point.OZ9O4BMRkD6 - Max.OZ9O4BMRkD6));
+                return Math.Min(Math.Abs(Min.Y - point.Y),
+                    Math.Abs(point.Y - Max.Y));
             }
 
             // A point inside the box or on its border is at distance zero.
@@ -95,16 +95,16 @@ namespace NorvoTix.MapKit.Layers
             double minY;
             double maxX;
             double maxY;
-            minX = Min.yE8O4rys9h6;
-            minY = Min.OZ9O4BMRkD6;
-            maxX = Max.yE8O4rys9h6;
-            maxY = Max.OZ9O4BMRkD6;
+            minX = Min.X;
+            minY = Min.Y;
+            maxX = Max.X;
+            maxY = Max.Y;
             RTHelpFunc.cI6O3HY0lMl(ref minX, ref minY, ref maxX,
                 ref maxY);
-            Min.yE8O4rys9h6 = minX;
-            Min.OZ9O4BMRkD6 = minY;
-            Max.yE8O4rys9h6 = maxX;
-            Max.OZ9O4BMRkD6 = maxY;
+            Min.X = minX;
+            Min.Y = minY;
+            Max.X = maxX;
+            Max.Y = maxY;
         }
 
         /// <summary>
@@ -141,10 +141,10 @@ namespace NorvoTix.MapKit.Layers
                 maxX = reader.ReadSingle();
                 minY = reader.ReadSingle();
                 maxY = reader.ReadSingle();
-                Min.yE8O4rys9h6 = minX;
-                Min.OZ9O4BMRkD6 = minY;
-                Max.yE8O4rys9h6 = maxX;
-                Max.OZ9O4BMRkD6 = maxY;
+                Min.X = minX;
+                Min.Y = minY;
+                Max.X = maxX;
+                Max.Y = maxY;
             }
             else
             {
@@ -156,10 +156,10 @@ namespace NorvoTix.MapKit.Layers
                 maxX = reader.ReadDouble();
                 minY = reader.ReadDouble();
                 maxY = reader.ReadDouble();
-                Min.yE8O4rys9h6 = minX;
-                Min.OZ9O4BMRkD6 = minY;
-                Max.yE8O4rys9h6 = maxX;
-                Max.OZ9O4BMRkD6 = maxY;
+                Min.X = minX;
+                Min.Y = minY;
+                Max.X = maxX;
+                Max.Y = maxY;
             }
 
             return result;
@@ -175,17 +175,17 @@ namespace NorvoTix.MapKit.Layers
             Normalize();
             if (singlePrecision)
             {
-                writer.Write((float) Min.yE8O4rys9h6);
-                writer.Write((float) Max.yE8O4rys9h6);
-                writer.Write((float) Min.OZ9O4BMRkD6);
-                writer.Write((float) Max.OZ9O4BMRkD6);
+                writer.Write((float) Min.X);
+                writer.Write((float) Max.X);
+                writer.Write((float) Min.Y);
+                writer.Write((float) Max.Y);
             }
             else
             {
-                writer.Write(Min.yE8O4rys9h6);
-                writer.Write(Max.yE8O4rys9h6);
-                writer.Write(Min.OZ9O4BMRkD6);
-                writer.Write(Max.OZ9O4BMRkD6);
+                writer.Write(Min.X);
+                writer.Write(Max.X);
+                writer.Write(Min.Y);
+                writer.Write(Max.Y);
             }
 
             return result;
@@ -204,10 +204,10 @@ namespace NorvoTix.MapKit.Layers
 
             // The comparisons are inclusive, so a box contains itself and any box that shares its
             // edges.
-            if (Min.yE8O4rys9h6 <= other.Min.yE8O4rys9h6 &&
-                Min.OZ9O4BMRkD6 <= other.Min.OZ9O4BMRkD6 &&
-                Max.yE8O4rys9h6 >= other.Max.yE8O4rys9h6 &&
-                Max.OZ9O4BMRkD6 >= other.Max.OZ9O4BMRkD6)
+            if (Min.X <= other.Min.X &&
+                Min.Y <= other.Min.Y &&
+                Max.X >= other.Max.X &&
+                Max.Y >= other.Max.Y)
             {
                 contains = true;
             }
@@ -223,10 +223,10 @@ namespace NorvoTix.MapKit.Layers
             bool contains;
             contains = true;
 
-            if ((point.yE8O4rys9h6 < Min.yE8O4rys9h6 ||
-                 point.yE8O4rys9h6 > Max.yE8O4rys9h6) ||
-                (point.OZ9O4BMRkD6 < Min.OZ9O4BMRkD6 ||
-                 point.OZ9O4BMRkD6 > Max.OZ9O4BMRkD6))
+            if ((point.X < Min.X ||
+                 point.X > Max.X) ||
+                (point.Y < Min.Y ||
+                 point.Y > Max.Y))
             {
                 contains = false;
             }
@@ -261,23 +261,23 @@ namespace NorvoTix.MapKit.Layers
             // box's range, in both directions. This covers partial overlap and full nesting. The
             // bounds are inclusive, so boxes that only touch at an edge count as intersecting.
             // Both axes must pass.
-            if (((Min.yE8O4rys9h6 >= other.Min.yE8O4rys9h6) &&
-                 (Min.yE8O4rys9h6 <= other.Max.yE8O4rys9h6) ||
-                 ((Max.yE8O4rys9h6 >= other.Min.yE8O4rys9h6) &&
-                  (Max.yE8O4rys9h6 <= other.Max.yE8O4rys9h6))) ||
-                ((other.Min.yE8O4rys9h6 >= Min.yE8O4rys9h6) &&
-                 (other.Min.yE8O4rys9h6 <= Max.yE8O4rys9h6)
-                 || (other.Max.yE8O4rys9h6 >= Min.yE8O4rys9h6) &&
-                 (other.Max.yE8O4rys9h6 <= Max.yE8O4rys9h6)))
+            if (((Min.X >= other.Min.X) &&
+                 (Min.X <= other.Max.X) ||
+                 ((Max.X >= other.Min.X) &&
+                  (Max.X <= other.Max.X))) ||
+                ((other.Min.X >= Min.X) &&
+                 (other.Min.X <= Max.X)
+                 || (other.Max.X >= Min.X) &&
+                 (other.Max.X <= Max.X)))
             {
-                if ((Min.OZ9O4BMRkD6 >= other.Min.OZ9O4BMRkD6) &&
-                    (Min.OZ9O4BMRkD6 <= other.Max.OZ9O4BMRkD6) ||
-                    ((Max.OZ9O4BMRkD6 >= other.Min.OZ9O4BMRkD6) &&
-                     (Max.OZ9O4BMRkD6 <= other.Max.OZ9O4BMRkD6)) ||
-                    ((other.Min.OZ9O4BMRkD6 >= Min.OZ9O4BMRkD6) &&
-                     (other.Min.OZ9O4BMRkD6 <= Max.OZ9O4BMRkD6) ||
-                     (other.Max.OZ9O4BMRkD6 >= Min.OZ9O4BMRkD6) &&
-                     (other.Max.OZ9O4BMRkD6 <= Max.OZ9O4BMRkD6)))
+                if ((Min.Y >= other.Min.Y) &&
+                    (Min.Y <= other.Max.Y) ||
+                    ((Max.Y >= other.Min.Y) &&
+                     (Max.Y <= other.Max.Y)) ||
+                    ((other.Min.Y >= Min.Y) &&
+                     (other.Min.Y <= Max.Y) ||
+                     (other.Max.Y >= Min.Y) &&
+                     (other.Max.Y <= Max.Y)))
                 {
                     intersects = true;
                 }
@@ -293,7 +293,7 @@ namespace NorvoTix.MapKit.Layers
         public double GetWidth()
         {
             double width;
-            width = Math.Abs(Max.yE8O4rys9h6 - Min.yE8O4rys9h6);
+            width = Math.Abs(Max.X - Min.X);
             return width;
         }
 
@@ -301,7 +301,7 @@ namespace NorvoTix.MapKit.Layers
         public double GetHeight()
         {
             double height;
-            height = Math.Abs(Max.OZ9O4BMRkD6 - Min.OZ9O4BMRkD6);
+            height = Math.Abs(Max.Y - Min.Y);
             return height;
         }
 
@@ -326,10 +326,10 @@ namespace NorvoTix.MapKit.Layers
             bool result;
             result = true;
 
-            if ((Min.yE8O4rys9h6 != other.Min.yE8O4rys9h6) ||
-                (Min.OZ9O4BMRkD6 != other.Min.OZ9O4BMRkD6) ||
-                (Max.yE8O4rys9h6 != other.Max.yE8O4rys9h6) ||
-                (Max.OZ9O4BMRkD6 != other.Max.OZ9O4BMRkD6))
+            if ((Min.X != other.Min.X) ||
+                (Min.Y != other.Min.Y) ||
+                (Max.X != other.Max.X) ||
+                (Max.Y != other.Max.Y))
             {
                 result = false;
             }
@@ -343,8 +343,8 @@ namespace NorvoTix.MapKit.Layers
             // Uses the Min corner as the origin. Every value is narrowed to float, so large
             // coordinates lose precision.
             RectangleF rectangle;
-            rectangle = new RectangleF((float) Min.yE8O4rys9h6,
-                (float) Min.OZ9O4BMRkD6, (float) GetWidth(), (float) GetHeight());
+            rectangle = new RectangleF((float) Min.X,
+                (float) Min.Y, (float) GetWidth(), (float) GetHeight());
             return rectangle;
         }
 
@@ -358,58 +358,58 @@ namespace NorvoTix.MapKit.Layers
             // All four bounds start from this box's Min corner, and each bound is then compared
             // against every other corner coordinate. The result is the true extent over both
             // boxes, even if neither box is normalized.
-            minX = Min.yE8O4rys9h6;
-            minY = Min.OZ9O4BMRkD6;
-            maxX = Min.yE8O4rys9h6;
-            maxY = Min.OZ9O4BMRkD6;
+            minX = Min.X;
+            minY = Min.Y;
+            maxX = Min.X;
+            maxY = Min.Y;
 
-            if (minX > Max.yE8O4rys9h6)
+            if (minX > Max.X)
             {
-                minX = Max.yE8O4rys9h6;
+                minX = Max.X;
             }
-            if (minX > other.Min.yE8O4rys9h6)
+            if (minX > other.Min.X)
             {
-                minX = other.Min.yE8O4rys9h6;
+                minX = other.Min.X;
             }
-            if (minX > other.Max.yE8O4rys9h6)
+            if (minX > other.Max.X)
             {
-                minX = other.Max.yE8O4rys9h6;
+                minX = other.Max.X;
             }
-            if (minY > Max.OZ9O4BMRkD6)
+            if (minY > Max.Y)
             {
-                minY = Max.OZ9O4BMRkD6;
+                minY = Max.Y;
             }
-            if (minY > other.Min.OZ9O4BMRkD6)
+            if (minY > other.Min.Y)
             {
-                minY = other.Min.OZ9O4BMRkD6;
+                minY = other.Min.Y;
             }
-            if (minY > other.Max.OZ9O4BMRkD6)
+            if (minY > other.Max.Y)
             {
-                minY = other.Max.OZ9O4BMRkD6;
+                minY = other.Max.Y;
             }
-            if (maxX < Max.yE8O4rys9h6)
+            if (maxX < Max.X)
             {
-                maxX = Max.yE8O4rys9h6;
+                maxX = Max.X;
             }
-            if (maxX < other.Min.yE8O4rys9h6)
+            if (maxX < other.Min.X)
             {
-                maxX = other.Min.yE8O4rys9h6;
+                maxX = other.Min.X;
             }
-            if (maxX < other.Max.yE8O4rys9h6)
+            if (maxX < other.Max.X)
             {
-                maxX = other.Max.yE8O4rys9h6;
+                maxX = other.Max.X;
             }
-            if (maxY < Max.OZ9O4BMRkD6)
+            if (maxY < Max.Y)
             {
-                maxY = Max.OZ9O4BMRkD6;
+                maxY = Max.Y;
             }
-            if (maxY < other.Min.OZ9O4BMRkD6)
+            if (maxY < other.Min.Y)
             {
-                maxY = other.Min.OZ9O4BMRkD6;
+                maxY = other.Min.Y;
             }
-            if (maxY < other.Max.OZ9O4BMRkD6)
+            if (maxY < other.Max.Y)
             {
-                maxY = other.Max.OZ9O4BMRkD6;
+                maxY = other.Max.Y;
             }
             RTRectangle union;
             union = new RTRectangle(minX, maxY, maxX, minY);
@@ -426,58 +426,58 @@ namespace NorvoTix.MapKit.Layers
             // This uses the same extent scan as Union, without building a box. For (0,0)-(2,1) and
             // (1,0)-(3,3), the extent is 0..3 by 0..3, giving an area of 9. The scan always yields
             // max >= min, so the area is never negative.
-            minX = Min.yE8O4rys9h6;
-            minY = Min.OZ9O4BMRkD6;
-            maxX = Min.yE8O4rys9h6;
-            maxY = Min.OZ9O4BMRkD6;
+            minX = Min.X;
+            minY = Min.Y;
+            maxX = Min.X;
+            maxY = Min.Y;
 
-            if (minX > Max.yE8O4rys9h6)
+            if (minX > Max.X)
             {
-                minX = Max.yE8O4rys9h6;
+                minX = Max.X;
             }
-            if (minX > other.Min.yE8O4rys9h6)
+            if (minX > other.Min.X)
             {
-                minX = other.Min.yE8O4rys9h6;
+                minX = other.Min.X;
             }
-            if (minX > other.Max.yE8O4rys9h6)
+            if (minX > other.Max.X)
             {
-                minX = other.Max.yE8O4rys9h6;
+                minX = other.Max.X;
             }
-            if (minY > Max.OZ9O4BMRkD6)
+            if (minY > Max.Y)
             {
-                minY = Max.OZ9O4BMRkD6;
+                minY = Max.Y;
             }
-            if (minY > other.Min.OZ9O4BMRkD6)
+            if (minY > other.Min.Y)
             {
-                minY = other.Min.OZ9O4BMRkD6;
+                minY = other.Min.Y;
             }
-            if (minY > other.Max.OZ9O4BMRkD6)
+            if (minY > other.Max.Y)
             {
-                minY = other.Max.OZ9O4BMRkD6;
+                minY = other.Max.Y;
             }
-            if (maxX < Max.yE8O4rys9h6)
+            if (maxX < Max.X)
             {
-                maxX = Max.yE8O4rys9h6;
+                maxX = Max.X;
             }
-            if (maxX < other.Min.yE8O4rys9h6)
+            if (maxX < other.Min.X)
             {
-                maxX = other.Min.yE8O4rys9h6;
+                maxX = other.Min.X;
             }
-            if (maxX < other.Max.yE8O4rys9h6)
+            if (maxX < other.Max.X)
             {
-                maxX = other.Max.yE8O4rys9h6;
+                maxX = other.Max.X;
             }
-            if (maxY < Max.OZ9O4BMRkD6)
+            if (maxY < Max.Y)
             {
-                maxY = Max.OZ9O4BMRkD6;
+                maxY = Max.Y;
             }
-            if (maxY < other.Min.OZ9O4BMRkD6)
+            if (maxY < other.Min.Y)
             {
-                maxY = other.Min.OZ9O4BMRkD6;
+                maxY = other.Min.Y;
             }
-            if (maxY < other.Max.OZ9O4BMRkD6)
+            if (maxY < other.Max.Y)
             {
-                maxY = other.Max.OZ9O4BMRkD6;
+                maxY = other.Max.Y;
             }
             double area;
             area = (maxX - minX) * (maxY - minY);
@@ -490,8 +490,8 @@ namespace NorvoTix.MapKit.Layers
             string text;
             // Invariant culture keeps the decimal separator fixed, whatever the current locale.
             text = string.Format(CultureInfo.InvariantCulture,
-                "X1: {0} Y1: {1} X2: {2} Y2: {3}", Min.yE8O4rys9h6, Min.OZ9O4BMRkD6,
-                Max.yE8O4rys9h6, Max.OZ9O4BMRkD6);
+                "X1: {0} Y1: {1} X2: {2} Y2: {3}", Min.X, Min.Y,
+                Max.X, Max.Y);
             return text;
         }
     }
