@@ -28,7 +28,7 @@ namespace NorvoTix.MapKit.Layers
             maxY = y2;
             // The four values go through the helper before being stored, so the corners are not
             // taken as given and argument order alone does not decide which corner becomes Min.
-            RTHelpFunc.cI6O3HY0lMl(ref minX, ref minY, ref maxX,
+            RTHelpFunc.NormalizeRect(ref minX, ref minY, ref maxX,
                 ref maxY);
             Min.X = minX;
             Min.Y = minY;
@@ -99,7 +99,7 @@ namespace NorvoTix.MapKit.Layers
             minY = Min.Y;
             maxX = Max.X;
             maxY = Max.Y;
-            RTHelpFunc.cI6O3HY0lMl(ref minX, ref minY, ref maxX,
+            RTHelpFunc.NormalizeRect(ref minX, ref minY, ref maxX,
                 ref maxY);
             Min.X = minX;
             Min.Y = minY;
