@@ -81,7 +81,7 @@ namespace NorvoTix.MapKit.Layers
             foreach (var bboxElem in bboxes)
             {
                 var wmsBbox = new WmsBboxInfo();
-                wmsBbox.axNOAR47Nhl(bboxElem, namespaces);
+                wmsBbox.Init(bboxElem, namespaces);
                 Bboxes.Add(wmsBbox);
             }
             //get styles
