@@ -89,7 +89,7 @@ namespace NorvoTix.MapKit.Layers
             foreach (var styleElem in styles)
             {
                 var styleInfo = new WmsStyleInfo();
-                styleInfo.V7eOHfS89NY(styleElem, namespaces);
+                styleInfo.Parse(styleElem, namespaces);
                 Styles.Add(styleInfo);
             }
             //get sublayers
