@@ -41,7 +41,7 @@ internal class RTLeaf : RTNode
         RTRecord record;
         for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
         {
-            if (record.rHSXCVdeBHD(aRectangle))
+            if (record.Contains(aRectangle))
             {
                 count++;
                 results.Add(record);
@@ -58,7 +58,7 @@ internal class RTLeaf : RTNode
 
         for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
         {
-            if (record.nu2XCk626As(aRectangle))
+            if (record.IsContained(aRectangle))
             {
                 count++;
                 results.Add(record);
@@ -78,7 +78,7 @@ internal class RTLeaf : RTNode
         RTRecord record;
         for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
         {
-            if (!record.nu2XCk626As(aRectangle))
+            if (!record.IsContained(aRectangle))
             {
                 count++;
                 results.Add(record);
@@ -94,7 +94,7 @@ internal class RTLeaf : RTNode
         RTRecord record;
         for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
         {
-            if (record.qMJXCTc1fhW(aRectangle))
+            if (record.Intersects(aRectangle))
             {
                 count++;
                 results.Add(record);
@@ -165,8 +165,8 @@ internal class RTLeaf : RTNode
                     return returnData;
                 }
             } else {
-                RTRectangle r = record.P4iXCaBLyFe();
-                RTRectangle otherrec = aRecord.P4iXCaBLyFe();
+                RTRectangle r = record.RecordMBR();
+                RTRectangle otherrec = aRecord.RecordMBR();
                 if (r.uFUOg89GjCh(otherrec)) {
                     position = i;
                     leaf = this;
@@ -203,8 +203,8 @@ internal class RTLeaf : RTNode
                     leaf = this;
                 }
             } else {
-                RTRectangle r = record.P4iXCaBLyFe();
-                RTRectangle otherrec = aRecord.P4iXCaBLyFe();
+                RTRectangle r = record.RecordMBR();
+                RTRectangle otherrec = aRecord.RecordMBR();
                 if (r.uFUOg89GjCh(otherrec)) {
                     leaf = this;
                     returnData = true;

@@ -20,7 +20,7 @@ internal class RTLeafPage : RTDataPage {
 
     #region Overloaded methods
     internal virtual RTRecord DsgXCd7tyAC() {
-        RTRecord record = RTRecord.sBlO4PGiKrd(NWLO41hcZ07);
+        RTRecord record = RTRecord.Create(NWLO41hcZ07);
 
         return record;
     }
@@ -77,7 +77,7 @@ internal class RTLeafPage : RTDataPage {
     internal override bool a2KXCmCLPUR(RTRecord record) {
         bool dataInserted = false;
         // Each new record also needs one slot, so the room check counts both.
-        var recSize = record.BWaXC0QJ6Pt(IsFloat) + V4iO44UTtmU;
+        var recSize = record.Size(IsFloat) + V4iO44UTtmU;
 
         // The comparison is strict: a record that exactly fills the remaining space still triggers
         // a compaction first.
@@ -135,7 +135,7 @@ internal class RTLeafPage : RTDataPage {
         m0FO47Coivn.BaseStream.Seek(VLwO433I9aO + wCnO33EAH2t.sK1O4wd10lL, SeekOrigin.Begin);
         RTSlot slot;
 
-        var recSize = record.BWaXC0QJ6Pt(IsFloat);
+        var recSize = record.Size(IsFloat);
         slot.USVOgsOdjYI = (ushort)recSize;
         slot.WbgOgBWIGxw = wCnO33EAH2t.sK1O4wd10lL;
 
@@ -217,7 +217,7 @@ internal class RTLeafPage : RTDataPage {
         RTRecord record = DsgXCd7tyAC();
         // Same formula as the compaction reset, divided by the size of one record plus its slot;
         // this assumes every record has the size of an empty record.
-        int maxRecordsPerPage = (sAmO4VU0hoK - VLwO433I9aO - vCLO42Vmn3S - V4iO44UTtmU * 2) / (record.BWaXC0QJ6Pt(IsFloat) + V4iO44UTtmU);
+        int maxRecordsPerPage = (sAmO4VU0hoK - VLwO433I9aO - vCLO42Vmn3S - V4iO44UTtmU * 2) / (record.Size(IsFloat) + V4iO44UTtmU);
 
         return maxRecordsPerPage;
     }
@@ -233,11 +233,11 @@ internal class RTLeafPage : RTDataPage {
         // An empty page returns the default rectangle.
         if (count > 0) {
             record = MVbXCHtem0p(0);
-            rect = record.P4iXCaBLyFe();
+            rect = record.RecordMBR();
             for (int i = 1; i < count; i++) {
                 record = MVbXCHtem0p(i);
                 // Grows the box record by record, starting from the first record's rectangle.
-                rect = rect.H0ROgJ6A8qZ(record.P4iXCaBLyFe());
+                rect = rect.H0ROgJ6A8qZ(record.RecordMBR());
             }
         }
         return rect;

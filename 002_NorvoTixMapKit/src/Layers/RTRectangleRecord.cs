@@ -33,7 +33,7 @@ namespace NorvoTix.MapKit.Layers
             // A negative data value is reinterpreted as unsigned, so -1 is stored as 4294967295.
             recordData = (uint) data;
 
-            CuPO4CoGxqg = recordHeader;
+            RECORD_HEADER = recordHeader;
             rectangleD = recordRectangle;
             Data = recordData;
         }
@@ -62,7 +62,7 @@ namespace NorvoTix.MapKit.Layers
             result = true;
             // The box is read only when the header read succeeded. The data value and the marker
             // are read either way, so the reader always advances past them.
-            result = CuPO4CoGxqg.Fx7O4W8UWKG(a);
+            result = RECORD_HEADER.Fx7O4W8UWKG(a);
             result = result ? rectangleD.Read(a, b) : result;
             Data = a.ReadUInt32();
             UInt32 marker;
@@ -82,7 +82,7 @@ namespace NorvoTix.MapKit.Layers
         {
             bool result;
             result = true;
-            result = CuPO4CoGxqg.SxxO4RlYDov(a);
+            result = RECORD_HEADER.SxxO4RlYDov(a);
             // Writing the rectangle normalizes the stored box as a side effect.
             result = result ? rectangleD.Write(a, b) : result;
             a.Write(Data);
@@ -94,25 +94,25 @@ namespace NorvoTix.MapKit.Layers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override bool nu2XCk626As(RTRectangle a)
+        internal override bool IsContained(RTRectangle a)
         {
             return rectangleD.IsWithin(a);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override bool rHSXCVdeBHD(RTRectangle a)
+        internal override bool Contains(RTRectangle a)
         {
             return rectangleD.Contains(a);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override bool qMJXCTc1fhW(RTRectangle a)
+        internal override bool Intersects(RTRectangle a)
         {
             return rectangleD.Intersects(a);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override int BWaXC0QJ6Pt(bool a)
+        internal override int Size(bool a)
         {
             int size;
             // The size is the header size, plus 16 or 32 bytes for the box, plus 4 bytes for the
@@ -122,12 +122,12 @@ namespace NorvoTix.MapKit.Layers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override RTRectangle P4iXCaBLyFe()
+        internal override RTRectangle RecordMBR()
         {
             return rectangleD;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override double ws4XCPdEX7C()
+        internal override double RecordArea()
         {
             return rectangleD.GetArea();
         }
@@ -137,7 +137,7 @@ namespace NorvoTix.MapKit.Layers
         {
             string text;
             text = string.Format(CultureInfo.InvariantCulture,
-                "RECORD_HEADER: {0}", CuPO4CoGxqg);
+                "RECORD_HEADER: {0}", RECORD_HEADER);
             text += "\r\n";
             text += string.Format(CultureInfo.InvariantCulture,
                 "RECTANGLE_D: {0}", rectangleD);
