@@ -62,7 +62,7 @@ namespace NorvoTix.MapKit.Layers
             result = true;
             // The box is read only when the header read succeeded. The data value and the marker
             // are read either way, so the reader always advances past them.
-            result = RECORD_HEADER.Fx7O4W8UWKG(a);
+            result = RECORD_HEADER.Read(a);
             result = result ? rectangleD.Read(a, b) : result;
             Data = a.ReadUInt32();
             UInt32 marker;
@@ -82,7 +82,7 @@ namespace NorvoTix.MapKit.Layers
         {
             bool result;
             result = true;
-            result = RECORD_HEADER.SxxO4RlYDov(a);
+            result = RECORD_HEADER.Write(a);
             // Writing the rectangle normalizes the stored box as a side effect.
             result = result ? rectangleD.Write(a, b) : result;
             a.Write(Data);
@@ -117,7 +117,7 @@ namespace NorvoTix.MapKit.Layers
             int size;
             // The size is the header size, plus 16 or 32 bytes for the box, plus 4 bytes for the
             // data value and 4 for the marker. It must match the bytes Write produces.
-            size = RTRecordHeader.n7rO4f7y9bV() + RTRectangle.GetSize(a) + 4 + 4;
+            size = RTRecordHeader.Size() + RTRectangle.GetSize(a) + 4 + 4;
             return size;
         }
 
