@@ -21,13 +21,13 @@ internal class RTLeaf : RTNode
     /// Adds every record on the page, unfiltered; the returned count comes from the page, not from
     /// the loop.
     /// </summary>
-    internal override int cV8XClQ0Qwb(ref ArrayList results)
+    internal override int CollectRecords(ref ArrayList results)
     {
         RTRecord record;
-        int count = GDdO2FExswc();
+        int count = GetChildCount();
         // The walk restarts from the first record each time, so two walks over the same leaf must
         // not be interleaved.
-        for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
+        for (record = GetFirstRecord(); record != null; record = GetNextRecord())
         {
             results.Add(record);
         }
@@ -39,7 +39,7 @@ internal class RTLeaf : RTNode
     {
         int count = 0;
         RTRecord record;
-        for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
+        for (record = GetFirstRecord(); record != null; record = GetNextRecord())
         {
             if (record.Contains(aRectangle))
             {
@@ -51,12 +51,12 @@ internal class RTLeaf : RTNode
         return count;
     }
 
-    internal override int G91XCIgK1kj(RTRectangle aRectangle, ref ArrayList results)
+    internal override int IntersectsWindow(RTRectangle aRectangle, ref ArrayList results)
     {
         var count = 0;
         RTRecord record;
 
-        for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
+        for (record = GetFirstRecord(); record != null; record = GetNextRecord())
         {
             if (record.IsContained(aRectangle))
             {
@@ -72,11 +72,11 @@ internal class RTLeaf : RTNode
     /// Exact complement of the previous query: each record lands in exactly one of the two result
     /// lists for the same rectangle.
     /// </summary>
-    internal override int POWXCwSniJC(RTRectangle aRectangle, ref ArrayList results)
+    internal override int DisjointWindow(RTRectangle aRectangle, ref ArrayList results)
     {
         int count = 0;
         RTRecord record;
-        for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
+        for (record = GetFirstRecord(); record != null; record = GetNextRecord())
         {
             if (!record.IsContained(aRectangle))
             {
@@ -92,7 +92,7 @@ internal class RTLeaf : RTNode
     {
         int count = 0;
         RTRecord record;
-        for (record = DXrO2gUKxHx(); record != null; record = uw7O2t4pIWi())
+        for (record = GetFirstRecord(); record != null; record = GetNextRecord())
         {
             if (record.Intersects(aRectangle))
             {
@@ -109,8 +109,8 @@ internal class RTLeaf : RTNode
     #region Insert
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal override bool a2KXCmCLPUR(RTRecord record, ref RTNode[] nodes) {
-        bool returnData = AvuO2dMcn2T(record, ref nodes);
+    internal override bool Add(RTRecord record, ref RTNode[] nodes) {
+        bool returnData = Insert(record, ref nodes);
 
         return returnData;
     }
@@ -119,13 +119,13 @@ internal class RTLeaf : RTNode
     /// Splitting needs two fresh pages in the same file with the same index data type, so both
     /// halves store records in one format.
     /// </summary>
-    internal override bool A3qXCQnA3e4(RTRecord newRecord, out RTNode[] splitedNodes) {
+    internal override bool Split(RTRecord newRecord, out RTNode[] splitedNodes) {
         // Set to an empty array first so callers never see null, even when the split reports
         // failure.
         splitedNodes = new RTNode[0];
 
-        var file = XTLO2X7ugem.KkuO4JXTytj();
-        var indexDataType = XTLO2X7ugem.qUfO4nSXP61();
+        var file = m_Page.KkuO4JXTytj();
+        var indexDataType = m_Page.qUfO4nSXP61();
 
         RTLeafPage page = new RTLeafPage(file, indexDataType);
         RTLeaf leaf1 = new RTLeaf(page);
@@ -135,7 +135,7 @@ internal class RTLeaf : RTNode
 
         var leaves = new[] { leaf1, leafPage2 };
 
-        var done = tVJO2U2t3dA(newRecord, leaves, out splitedNodes);
+        var done = SplitNode(newRecord, leaves, out splitedNodes);
 
         return done;
     }
@@ -145,16 +145,16 @@ internal class RTLeaf : RTNode
     /// <summary>
     /// Only the first match is reported; position is left unchanged when nothing matches.
     /// </summary>
-    internal override bool a6VXC4iA3PJ(RTRecord aRecord, ref int position, out RTLeaf leaf) {
+    internal override bool TryGetRecordIndexInTree(RTRecord aRecord, ref int position, out RTLeaf leaf) {
         bool returnData = false;
         leaf = null;
 
-        var count = GDdO2FExswc();
+        var count = GetChildCount();
         for (int i = 0; i < count; i++) {
-            var record = r32O2sFbJYB(i);
+            var record = GetRecord(i);
             // Point indexes compare points; every other index type compares the records'
             // rectangles.
-            var indexType = wGmO27wKwoc();
+            var indexType = GetIndexDataType();
             if (indexType == RtreeIndexDataType.Point) {
                 var point = record.GetPoint();
                 var otherpoint = aRecord.GetPoint();
@@ -183,18 +183,18 @@ internal class RTLeaf : RTNode
     /// Unlike the single lookup, this collects every matching record and pairs each position with
     /// the id the ids engine holds for it.
     /// </summary>
-    internal override void EQxXCKureih(RTRecord aRecord, Collection<RTLeafInfo> leaves, RTIdsEngine idsEngine) {
+    internal override void GetRecordIndexInTree(RTRecord aRecord, Collection<RTLeafInfo> leaves, RTIdsEngine idsEngine) {
         bool returnData = false;
 
-        var count = GDdO2FExswc();
+        var count = GetChildCount();
         for (int i = 0; i < count; i++) {
             // Reset per record so a match on an earlier record does not carry over.
             returnData = false;
             var pos = i;
             RTLeaf leaf = null;
-            var record = r32O2sFbJYB(i);
+            var record = GetRecord(i);
 
-            var indexType = wGmO27wKwoc();
+            var indexType = GetIndexDataType();
             if (indexType == RtreeIndexDataType.Point) {
                 var point = record.GetPoint();
                 var otherpoint = aRecord.GetPoint();
