@@ -124,8 +124,8 @@ internal class RTLeaf : RTNode
         // failure.
         splitedNodes = new RTNode[0];
 
-        var file = m_Page.KkuO4JXTytj();
-        var indexDataType = m_Page.qUfO4nSXP61();
+        var file = m_Page.GetRTFile();
+        var indexDataType = m_Page.GetRtreeIndexDataType();
 
         RTLeafPage page = new RTLeafPage(file, indexDataType);
         RTLeaf leaf1 = new RTLeaf(page);
