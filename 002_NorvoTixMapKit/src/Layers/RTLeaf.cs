@@ -158,7 +158,7 @@ internal class RTLeaf : RTNode
             if (indexType == RtreeIndexDataType.Point) {
                 var point = record.GetPoint();
                 var otherpoint = aRecord.GetPoint();
-                if (point.MHxO4S4yp2a(otherpoint)) {
+                if (point.Equals(otherpoint)) {
                     position = i;
                     returnData = true;
                     leaf = this;
@@ -167,7 +167,7 @@ internal class RTLeaf : RTNode
             } else {
                 RTRectangle r = record.RecordMBR();
                 RTRectangle otherrec = aRecord.RecordMBR();
-                if (r.uFUOg89GjCh(otherrec)) {
+                if (r.IsEqual(otherrec)) {
                     position = i;
                     leaf = this;
 
@@ -198,21 +198,21 @@ internal class RTLeaf : RTNode
             if (indexType == RtreeIndexDataType.Point) {
                 var point = record.GetPoint();
                 var otherpoint = aRecord.GetPoint();
-                if (point.MHxO4S4yp2a(otherpoint)) {
+                if (point.Equals(otherpoint)) {
                     returnData = true;
                     leaf = this;
                 }
             } else {
                 RTRectangle r = record.RecordMBR();
                 RTRectangle otherrec = aRecord.RecordMBR();
-                if (r.uFUOg89GjCh(otherrec)) {
+                if (r.IsEqual(otherrec)) {
                     leaf = this;
                     returnData = true;
                 }
             }
 
             if (returnData) {
-                var fid = idsEngine.WStO3D6GxWD(pos);
+                var fid = idsEngine.GetString(pos);
                 leaves.Add(new RTLeafInfo(leaf, pos, fid));
             }
         }
