@@ -15,11 +15,11 @@ internal class RTLeafPage : RTDataPage {
     /// </summary>
     public RTLeafPage(RTFile file, RtreeIndexDataType aTypeOfIndex)
         : base(file, aTypeOfIndex) {
-        k8LO3VrfXF4();
+        InitializePage();
     }
 
     #region Overloaded methods
-    internal virtual RTRecord DsgXCd7tyAC() {
+    internal virtual RTRecord CreateRecordObj() {
         RTRecord record = RTRecord.Create(NWLO41hcZ07);
 
         return record;
@@ -27,9 +27,9 @@ internal class RTLeafPage : RTDataPage {
     #endregion Overloaded methods
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public override RTRecord MVbXCHtem0p(int index) {
-        int count = vQkO3Jn5HdA();
-        RTRecord record = DsgXCd7tyAC();
+    public override RTRecord Read(int index) {
+        int count = GetRecordCount();
+        RTRecord record = CreateRecordObj();
         // Out-of-range indexes give null instead of reading outside the slot area.
         if (index < 0) return null;
         if (index >= count) return null;
@@ -54,19 +54,19 @@ internal class RTLeafPage : RTDataPage {
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public override RTRecord OZwXCD5TsV3() {
+    public override RTRecord GetRecordFirst() {
         ajEO3b4s4Bo = 0;
-        RTRecord record = this.MVbXCHtem0p(ajEO3b4s4Bo);
+        RTRecord record = this.Read(ajEO3b4s4Bo);
         ajEO3b4s4Bo++;
         return record;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public override RTRecord PrlXCL9CGar() {
+    public override RTRecord GetNextRecord() {
         RTRecord record = null;
         // Returns null once the cursor has passed the last record.
-        if (!op4O3TJYqai()) {
-            record = this.MVbXCHtem0p(ajEO3b4s4Bo);
+        if (!IsEof()) {
+            record = this.Read(ajEO3b4s4Bo);
             ajEO3b4s4Bo++;
         }
         return record;
@@ -74,7 +74,7 @@ internal class RTLeafPage : RTDataPage {
 
     #region Insert
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal override bool a2KXCmCLPUR(RTRecord record) {
+    internal override bool Write(RTRecord record) {
         bool dataInserted = false;
         // Each new record also needs one slot, so the room check counts both.
         var recSize = record.Size(IsFloat) + V4iO44UTtmU;
@@ -98,14 +98,14 @@ internal class RTLeafPage : RTDataPage {
     [MethodImpl(MethodImplOptions.NoInlining)]
     private bool Compact() {
         bool done = true;
-        var count = vQkO3Jn5HdA();
+        var count = GetRecordCount();
 
         //Move old records from the page into an array
         RTRecord[] oldRecords = new RTRecord[count];
         // All records are read before the header is reset, because the reset invalidates the slots
         // they are read through.
         for (int i = 0; i < count; i++) {
-            oldRecords[i] = this.MVbXCHtem0p(i);
+            oldRecords[i] = this.Read(i);
         }
 
         //Re-initialize the page... It becomes empty
@@ -113,7 +113,7 @@ internal class RTLeafPage : RTDataPage {
         wCnO33EAH2t.sK1O4wd10lL = (ushort)vCLO42Vmn3S;
         // Free space = page size - header - used record bytes - two slot sizes kept in reserve.
         wCnO33EAH2t.A7OO4jEEfcm = (ushort)(sAmO4VU0hoK - VLwO433I9aO - wCnO33EAH2t.sK1O4wd10lL - V4iO44UTtmU * 2);
-        rMyO3aKlGot();
+        WriteHeader();
 
         // Re-insert old records
 
@@ -169,8 +169,8 @@ internal class RTLeafPage : RTDataPage {
 
     #region Delete
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal override void lAFXCyFc5Xw(int idx) {
-        var count = vQkO3Jn5HdA();
+    internal override void Delete(int idx) {
+        var count = GetRecordCount();
 
         // idx equal to count is let through, and then the shift loop does nothing.
         if (idx < 0 || idx > count) {
@@ -207,14 +207,14 @@ internal class RTLeafPage : RTDataPage {
 
         //Rewrite available space
         wCnO33EAH2t.A7OO4jEEfcm += (ushort)V4iO44UTtmU;
-        rMyO3aKlGot();
+        WriteHeader();
         a4HO4YqCIUV = true;
     }
     #endregion Delete
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal override int mSZXC8tjpAI() {
-        RTRecord record = DsgXCd7tyAC();
+    internal override int RecordsPerPage() {
+        RTRecord record = CreateRecordObj();
         // Same formula as the compaction reset, divided by the size of one record plus its slot;
         // this assumes every record has the size of an empty record.
         int maxRecordsPerPage = (sAmO4VU0hoK - VLwO433I9aO - vCLO42Vmn3S - V4iO44UTtmU * 2) / (record.Size(IsFloat) + V4iO44UTtmU);
@@ -223,19 +223,19 @@ internal class RTLeafPage : RTDataPage {
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public override RTRectangle agMXC2H2d5h() {
+    public override RTRectangle CalculateMBR() {
         RTRectangle rect;
         rect = default(RTRectangle);
 
-        var count = vQkO3Jn5HdA();
-        RTRecord record = DsgXCd7tyAC();
+        var count = GetRecordCount();
+        RTRecord record = CreateRecordObj();
 
         // An empty page returns the default rectangle.
         if (count > 0) {
-            record = MVbXCHtem0p(0);
+            record = Read(0);
             rect = record.RecordMBR();
             for (int i = 1; i < count; i++) {
-                record = MVbXCHtem0p(i);
+                record = Read(i);
                 // Grows the box record by record, starting from the first record's rectangle.
                 rect = rect.H0ROgJ6A8qZ(record.RecordMBR());
             }
@@ -244,13 +244,13 @@ internal class RTLeafPage : RTDataPage {
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public override string BSsXCMUjrUe() {
+    public override string Dump() {
         string returnData = "";
 
-        GuiO3Ep17sD();
-        lU7O3qJ2Sx0();
-        var count = vQkO3Jn5HdA();
-        RTRecord record = DsgXCd7tyAC();
+        ReadHeader();
+        ReadRecordHeader();
+        var count = GetRecordCount();
+        RTRecord record = CreateRecordObj();
 
         returnData += wCnO33EAH2t.ToString();
         returnData += "\r\n";
@@ -259,7 +259,7 @@ internal class RTLeafPage : RTDataPage {
 
         for (int i = 0; i < count; i++) {
             returnData += "[" + i + "]";
-            record = MVbXCHtem0p(i);
+            record = Read(i);
             returnData += record.ToString();
             returnData += "\r\n";
         }
