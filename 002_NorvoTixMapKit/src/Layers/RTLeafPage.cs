@@ -20,7 +20,7 @@ internal class RTLeafPage : RTDataPage {
 
     #region Overloaded methods
     internal virtual RTRecord CreateRecordObj() {
-        RTRecord record = RTRecord.Create(NWLO41hcZ07);
+        RTRecord record = RTRecord.Create(_dataType);
 
         return record;
     }
@@ -41,23 +41,23 @@ internal class RTLeafPage : RTDataPage {
         RTSlot slot = default(RTSlot);
         // Example: index 0 becomes 1, so with a slot size of 4 the slot is read 12 bytes before
         // the end of the page.
-        int offset = (index + 2) * V4iO44UTtmU;
-        qX4O4cqthdn.BaseStream.Seek(-offset, SeekOrigin.End);
-        slot.kNGOgyLb06g(qX4O4cqthdn);
+        int offset = (index + 2) * slotSize;
+        _reader.BaseStream.Seek(-offset, SeekOrigin.End);
+        slot.kNGOgyLb06g(_reader);
 
         // Slot offsets are relative to the start of the record area, so the header size is added.
-        int seekpos = slot.WbgOgBWIGxw + VLwO433I9aO;
-        qX4O4cqthdn.BaseStream.Seek(seekpos, SeekOrigin.Begin);
-        record.Read(qX4O4cqthdn, IsFloat);
+        int seekpos = slot.WbgOgBWIGxw + pageHeaderSize;
+        _reader.BaseStream.Seek(seekpos, SeekOrigin.Begin);
+        record.Read(_reader, IsFloat);
 
         return record;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override RTRecord GetRecordFirst() {
-        ajEO3b4s4Bo = 0;
-        RTRecord record = this.Read(ajEO3b4s4Bo);
-        ajEO3b4s4Bo++;
+        cursor = 0;
+        RTRecord record = this.Read(cursor);
+        cursor++;
         return record;
     }
 
@@ -66,8 +66,8 @@ internal class RTLeafPage : RTDataPage {
         RTRecord record = null;
         // Returns null once the cursor has passed the last record.
         if (!IsEof()) {
-            record = this.Read(ajEO3b4s4Bo);
-            ajEO3b4s4Bo++;
+            record = this.Read(cursor);
+            cursor++;
         }
         return record;
     }
@@ -77,11 +77,11 @@ internal class RTLeafPage : RTDataPage {
     internal override bool Write(RTRecord record) {
         bool dataInserted = false;
         // Each new record also needs one slot, so the room check counts both.
-        var recSize = record.Size(IsFloat) + V4iO44UTtmU;
+        var recSize = record.Size(IsFloat) + slotSize;
 
         // The comparison is strict: a record that exactly fills the remaining space still triggers
         // a compaction first.
-        if (wCnO33EAH2t.A7OO4jEEfcm > recSize) {
+        if (mHeader.A7OO4jEEfcm > recSize) {
             dataInserted = AddElement(record);
         } else //Necesita compactar
           {
@@ -89,7 +89,7 @@ internal class RTLeafPage : RTDataPage {
             // written.
             dataInserted = Compact();
             if (!dataInserted) return dataInserted;
-            if (wCnO33EAH2t.A7OO4jEEfcm < recSize) return false;
+            if (mHeader.A7OO4jEEfcm < recSize) return false;
             dataInserted = AddElement(record);
         }
         return dataInserted;
@@ -109,10 +109,10 @@ internal class RTLeafPage : RTDataPage {
         }
 
         //Re-initialize the page... It becomes empty
-        wCnO33EAH2t.mEeO4lQrk3O = 1;
-        wCnO33EAH2t.sK1O4wd10lL = (ushort)vCLO42Vmn3S;
+        mHeader.mEeO4lQrk3O = 1;
+        mHeader.sK1O4wd10lL = (ushort)recordSetHeaderSize;
         // Free space = page size - header - used record bytes - two slot sizes kept in reserve.
-        wCnO33EAH2t.A7OO4jEEfcm = (ushort)(sAmO4VU0hoK - VLwO433I9aO - wCnO33EAH2t.sK1O4wd10lL - V4iO44UTtmU * 2);
+        mHeader.A7OO4jEEfcm = (ushort)(_pageSize - pageHeaderSize - mHeader.sK1O4wd10lL - slotSize * 2);
         WriteHeader();
 
         // Re-insert old records
@@ -132,36 +132,36 @@ internal class RTLeafPage : RTDataPage {
     internal bool AddElement(RTRecord record) {
         bool dataInserted = true;
         //Escribe el registro
-        m0FO47Coivn.BaseStream.Seek(VLwO433I9aO + wCnO33EAH2t.sK1O4wd10lL, SeekOrigin.Begin);
+        _writer.BaseStream.Seek(pageHeaderSize + mHeader.sK1O4wd10lL, SeekOrigin.Begin);
         RTSlot slot;
 
         var recSize = record.Size(IsFloat);
         slot.USVOgsOdjYI = (ushort)recSize;
-        slot.WbgOgBWIGxw = wCnO33EAH2t.sK1O4wd10lL;
+        slot.WbgOgBWIGxw = mHeader.sK1O4wd10lL;
 
         //Update information in struct
-        wCnO33EAH2t.mEeO4lQrk3O++;
+        mHeader.mEeO4lQrk3O++;
 
-        wCnO33EAH2t.sK1O4wd10lL += (ushort)recSize;
-        wCnO33EAH2t.A7OO4jEEfcm -= (ushort)(recSize + V4iO44UTtmU);
+        mHeader.sK1O4wd10lL += (ushort)recSize;
+        mHeader.A7OO4jEEfcm -= (ushort)(recSize + slotSize);
 
-        m0FO47Coivn.BaseStream.Seek(0, SeekOrigin.Begin);
+        _writer.BaseStream.Seek(0, SeekOrigin.Begin);
         // The header is written before the slot because the slot position depends on the updated
         // count.
-        wCnO33EAH2t.DVbO4LKOkMi(m0FO47Coivn);
+        mHeader.DVbO4LKOkMi(_writer);
 
         //Escribe el slot
-        var seekpos = (wCnO33EAH2t.mEeO4lQrk3O + 1) * V4iO44UTtmU;
-        m0FO47Coivn.BaseStream.Seek(-seekpos, SeekOrigin.End);
+        var seekpos = (mHeader.mEeO4lQrk3O + 1) * slotSize;
+        _writer.BaseStream.Seek(-seekpos, SeekOrigin.End);
 
-        dataInserted = slot.EiNOgrJXrLn(m0FO47Coivn);
+        dataInserted = slot.EiNOgrJXrLn(_writer);
 
-        seekpos = slot.WbgOgBWIGxw + VLwO433I9aO;
-        m0FO47Coivn.BaseStream.Seek(seekpos, SeekOrigin.Begin);
-        record.Write(m0FO47Coivn, IsFloat);
+        seekpos = slot.WbgOgBWIGxw + pageHeaderSize;
+        _writer.BaseStream.Seek(seekpos, SeekOrigin.Begin);
+        record.Write(_writer, IsFloat);
 
         // Marks the page as changed so it is written back.
-        a4HO4YqCIUV = true;
+        _isDirty = true;
 
         return dataInserted;
     }
@@ -186,29 +186,29 @@ internal class RTLeafPage : RTDataPage {
         RTSlot newSlot;
         newSlot = default(RTSlot);
 
-        var offset0 = (idx + 2) * V4iO44UTtmU;
+        var offset0 = (idx + 2) * slotSize;
         int offset;
 
         //Move slots, 1 position up
         for (int i = idx; i < count; i++) {
-            offset = offset0 + V4iO44UTtmU;
-            qX4O4cqthdn.BaseStream.Seek(-offset, SeekOrigin.End);
-            oldSlot.kNGOgyLb06g(qX4O4cqthdn);
+            offset = offset0 + slotSize;
+            _reader.BaseStream.Seek(-offset, SeekOrigin.End);
+            oldSlot.kNGOgyLb06g(_reader);
 
             newSlot.USVOgsOdjYI = oldSlot.USVOgsOdjYI;
             newSlot.WbgOgBWIGxw = oldSlot.WbgOgBWIGxw;
-            m0FO47Coivn.BaseStream.Seek(-offset0, SeekOrigin.End);
-            newSlot.EiNOgrJXrLn(m0FO47Coivn);
+            _writer.BaseStream.Seek(-offset0, SeekOrigin.End);
+            newSlot.EiNOgrJXrLn(_writer);
             offset0 = offset;
         }
 
         //Rewrite number of elements
-        wCnO33EAH2t.mEeO4lQrk3O--;
+        mHeader.mEeO4lQrk3O--;
 
         //Rewrite available space
-        wCnO33EAH2t.A7OO4jEEfcm += (ushort)V4iO44UTtmU;
+        mHeader.A7OO4jEEfcm += (ushort)slotSize;
         WriteHeader();
-        a4HO4YqCIUV = true;
+        _isDirty = true;
     }
     #endregion Delete
 
@@ -217,7 +217,7 @@ internal class RTLeafPage : RTDataPage {
         RTRecord record = CreateRecordObj();
         // Same formula as the compaction reset, divided by the size of one record plus its slot;
         // this assumes every record has the size of an empty record.
-        int maxRecordsPerPage = (sAmO4VU0hoK - VLwO433I9aO - vCLO42Vmn3S - V4iO44UTtmU * 2) / (record.Size(IsFloat) + V4iO44UTtmU);
+        int maxRecordsPerPage = (_pageSize - pageHeaderSize - recordSetHeaderSize - slotSize * 2) / (record.Size(IsFloat) + slotSize);
 
         return maxRecordsPerPage;
     }
@@ -252,9 +252,9 @@ internal class RTLeafPage : RTDataPage {
         var count = GetRecordCount();
         RTRecord record = CreateRecordObj();
 
-        returnData += wCnO33EAH2t.ToString();
+        returnData += mHeader.ToString();
         returnData += "\r\n";
-        returnData += L9QO32kN8OP.ToString();
+        returnData += mRHeader.ToString();
         returnData += "\r\n";
 
         for (int i = 0; i < count; i++) {
