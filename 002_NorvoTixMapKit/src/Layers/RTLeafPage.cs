@@ -43,10 +43,10 @@ internal class RTLeafPage : RTDataPage {
         // the end of the page.
         int offset = (index + 2) * slotSize;
         _reader.BaseStream.Seek(-offset, SeekOrigin.End);
-        slot.kNGOgyLb06g(_reader);
+        slot.Read(_reader);
 
         // Slot offsets are relative to the start of the record area, so the header size is added.
-        int seekpos = slot.WbgOgBWIGxw + pageHeaderSize;
+        int seekpos = slot.Offset + pageHeaderSize;
         _reader.BaseStream.Seek(seekpos, SeekOrigin.Begin);
         record.Read(_reader, IsFloat);
 
@@ -81,7 +81,7 @@ internal class RTLeafPage : RTDataPage {
 
         // The comparison is strict: a record that exactly fills the remaining space still triggers
         // a compaction first.
-        if (mHeader.A7OO4jEEfcm > recSize) {
+        if (mHeader.space > recSize) {
             dataInserted = AddElement(record);
         } else //Necesita compactar
           {
@@ -89,7 +89,7 @@ internal class RTLeafPage : RTDataPage {
             // written.
             dataInserted = Compact();
             if (!dataInserted) return dataInserted;
-            if (mHeader.A7OO4jEEfcm < recSize) return false;
+            if (mHeader.space < recSize) return false;
             dataInserted = AddElement(record);
         }
         return dataInserted;
@@ -109,10 +109,10 @@ internal class RTLeafPage : RTDataPage {
         }
 
         //Re-initialize the page... It becomes empty
-        mHeader.mEeO4lQrk3O = 1;
-        mHeader.sK1O4wd10lL = (ushort)recordSetHeaderSize;
+        mHeader.recCount = 1;
+        mHeader.end = (ushort)recordSetHeaderSize;
         // Free space = page size - header - used record bytes - two slot sizes kept in reserve.
-        mHeader.A7OO4jEEfcm = (ushort)(_pageSize - pageHeaderSize - mHeader.sK1O4wd10lL - slotSize * 2);
+        mHeader.space = (ushort)(_pageSize - pageHeaderSize - mHeader.end - slotSize * 2);
         WriteHeader();
 
         // Re-insert old records
@@ -132,31 +132,31 @@ internal class RTLeafPage : RTDataPage {
     internal bool AddElement(RTRecord record) {
         bool dataInserted = true;
         //Escribe el registro
-        _writer.BaseStream.Seek(pageHeaderSize + mHeader.sK1O4wd10lL, SeekOrigin.Begin);
+        _writer.BaseStream.Seek(pageHeaderSize + mHeader.end, SeekOrigin.Begin);
         RTSlot slot;
 
         var recSize = record.Size(IsFloat);
-        slot.USVOgsOdjYI = (ushort)recSize;
-        slot.WbgOgBWIGxw = mHeader.sK1O4wd10lL;
+        slot.Length = (ushort)recSize;
+        slot.Offset = mHeader.end;
 
         //Update information in struct
-        mHeader.mEeO4lQrk3O++;
+        mHeader.recCount++;
 
-        mHeader.sK1O4wd10lL += (ushort)recSize;
-        mHeader.A7OO4jEEfcm -= (ushort)(recSize + slotSize);
+        mHeader.end += (ushort)recSize;
+        mHeader.space -= (ushort)(recSize + slotSize);
 
         _writer.BaseStream.Seek(0, SeekOrigin.Begin);
         // The header is written before the slot because the slot position depends on the updated
         // count.
-        mHeader.DVbO4LKOkMi(_writer);
+        mHeader.Write(_writer);
 
         //Escribe el slot
-        var seekpos = (mHeader.mEeO4lQrk3O + 1) * slotSize;
+        var seekpos = (mHeader.recCount + 1) * slotSize;
         _writer.BaseStream.Seek(-seekpos, SeekOrigin.End);
 
-        dataInserted = slot.EiNOgrJXrLn(_writer);
+        dataInserted = slot.Write(_writer);
 
-        seekpos = slot.WbgOgBWIGxw + pageHeaderSize;
+        seekpos = slot.Offset + pageHeaderSize;
         _writer.BaseStream.Seek(seekpos, SeekOrigin.Begin);
         record.Write(_writer, IsFloat);
 
@@ -193,20 +193,20 @@ internal class RTLeafPage : RTDataPage {
         for (int i = idx; i < count; i++) {
             offset = offset0 + slotSize;
             _reader.BaseStream.Seek(-offset, SeekOrigin.End);
-            oldSlot.kNGOgyLb06g(_reader);
+            oldSlot.Read(_reader);
 
-            newSlot.USVOgsOdjYI = oldSlot.USVOgsOdjYI;
-            newSlot.WbgOgBWIGxw = oldSlot.WbgOgBWIGxw;
+            newSlot.Length = oldSlot.Length;
+            newSlot.Offset = oldSlot.Offset;
             _writer.BaseStream.Seek(-offset0, SeekOrigin.End);
-            newSlot.EiNOgrJXrLn(_writer);
+            newSlot.Write(_writer);
             offset0 = offset;
         }
 
         //Rewrite number of elements
-        mHeader.mEeO4lQrk3O--;
+        mHeader.recCount--;
 
         //Rewrite available space
-        mHeader.A7OO4jEEfcm += (ushort)slotSize;
+        mHeader.space += (ushort)slotSize;
         WriteHeader();
         _isDirty = true;
     }
@@ -237,7 +237,7 @@ internal class RTLeafPage : RTDataPage {
             for (int i = 1; i < count; i++) {
                 record = Read(i);
                 // Grows the box record by record, starting from the first record's rectangle.
-                rect = rect.H0ROgJ6A8qZ(record.RecordMBR());
+                rect = rect.Union(record.RecordMBR());
             }
         }
         return rect;
