@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 namespace NorvoTix.MapKit.Layers {
 	/// <summary>
 	/// Projection that rotates coordinates about a pole and hands the result to another projection
-	/// named by the "so_proj" parameter. The pole fields hold double.MinValue until ctPXCv4Rdvy has
+	/// named by the "so_proj" parameter. The pole fields hold double.MinValue until Proj has
 	/// run, so no conversion is valid before setup succeeds.
 	/// </summary>
 	internal class Pj_Ob_tran : ProjType {
@@ -23,15 +23,15 @@ namespace NorvoTix.MapKit.Layers {
 			: base()
 		{
 			// The linked projection and pole values stay unset here. They are filled only by
-			// ctPXCv4Rdvy.
+			// Proj.
 			this.linkedProjection = null;
 			this.poleLongitude = double.MinValue;
 			this.cosPoleLatitude = double.MinValue;
 			this.sinPoleLatitude = double.MinValue;
 			this.poleLatitude = double.MinValue;
-			this.lQNOoUxqsAw = a;
-			this.csxOoimARET = b;
-			this.auOOodMrcGK = new PJconsts();
+			this.id = a;
+			this.desc = b;
+			this.pjConsts = new PJconsts();
 			this.InitializeDatum();
 		}
 
@@ -42,12 +42,12 @@ namespace NorvoTix.MapKit.Layers {
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void InitializeDatum()
 		{
-			PJconsts consts = this.auOOodMrcGK;
+			PJconsts consts = this.pjConsts;
 			consts.F9fONnmtBYD = DatumType.PJD_UNKNOWN;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal override PJconsts ctPXCv4Rdvy(PJconsts a, ref int b)
+		internal override PJconsts Proj(PJconsts a, ref int b)
 		{
 			if (a == null)
 			{
@@ -463,25 +463,25 @@ namespace NorvoTix.MapKit.Layers {
 			a.SF2OIuZEQ2S = 0.0;
 			// The linked projection gets the same parameter list and copies of these constants.
 			// Its own setup below therefore reads them instead of defaults.
-			this.linkedProjection.auOOodMrcGK.uO9OIdVIBRI = a.uO9OIdVIBRI;
-			this.linkedProjection.auOOodMrcGK.Dc6OIUHP7H3 = a.Dc6OIUHP7H3;
-			this.linkedProjection.auOOodMrcGK.lrgOIiSQZJ3 = a.lrgOIiSQZJ3;
-			this.linkedProjection.auOOodMrcGK.ID9OI5PQY9e = a.ID9OI5PQY9e;
-			this.linkedProjection.auOOodMrcGK.SF2OIuZEQ2S = a.SF2OIuZEQ2S;
-			this.linkedProjection.auOOodMrcGK.M1POIDa1bkr = a.M1POIDa1bkr;
-			this.linkedProjection.auOOodMrcGK.xfiOIztn86f = a.xfiOIztn86f;
-			this.linkedProjection.auOOodMrcGK.gxAONKZ5ecH = a.gxAONKZ5ecH;
-			this.linkedProjection.auOOodMrcGK.WxNONOnCyHD = a.WxNONOnCyHD;
-			this.linkedProjection.auOOodMrcGK.fJ0ONZJBsrF = a.fJ0ONZJBsrF;
-			this.linkedProjection.auOOodMrcGK.HtOONvc0CSG = a.HtOONvc0CSG;
+			this.linkedProjection.pjConsts.uO9OIdVIBRI = a.uO9OIdVIBRI;
+			this.linkedProjection.pjConsts.Dc6OIUHP7H3 = a.Dc6OIUHP7H3;
+			this.linkedProjection.pjConsts.lrgOIiSQZJ3 = a.lrgOIiSQZJ3;
+			this.linkedProjection.pjConsts.ID9OI5PQY9e = a.ID9OI5PQY9e;
+			this.linkedProjection.pjConsts.SF2OIuZEQ2S = a.SF2OIuZEQ2S;
+			this.linkedProjection.pjConsts.M1POIDa1bkr = a.M1POIDa1bkr;
+			this.linkedProjection.pjConsts.xfiOIztn86f = a.xfiOIztn86f;
+			this.linkedProjection.pjConsts.gxAONKZ5ecH = a.gxAONKZ5ecH;
+			this.linkedProjection.pjConsts.WxNONOnCyHD = a.WxNONOnCyHD;
+			this.linkedProjection.pjConsts.fJ0ONZJBsrF = a.fJ0ONZJBsrF;
+			this.linkedProjection.pjConsts.HtOONvc0CSG = a.HtOONvc0CSG;
 			// A chained assignment that sets both fields of the linked constants to 1.0. The next
 			// line likewise sets two fields to 0.0. These overwrite whatever the copy above
 			// brought across.
-			this.linkedProjection.auOOodMrcGK.gIrOI64N2G6 = (this.linkedProjection.auOOodMrcGK.KuDOIXfqkyp = 1.0);
-			this.linkedProjection.auOOodMrcGK.SF2OIuZEQ2S = (this.linkedProjection.auOOodMrcGK.T8JOIx8l8iD = 0.0);
+			this.linkedProjection.pjConsts.gIrOI64N2G6 = (this.linkedProjection.pjConsts.KuDOIXfqkyp = 1.0);
+			this.linkedProjection.pjConsts.SF2OIuZEQ2S = (this.linkedProjection.pjConsts.T8JOIx8l8iD = 0.0);
 			// The linked projection's own setup replaces its constants object. A null result means
 			// it failed. Its error code is already in b and is returned unchanged.
-			if ((this.linkedProjection.auOOodMrcGK = this.linkedProjection.ctPXCv4Rdvy(this.linkedProjection.auOOodMrcGK, ref b)) == null)
+			if ((this.linkedProjection.pjConsts = this.linkedProjection.Proj(this.linkedProjection.pjConsts, ref b)) == null)
 			{
 				return null;
 			}
@@ -535,23 +535,23 @@ namespace NorvoTix.MapKit.Layers {
 				// In the setup method, the cached cosPoleLatitude and sinPoleLatitude are set only
 				// when the oblique branch will be chosen. Otherwise they keep double.MinValue from
 				// the constructor. The transverse methods read neither field. This test must stay
-				// identical to the ones in hEcXCWC9QCV and SouXCRTo0KL, or the oblique methods
+				// identical to the ones in Inv and Fwd, or the oblique methods
 				// could run with those placeholders.
 				this.sinPoleLatitude = MyMath.uLmOItn895P(this.poleLatitude, ref b);
 			}
 			// The outer constants are returned. The linked projection keeps its own object in
-			// linkedProjection.auOOodMrcGK.
+			// linkedProjection.pjConsts.
 			return a;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal override void c61XCGdbhrE(LP a, PJconsts b, Factors c, ref int d)
+		internal override void Fact(LP a, PJconsts b, Factors c, ref int d)
 		{
 			throw new Exception("The method or operation is not implemented.");
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal override LP hEcXCWC9QCV(XY a, PJconsts b, ref int c)
+		internal override LP Inv(XY a, PJconsts b, ref int c)
 		{
 			// The same test used at setup time chooses the oblique or transverse formulas. Only
 			// the oblique path needs the cached sine and cosine.
@@ -563,7 +563,7 @@ namespace NorvoTix.MapKit.Layers {
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal override XY SouXCRTo0KL(LP a, PJconsts b, ref int c)
+		internal override XY Fwd(LP a, PJconsts b, ref int c)
 		{
 			if (MyMath.SJ3OISkmtoA(this.poleLatitude, ref c) > DataConst.SvROj06hhTW)
 			{
@@ -587,7 +587,7 @@ namespace NorvoTix.MapKit.Layers {
 			a.tSaOI77brpd = ComFunc.zTNO0oSGvJN(this.sinPoleLatitude * sinPhi - this.cosPoleLatitude * cosPhi * cosLam, ref c);
 			// The b argument is not used. The linked projection always runs with its own
 			// constants.
-			return this.linkedProjection.SouXCRTo0KL(a, this.linkedProjection.auOOodMrcGK, ref c);
+			return this.linkedProjection.Fwd(a, this.linkedProjection.pjConsts, ref c);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -599,14 +599,14 @@ namespace NorvoTix.MapKit.Layers {
 			// cosLam were cached for the same reason.
 			a.sM5OIcHBrIh = ComFunc.GbcO0WRRvE3(ComFunc.eA6O0i8ix3u(cosPhi * MyMath.uLmOItn895P(a.sM5OIcHBrIh, ref c), MyMath.uLmOItn895P(a.tSaOI77brpd, ref c), ref c) + this.poleLongitude, ref c);
 			a.tSaOI77brpd = ComFunc.zTNO0oSGvJN(-cosPhi * cosLam, ref c);
-			return this.linkedProjection.SouXCRTo0KL(a, this.linkedProjection.auOOodMrcGK, ref c);
+			return this.linkedProjection.Fwd(a, this.linkedProjection.pjConsts, ref c);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private LP ObliqueInverse(XY a, PJconsts b, ref int c)
 		{
 			LP result = default(LP);
-			result = this.linkedProjection.hEcXCWC9QCV(a, this.linkedProjection.auOOodMrcGK, ref c);
+			result = this.linkedProjection.Inv(a, this.linkedProjection.pjConsts, ref c);
 			// A longitude of double.PositiveInfinity from the linked inverse is returned as is,
 			// with no rotation applied.
 			if (result.sM5OIcHBrIh != double.PositiveInfinity)
@@ -629,7 +629,7 @@ namespace NorvoTix.MapKit.Layers {
 		private LP TransverseInverse(XY a, PJconsts b, ref int c)
 		{
 			LP result = default(LP);
-			result = this.linkedProjection.hEcXCWC9QCV(a, this.linkedProjection.auOOodMrcGK, ref c);
+			result = this.linkedProjection.Inv(a, this.linkedProjection.pjConsts, ref c);
 			if (result.sM5OIcHBrIh != double.PositiveInfinity)
 			{
 				double cosPhi = MyMath.OQ7OIgSnUf9(result.tSaOI77brpd, ref c);
