@@ -43,7 +43,7 @@ namespace NorvoTix.MapKit.Layers {
 		private void InitializeDatum()
 		{
 			PJconsts consts = this.pjConsts;
-			consts.F9fONnmtBYD = DatumType.PJD_UNKNOWN;
+			consts.datum_type = DatumType.PJD_UNKNOWN;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -54,7 +54,7 @@ namespace NorvoTix.MapKit.Layers {
 				a = new PJconsts();
 			}
 			// A missing "so_proj" name fails with -26. Nothing else is set up in that case.
-			string sourceName = ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "so_proj", ref b).MGlOIeOEeum;
+			string sourceName = ComFunc.WOwO0xelalZ(a.paras, "so_proj", ref b).MGlOIeOEeum;
 			if (sourceName == null)
 			{
 				b = -26;
@@ -460,25 +460,25 @@ namespace NorvoTix.MapKit.Layers {
 			}
 			// This field is cleared on the outer constants before the copy below, so the linked
 			// projection also receives 0.0.
-			a.SF2OIuZEQ2S = 0.0;
+			a.es = 0.0;
 			// The linked projection gets the same parameter list and copies of these constants.
 			// Its own setup below therefore reads them instead of defaults.
-			this.linkedProjection.pjConsts.uO9OIdVIBRI = a.uO9OIdVIBRI;
-			this.linkedProjection.pjConsts.Dc6OIUHP7H3 = a.Dc6OIUHP7H3;
-			this.linkedProjection.pjConsts.lrgOIiSQZJ3 = a.lrgOIiSQZJ3;
-			this.linkedProjection.pjConsts.ID9OI5PQY9e = a.ID9OI5PQY9e;
-			this.linkedProjection.pjConsts.SF2OIuZEQ2S = a.SF2OIuZEQ2S;
-			this.linkedProjection.pjConsts.M1POIDa1bkr = a.M1POIDa1bkr;
-			this.linkedProjection.pjConsts.xfiOIztn86f = a.xfiOIztn86f;
-			this.linkedProjection.pjConsts.gxAONKZ5ecH = a.gxAONKZ5ecH;
-			this.linkedProjection.pjConsts.WxNONOnCyHD = a.WxNONOnCyHD;
-			this.linkedProjection.pjConsts.fJ0ONZJBsrF = a.fJ0ONZJBsrF;
-			this.linkedProjection.pjConsts.HtOONvc0CSG = a.HtOONvc0CSG;
+			this.linkedProjection.pjConsts.paras = a.paras;
+			this.linkedProjection.pjConsts.over = a.over;
+			this.linkedProjection.pjConsts.geoc = a.geoc;
+			this.linkedProjection.pjConsts.a = a.a;
+			this.linkedProjection.pjConsts.es = a.es;
+			this.linkedProjection.pjConsts.ra = a.ra;
+			this.linkedProjection.pjConsts.lam0 = a.lam0;
+			this.linkedProjection.pjConsts.phi0 = a.phi0;
+			this.linkedProjection.pjConsts.x0 = a.x0;
+			this.linkedProjection.pjConsts.y0 = a.y0;
+			this.linkedProjection.pjConsts.k0 = a.k0;
 			// A chained assignment that sets both fields of the linked constants to 1.0. The next
 			// line likewise sets two fields to 0.0. These overwrite whatever the copy above
 			// brought across.
-			this.linkedProjection.pjConsts.gIrOI64N2G6 = (this.linkedProjection.pjConsts.KuDOIXfqkyp = 1.0);
-			this.linkedProjection.pjConsts.SF2OIuZEQ2S = (this.linkedProjection.pjConsts.T8JOIx8l8iD = 0.0);
+			this.linkedProjection.pjConsts.one_es = (this.linkedProjection.pjConsts.rone_es = 1.0);
+			this.linkedProjection.pjConsts.es = (this.linkedProjection.pjConsts.e = 0.0);
 			// The linked projection's own setup replaces its constants object. A null result means
 			// it failed. Its error code is already in b and is returned unchanged.
 			if ((this.linkedProjection.pjConsts = this.linkedProjection.Proj(this.linkedProjection.pjConsts, ref b)) == null)
@@ -488,11 +488,11 @@ namespace NorvoTix.MapKit.Layers {
 			// Pole setup takes the first branch that applies. "to_alpha" wins over "to_lat_p", and
 			// the two-point form is the fallback when neither is present. Errors that these
 			// lookups write into b are not checked in between.
-			if (ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "to_alpha", ref b).VDWOIoQf2Tk != 0)
+			if (ComFunc.WOwO0xelalZ(a.paras, "to_alpha", ref b).VDWOIoQf2Tk != 0)
 			{
-				double centerLongitude = ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "ro_lon_c", ref b).KTWOIRTVTsw;
-				double centerLatitude = ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "ro_lat_c", ref b).KTWOIRTVTsw;
-				double alpha = ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "ro_alpha", ref b).KTWOIRTVTsw;
+				double centerLongitude = ComFunc.WOwO0xelalZ(a.paras, "ro_lon_c", ref b).KTWOIRTVTsw;
+				double centerLatitude = ComFunc.WOwO0xelalZ(a.paras, "ro_lat_c", ref b).KTWOIRTVTsw;
+				double alpha = ComFunc.WOwO0xelalZ(a.paras, "ro_alpha", ref b).KTWOIRTVTsw;
 				// A centre latitude for which MyMath.SJ3OISkmtoA(MyMath.SJ3OISkmtoA(lat) -
 				// DataConst.OgxOjLHGtM3) is within DataConst.SvROj06hhTW is rejected with -32
 				// before any pole is derived.
@@ -504,17 +504,17 @@ namespace NorvoTix.MapKit.Layers {
 				this.poleLongitude = centerLongitude + ComFunc.eA6O0i8ix3u(-MyMath.OQ7OIgSnUf9(alpha, ref b), -MyMath.uLmOItn895P(alpha, ref b) * MyMath.uLmOItn895P(centerLatitude, ref b), ref b);
 				this.poleLatitude = ComFunc.zTNO0oSGvJN(MyMath.OQ7OIgSnUf9(centerLatitude, ref b) * MyMath.uLmOItn895P(alpha, ref b), ref b);
 			}
-			else if (ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "to_lat_p", ref b).VDWOIoQf2Tk != 0)
+			else if (ComFunc.WOwO0xelalZ(a.paras, "to_lat_p", ref b).VDWOIoQf2Tk != 0)
 			{
-				this.poleLongitude = ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "ro_lon_p", ref b).KTWOIRTVTsw;
-				this.poleLatitude = ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "ro_lat_p", ref b).KTWOIRTVTsw;
+				this.poleLongitude = ComFunc.WOwO0xelalZ(a.paras, "ro_lon_p", ref b).KTWOIRTVTsw;
+				this.poleLatitude = ComFunc.WOwO0xelalZ(a.paras, "ro_lat_p", ref b).KTWOIRTVTsw;
 			}
 			else
 			{
-				double lon1 = ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "ro_lon_1", ref b).KTWOIRTVTsw;
-				double lat1 = ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "ro_lat_1", ref b).KTWOIRTVTsw;
-				double lon2 = ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "ro_lon_2", ref b).KTWOIRTVTsw;
-				double lat2 = ComFunc.WOwO0xelalZ(a.uO9OIdVIBRI, "ro_lat_2", ref b).KTWOIRTVTsw;
+				double lon1 = ComFunc.WOwO0xelalZ(a.paras, "ro_lon_1", ref b).KTWOIRTVTsw;
+				double lat1 = ComFunc.WOwO0xelalZ(a.paras, "ro_lat_1", ref b).KTWOIRTVTsw;
+				double lon2 = ComFunc.WOwO0xelalZ(a.paras, "ro_lon_2", ref b).KTWOIRTVTsw;
+				double lat2 = ComFunc.WOwO0xelalZ(a.paras, "ro_lat_2", ref b).KTWOIRTVTsw;
 				// Rejected with -33 if any of four conditions holds. These are: the two latitudes
 				// are too close under MyMath.SJ3OISkmtoA, lat1 itself is, or either latitude is
 				// too close to DataConst.OgxOjLHGtM3. All use the same DataConst.SvROj06hhTW
