@@ -54,7 +54,7 @@ namespace NorvoTix.MapKit.Layers {
 				a = new PJconsts();
 			}
 			// A missing "so_proj" name fails with -26. Nothing else is set up in that case.
-			string sourceName = ComFunc.WOwO0xelalZ(a.paras, "so_proj", ref b).MGlOIeOEeum;
+			string sourceName = ComFunc.GetParam(a.paras, "so_proj", ref b).SVal;
 			if (sourceName == null)
 			{
 				b = -26;
@@ -63,7 +63,7 @@ namespace NorvoTix.MapKit.Layers {
 			BaseInfoExtra projectionInfo = new BaseInfoExtra("Proj", "ProjList/Proj");
 			// The catalogue is searched by the "id" attribute. When no element matches, setup
 			// fails with -37.
-			System.Xml.Linq.XElement xElement = projectionInfo.FbKO0sHnsAo("id", sourceName);
+			System.Xml.Linq.XElement xElement = projectionInfo.GetElementFromKyeword("id", sourceName);
 			if (!(xElement == null))
 			{
 				// The matched element must carry an "id" attribute and a "ProjDesc" child. LINQ to
@@ -488,11 +488,11 @@ namespace NorvoTix.MapKit.Layers {
 			// Pole setup takes the first branch that applies. "to_alpha" wins over "to_lat_p", and
 			// the two-point form is the fallback when neither is present. Errors that these
 			// lookups write into b are not checked in between.
-			if (ComFunc.WOwO0xelalZ(a.paras, "to_alpha", ref b).VDWOIoQf2Tk != 0)
+			if (ComFunc.GetParam(a.paras, "to_alpha", ref b).IVal != 0)
 			{
-				double centerLongitude = ComFunc.WOwO0xelalZ(a.paras, "ro_lon_c", ref b).KTWOIRTVTsw;
-				double centerLatitude = ComFunc.WOwO0xelalZ(a.paras, "ro_lat_c", ref b).KTWOIRTVTsw;
-				double alpha = ComFunc.WOwO0xelalZ(a.paras, "ro_alpha", ref b).KTWOIRTVTsw;
+				double centerLongitude = ComFunc.GetParam(a.paras, "ro_lon_c", ref b).DVal;
+				double centerLatitude = ComFunc.GetParam(a.paras, "ro_lat_c", ref b).DVal;
+				double alpha = ComFunc.GetParam(a.paras, "ro_alpha", ref b).DVal;
 				// A centre latitude for which MyMath.SJ3OISkmtoA(MyMath.SJ3OISkmtoA(lat) -
 				// DataConst.OgxOjLHGtM3) is within DataConst.SvROj06hhTW is rejected with -32
 				// before any pole is derived.
@@ -504,17 +504,17 @@ namespace NorvoTix.MapKit.Layers {
 				this.poleLongitude = centerLongitude + ComFunc.eA6O0i8ix3u(-MyMath.OQ7OIgSnUf9(alpha, ref b), -MyMath.uLmOItn895P(alpha, ref b) * MyMath.uLmOItn895P(centerLatitude, ref b), ref b);
 				this.poleLatitude = ComFunc.zTNO0oSGvJN(MyMath.OQ7OIgSnUf9(centerLatitude, ref b) * MyMath.uLmOItn895P(alpha, ref b), ref b);
 			}
-			else if (ComFunc.WOwO0xelalZ(a.paras, "to_lat_p", ref b).VDWOIoQf2Tk != 0)
+			else if (ComFunc.GetParam(a.paras, "to_lat_p", ref b).IVal != 0)
 			{
-				this.poleLongitude = ComFunc.WOwO0xelalZ(a.paras, "ro_lon_p", ref b).KTWOIRTVTsw;
-				this.poleLatitude = ComFunc.WOwO0xelalZ(a.paras, "ro_lat_p", ref b).KTWOIRTVTsw;
+				this.poleLongitude = ComFunc.GetParam(a.paras, "ro_lon_p", ref b).DVal;
+				this.poleLatitude = ComFunc.GetParam(a.paras, "ro_lat_p", ref b).DVal;
 			}
 			else
 			{
-				double lon1 = ComFunc.WOwO0xelalZ(a.paras, "ro_lon_1", ref b).KTWOIRTVTsw;
-				double lat1 = ComFunc.WOwO0xelalZ(a.paras, "ro_lat_1", ref b).KTWOIRTVTsw;
-				double lon2 = ComFunc.WOwO0xelalZ(a.paras, "ro_lon_2", ref b).KTWOIRTVTsw;
-				double lat2 = ComFunc.WOwO0xelalZ(a.paras, "ro_lat_2", ref b).KTWOIRTVTsw;
+				double lon1 = ComFunc.GetParam(a.paras, "ro_lon_1", ref b).DVal;
+				double lat1 = ComFunc.GetParam(a.paras, "ro_lat_1", ref b).DVal;
+				double lon2 = ComFunc.GetParam(a.paras, "ro_lon_2", ref b).DVal;
+				double lat2 = ComFunc.GetParam(a.paras, "ro_lat_2", ref b).DVal;
 				// Rejected with -33 if any of four conditions holds. These are: the two latitudes
 				// are too close under MyMath.SJ3OISkmtoA, lat1 itself is, or either latitude is
 				// too close to DataConst.OgxOjLHGtM3. All use the same DataConst.SvROj06hhTW
