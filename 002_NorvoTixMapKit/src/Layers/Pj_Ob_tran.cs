@@ -493,16 +493,16 @@ namespace NorvoTix.MapKit.Layers {
 				double centerLongitude = ComFunc.GetParam(a.paras, "ro_lon_c", ref b).DVal;
 				double centerLatitude = ComFunc.GetParam(a.paras, "ro_lat_c", ref b).DVal;
 				double alpha = ComFunc.GetParam(a.paras, "ro_alpha", ref b).DVal;
-				// A centre latitude for which MyMath.SJ3OISkmtoA(MyMath.SJ3OISkmtoA(lat) -
-				// DataConst.OgxOjLHGtM3) is within DataConst.SvROj06hhTW is rejected with -32
+				// A centre latitude for which MyMath.Abs(MyMath.Abs(lat) -
+				// DataConst.HALFPI) is within DataConst.EPS10 is rejected with -32
 				// before any pole is derived.
-				if (MyMath.SJ3OISkmtoA(MyMath.SJ3OISkmtoA(centerLatitude, ref b) - DataConst.OgxOjLHGtM3, ref b) <= DataConst.SvROj06hhTW)
+				if (MyMath.Abs(MyMath.Abs(centerLatitude, ref b) - DataConst.HALFPI, ref b) <= DataConst.EPS10)
 				{
 					b = -32;
 					return null;
 				}
-				this.poleLongitude = centerLongitude + ComFunc.eA6O0i8ix3u(-MyMath.OQ7OIgSnUf9(alpha, ref b), -MyMath.uLmOItn895P(alpha, ref b) * MyMath.uLmOItn895P(centerLatitude, ref b), ref b);
-				this.poleLatitude = ComFunc.zTNO0oSGvJN(MyMath.OQ7OIgSnUf9(centerLatitude, ref b) * MyMath.uLmOItn895P(alpha, ref b), ref b);
+				this.poleLongitude = centerLongitude + ComFunc.aatan2(-MyMath.Cos(alpha, ref b), -MyMath.Sin(alpha, ref b) * MyMath.Sin(centerLatitude, ref b), ref b);
+				this.poleLatitude = ComFunc.aasin(MyMath.Cos(centerLatitude, ref b) * MyMath.Sin(alpha, ref b), ref b);
 			}
 			else if (ComFunc.GetParam(a.paras, "to_lat_p", ref b).IVal != 0)
 			{
@@ -516,28 +516,28 @@ namespace NorvoTix.MapKit.Layers {
 				double lon2 = ComFunc.GetParam(a.paras, "ro_lon_2", ref b).DVal;
 				double lat2 = ComFunc.GetParam(a.paras, "ro_lat_2", ref b).DVal;
 				// Rejected with -33 if any of four conditions holds. These are: the two latitudes
-				// are too close under MyMath.SJ3OISkmtoA, lat1 itself is, or either latitude is
-				// too close to DataConst.OgxOjLHGtM3. All use the same DataConst.SvROj06hhTW
+				// are too close under MyMath.Abs, lat1 itself is, or either latitude is
+				// too close to DataConst.HALFPI. All use the same DataConst.EPS10
 				// threshold.
-				if (MyMath.SJ3OISkmtoA(lat1 - lat2, ref b) <= DataConst.SvROj06hhTW || MyMath.SJ3OISkmtoA(lat1, ref b) <= DataConst.SvROj06hhTW || MyMath.SJ3OISkmtoA(MyMath.SJ3OISkmtoA(lat1, ref b) - DataConst.OgxOjLHGtM3, ref b) <= DataConst.SvROj06hhTW || MyMath.SJ3OISkmtoA(MyMath.SJ3OISkmtoA(lat2, ref b) - DataConst.OgxOjLHGtM3, ref b) <= DataConst.SvROj06hhTW)
+				if (MyMath.Abs(lat1 - lat2, ref b) <= DataConst.EPS10 || MyMath.Abs(lat1, ref b) <= DataConst.EPS10 || MyMath.Abs(MyMath.Abs(lat1, ref b) - DataConst.HALFPI, ref b) <= DataConst.EPS10 || MyMath.Abs(MyMath.Abs(lat2, ref b) - DataConst.HALFPI, ref b) <= DataConst.EPS10)
 				{
 					b = -33;
 					return null;
 				}
-				this.poleLongitude = MyMath.AIdOIw5R4nW(MyMath.OQ7OIgSnUf9(lat1, ref b) * MyMath.uLmOItn895P(lat2, ref b) * MyMath.OQ7OIgSnUf9(lon1, ref b) - MyMath.uLmOItn895P(lat1, ref b) * MyMath.OQ7OIgSnUf9(lat2, ref b) * MyMath.OQ7OIgSnUf9(lon2, ref b), MyMath.uLmOItn895P(lat1, ref b) * MyMath.OQ7OIgSnUf9(lat2, ref b) * MyMath.uLmOItn895P(lon2, ref b) - MyMath.OQ7OIgSnUf9(lat1, ref b) * MyMath.uLmOItn895P(lat2, ref b) * MyMath.uLmOItn895P(lon1, ref b), ref b);
+				this.poleLongitude = MyMath.Atan2(MyMath.Cos(lat1, ref b) * MyMath.Sin(lat2, ref b) * MyMath.Cos(lon1, ref b) - MyMath.Sin(lat1, ref b) * MyMath.Cos(lat2, ref b) * MyMath.Cos(lon2, ref b), MyMath.Sin(lat1, ref b) * MyMath.Cos(lat2, ref b) * MyMath.Sin(lon2, ref b) - MyMath.Cos(lat1, ref b) * MyMath.Sin(lat2, ref b) * MyMath.Sin(lon1, ref b), ref b);
 				// The pole latitude here is derived from the poleLongitude just computed, so these
 				// two assignments must stay in this order.
-				this.poleLatitude = MyMath.y67OIlboUA1(-MyMath.OQ7OIgSnUf9(this.poleLongitude - lon1, ref b) / MyMath.xZNOIpiseLA(lat1, ref b), ref b);
+				this.poleLatitude = MyMath.Atan(-MyMath.Cos(this.poleLongitude - lon1, ref b) / MyMath.Tan(lat1, ref b), ref b);
 			}
-			if (MyMath.SJ3OISkmtoA(this.poleLatitude, ref b) > DataConst.SvROj06hhTW)
+			if (MyMath.Abs(this.poleLatitude, ref b) > DataConst.EPS10)
 			{
-				this.cosPoleLatitude = MyMath.OQ7OIgSnUf9(this.poleLatitude, ref b);
+				this.cosPoleLatitude = MyMath.Cos(this.poleLatitude, ref b);
 				// In the setup method, the cached cosPoleLatitude and sinPoleLatitude are set only
 				// when the oblique branch will be chosen. Otherwise they keep double.MinValue from
 				// the constructor. The transverse methods read neither field. This test must stay
 				// identical to the ones in Inv and Fwd, or the oblique methods
 				// could run with those placeholders.
-				this.sinPoleLatitude = MyMath.uLmOItn895P(this.poleLatitude, ref b);
+				this.sinPoleLatitude = MyMath.Sin(this.poleLatitude, ref b);
 			}
 			// The outer constants are returned. The linked projection keeps its own object in
 			// linkedProjection.pjConsts.
@@ -555,7 +555,7 @@ namespace NorvoTix.MapKit.Layers {
 		{
 			// The same test used at setup time chooses the oblique or transverse formulas. Only
 			// the oblique path needs the cached sine and cosine.
-			if (MyMath.SJ3OISkmtoA(this.poleLatitude, ref c) > DataConst.SvROj06hhTW)
+			if (MyMath.Abs(this.poleLatitude, ref c) > DataConst.EPS10)
 			{
 				return this.ObliqueInverse(a, b, ref c);
 			}
@@ -565,7 +565,7 @@ namespace NorvoTix.MapKit.Layers {
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal override XY Fwd(LP a, PJconsts b, ref int c)
 		{
-			if (MyMath.SJ3OISkmtoA(this.poleLatitude, ref c) > DataConst.SvROj06hhTW)
+			if (MyMath.Abs(this.poleLatitude, ref c) > DataConst.EPS10)
 			{
 				return this.ObliqueForward(a, b, ref c);
 			}
@@ -578,13 +578,13 @@ namespace NorvoTix.MapKit.Layers {
 			// In the oblique forward method, cosLam, sinPhi and cosPhi are taken from the input
 			// before either field is overwritten. The latitude formula needs the pre-rotation
 			// values.
-			double cosLam = MyMath.OQ7OIgSnUf9(a.sM5OIcHBrIh, ref c);
-			double sinPhi = MyMath.uLmOItn895P(a.tSaOI77brpd, ref c);
-			double cosPhi = MyMath.OQ7OIgSnUf9(a.tSaOI77brpd, ref c);
+			double cosLam = MyMath.Cos(a.sM5OIcHBrIh, ref c);
+			double sinPhi = MyMath.Sin(a.tSaOI77brpd, ref c);
+			double cosPhi = MyMath.Cos(a.tSaOI77brpd, ref c);
 			// The rotated longitude is offset by poleLongitude before being passed through
-			// ComFunc.GbcO0WRRvE3.
-			a.sM5OIcHBrIh = ComFunc.GbcO0WRRvE3(ComFunc.eA6O0i8ix3u(cosPhi * MyMath.uLmOItn895P(a.sM5OIcHBrIh, ref c), this.sinPoleLatitude * cosPhi * cosLam + this.cosPoleLatitude * sinPhi, ref c) + this.poleLongitude, ref c);
-			a.tSaOI77brpd = ComFunc.zTNO0oSGvJN(this.sinPoleLatitude * sinPhi - this.cosPoleLatitude * cosPhi * cosLam, ref c);
+			// ComFunc.Adjlon.
+			a.sM5OIcHBrIh = ComFunc.Adjlon(ComFunc.aatan2(cosPhi * MyMath.Sin(a.sM5OIcHBrIh, ref c), this.sinPoleLatitude * cosPhi * cosLam + this.cosPoleLatitude * sinPhi, ref c) + this.poleLongitude, ref c);
+			a.tSaOI77brpd = ComFunc.aasin(this.sinPoleLatitude * sinPhi - this.cosPoleLatitude * cosPhi * cosLam, ref c);
 			// The b argument is not used. The linked projection always runs with its own
 			// constants.
 			return this.linkedProjection.Fwd(a, this.linkedProjection.pjConsts, ref c);
@@ -593,12 +593,12 @@ namespace NorvoTix.MapKit.Layers {
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private XY TransverseForward(LP a, PJconsts b, ref int c)
 		{
-			double cosPhi = MyMath.OQ7OIgSnUf9(a.tSaOI77brpd, ref c);
-			double cosLam = MyMath.OQ7OIgSnUf9(a.sM5OIcHBrIh, ref c);
+			double cosPhi = MyMath.Cos(a.tSaOI77brpd, ref c);
+			double cosLam = MyMath.Cos(a.sM5OIcHBrIh, ref c);
 			// The latitude field is read here before the next line overwrites it. cosPhi and
 			// cosLam were cached for the same reason.
-			a.sM5OIcHBrIh = ComFunc.GbcO0WRRvE3(ComFunc.eA6O0i8ix3u(cosPhi * MyMath.uLmOItn895P(a.sM5OIcHBrIh, ref c), MyMath.uLmOItn895P(a.tSaOI77brpd, ref c), ref c) + this.poleLongitude, ref c);
-			a.tSaOI77brpd = ComFunc.zTNO0oSGvJN(-cosPhi * cosLam, ref c);
+			a.sM5OIcHBrIh = ComFunc.Adjlon(ComFunc.aatan2(cosPhi * MyMath.Sin(a.sM5OIcHBrIh, ref c), MyMath.Sin(a.tSaOI77brpd, ref c), ref c) + this.poleLongitude, ref c);
+			a.tSaOI77brpd = ComFunc.aasin(-cosPhi * cosLam, ref c);
 			return this.linkedProjection.Fwd(a, this.linkedProjection.pjConsts, ref c);
 		}
 
@@ -614,13 +614,13 @@ namespace NorvoTix.MapKit.Layers {
 				// The compound assignment shifts the stored longitude by poleLongitude and takes
 				// the cosine of the shifted value. The longitude formula below reads that shifted
 				// value, so the subtraction must stay in place.
-				double cosLam = MyMath.OQ7OIgSnUf9(result.sM5OIcHBrIh -= this.poleLongitude, ref c);
-				double sinPhi = MyMath.uLmOItn895P(result.tSaOI77brpd, ref c);
-				double cosPhi = MyMath.OQ7OIgSnUf9(result.tSaOI77brpd, ref c);
+				double cosLam = MyMath.Cos(result.sM5OIcHBrIh -= this.poleLongitude, ref c);
+				double sinPhi = MyMath.Sin(result.tSaOI77brpd, ref c);
+				double cosPhi = MyMath.Cos(result.tSaOI77brpd, ref c);
 				// sinPhi and cosPhi were cached before this overwrite. The longitude line below
 				// depends on the unrotated latitude.
-				result.tSaOI77brpd = ComFunc.zTNO0oSGvJN(this.sinPoleLatitude * sinPhi + this.cosPoleLatitude * cosPhi * cosLam, ref c);
-				result.sM5OIcHBrIh = ComFunc.eA6O0i8ix3u(cosPhi * MyMath.uLmOItn895P(result.sM5OIcHBrIh, ref c), this.sinPoleLatitude * cosPhi * cosLam - this.cosPoleLatitude * sinPhi, ref c);
+				result.tSaOI77brpd = ComFunc.aasin(this.sinPoleLatitude * sinPhi + this.cosPoleLatitude * cosPhi * cosLam, ref c);
+				result.sM5OIcHBrIh = ComFunc.aatan2(cosPhi * MyMath.Sin(result.sM5OIcHBrIh, ref c), this.sinPoleLatitude * cosPhi * cosLam - this.cosPoleLatitude * sinPhi, ref c);
 			}
 			return result;
 		}
@@ -632,14 +632,14 @@ namespace NorvoTix.MapKit.Layers {
 			result = this.linkedProjection.Inv(a, this.linkedProjection.pjConsts, ref c);
 			if (result.sM5OIcHBrIh != double.PositiveInfinity)
 			{
-				double cosPhi = MyMath.OQ7OIgSnUf9(result.tSaOI77brpd, ref c);
+				double cosPhi = MyMath.Cos(result.tSaOI77brpd, ref c);
 				// The shifted longitude is kept in a local. The next line overwrites the field
 				// while the latitude line still needs lam.
 				double lam = result.sM5OIcHBrIh - this.poleLongitude;
 				// The latitude field is read here before the following line replaces it, so these
 				// two assignments must not be swapped.
-				result.sM5OIcHBrIh = ComFunc.eA6O0i8ix3u(cosPhi * MyMath.uLmOItn895P(lam, ref c), -MyMath.uLmOItn895P(result.tSaOI77brpd, ref c), ref c);
-				result.tSaOI77brpd = ComFunc.zTNO0oSGvJN(cosPhi * MyMath.OQ7OIgSnUf9(lam, ref c), ref c);
+				result.sM5OIcHBrIh = ComFunc.aatan2(cosPhi * MyMath.Sin(lam, ref c), -MyMath.Sin(result.tSaOI77brpd, ref c), ref c);
+				result.tSaOI77brpd = ComFunc.aasin(cosPhi * MyMath.Cos(lam, ref c), ref c);
 			}
 			return result;
 		}
