@@ -578,13 +578,13 @@ namespace NorvoTix.MapKit.Layers {
 			// In the oblique forward method, cosLam, sinPhi and cosPhi are taken from the input
 			// before either field is overwritten. The latitude formula needs the pre-rotation
 			// values.
-			double cosLam = MyMath.Cos(a.sM5OIcHBrIh, ref c);
-			double sinPhi = MyMath.Sin(a.tSaOI77brpd, ref c);
-			double cosPhi = MyMath.Cos(a.tSaOI77brpd, ref c);
+			double cosLam = MyMath.Cos(a.lam, ref c);
+			double sinPhi = MyMath.Sin(a.phi, ref c);
+			double cosPhi = MyMath.Cos(a.phi, ref c);
 			// The rotated longitude is offset by poleLongitude before being passed through
 			// ComFunc.Adjlon.
-			a.sM5OIcHBrIh = ComFunc.Adjlon(ComFunc.aatan2(cosPhi * MyMath.Sin(a.sM5OIcHBrIh, ref c), this.sinPoleLatitude * cosPhi * cosLam + this.cosPoleLatitude * sinPhi, ref c) + this.poleLongitude, ref c);
-			a.tSaOI77brpd = ComFunc.aasin(this.sinPoleLatitude * sinPhi - this.cosPoleLatitude * cosPhi * cosLam, ref c);
+			a.lam = ComFunc.Adjlon(ComFunc.aatan2(cosPhi * MyMath.Sin(a.lam, ref c), this.sinPoleLatitude * cosPhi * cosLam + this.cosPoleLatitude * sinPhi, ref c) + this.poleLongitude, ref c);
+			a.phi = ComFunc.aasin(this.sinPoleLatitude * sinPhi - this.cosPoleLatitude * cosPhi * cosLam, ref c);
 			// The b argument is not used. The linked projection always runs with its own
 			// constants.
 			return this.linkedProjection.Fwd(a, this.linkedProjection.pjConsts, ref c);
@@ -593,12 +593,12 @@ namespace NorvoTix.MapKit.Layers {
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private XY TransverseForward(LP a, PJconsts b, ref int c)
 		{
-			double cosPhi = MyMath.Cos(a.tSaOI77brpd, ref c);
-			double cosLam = MyMath.Cos(a.sM5OIcHBrIh, ref c);
+			double cosPhi = MyMath.Cos(a.phi, ref c);
+			double cosLam = MyMath.Cos(a.lam, ref c);
 			// The latitude field is read here before the next line overwrites it. cosPhi and
 			// cosLam were cached for the same reason.
-			a.sM5OIcHBrIh = ComFunc.Adjlon(ComFunc.aatan2(cosPhi * MyMath.Sin(a.sM5OIcHBrIh, ref c), MyMath.Sin(a.tSaOI77brpd, ref c), ref c) + this.poleLongitude, ref c);
-			a.tSaOI77brpd = ComFunc.aasin(-cosPhi * cosLam, ref c);
+			a.lam = ComFunc.Adjlon(ComFunc.aatan2(cosPhi * MyMath.Sin(a.lam, ref c), MyMath.Sin(a.phi, ref c), ref c) + this.poleLongitude, ref c);
+			a.phi = ComFunc.aasin(-cosPhi * cosLam, ref c);
 			return this.linkedProjection.Fwd(a, this.linkedProjection.pjConsts, ref c);
 		}
 
@@ -609,18 +609,18 @@ namespace NorvoTix.MapKit.Layers {
 			result = this.linkedProjection.Inv(a, this.linkedProjection.pjConsts, ref c);
 			// A longitude of double.PositiveInfinity from the linked inverse is returned as is,
 			// with no rotation applied.
-			if (result.sM5OIcHBrIh != double.PositiveInfinity)
+			if (result.lam != double.PositiveInfinity)
 			{
 				// The compound assignment shifts the stored longitude by poleLongitude and takes
 				// the cosine of the shifted value. The longitude formula below reads that shifted
 				// value, so the subtraction must stay in place.
-				double cosLam = MyMath.Cos(result.sM5OIcHBrIh -= this.poleLongitude, ref c);
-				double sinPhi = MyMath.Sin(result.tSaOI77brpd, ref c);
-				double cosPhi = MyMath.Cos(result.tSaOI77brpd, ref c);
+				double cosLam = MyMath.Cos(result.lam -= this.poleLongitude, ref c);
+				double sinPhi = MyMath.Sin(result.phi, ref c);
+				double cosPhi = MyMath.Cos(result.phi, ref c);
 				// sinPhi and cosPhi were cached before this overwrite. The longitude line below
 				// depends on the unrotated latitude.
-				result.tSaOI77brpd = ComFunc.aasin(this.sinPoleLatitude * sinPhi + this.cosPoleLatitude * cosPhi * cosLam, ref c);
-				result.sM5OIcHBrIh = ComFunc.aatan2(cosPhi * MyMath.Sin(result.sM5OIcHBrIh, ref c), this.sinPoleLatitude * cosPhi * cosLam - this.cosPoleLatitude * sinPhi, ref c);
+				result.phi = ComFunc.aasin(this.sinPoleLatitude * sinPhi + this.cosPoleLatitude * cosPhi * cosLam, ref c);
+				result.lam = ComFunc.aatan2(cosPhi * MyMath.Sin(result.lam, ref c), this.sinPoleLatitude * cosPhi * cosLam - this.cosPoleLatitude * sinPhi, ref c);
 			}
 			return result;
 		}
@@ -630,16 +630,16 @@ namespace NorvoTix.MapKit.Layers {
 		{
 			LP result = default(LP);
 			result = this.linkedProjection.Inv(a, this.linkedProjection.pjConsts, ref c);
-			if (result.sM5OIcHBrIh != double.PositiveInfinity)
+			if (result.lam != double.PositiveInfinity)
 			{
-				double cosPhi = MyMath.Cos(result.tSaOI77brpd, ref c);
+				double cosPhi = MyMath.Cos(result.phi, ref c);
 				// The shifted longitude is kept in a local. The next line overwrites the field
 				// while the latitude line still needs lam.
-				double lam = result.sM5OIcHBrIh - this.poleLongitude;
+				double lam = result.lam - this.poleLongitude;
 				// The latitude field is read here before the following line replaces it, so these
 				// two assignments must not be swapped.
-				result.sM5OIcHBrIh = ComFunc.aatan2(cosPhi * MyMath.Sin(lam, ref c), -MyMath.Sin(result.tSaOI77brpd, ref c), ref c);
-				result.tSaOI77brpd = ComFunc.aasin(cosPhi * MyMath.Cos(lam, ref c), ref c);
+				result.lam = ComFunc.aatan2(cosPhi * MyMath.Sin(lam, ref c), -MyMath.Sin(result.phi, ref c), ref c);
+				result.phi = ComFunc.aasin(cosPhi * MyMath.Cos(lam, ref c), ref c);
 			}
 			return result;
 		}
