@@ -19,7 +19,7 @@ namespace NorvoTix.MapKit.Layers {
 		internal double poleLatitude;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal Pj_Ob_tran(string a, string b)
+		internal Pj_Ob_tran(string id, string desc)
 			: base()
 		{
 			// The linked projection and pole values stay unset here. They are filled only by
@@ -29,8 +29,8 @@ namespace NorvoTix.MapKit.Layers {
 			this.cosPoleLatitude = double.MinValue;
 			this.sinPoleLatitude = double.MinValue;
 			this.poleLatitude = double.MinValue;
-			this.id = a;
-			this.desc = b;
+			this.id = id;
+			this.desc = desc;
 			this.pjConsts = new PJconsts();
 			this.InitializeDatum();
 		}
@@ -47,17 +47,17 @@ namespace NorvoTix.MapKit.Layers {
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal override PJconsts Proj(PJconsts a, ref int b)
+		internal override PJconsts Proj(PJconsts pjConsts, ref int pj_Error)
 		{
-			if (a == null)
+			if (pjConsts == null)
 			{
-				a = new PJconsts();
+				pjConsts = new PJconsts();
 			}
 			// A missing "so_proj" name fails with -26. Nothing else is set up in that case.
-			string sourceName = ComFunc.GetParam(a.paras, "so_proj", ref b).SVal;
+			string sourceName = ComFunc.GetParam(pjConsts.paras, "so_proj", ref pj_Error).SVal;
 			if (sourceName == null)
 			{
-				b = -26;
+				pj_Error = -26;
 				return null;
 			}
 			BaseInfoExtra projectionInfo = new BaseInfoExtra("Proj", "ProjList/Proj");
@@ -302,7 +302,7 @@ namespace NorvoTix.MapKit.Layers {
 					break;
 				case "Pj_Ob_tran":
 					// A nested ob_tran would read the same parameter list and recurse forever.
-					b = -37;
+					pj_Error = -37;
 					return null;
 				case "Pj_Ocea":
 					this.linkedProjection = new Pj_Ocea(projectionId, projectionDescription);
@@ -455,158 +455,158 @@ namespace NorvoTix.MapKit.Layers {
 			}
 			else
 			{
-				b = -37;
+				pj_Error = -37;
 				return null;
 			}
 			// This field is cleared on the outer constants before the copy below, so the linked
 			// projection also receives 0.0.
-			a.es = 0.0;
+			pjConsts.es = 0.0;
 			// The linked projection gets the same parameter list and copies of these constants.
 			// Its own setup below therefore reads them instead of defaults.
-			this.linkedProjection.pjConsts.paras = a.paras;
-			this.linkedProjection.pjConsts.over = a.over;
-			this.linkedProjection.pjConsts.geoc = a.geoc;
-			this.linkedProjection.pjConsts.a = a.a;
-			this.linkedProjection.pjConsts.es = a.es;
-			this.linkedProjection.pjConsts.ra = a.ra;
-			this.linkedProjection.pjConsts.lam0 = a.lam0;
-			this.linkedProjection.pjConsts.phi0 = a.phi0;
-			this.linkedProjection.pjConsts.x0 = a.x0;
-			this.linkedProjection.pjConsts.y0 = a.y0;
-			this.linkedProjection.pjConsts.k0 = a.k0;
+			this.linkedProjection.pjConsts.paras = pjConsts.paras;
+			this.linkedProjection.pjConsts.over = pjConsts.over;
+			this.linkedProjection.pjConsts.geoc = pjConsts.geoc;
+			this.linkedProjection.pjConsts.a = pjConsts.a;
+			this.linkedProjection.pjConsts.es = pjConsts.es;
+			this.linkedProjection.pjConsts.ra = pjConsts.ra;
+			this.linkedProjection.pjConsts.lam0 = pjConsts.lam0;
+			this.linkedProjection.pjConsts.phi0 = pjConsts.phi0;
+			this.linkedProjection.pjConsts.x0 = pjConsts.x0;
+			this.linkedProjection.pjConsts.y0 = pjConsts.y0;
+			this.linkedProjection.pjConsts.k0 = pjConsts.k0;
 			// A chained assignment that sets both fields of the linked constants to 1.0. The next
 			// line likewise sets two fields to 0.0. These overwrite whatever the copy above
 			// brought across.
 			this.linkedProjection.pjConsts.one_es = (this.linkedProjection.pjConsts.rone_es = 1.0);
 			this.linkedProjection.pjConsts.es = (this.linkedProjection.pjConsts.e = 0.0);
 			// The linked projection's own setup replaces its constants object. A null result means
-			// it failed. Its error code is already in b and is returned unchanged.
-			if ((this.linkedProjection.pjConsts = this.linkedProjection.Proj(this.linkedProjection.pjConsts, ref b)) == null)
+			// it failed. Its error code is already in pj_Error and is returned unchanged.
+			if ((this.linkedProjection.pjConsts = this.linkedProjection.Proj(this.linkedProjection.pjConsts, ref pj_Error)) == null)
 			{
 				return null;
 			}
 			// Pole setup takes the first branch that applies. "to_alpha" wins over "to_lat_p", and
 			// the two-point form is the fallback when neither is present. Errors that these
-			// lookups write into b are not checked in between.
-			if (ComFunc.GetParam(a.paras, "to_alpha", ref b).IVal != 0)
+			// lookups write into pj_Error are not checked in between.
+			if (ComFunc.GetParam(pjConsts.paras, "to_alpha", ref pj_Error).IVal != 0)
 			{
-				double centerLongitude = ComFunc.GetParam(a.paras, "ro_lon_c", ref b).DVal;
-				double centerLatitude = ComFunc.GetParam(a.paras, "ro_lat_c", ref b).DVal;
-				double alpha = ComFunc.GetParam(a.paras, "ro_alpha", ref b).DVal;
+				double centerLongitude = ComFunc.GetParam(pjConsts.paras, "ro_lon_c", ref pj_Error).DVal;
+				double centerLatitude = ComFunc.GetParam(pjConsts.paras, "ro_lat_c", ref pj_Error).DVal;
+				double alpha = ComFunc.GetParam(pjConsts.paras, "ro_alpha", ref pj_Error).DVal;
 				// A centre latitude for which MyMath.Abs(MyMath.Abs(lat) -
 				// DataConst.HALFPI) is within DataConst.EPS10 is rejected with -32
 				// before any pole is derived.
-				if (MyMath.Abs(MyMath.Abs(centerLatitude, ref b) - DataConst.HALFPI, ref b) <= DataConst.EPS10)
+				if (MyMath.Abs(MyMath.Abs(centerLatitude, ref pj_Error) - DataConst.HALFPI, ref pj_Error) <= DataConst.EPS10)
 				{
-					b = -32;
+					pj_Error = -32;
 					return null;
 				}
-				this.poleLongitude = centerLongitude + ComFunc.aatan2(-MyMath.Cos(alpha, ref b), -MyMath.Sin(alpha, ref b) * MyMath.Sin(centerLatitude, ref b), ref b);
-				this.poleLatitude = ComFunc.aasin(MyMath.Cos(centerLatitude, ref b) * MyMath.Sin(alpha, ref b), ref b);
+				this.poleLongitude = centerLongitude + ComFunc.aatan2(-MyMath.Cos(alpha, ref pj_Error), -MyMath.Sin(alpha, ref pj_Error) * MyMath.Sin(centerLatitude, ref pj_Error), ref pj_Error);
+				this.poleLatitude = ComFunc.aasin(MyMath.Cos(centerLatitude, ref pj_Error) * MyMath.Sin(alpha, ref pj_Error), ref pj_Error);
 			}
-			else if (ComFunc.GetParam(a.paras, "to_lat_p", ref b).IVal != 0)
+			else if (ComFunc.GetParam(pjConsts.paras, "to_lat_p", ref pj_Error).IVal != 0)
 			{
-				this.poleLongitude = ComFunc.GetParam(a.paras, "ro_lon_p", ref b).DVal;
-				this.poleLatitude = ComFunc.GetParam(a.paras, "ro_lat_p", ref b).DVal;
+				this.poleLongitude = ComFunc.GetParam(pjConsts.paras, "ro_lon_p", ref pj_Error).DVal;
+				this.poleLatitude = ComFunc.GetParam(pjConsts.paras, "ro_lat_p", ref pj_Error).DVal;
 			}
 			else
 			{
-				double lon1 = ComFunc.GetParam(a.paras, "ro_lon_1", ref b).DVal;
-				double lat1 = ComFunc.GetParam(a.paras, "ro_lat_1", ref b).DVal;
-				double lon2 = ComFunc.GetParam(a.paras, "ro_lon_2", ref b).DVal;
-				double lat2 = ComFunc.GetParam(a.paras, "ro_lat_2", ref b).DVal;
+				double lon1 = ComFunc.GetParam(pjConsts.paras, "ro_lon_1", ref pj_Error).DVal;
+				double lat1 = ComFunc.GetParam(pjConsts.paras, "ro_lat_1", ref pj_Error).DVal;
+				double lon2 = ComFunc.GetParam(pjConsts.paras, "ro_lon_2", ref pj_Error).DVal;
+				double lat2 = ComFunc.GetParam(pjConsts.paras, "ro_lat_2", ref pj_Error).DVal;
 				// Rejected with -33 if any of four conditions holds. These are: the two latitudes
 				// are too close under MyMath.Abs, lat1 itself is, or either latitude is
 				// too close to DataConst.HALFPI. All use the same DataConst.EPS10
 				// threshold.
-				if (MyMath.Abs(lat1 - lat2, ref b) <= DataConst.EPS10 || MyMath.Abs(lat1, ref b) <= DataConst.EPS10 || MyMath.Abs(MyMath.Abs(lat1, ref b) - DataConst.HALFPI, ref b) <= DataConst.EPS10 || MyMath.Abs(MyMath.Abs(lat2, ref b) - DataConst.HALFPI, ref b) <= DataConst.EPS10)
+				if (MyMath.Abs(lat1 - lat2, ref pj_Error) <= DataConst.EPS10 || MyMath.Abs(lat1, ref pj_Error) <= DataConst.EPS10 || MyMath.Abs(MyMath.Abs(lat1, ref pj_Error) - DataConst.HALFPI, ref pj_Error) <= DataConst.EPS10 || MyMath.Abs(MyMath.Abs(lat2, ref pj_Error) - DataConst.HALFPI, ref pj_Error) <= DataConst.EPS10)
 				{
-					b = -33;
+					pj_Error = -33;
 					return null;
 				}
-				this.poleLongitude = MyMath.Atan2(MyMath.Cos(lat1, ref b) * MyMath.Sin(lat2, ref b) * MyMath.Cos(lon1, ref b) - MyMath.Sin(lat1, ref b) * MyMath.Cos(lat2, ref b) * MyMath.Cos(lon2, ref b), MyMath.Sin(lat1, ref b) * MyMath.Cos(lat2, ref b) * MyMath.Sin(lon2, ref b) - MyMath.Cos(lat1, ref b) * MyMath.Sin(lat2, ref b) * MyMath.Sin(lon1, ref b), ref b);
+				this.poleLongitude = MyMath.Atan2(MyMath.Cos(lat1, ref pj_Error) * MyMath.Sin(lat2, ref pj_Error) * MyMath.Cos(lon1, ref pj_Error) - MyMath.Sin(lat1, ref pj_Error) * MyMath.Cos(lat2, ref pj_Error) * MyMath.Cos(lon2, ref pj_Error), MyMath.Sin(lat1, ref pj_Error) * MyMath.Cos(lat2, ref pj_Error) * MyMath.Sin(lon2, ref pj_Error) - MyMath.Cos(lat1, ref pj_Error) * MyMath.Sin(lat2, ref pj_Error) * MyMath.Sin(lon1, ref pj_Error), ref pj_Error);
 				// The pole latitude here is derived from the poleLongitude just computed, so these
 				// two assignments must stay in this order.
-				this.poleLatitude = MyMath.Atan(-MyMath.Cos(this.poleLongitude - lon1, ref b) / MyMath.Tan(lat1, ref b), ref b);
+				this.poleLatitude = MyMath.Atan(-MyMath.Cos(this.poleLongitude - lon1, ref pj_Error) / MyMath.Tan(lat1, ref pj_Error), ref pj_Error);
 			}
-			if (MyMath.Abs(this.poleLatitude, ref b) > DataConst.EPS10)
+			if (MyMath.Abs(this.poleLatitude, ref pj_Error) > DataConst.EPS10)
 			{
-				this.cosPoleLatitude = MyMath.Cos(this.poleLatitude, ref b);
+				this.cosPoleLatitude = MyMath.Cos(this.poleLatitude, ref pj_Error);
 				// In the setup method, the cached cosPoleLatitude and sinPoleLatitude are set only
 				// when the oblique branch will be chosen. Otherwise they keep double.MinValue from
 				// the constructor. The transverse methods read neither field. This test must stay
 				// identical to the ones in Inv and Fwd, or the oblique methods
 				// could run with those placeholders.
-				this.sinPoleLatitude = MyMath.Sin(this.poleLatitude, ref b);
+				this.sinPoleLatitude = MyMath.Sin(this.poleLatitude, ref pj_Error);
 			}
 			// The outer constants are returned. The linked projection keeps its own object in
 			// linkedProjection.pjConsts.
-			return a;
+			return pjConsts;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal override void Fact(LP a, PJconsts b, Factors c, ref int d)
+		internal override void Fact(LP lp, PJconsts pjConsts, Factors fac, ref int pj_Error)
 		{
 			throw new Exception("The method or operation is not implemented.");
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal override LP Inv(XY a, PJconsts b, ref int c)
+		internal override LP Inv(XY xy, PJconsts pjConsts, ref int pj_Error)
 		{
 			// The same test used at setup time chooses the oblique or transverse formulas. Only
 			// the oblique path needs the cached sine and cosine.
-			if (MyMath.Abs(this.poleLatitude, ref c) > DataConst.EPS10)
+			if (MyMath.Abs(this.poleLatitude, ref pj_Error) > DataConst.EPS10)
 			{
-				return this.ObliqueInverse(a, b, ref c);
+				return this.ObliqueInverse(xy, pjConsts, ref pj_Error);
 			}
-			return this.TransverseInverse(a, b, ref c);
+			return this.TransverseInverse(xy, pjConsts, ref pj_Error);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal override XY Fwd(LP a, PJconsts b, ref int c)
+		internal override XY Fwd(LP lp, PJconsts pjConsts, ref int pj_Error)
 		{
-			if (MyMath.Abs(this.poleLatitude, ref c) > DataConst.EPS10)
+			if (MyMath.Abs(this.poleLatitude, ref pj_Error) > DataConst.EPS10)
 			{
-				return this.ObliqueForward(a, b, ref c);
+				return this.ObliqueForward(lp, pjConsts, ref pj_Error);
 			}
-			return this.TransverseForward(a, b, ref c);
+			return this.TransverseForward(lp, pjConsts, ref pj_Error);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private XY ObliqueForward(LP a, PJconsts b, ref int c)
+		private XY ObliqueForward(LP lp, PJconsts pjConsts, ref int pj_Error)
 		{
 			// In the oblique forward method, cosLam, sinPhi and cosPhi are taken from the input
 			// before either field is overwritten. The latitude formula needs the pre-rotation
 			// values.
-			double cosLam = MyMath.Cos(a.lam, ref c);
-			double sinPhi = MyMath.Sin(a.phi, ref c);
-			double cosPhi = MyMath.Cos(a.phi, ref c);
+			double cosLam = MyMath.Cos(lp.lam, ref pj_Error);
+			double sinPhi = MyMath.Sin(lp.phi, ref pj_Error);
+			double cosPhi = MyMath.Cos(lp.phi, ref pj_Error);
 			// The rotated longitude is offset by poleLongitude before being passed through
 			// ComFunc.Adjlon.
-			a.lam = ComFunc.Adjlon(ComFunc.aatan2(cosPhi * MyMath.Sin(a.lam, ref c), this.sinPoleLatitude * cosPhi * cosLam + this.cosPoleLatitude * sinPhi, ref c) + this.poleLongitude, ref c);
-			a.phi = ComFunc.aasin(this.sinPoleLatitude * sinPhi - this.cosPoleLatitude * cosPhi * cosLam, ref c);
-			// The b argument is not used. The linked projection always runs with its own
+			lp.lam = ComFunc.Adjlon(ComFunc.aatan2(cosPhi * MyMath.Sin(lp.lam, ref pj_Error), this.sinPoleLatitude * cosPhi * cosLam + this.cosPoleLatitude * sinPhi, ref pj_Error) + this.poleLongitude, ref pj_Error);
+			lp.phi = ComFunc.aasin(this.sinPoleLatitude * sinPhi - this.cosPoleLatitude * cosPhi * cosLam, ref pj_Error);
+			// The pjConsts argument is not used. The linked projection always runs with its own
 			// constants.
-			return this.linkedProjection.Fwd(a, this.linkedProjection.pjConsts, ref c);
+			return this.linkedProjection.Fwd(lp, this.linkedProjection.pjConsts, ref pj_Error);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private XY TransverseForward(LP a, PJconsts b, ref int c)
+		private XY TransverseForward(LP lp, PJconsts pjConsts, ref int pj_Error)
 		{
-			double cosPhi = MyMath.Cos(a.phi, ref c);
-			double cosLam = MyMath.Cos(a.lam, ref c);
+			double cosPhi = MyMath.Cos(lp.phi, ref pj_Error);
+			double cosLam = MyMath.Cos(lp.lam, ref pj_Error);
 			// The latitude field is read here before the next line overwrites it. cosPhi and
 			// cosLam were cached for the same reason.
-			a.lam = ComFunc.Adjlon(ComFunc.aatan2(cosPhi * MyMath.Sin(a.lam, ref c), MyMath.Sin(a.phi, ref c), ref c) + this.poleLongitude, ref c);
-			a.phi = ComFunc.aasin(-cosPhi * cosLam, ref c);
-			return this.linkedProjection.Fwd(a, this.linkedProjection.pjConsts, ref c);
+			lp.lam = ComFunc.Adjlon(ComFunc.aatan2(cosPhi * MyMath.Sin(lp.lam, ref pj_Error), MyMath.Sin(lp.phi, ref pj_Error), ref pj_Error) + this.poleLongitude, ref pj_Error);
+			lp.phi = ComFunc.aasin(-cosPhi * cosLam, ref pj_Error);
+			return this.linkedProjection.Fwd(lp, this.linkedProjection.pjConsts, ref pj_Error);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private LP ObliqueInverse(XY a, PJconsts b, ref int c)
+		private LP ObliqueInverse(XY xy, PJconsts pjConsts, ref int pj_Error)
 		{
 			LP result = default(LP);
-			result = this.linkedProjection.Inv(a, this.linkedProjection.pjConsts, ref c);
+			result = this.linkedProjection.Inv(xy, this.linkedProjection.pjConsts, ref pj_Error);
 			// A longitude of double.PositiveInfinity from the linked inverse is returned as is,
 			// with no rotation applied.
 			if (result.lam != double.PositiveInfinity)
@@ -614,32 +614,32 @@ namespace NorvoTix.MapKit.Layers {
 				// The compound assignment shifts the stored longitude by poleLongitude and takes
 				// the cosine of the shifted value. The longitude formula below reads that shifted
 				// value, so the subtraction must stay in place.
-				double cosLam = MyMath.Cos(result.lam -= this.poleLongitude, ref c);
-				double sinPhi = MyMath.Sin(result.phi, ref c);
-				double cosPhi = MyMath.Cos(result.phi, ref c);
+				double cosLam = MyMath.Cos(result.lam -= this.poleLongitude, ref pj_Error);
+				double sinPhi = MyMath.Sin(result.phi, ref pj_Error);
+				double cosPhi = MyMath.Cos(result.phi, ref pj_Error);
 				// sinPhi and cosPhi were cached before this overwrite. The longitude line below
 				// depends on the unrotated latitude.
-				result.phi = ComFunc.aasin(this.sinPoleLatitude * sinPhi + this.cosPoleLatitude * cosPhi * cosLam, ref c);
-				result.lam = ComFunc.aatan2(cosPhi * MyMath.Sin(result.lam, ref c), this.sinPoleLatitude * cosPhi * cosLam - this.cosPoleLatitude * sinPhi, ref c);
+				result.phi = ComFunc.aasin(this.sinPoleLatitude * sinPhi + this.cosPoleLatitude * cosPhi * cosLam, ref pj_Error);
+				result.lam = ComFunc.aatan2(cosPhi * MyMath.Sin(result.lam, ref pj_Error), this.sinPoleLatitude * cosPhi * cosLam - this.cosPoleLatitude * sinPhi, ref pj_Error);
 			}
 			return result;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private LP TransverseInverse(XY a, PJconsts b, ref int c)
+		private LP TransverseInverse(XY xy, PJconsts pjConsts, ref int pj_Error)
 		{
 			LP result = default(LP);
-			result = this.linkedProjection.Inv(a, this.linkedProjection.pjConsts, ref c);
+			result = this.linkedProjection.Inv(xy, this.linkedProjection.pjConsts, ref pj_Error);
 			if (result.lam != double.PositiveInfinity)
 			{
-				double cosPhi = MyMath.Cos(result.phi, ref c);
+				double cosPhi = MyMath.Cos(result.phi, ref pj_Error);
 				// The shifted longitude is kept in a local. The next line overwrites the field
 				// while the latitude line still needs lam.
 				double lam = result.lam - this.poleLongitude;
 				// The latitude field is read here before the following line replaces it, so these
 				// two assignments must not be swapped.
-				result.lam = ComFunc.aatan2(cosPhi * MyMath.Sin(lam, ref c), -MyMath.Sin(result.phi, ref c), ref c);
-				result.phi = ComFunc.aasin(cosPhi * MyMath.Cos(lam, ref c), ref c);
+				result.lam = ComFunc.aatan2(cosPhi * MyMath.Sin(lam, ref pj_Error), -MyMath.Sin(result.phi, ref pj_Error), ref pj_Error);
+				result.phi = ComFunc.aasin(cosPhi * MyMath.Cos(lam, ref pj_Error), ref pj_Error);
 			}
 			return result;
 		}
