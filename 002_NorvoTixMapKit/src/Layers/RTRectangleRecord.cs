@@ -56,17 +56,17 @@ namespace NorvoTix.MapKit.Layers
         #endregion
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override bool Read(BinaryReader a, bool b)
+        internal override bool Read(BinaryReader reader, bool floatRectangle)
         {
             bool result;
             result = true;
             // The box is read only when the header read succeeded. The data value and the marker
             // are read either way, so the reader always advances past them.
-            result = RECORD_HEADER.Read(a);
-            result = result ? rectangleD.Read(a, b) : result;
-            Data = a.ReadUInt32();
+            result = RECORD_HEADER.Read(reader);
+            result = result ? rectangleD.Read(reader, floatRectangle) : result;
+            Data = reader.ReadUInt32();
             UInt32 marker;
-            marker = a.ReadUInt32();
+            marker = reader.ReadUInt32();
             // The marker 0x0F0F0F0F equals the decimal 252645135 that Write emits. Any mismatch
             // means the stream is out of step with the record layout, and reading stops with an
             // exception instead of returning false.
@@ -78,46 +78,46 @@ namespace NorvoTix.MapKit.Layers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override bool Write(BinaryWriter a, bool b)
+        internal override bool Write(BinaryWriter writer, bool floatRectangle)
         {
             bool result;
             result = true;
-            result = RECORD_HEADER.Write(a);
+            result = RECORD_HEADER.Write(writer);
             // Writing the rectangle normalizes the stored box as a side effect.
-            result = result ? rectangleD.Write(a, b) : result;
-            a.Write(Data);
+            result = result ? rectangleD.Write(writer, floatRectangle) : result;
+            writer.Write(Data);
             UInt32 marker;
             // This is 0x0F0F0F0F, the marker Read expects after the data value.
             marker = 252645135;
-            a.Write(marker);
+            writer.Write(marker);
             return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override bool IsContained(RTRectangle a)
+        internal override bool IsContained(RTRectangle r)
         {
-            return rectangleD.IsWithin(a);
+            return rectangleD.IsWithin(r);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override bool Contains(RTRectangle a)
+        internal override bool Contains(RTRectangle r)
         {
-            return rectangleD.Contains(a);
+            return rectangleD.Contains(r);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override bool Intersects(RTRectangle a)
+        internal override bool Intersects(RTRectangle r)
         {
-            return rectangleD.Intersects(a);
+            return rectangleD.Intersects(r);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal override int Size(bool a)
+        internal override int Size(bool floatRectangle)
         {
             int size;
             // The size is the header size, plus 16 or 32 bytes for the box, plus 4 bytes for the
             // data value and 4 for the marker. It must match the bytes Write produces.
-            size = RTRecordHeader.Size() + RTRectangle.GetSize(a) + 4 + 4;
+            size = RTRecordHeader.Size() + RTRectangle.GetSize(floatRectangle) + 4 + 4;
             return size;
         }
 
