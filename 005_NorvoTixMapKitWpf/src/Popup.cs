@@ -98,7 +98,7 @@ namespace NorvoTix.MapKit.Wpf
         /// </summary>
         public object Content
         {
-            get { return (object)GetValue(ContentProperty); }
+            get { return GetValue(ContentProperty); }
             set { SetValue(ContentProperty, value); }
         }
 

@@ -153,7 +153,7 @@ namespace NorvoTix.MapKit.Controls
         {
             // The root is tagged "MapViewport"; the three values are stored as child elements
             // under it.
-            var xElement = StorageHelper.CreateObjectRoot((object)this, "MapViewport");
+            var xElement = StorageHelper.CreateObjectRoot(this, "MapViewport");
             StorageHelper.AppendDouble(xElement, "Rotation", this.Rotation);
             StorageHelper.AppendDouble(xElement, "WorldScale", this.WorldScale);
             StorageHelper.AppendStorable(xElement, "WorldCenter", this.WorldCenter);

@@ -67,7 +67,7 @@ namespace NorvoTix.MapKit.Geometries
             // run. The result is built fresh, so neither input is changed.
             NetTopologySuite.Geometries.Geometry thisGeometry = GeometryConversion.ConvertToNts(this);
             NetTopologySuite.Geometries.Geometry targetGeometry = GeometryConversion.ConvertToNts(target);
-            var union = (NetTopologySuite.Geometries.Geometry) thisGeometry.Union(targetGeometry);
+            var union = thisGeometry.Union(targetGeometry);
 
             NetTopologySuite.Geometries.GeometryCollection combinedGeometryCollection = union as NetTopologySuite.Geometries.GeometryCollection;
             GeoMultiPolygon geoMultiPolygon = null;
@@ -121,7 +121,7 @@ namespace NorvoTix.MapKit.Geometries
             NetTopologySuite.Geometries.Geometry currentGeometry = GeometryConversion.ConvertToNts(this);
             NetTopologySuite.Geometries.Geometry targetGeometry = GeometryConversion.ConvertToNts(target);
 
-            var intersectionGeometry = (NetTopologySuite.Geometries.Geometry) currentGeometry.Intersection(targetGeometry);
+            var intersectionGeometry = currentGeometry.Intersection(targetGeometry);
 
             NetTopologySuite.Geometries.GeometryCollection combinedGeometryCollection = intersectionGeometry as NetTopologySuite.Geometries.GeometryCollection;
             GeoMultiPolygon geoMultiPolygon = null;
@@ -207,7 +207,7 @@ namespace NorvoTix.MapKit.Geometries
             {
                 if (v is Polygon || v is MultiPolygon)
                 {
-                    GeoAreaBase returnGeometry = (GeoAreaBase) GeometryConversion.ConvertFromNts((NetTopologySuite.Geometries.Geometry) v);
+                    GeoAreaBase returnGeometry = (GeoAreaBase) GeometryConversion.ConvertFromNts(v);
                     if (returnGeometry is GeoPolygon)
                     {
                         returnMultipolygon = new GeoMultiPolygon();
@@ -313,18 +313,18 @@ namespace NorvoTix.MapKit.Geometries
                 }
                 else if (t is Polygon)
                 {
-                    returnMultipolygon.Polygons.Add((GeoPolygon) GeometryConversion.ConvertFromNts((NetTopologySuite.Geometries.Geometry) t));
+                    returnMultipolygon.Polygons.Add((GeoPolygon) GeometryConversion.ConvertFromNts(t));
                 }
                 else if (t is MultiPolygon)
                 {
-                    foreach (var polygon in ((GeoMultiPolygon) GeometryConversion.ConvertFromNts((NetTopologySuite.Geometries.Geometry) t)).Polygons)
+                    foreach (var polygon in ((GeoMultiPolygon) GeometryConversion.ConvertFromNts(t)).Polygons)
                     {
                         returnMultipolygon.Polygons.Add(polygon);
                     }
                 }
                 else if (t is LineString)
                 {
-                    GeoLine geoLine = (GeoLine) GeometryConversion.ConvertFromNts((NetTopologySuite.Geometries.Geometry) t);
+                    GeoLine geoLine = (GeoLine) GeometryConversion.ConvertFromNts(t);
                     // A closed ring needs at least four coordinates with the first equal to the
                     // last. For example, a triangle is A, B, C, A. Shorter lines and open lines
                     // are dropped.

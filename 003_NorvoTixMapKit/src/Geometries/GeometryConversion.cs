@@ -45,9 +45,7 @@ namespace NorvoTix.MapKit.Geometries
             var wkb = geometry.ToWkb(EndianByteOrder.LittleEndian);
 
             var wkbReader = new WKBReader();
-            // The double cast through object is needed because the reader's static return type is
-            // not directly convertible to the engine geometry type.
-            return (NetTopologySuite.Geometries.Geometry)(object)wkbReader.Read(wkb);
+            return wkbReader.Read(wkb);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
