@@ -649,7 +649,7 @@ namespace NorvoTix.MapKit.Layers
             uriBuilder.Append(string.Format("{0}/", this.TileMatrixSet));
             uriBuilder.Append(string.Format("{0}/", drawingLevel));
             uriBuilder.Append(string.Format("{0}/", drawingTile.Row.ToString(CultureInfo.InvariantCulture)));
-            uriBuilder.Append(string.Format("{0}", drawingTile.Column.ToString(CultureInfo.InvariantCulture)));
+            uriBuilder.Append(drawingTile.Column.ToString(CultureInfo.InvariantCulture));
             // For example, a Format of "image/png" yields ".png". A null Format throws here.
             uriBuilder.Append(string.Format(".{0}", this.Format.Split('/').LastOrDefault().ToLowerInvariant()));
 
