@@ -341,9 +341,9 @@ namespace NorvoTix.MapKit.Geometries
                     returnValue = ((GeoEllipse)target).GetDistanceTo(this, sourceUnit, targetUnit);
                     break;
                 default:
-                    // The default branch calls the public GetDistanceTo again with the same
-                    // target; whether this ends depends on the base class.
-                    returnValue = GetDistanceTo(target, sourceUnit, targetUnit);
+                    // Any other type, such as a subclass of a shape above, is measured by the base
+                    // class; calling the public GetDistanceTo would come back here without end.
+                    returnValue = base.GetDistanceToCore(target, sourceUnit, targetUnit);
                     break;
             }
 
