@@ -405,9 +405,9 @@ namespace NorvoTix.MapKit.Geometries
                     // arguments are in the opposite order from the private overloads.
                     return ((GeoEllipse)target).GetDistanceTo(this, sourceUnit, targetUnit);
                 default:
-                    // The default case calls the public GetDistanceTo, which appears to route back
-                    // into this method for unmatched types.
-                    return GetDistanceTo(target, sourceUnit, targetUnit);
+                    // Unmatched types, such as a subclass of a shape above, are measured by the base
+                    // class; the public GetDistanceTo would route back into this method.
+                    return base.GetDistanceToCore(target, sourceUnit, targetUnit);
             }
         }
 
@@ -571,9 +571,9 @@ namespace NorvoTix.MapKit.Geometries
             {
                 GeoPoint p1 = this;
                 GeoPoint p2 = point;
-                // Degree inputs use the Azimuth utility with the target unit, rather than planar
-                // distance.
-                distance = MeasurementUtils.Azimuth(p1, p2, targetUnit);
+                // Degree inputs use the distance over the earth in the target unit, rather than
+                // planar distance.
+                distance = MeasurementUtils.GetDegreeDistanceFromPoints(p1, p2, targetUnit);
             }
             else
             {
