@@ -172,6 +172,13 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(-21.25, (new DecimalDegreeInfo(-10.5) + new DecimalDegreeInfo(-10.75)).ToDegree(), 9);
         }
 
+        [Fact]
+        public void PointMeasuresToASubclassOfAPoint()
+        {
+            // A grid point is a GeoPoint subclass; (0, 0) to (3, 4) is 5 meters.
+            Assert.Equal(5, new GeoPoint(0, 0).GetDistanceTo(new NorvoTix.MapKit.Layers.GridPoint(3, 4, 1)), 9);
+        }
+
         [Theory]
         [InlineData("", typeof(ArgumentNullException))]
         [InlineData("POINT(1)", typeof(ArgumentException))]
