@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Xml.Linq;
@@ -246,6 +247,24 @@ namespace NorvoTix.MapKit.Utilities
         }
 
         /// <summary>
+        /// Admits only the types a saved object of type T writes: its own type (such as WebProxy) and the Uri and
+        /// ArrayList a WebProxy holds.
+        /// </summary>
+        private sealed class SavedObjectBinder<T> : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !(typeof(T).IsAssignableFrom(type) || type == typeof(Uri) || type == typeof(System.Collections.ArrayList)))
+                {
+                    throw new SerializationException("Unexpected type: " + typeName);
+                }
+
+                return type;
+            }
+        }
+
+        /// <summary>
         /// Reads the object with types.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -253,6 +272,7 @@ namespace NorvoTix.MapKit.Utilities
         {
             T readObject = default(T);
             var binaryFormatter = new BinaryFormatter();
+            binaryFormatter.Binder = new SavedObjectBinder<T>();
             string xml = rootElement.Element(objectName)?.Value;
 
             if (!string.IsNullOrEmpty(xml))
