@@ -7,11 +7,14 @@ namespace System.Data
 {
     /// <summary>
     /// Holds values in two separate places: the string list used by the indexers, and ItemArray.
-    /// Neither one updates the other.
+    /// Setting ItemArray also sets the string list; the indexer setter changes only the string list.
     /// </summary>
     public class DataRow : IKey
     {
         private Collection<string> data;
+
+        // The table whose columns the by-name indexer looks up; set by DataTable.NewRow and DataRowCollection.Add.
+        internal DataTable table;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DataRow()
@@ -24,9 +27,10 @@ namespace System.Data
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                // Returns the stored value equal to columnName, or null. It does not look up by
-                // column.
-                return this.data.FirstOrDefault(c => c == columnName);
+                // Returns the value of the table's column named columnName (ignoring case), or null when
+                // the table has no such column.
+                var columnIndex = this.table.Columns.IndexOf(columnName);
+                return columnIndex < 0 ? null : this.data[columnIndex];
             }
         }
 
@@ -43,7 +47,7 @@ namespace System.Data
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private object[] pItemArray;
 
-        public object[] ItemArray { [MethodImpl(MethodImplOptions.NoInlining)] get => pItemArray; [MethodImpl(MethodImplOptions.NoInlining)] set => pItemArray = value; }
+        public object[] ItemArray { [MethodImpl(MethodImplOptions.NoInlining)] get => pItemArray; [MethodImpl(MethodImplOptions.NoInlining)] set { pItemArray = value; data = new Collection<string>(value.Select(v => v?.ToString()).ToList()); } }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetKey()
