@@ -17,12 +17,14 @@ namespace System.Data
 
         public DataColumnCollection Columns { [MethodImpl(MethodImplOptions.NoInlining)] get => columns; [MethodImpl(MethodImplOptions.NoInlining)] set => columns = value; }
 
-        public DataRowCollection Rows { [MethodImpl(MethodImplOptions.NoInlining)] get => rows; [MethodImpl(MethodImplOptions.NoInlining)] set => rows = value; }
+        // The rows added through the collection take this table, whose columns their by-name reads look up.
+        public DataRowCollection Rows { [MethodImpl(MethodImplOptions.NoInlining)] get => rows; [MethodImpl(MethodImplOptions.NoInlining)] set { rows = value; if (rows != null) rows.table = this; } }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal DataRow NewRow()
         {
             var row = new DataRow();
+            row.table = this;
             return row;
         }
 
