@@ -208,9 +208,11 @@ namespace NorvoTix.MapKit.Layers
             var offsetOfShapeRecordInSHPFile = (id - 1) * recordLength + headerLength;
 
             // Skips the 4-byte offset and zeroes only the content length, which marks the entry as
-            // deleted while the file keeps its size.
+            // deleted while the file keeps its size. The cache may hold the old entry, so it is
+            // dropped.
             this.indexFileHandling.Seek(offsetOfShapeRecordInSHPFile + 4);
             this.indexFileHandling.WriteInt32(0, EndianByteOrder.BigEndian);
+            this.ClearIndexCache();
         }
 
         /// <summary>
@@ -246,8 +248,10 @@ namespace NorvoTix.MapKit.Layers
             var offsetOfShapeRecordInSHPFile = headerLength + (record.Id - 1) * recordLength;
             indexFileHandling.Seek(offsetOfShapeRecordInSHPFile);
             // Exactly recordLength bytes are written, matching the 8 bytes produced by the
-            // record's GetBytes.
+            // record's GetBytes. The cache may hold the old entry or end before the new one, so it
+            // is dropped.
             indexFileHandling.WriteBytes(record.GetBytes(), recordLength);
+            this.ClearIndexCache();
         }
 
         /// <summary>
@@ -279,8 +283,8 @@ namespace NorvoTix.MapKit.Layers
             indexCacheStartPosition = (recordIndex - 1) * recordLength + headerLength;
 
             this.indexFileHandling.Seek(indexCacheStartPosition);
-            // Near the end of the file fewer than cacheLength bytes may come back; reads past the
-            // buffer then fail.
+            // Near the end of the file fewer than cacheLength bytes may come back; every write
+            // drops the cache, so no counted entry lies past them.
             var memoryStream = new MemoryStream(this.indexFileHandling.ReadBytes(cacheLength));
             indexCacheReader = new BinaryReader(memoryStream);
         }
