@@ -305,6 +305,12 @@ namespace NorvoTix.MapKit.Layers
                         uniformDataType = UnifiedColumnType.Text;
                         break;
 
+                    case DbfColumnType.Number:
+                    case DbfColumnType.Float:
+                    case DbfColumnType.Integer:
+                        uniformDataType = UnifiedColumnType.Number;
+                        break;
+
                     case DbfColumnType.Boolean:
                         uniformDataType = UnifiedColumnType.Boolean;
                         break;
@@ -419,13 +425,12 @@ namespace NorvoTix.MapKit.Layers
             string rdsFilePath = Path.ChangeExtension(filePath, ".rds");
 
             // The index is rebuilt only when the rdx or rds file is missing, or when overwrite is
-            // set. Its data type follows shapefileType, which Open resets and only
-            // GetShapefileType fills in.
+            // set. Its data type follows the file's shape type.
             if ((File.Exists(rdxFilePath) && File.Exists(rdsFilePath)) == false || overwrite)
             {
                 // Points use a point index and everything else uses a rectangle index, to match
                 // Create and OpenCore.
-                rtreeIndex.DataType = shapefileType == ShapefileType.Point ? RtreeIndexDataType.Point : RtreeIndexDataType.Rectangle;
+                rtreeIndex.DataType = GetShapefileType() == ShapefileType.Point ? RtreeIndexDataType.Point : RtreeIndexDataType.Rectangle;
                 rtreeIndex.Build(shapefile.GetRecordBounds());
                 rtreeIndex.Open(true);
             }
