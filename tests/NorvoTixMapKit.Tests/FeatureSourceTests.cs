@@ -57,10 +57,41 @@ namespace NorvoTix.MapKit.Tests
             using (var index = new RtreeIndex(Path.ChangeExtension(path, ".rdx")))
             {
                 index.Open();
+                Assert.Equal(RtreeIndexDataType.Point, index.DataType);
                 Assert.Equal(3, index.GetCount());
                 Assert.Equal(new[] { "1", "2" }, index.GetRecordsIntersecting(new GeoBound(0, 0, 5, 5)).Select(r => r.Id).OrderBy(id => id));
                 Assert.Equal("3", index.GetIdsNearestTo(new GeoPoint(9, 9), 1).Single().Id);
             }
+        }
+
+        [Fact]
+        public void ShapefileReadsEachEntryAsLastWrittenAfterReadingItsNeighbours()
+        {
+            using (var shapefile = new Shapefile(CreateCities(), FileAccess.ReadWrite))
+            {
+                shapefile.Open();
+                // Reading id 1 reads the .shx entries from id 1 on, so the entries written and
+                // read after it fall in what was read.
+                Assert.NotNull(shapefile.GetRecord(1));
+                shapefile.AppendRecord(new GeoPoint(4, 4));
+                shapefile.EditRecord(3, new GeoPoint(7, 7));
+                Assert.Equal(new double[] { 2, 7, 4 }, Enumerable.Range(2, 3).Select(id => ((GeoPoint)shapefile.GetRecord(id).Geometry).X));
+
+                Assert.NotNull(shapefile.GetRecord(1));
+                shapefile.RemoveRecord(2);
+                Assert.Null(shapefile.GetRecord(2));
+                Assert.Throws<IOException>(() => shapefile.EditRecord(2, new GeoPoint(5, 5)));
+            }
+        }
+
+        [Fact]
+        public void DbfNumericColumnsConvertToUnifiedNumberColumns()
+        {
+            var columns = new[] { new DbfColumn("NAME", DbfColumnType.Character, 10, 0), new DbfColumn("POP", DbfColumnType.Number, 8, 0), new DbfColumn("AREA", DbfColumnType.Float, 12, 3), new DbfColumn("RANK", DbfColumnType.Integer, 4, 0) };
+
+            Assert.Equal(
+                new[] { UnifiedColumnType.Text, UnifiedColumnType.Number, UnifiedColumnType.Number, UnifiedColumnType.Number },
+                new ShapefileSource().ConvertToUnifiedColumns(columns).Select(c => c.ColumnType));
         }
 
         [Fact]
