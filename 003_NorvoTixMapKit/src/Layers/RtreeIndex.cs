@@ -322,15 +322,15 @@ namespace NorvoTix.MapKit.Layers
             int successCount = 0;
             foreach (var bound in bounds)
             {
-                // An update deletes whatever entry matches the bound's rectangle and inserts the
-                // new one only if that delete succeeded; bounds with no match are skipped and not
-                // counted.
-                bool deleteResult = this.Delete(bound);
+                // An update deletes the entry stored for the bound's id and inserts the new one,
+                // as a point or rectangle by the data type, only if that delete succeeded; bounds
+                // with no match are skipped and not counted.
+                bool deleteResult = this.Remove(bound.Id) > 0;
                 if (deleteResult)
                 {
                     // The result of the insert is not checked, so the count reflects successful
                     // deletes.
-                    this.Insert(bound, bound.Id);
+                    this.Insert(bound);
                     successCount++;
                 }
             }
