@@ -284,15 +284,14 @@ namespace NorvoTix.MapKit.Layers
             int successCount = 0;
             foreach (var featureId in featureIds)
             {
-                // Ids must be integer strings; anything else makes int.Parse throw partway
-                // through, after earlier removals are already done.
-                var id = int.Parse(featureId, NumberFormatInfo.InvariantInfo);
-                RTRecord resultRecord = GetRooteDataPage().IdFind(id);
+                // The record is looked up by its feature id and then removed as stored, point or
+                // rectangle, because the tree finds entries by location and not by id.
+                ArrayList records = new ArrayList();
+                this.GetRooteDataPage().CollectRecords(ref records);
+                RTRecord resultRecord = records.Cast<RTRecord>().FirstOrDefault(r => this.rtreeIdsFile.QueryById((int)r.Data) == featureId);
                 if (resultRecord != null)
                 {
-                    // Removal goes by the record's rectangle, so the entry removed is whichever
-                    // one matches that rectangle.
-                    bool flag = this.RTreeRemoveOnlyOne(RTHelpFunc.ConvertToBound(resultRecord.GetRectangle()));
+                    bool flag = this.GetRooteDataPage().Remove(resultRecord);
                     if (flag)
                     {
                         successCount++;
@@ -354,13 +353,14 @@ namespace NorvoTix.MapKit.Layers
             int updateCount = 0;
             foreach (var bound in bounds)
             {
-                // The bound is reinserted only when a matching rectangle was removed; the
-                // reinsert's result is not checked, and the count still goes up.
-                bool isOneElement = this.RTreeRemoveOnlyOne(bound);
+                // The bound is reinserted, as a point or rectangle by the data type, only when the
+                // entry stored for its id was removed; the reinsert's result is not checked, and
+                // the count still goes up.
+                bool isOneElement = this.Remove(bound.Id) > 0;
 
                 if (isOneElement)
                 {
-                    this.RTreeInsertOnlyOne(bound, bound.Id);
+                    this.Insert(bound);
                     updateCount++;
                 }
             }
