@@ -189,9 +189,9 @@ namespace NorvoTix.MapKit.Layers
 
                 if (bFind)
                 {
-                    // The id is read using the record's position within this leaf as the block
-                    // number.
-                    string id = idsEngine.GetId(idx);
+                    // The id is read from the block stored in the record's Data, while idx keeps
+                    // the record's position within this leaf for the removal.
+                    string id = idsEngine.GetId((int)rec.Data);
                     leaves.Add(new RTLeafInfo(leafToDel, idx, id));
                 }
             }
