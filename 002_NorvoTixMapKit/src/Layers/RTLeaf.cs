@@ -181,7 +181,7 @@ internal class RTLeaf : RTNode
 
     /// <summary>
     /// Unlike the single lookup, this collects every matching record and pairs each position with
-    /// the id the ids engine holds for it.
+    /// the id the ids engine holds for the block stored in its Data.
     /// </summary>
     internal override void GetRecordIndexInTree(RTRecord aRecord, Collection<RTLeafInfo> leaves, RTIdsEngine idsEngine) {
         bool returnData = false;
@@ -212,7 +212,7 @@ internal class RTLeaf : RTNode
             }
 
             if (returnData) {
-                var fid = idsEngine.GetString(pos);
+                var fid = idsEngine.GetString((int)record.Data);
                 leaves.Add(new RTLeafInfo(leaf, pos, fid));
             }
         }
