@@ -206,12 +206,13 @@ namespace NorvoTix.MapKit.Layers
         }
         /// <summary>
         /// Reads from the start of the stream whatever its position, so the stream must be
-        /// seekable. Loads into the existing tree.
+        /// seekable. Replaces any existing tree, as Load from a file does.
         /// </summary>
         public void Load(Stream stream)
         {
             stream.Seek(0, SeekOrigin.Begin);
             var reader = new BinaryReader(stream);
+            concrete = new Quadtree();
             concrete.ReadFrom(reader, ReadSpatialIndexNode);
         }
         public void Save(string filePath)
