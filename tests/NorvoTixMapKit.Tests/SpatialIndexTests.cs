@@ -80,6 +80,34 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Theory]
+        [InlineData(RtreeIndexDataType.Rectangle)]
+        [InlineData(RtreeIndexDataType.Point)]
+        public void RtreeIndexUpdateMovesAFeatureToItsNewBound(RtreeIndexDataType dataType)
+        {
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(Path.Combine(folder, "moved.rdx"), dataType))
+            {
+                index.Open();
+                index.Insert(new[] { Bound("1", 0, 0, 1, 1), Bound("2", 5, 5, 6, 6) });
+                Assert.Equal(1, index.Update(Bound("1", 8, 8, 9, 9)));
+                index.Flush();
+                Assert.Equal(new[] { "1" }, index.GetRecordsIntersecting(new GeoBound(7, 7, 10, 10)).Select(r => r.Id));
+                Assert.Empty(index.GetRecordsIntersecting(new GeoBound(-1, -1, 2, 2)));
+            }
+        }
+
+        [Fact]
+        public void RtreeIndexRemovesARecordByIdStoredAfterALongerId()
+        {
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(Path.Combine(folder, "byid.rdx"), RtreeIndexDataType.Rectangle))
+            {
+                index.Open();
+                index.Insert(new[] { Bound("a-longer-feature-id", 0, 0, 1, 1), Bound("b", 5, 5, 6, 6) });
+                index.RemoveRecordById(new GeoBound(5, 5, 6, 6), "b");
+                Assert.Equal(new[] { "a-longer-feature-id" }, index.GetRecordsIntersecting(new GeoBound(0, 0, 10, 10)).Select(r => r.Id));
+            }
+        }
+
+        [Theory]
         // The query holds the whole tree: every record lies inside it.
         [InlineData(0, 0, 20, 20)]
         // The query lies within one node's box: that node's records are still outside it.
@@ -114,6 +142,12 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(new[] { "line", "point" }, loaded.GetRecordsIntersecting(search).Select(r => r.Id).OrderBy(id => id));
             Assert.Equal(1, loaded.Remove(new[] { "point" }));
             Assert.Equal(new[] { "line" }, loaded.GetRecordsIntersecting(search).Select(r => r.Id));
+
+            var stream = new MemoryStream();
+            index.Save(stream);
+            var fromStream = new QuadtreeIndex();
+            fromStream.Load(stream);
+            Assert.Equal(new[] { "line", "point" }, fromStream.GetRecordsIntersecting(search).Select(r => r.Id).OrderBy(id => id));
         }
 
         [Fact]
