@@ -928,12 +928,12 @@ static void FindRectRecordLeaves(RTRecord rec, RTNode subNode, Collection<RTLeaf
 			{
 				RTLeaf leaf = null;
 				int recIndex = -1;
-				// The location match yields a leaf index, and the ID engine maps that index to a
-				// feature ID.
+				// The location match yields a leaf and the record's position in it; the ID engine
+				// maps the block stored in that record to a feature ID.
 				var isDeleted = subNode.FindLeaf(rec, ref recIndex, out leaf);
 				if(isDeleted)
 				{
-					var featureId = idsEngine.GetId(recIndex);
+					var featureId = idsEngine.GetId((int)leaf.GetRecord(recIndex).Data);
 					leaves.Add(new RTLeafInfo(leaf, recIndex, featureId));
 				}
 			}
@@ -952,7 +952,7 @@ static void FindPointRecordLeaves(RTRecord rec, RTNode subNode, Collection<RTLea
 				var isDeleted = subNode.FindLeaf(rec, ref recIndex, out leaf);
 				if(isDeleted)
 				{
-					var featureId = idsEngine.GetId(recIndex);
+					var featureId = idsEngine.GetId((int)leaf.GetRecord(recIndex).Data);
 					leaves.Add(new RTLeafInfo(leaf, recIndex, featureId));
 				}
 
