@@ -1193,8 +1193,9 @@ namespace NorvoTix.MapKit.Layers
                 bool success = node.TryGetRecordIndexInTree(recordToFind, ref recNumber, out leaf);
                 if (success)
                 {
-                    // The identifier is resolved from the record's position within its leaf.
-                    string id = idsEngine.GetId(recNumber);
+                    // The identifier is resolved from the block stored in the record at that position
+                    // within its leaf.
+                    string id = idsEngine.GetId((int)leaf.GetRecord(recNumber).Data);
                     leaves.Add(new RTLeafInfo(leaf, recNumber, id));
                 }
             }
@@ -1218,7 +1219,7 @@ namespace NorvoTix.MapKit.Layers
                 bool success = node.TryGetRecordIndexInTree(recordToFind, ref recPosition, out leaf);
                 if (success)
                 {
-                    string id = idsEngine.GetId(recPosition);
+                    string id = idsEngine.GetId((int)leaf.GetRecord(recPosition).Data);
                     leaves.Add(new RTLeafInfo(leaf, recPosition, id));
                 }
             }
