@@ -107,6 +107,19 @@ namespace NorvoTix.MapKit.Tests
             }
         }
 
+        [Fact]
+        public void RtreeIndexRemovesARecordByIdFromALeafBelowTheRoot()
+        {
+            var bounds = Enumerable.Range(0, 400).Select(i => Bound(i.ToString(), i % 20, i / 20, i % 20 + 0.5, i / 20 + 0.5)).ToArray();
+            using (RtreeIndex index = RtreeIndex.CreateEmptyIndexFile(Path.Combine(folder, "deep.rdx"), RtreeIndexDataType.Rectangle))
+            {
+                index.Open();
+                index.Insert(bounds);
+                index.RemoveRecordById(new GeoBound(7, 0, 7.5, 0.5), "7");
+                Assert.Equal(bounds.Select(b => b.Id).Where(id => id != "7").OrderBy(id => id), index.GetRecordsIntersecting(new GeoBound(-1, -1, 21, 21)).Select(r => r.Id).OrderBy(id => id));
+            }
+        }
+
         [Theory]
         // The query holds the whole tree: every record lies inside it.
         [InlineData(0, 0, 20, 20)]
