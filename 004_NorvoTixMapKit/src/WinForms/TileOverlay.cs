@@ -117,7 +117,11 @@ namespace NorvoTix.MapKit.WinForms
                     DrawBitmap(mapInfo);
                     return;
                 case TileMode.MultiTile:
-                    DrawTile(mapInfo);
+                    // The tile tasks remove their finished tiles from _loadingTiles on worker threads.
+                    lock (_loadingTiles)
+                    {
+                        DrawTile(mapInfo);
+                    }
                     return;
             }
         }
@@ -279,7 +283,10 @@ namespace NorvoTix.MapKit.WinForms
                                     _cache.Add(item.Column, item.Row, item.Zoom, ghostTileItem);
                                 }
 
-                                _loadingTiles.Remove(item);
+                                lock (_loadingTiles)
+                                {
+                                    _loadingTiles.Remove(item);
+                                }
                             }, tokenSource.Token);
 
                             Tiles.Add(_loadingTiles[item]);
@@ -369,8 +376,11 @@ namespace NorvoTix.MapKit.WinForms
         {
             _tiles.ForEach(t => t.Dispose());
             _tiles.Clear();
-            _loadingTiles.ForEach(t => t.Value.Cancel());
-            _loadingTiles.Clear();
+            lock (_loadingTiles)
+            {
+                _loadingTiles.ForEach(t => t.Value.Cancel());
+                _loadingTiles.Clear();
+            }
             _cache.Clear();
         }
 
