@@ -128,8 +128,10 @@ namespace NorvoTix.MapKit.iOS
         {
             GeoBound drawingBound = mapInfo.CurrentBound.GetRotation((float)mapInfo.Rotation).GetBound();
             // Tiles at another zoom or outside the view are removed unless KeepExistingTiles is
-            // set and the zoom has not changed; in that case the existing tiles are only moved.
-            if (this.panningTilesStrategy != PanningTilesStrategy.KeepExistingTiles || mapInfo.ScaleLevelIndex != MapInfo.ScaleLevelIndex)
+            // set and tiles of this zoom are shown; in that case the existing tiles are only moved.
+            // MapInfo already holds this draw's view, so the zoom of the tiles shown tells whether
+            // the zoom has changed.
+            if (this.panningTilesStrategy != PanningTilesStrategy.KeepExistingTiles || !this.activeTilesCache.Any(i => i.Zoom == mapInfo.ScaleLevelIndex))
             {
                 foreach (TileContainer tile in this.activeTilesCache.Where(i => i.Zoom != mapInfo.ScaleLevelIndex || i.Bound.Disjoints(drawingBound)).ToList())
                 {
@@ -142,9 +144,9 @@ namespace NorvoTix.MapKit.iOS
                 this.RepositionTile(tile, mapInfo);
             }
 
-            // With KeepExistingTiles at an unchanged zoom, no new tiles are requested for the
-            // newly exposed area.
-            if (mapInfo.ScaleLevelIndex == MapInfo.ScaleLevelIndex && this.panningTilesStrategy == PanningTilesStrategy.KeepExistingTiles)
+            // With KeepExistingTiles while tiles of this zoom are shown, no new tiles are requested
+            // for the newly exposed area; after an invalidation or a zoom change the view is loaded.
+            if (this.activeTilesCache.Any(i => i.Zoom == mapInfo.ScaleLevelIndex) && this.panningTilesStrategy == PanningTilesStrategy.KeepExistingTiles)
             {
                 return;
             }
