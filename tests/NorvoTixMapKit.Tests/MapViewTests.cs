@@ -252,6 +252,29 @@ namespace NorvoTix.MapKit.Tests
             Assert.All(tiles, t => Assert.Equal((256, 256), ((int)t.Image.CGImage.Width, (int)t.Image.CGImage.Height)));
         }
 
+        [Fact]
+        public void KeepExistingTilesKeepsThePannedTilesAndLoadsAfterARefreshOrAZoom()
+        {
+            MapView map = CreateMap();
+            map.AddStaticLayers(Parcels());
+            var overlay = map.Overlays.OfType<LayerOverlay>().Single();
+            Func<int, int> tilesAt = zoom => overlay.Container.Subviews.OfType<TileContainer>().Count(t => t.Zoom == zoom);
+            map.ZoomTo(tenMetresAPoint);
+            int level = GeoCommonHelper.GetSnappedScaleIndex(map.CurrentScale, map.Scales.GetScales());
+            int shown = tilesAt(level);
+            overlay.PanningTilesStrategy = PanningTilesStrategy.KeepExistingTiles;
+
+            // panning keeps the tiles shown and requests none for the uncovered edge
+            map.ZoomTo(new GeoBound(3000, 0, 7000, 3000));
+            Assert.Equal(shown, overlay.Container.Subviews.OfType<TileContainer>().Count());
+
+            overlay.Refresh();
+            Assert.NotEqual(0, tilesAt(level));
+
+            map.ZoomIn();
+            Assert.NotEqual(0, tilesAt(level + 1));
+        }
+
         private static MapView CreateMap()
         {
             return new MapView(new CGRect(0, 0, 400, 300)) { MapUnit = GeoUnit.Meter };
