@@ -260,10 +260,11 @@ namespace NorvoTix.MapKit.Wpf
             // brings into sight are covered.
             GeoBound drawingBound = mapInfo.CurrentBound.GetRotation(mapInfo.Rotation).GetBound();
 
-            // Unless the strategy is KeepExistingTiles and the scale level is the same, tiles
-            // at another zoom or outside the view are cancelled and removed.
+            // Unless the strategy is KeepExistingTiles and tiles of this scale level are shown,
+            // tiles at another zoom or outside the view are cancelled and removed. MapInfo already
+            // holds this draw's view, so the zoom of the tiles shown tells whether the level changed.
             if (!(this.PanningTilesStrategy == PanningTilesStrategy.KeepExistingTiles
-                  && mapInfo.ScaleLevelIndex == this.MapInfo.ScaleLevelIndex))
+                  && this._tiles.Any(i => i.Zoom == mapInfo.ScaleLevelIndex)))
             {
                 // cancel all out side tiles and remove them
                 foreach (TileContainer tile in this._tiles.Where(i => i.Zoom != mapInfo.ScaleLevelIndex || i.Bound.Disjoints(drawingBound)).ToList())
@@ -278,9 +279,10 @@ namespace NorvoTix.MapKit.Wpf
                 RepositionTiles(tile, mapInfo);
             }
 
-            // With KeepExistingTiles at an unchanged scale level, existing tiles are only
-            // moved and no new tiles are requested.
-            if (mapInfo.ScaleLevelIndex == this.MapInfo.ScaleLevelIndex && this.PanningTilesStrategy == PanningTilesStrategy.KeepExistingTiles)
+            // With KeepExistingTiles while tiles of this scale level are shown, existing tiles are
+            // only moved and no new tiles are requested; after an invalidation or a zoom change the
+            // view is loaded.
+            if (this._tiles.Any(i => i.Zoom == mapInfo.ScaleLevelIndex) && this.PanningTilesStrategy == PanningTilesStrategy.KeepExistingTiles)
             {
                 return;
             }
