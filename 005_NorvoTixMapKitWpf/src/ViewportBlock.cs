@@ -274,13 +274,22 @@ namespace NorvoTix.MapKit.Wpf
                     p = this.projection.ConvertToTarget(p);
                     b = this.projection.ConvertToTarget(b);
                 }
-                // These label writes assume the template has been applied; a bound change arriving
-                // before then would hit null labels.
-                this.centerLabel.Text = $"Center : {p.ToString(DecimalDegreeFormat.DegreesMinutesSeconds, 0)}";
+                // A label is skipped while it does not exist: before the template is applied or
+                // when the template has no such part.
+                if (this.centerLabel != null)
+                {
+                    this.centerLabel.Text = $"Center : {p.ToString(DecimalDegreeFormat.DegreesMinutesSeconds, 0)}";
+                }
                 // The snapped index is zero-based, so one is added to show zoom levels from 01; a
                 // scale of 1234567.8 prints as "1,234,568 : 1" in the current culture.
-                this.scaleLabel.Text = $"Zoom {(GeoCommonHelper.GetSnappedScaleIndex(map.Viewport.WorldScale, map.Scales.GetScales()) + 1):D2} ({map.Viewport.WorldScale:N0} : 1)";
-                this.boundLabel.Text = $"Bound : {new GeoPoint(b.UpperLeft).ToString(DecimalDegreeFormat.DegreesMinutesSeconds, 0)} {new GeoPoint(b.LowerRight).ToString(DecimalDegreeFormat.DegreesMinutesSeconds, 0)}";
+                if (this.scaleLabel != null)
+                {
+                    this.scaleLabel.Text = $"Zoom {(GeoCommonHelper.GetSnappedScaleIndex(map.Viewport.WorldScale, map.Scales.GetScales()) + 1):D2} ({map.Viewport.WorldScale:N0} : 1)";
+                }
+                if (this.boundLabel != null)
+                {
+                    this.boundLabel.Text = $"Bound : {new GeoPoint(b.UpperLeft).ToString(DecimalDegreeFormat.DegreesMinutesSeconds, 0)} {new GeoPoint(b.LowerRight).ToString(DecimalDegreeFormat.DegreesMinutesSeconds, 0)}";
+                }
             }
         }
 
