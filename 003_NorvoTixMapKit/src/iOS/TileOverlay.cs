@@ -35,7 +35,11 @@ namespace NorvoTix.MapKit.iOS
 
         public int TileSize { get; set; }
 
-        public int GhostLevelCount { get; set; }
+        public int GhostLevelCount
+        {
+            get { return (int)this.ghostLevelCount; }
+            set { this.ghostLevelCount = (uint)value; }
+        }
 
         public int TotalTileCount
         {
@@ -265,9 +269,8 @@ namespace NorvoTix.MapKit.iOS
 
         private void DrawGhostTile(TileContainer tile, MapInfo mapInfo)
         {
-            // Subtracts the ghost level count, which starts at int.MaxValue and is not tied to
-            // GhostLevelCount; the cast gives a large negative start that is clamped to zero, so
-            // every lower zoom level is searched.
+            // Subtracts GhostLevelCount, which starts at int.MaxValue; the start is clamped to zero,
+            // so by default every lower zoom level is searched.
             int startZoomIndex = tile.Zoom - (int)ghostLevelCount;
             if (startZoomIndex < 0)
             {
