@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
 using NorvoTix.MapKit.Symbologies;
@@ -39,7 +40,14 @@ namespace NorvoTix.MapKit.WebApi
                 var cacheDirectory = Path.Combine(string.IsNullOrEmpty(Directory) ? Path.GetTempPath() : Directory, Name ?? string.Empty);
                 if (System.IO.Directory.Exists(cacheDirectory))
                 {
-                    System.IO.Directory.Delete(cacheDirectory, true);
+                    // Without a name the tiles lie in the directory itself, under {scale}/{column}/{row}: only their scale folders are removed.
+                    var ownDirectories = string.IsNullOrEmpty(Name)
+                        ? System.IO.Directory.GetDirectories(cacheDirectory).Where(d => double.TryParse(Path.GetFileName(d), NumberStyles.Float, CultureInfo.InvariantCulture, out var scale) && scale.ToString("F6", CultureInfo.InvariantCulture) == Path.GetFileName(d)).ToArray()
+                        : new[] { cacheDirectory };
+                    foreach (var ownDirectory in ownDirectories)
+                    {
+                        System.IO.Directory.Delete(ownDirectory, true);
+                    }
                 }
             }
             catch (Exception e)
