@@ -134,6 +134,22 @@ namespace NorvoTix.MapKit.Tests
         }
 
         [Fact]
+        public void ClearOfAnUnnamedCacheRemovesOnlyItsScaleFolders()
+        {
+            // Unnamed, the cache keeps its tiles in the directory itself: {Directory}/{scale}/{column}/{row}.png.
+            var cache = new FileTileCache { Directory = folder };
+            cache.Save(new Tile { Scale = 1000, Column = 1, Row = 0, Image = new GeoImage(new Bitmap(8, 8)) });
+            File.WriteAllText(Path.Combine(folder, "other.txt"), "kept");
+            Directory.CreateDirectory(Path.Combine(folder, "12345"));
+            Assert.True(File.Exists(Path.Combine(folder, "1000.000000", "1", "0.png")));
+
+            cache.Clear();
+            Assert.False(Directory.Exists(Path.Combine(folder, "1000.000000")));
+            Assert.True(File.Exists(Path.Combine(folder, "other.txt")));
+            Assert.True(Directory.Exists(Path.Combine(folder, "12345")));
+        }
+
+        [Fact]
         public async Task FeaturesInABoundComeAsIdWktAndFieldValues()
         {
             using (var response = await Get("features?minX=0&minY=0&maxX=60&maxY=60"))
