@@ -235,9 +235,10 @@ namespace NorvoTix.MapKit.Layers
 
             using (var dbObj = CreateDbHelper(sql))
             {
-                // ST_EXTENT yields null on an empty table or when all geometries are null, and
-                // that null is passed to ParseWkb.
-                bound = Geometry.ParseWkb((byte[])dbObj.Command.ExecuteScalar()).GetBound();
+                // ST_EXTENT yields null on an empty table or when all geometries are null; the
+                // bound is then empty, as SqliteSource gives for a table with no indexed row.
+                var extent = dbObj.Command.ExecuteScalar() as byte[];
+                bound = extent == null ? new GeoBound() : Geometry.ParseWkb(extent).GetBound();
             }
 
             return bound;
