@@ -114,6 +114,18 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal("5", source.GetFeatureById("1", RequireColumnsType.All).FieldValues["height"]);
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void BoundOfATableWithNoGeometryIsEmpty(bool nullGeometryRow)
+        {
+            // As SqliteSource gives for a table with no indexed row.
+            string table = CreateRoads();
+            if (nullGeometryRow) Execute($"insert into {table} (name) values ('unplaced')");
+            GeoBound bound = new PostgreSqlSource(connectionString, table, "gid").GetBound();
+            Assert.Equal(new[] { 0.0, 0, 0, 0 }, new[] { bound.MinX, bound.MinY, bound.MaxX, bound.MaxY });
+        }
+
         private string CreateRoads()
         {
             string table = "roads_" + Guid.NewGuid().ToString("N");
