@@ -590,7 +590,8 @@ namespace NorvoTix.MapKit.Layers
             }
             catch (Exception ex)
             {
-                // Only the reason is recorded here, and FailureCount is not changed.
+                // The statement failed as a whole, so every requested id counts as a failure.
+                editingResult.FailureCount += removedFeatureIds.Count;
                 editingResult.FailureReasons["Remove-Features"] = ex.Message;
             }
         }
