@@ -126,6 +126,19 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(new[] { 0.0, 0, 0, 0 }, new[] { bound.MinX, bound.MinY, bound.MaxX, bound.MaxY });
         }
 
+        [Fact]
+        public void ARemovalTheDatabaseRefusesIsCountedAsAFailure()
+        {
+            string table = CreateRoads();
+            Execute($"insert into {table} (name) values ('a'); create table {table}_signs (road int references {table}(gid)); insert into {table}_signs values (1)");
+            var source = new PostgreSqlSource(connectionString, table, "gid");
+            source.RemoveFeature("1");
+            EditingResult result = source.ApplyEditing();
+
+            Assert.Equal(0, result.SuccessCount);
+            Assert.Equal(1, result.FailureCount);
+        }
+
         private string CreateRoads()
         {
             string table = "roads_" + Guid.NewGuid().ToString("N");
