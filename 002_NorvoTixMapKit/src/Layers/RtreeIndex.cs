@@ -607,9 +607,9 @@ namespace NorvoTix.MapKit.Layers
             RTDataPage rootPage = this.rtreeFile.GetFirstDataPage();
             RTNode rootPageAsNode = RTNode.RTreeLoadNode(rootPage);
 
-            // The result count is capped by the root's GetLevel value, the same value GetCount
+            // The result count is capped by the number of records, the same value GetCount
             // returns.
-            int levelCount = rootPageAsNode.GetLevel();
+            int levelCount = rootPageAsNode.GetRecordCount();
             if (levelCount < maxReturningCount)
             {
                 maxReturningCount = levelCount;
@@ -662,7 +662,7 @@ namespace NorvoTix.MapKit.Layers
             }
 
             RTNode root = this.GetRooteDataPage();
-            int count = root.GetLevel();
+            int count = root.GetRecordCount();
             return count;
         }
 
