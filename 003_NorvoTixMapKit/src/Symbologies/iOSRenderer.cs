@@ -453,10 +453,10 @@ namespace NorvoTix.MapKit.Symbologies
 
 					// Outline
 					if (outlineThickness > 0) {
-						// The stroke pass reads its colour from SetFillColor, and the fill pass
+						// The stroke pass reads its colour from SetStrokeColor, and the fill pass
 						// below draws over it. This leaves a halo around the glyphs.
 						c.SetTextDrawingMode(CGTextDrawingMode.Stroke);
-						c.SetFillColor(textOutline.CGColor);
+						c.SetStrokeColor(textOutline.CGColor);
 						c.SetLineWidth(outlineThickness);
 						DrawStringWithMultiline(text, uiFont, new CGPoint(adj.X, adj.Y));
 					}
@@ -485,7 +485,7 @@ namespace NorvoTix.MapKit.Symbologies
 					// Outline
 					if (outlineThickness > 0) {
 						c.SetTextDrawingMode(CGTextDrawingMode.Stroke);
-						c.SetFillColor(textOutline.CGColor);
+						c.SetStrokeColor(textOutline.CGColor);
 						c.SetLineWidth(outlineThickness);
 						DrawStringWithMultiline(text, uiFont, new CGPoint(0, 0));
 					}
