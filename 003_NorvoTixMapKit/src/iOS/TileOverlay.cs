@@ -470,8 +470,16 @@ namespace NorvoTix.MapKit.iOS
             tile.Bound = mapInfo.DrawingBound;
             tile.Width = (int)mapInfo.DrawingSize.Width;
             tile.Height = (int)mapInfo.DrawingSize.Height;
-            // The single-image fetch runs on the calling thread with no cancellation source.
-            this.singleTile.Image = GetImageSource(tile, mapInfo, null);
+            // The single-image fetch runs on the calling thread with no cancellation source. As
+            // with a tile, a failure shows the no-data image until the next invalidation.
+            try
+            {
+                this.singleTile.Image = GetImageSource(tile, mapInfo, null);
+            }
+            catch
+            {
+                this.singleTile.Image = noTileImageSource;
+            }
         }
     }
 }
