@@ -56,8 +56,15 @@ namespace NorvoTix.MapKit.Wpf
             tile.Width = (int)(mapInfo.DrawingSize.Width);
             tile.Height = (int)(mapInfo.DrawingSize.Height);
             // Fetched on the calling thread and with no cancellation source, unlike the background
-            // fetch of each tile.
-            _singleTileImage.Source = ImageSourceHelper.GetImage(GetImageSource(tile, mapInfo, null));
+            // fetch of each tile. As with a tile, a failure shows the no-data image.
+            try
+            {
+                _singleTileImage.Source = ImageSourceHelper.GetImage(GetImageSource(tile, mapInfo, null));
+            }
+            catch
+            {
+                _singleTileImage.Source = _notDataImage;
+            }
         }
     }
 }
