@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using CoreGraphics;
@@ -56,6 +57,25 @@ namespace NorvoTix.MapKit.Tests
             double halfWidth = 200 * GeoConversion.ConvertToResolution(oneLevelIn, GeoUnit.Meter);
             AssertBound(2000 - halfWidth, 1500 - halfWidth * 0.75, 2000 + halfWidth, 1500 + halfWidth * 0.75, map.CurrentBound);
             AssertBound(0, 0, 4000, 3000, changes.Last().OldBound);
+        }
+
+        [Fact]
+        public void ASingleTileThatCannotBeDrawnShowsTheNoDataImage()
+        {
+            MapView map = CreateMap();
+            // no shapefile is there, so opening the layer fails
+            var layer = new ShapefileLayer(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".shp"));
+            var overlay = new LayerOverlay(new[] { layer }) { TileMode = TileMode.SingleTile };
+            map.Overlays.Add(overlay);
+
+            map.ZoomTo(tenMetresAPoint);
+
+            UIImage shown = overlay.Container.Subviews.OfType<SingleTileContainer>().Single().Image;
+            // the 256 x 256 no-data image stands where the 400 x 300 map would be
+            using (var bitmap = new Bitmap(shown.AsPNG().AsStream()))
+            {
+                Assert.Equal((256, 256), (bitmap.Width, bitmap.Height));
+            }
         }
 
         [Fact]
