@@ -228,8 +228,7 @@ namespace NorvoTix.MapKit.Layers
             {
                 // The box lists its axes in the same order as BBOX does, so with YX minx holds the
                 // smallest latitude.
-                SetAxisOrder();
-                result = AxisOrder == WmsAxisOrder.YX
+                result = GetAxisOrder() == WmsAxisOrder.YX
                     ? new GeoBound(bboxInfo.MinY, bboxInfo.MinX, bboxInfo.MaxY, bboxInfo.MaxX)
                     : new GeoBound(bboxInfo.MinX, bboxInfo.MinY, bboxInfo.MaxX, bboxInfo.MaxY);
             }
@@ -239,11 +238,9 @@ namespace NorvoTix.MapKit.Layers
 
         private string GetFormattedBounds(GeoBound bound)
         {
-            // The axis order is decided once, on first use, and then stays fixed, even if Crs or
-            // Version change later.
-            SetAxisOrder();
-
-            var axisOrder = AxisOrder;
+            // With AxisOrder left Unknown, the axis order is worked out anew on each request from
+            // the current Crs and Version and is not stored.
+            var axisOrder = GetAxisOrder();
             if (axisOrder == WmsAxisOrder.YX)
             {
                 return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", bound.MinY, bound.MinX, bound.MaxY, bound.MaxX);
@@ -254,7 +251,7 @@ namespace NorvoTix.MapKit.Layers
             }
         }
 
-        private void SetAxisOrder()
+        private WmsAxisOrder GetAxisOrder()
         {
             if (AxisOrder == WmsAxisOrder.Unknown)
             {
@@ -265,13 +262,15 @@ namespace NorvoTix.MapKit.Layers
                 // minX=20.
                 if (Version.Major >= 1 && Version.Minor >= 3 && srsId >= 4000 && srsId <= 5000)
                 {
-                    AxisOrder = WmsAxisOrder.YX;
+                    return WmsAxisOrder.YX;
                 }
                 else
                 {
-                    AxisOrder = WmsAxisOrder.XY;
+                    return WmsAxisOrder.XY;
                 }
             }
+
+            return AxisOrder;
         }
 
         private string GetCrsKey()
@@ -298,8 +297,8 @@ namespace NorvoTix.MapKit.Layers
             Format = StorageHelper.ReadText(state, "Format");
             Version = StorageHelper.ReadVersion(state, "Version");
             IsTransparent = StorageHelper.ReadBoolean(state, "IsTransparent");
-            // AxisOrder is restored as saved, so a resolved order from an earlier session is
-            // reused without being worked out again.
+            // AxisOrder is restored as saved: an XY or YX set by the user is used as is, and
+            // Unknown is worked out again from Crs and Version on each request.
             AxisOrder = StorageHelper.ReadEnum<WmsAxisOrder>(state, "AxisOrder");
         }
 
