@@ -312,9 +312,7 @@ namespace NorvoTix.MapKit.Layers
         [SuppressMessage("Microsoft.Usage", "CA2202:Do not dispose objects multiple times")]
         private string GetBoundString(GeoBound bound)
         {
-            SetUpAxisIfNeccessary();
-
-            switch (AxisOrder)
+            switch (GetAxisOrder())
             {
                 case WmsAxisOrder.YX:
                     // In YX order each corner is written as "lat,lon". For example, the bound x
@@ -325,10 +323,10 @@ namespace NorvoTix.MapKit.Layers
             }
         }
 
-        private void SetUpAxisIfNeccessary()
+        private WmsAxisOrder GetAxisOrder()
         {
-            // The order is worked out only once. After that it is stored, so changing Crs or
-            // Version later has no effect until AxisOrder is reset to Unknown.
+            // With AxisOrder left Unknown, the order is worked out from the current Crs and
+            // Version on each call and is not stored; an XY or YX set by the user is returned.
             if (AxisOrder == WmsAxisOrder.Unknown)
             {
                 int epsgCode;
@@ -337,13 +335,15 @@ namespace NorvoTix.MapKit.Layers
                 // YX. For example, "EPSG:4326" with 1.3.0 gives YX, and with 1.1.1 gives XY.
                 if (Version.Major >= 1 && Version.Minor >= 3 && epsgCode >= 4000 && epsgCode <= 5000)
                 {
-                    AxisOrder = WmsAxisOrder.YX;
+                    return WmsAxisOrder.YX;
                 }
                 else
                 {
-                    AxisOrder = WmsAxisOrder.XY;
+                    return WmsAxisOrder.XY;
                 }
             }
+
+            return AxisOrder;
         }
 
         [SuppressMessage("Microsoft.Usage", "CA2202:Do not dispose objects multiple times")]
