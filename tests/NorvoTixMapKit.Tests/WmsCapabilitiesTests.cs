@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using System.Xml.Linq;
+using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
 using Xunit;
 
@@ -52,6 +54,22 @@ namespace NorvoTix.MapKit.Tests
             XDocument document = XDocument.Parse("<WMS_Capabilities version=\"1.3.0\" xmlns=\"http://www.opengis.net/wms\"><Capability><Layer><Name>a</Name></Layer></Capability></WMS_Capabilities>");
 
             Assert.Throws<System.FormatException>(() => WmsCapabilitiesInfo.Parse(document));
+        }
+
+        [Fact]
+        public void BboxAxisOrderFollowsACrsOrVersionChangedAfterARequest()
+        {
+            // AxisOrder left Unknown: WMS 1.3.0 with EPSG:4326 sends latitude first, a projected CRS or 1.1.1 x first.
+            var source = new WmsSource(new Uri("http://127.0.0.1/wms"));
+            var bound = new GeoBound(-10, 35, 30, 60);
+            Assert.Contains("BBOX=35,-10,60,30&", source.GetRequestUri(bound, 256, 256).Query);
+
+            source.Crs = "EPSG:3857";
+            Assert.Contains("BBOX=-10,35,30,60&", source.GetRequestUri(bound, 256, 256).Query);
+
+            source.Crs = "EPSG:4326";
+            source.Version = new Version(1, 1, 1);
+            Assert.Contains("BBOX=-10,35,30,60&", source.GetRequestUri(bound, 256, 256).Query);
         }
 
         [Fact]
