@@ -38,6 +38,12 @@ namespace NorvoTix.MapKit.Layers
         public string Id { get; set; }
 
         /// <summary>
+        /// Gets or sets the identifier of the tile matrix set whose link these limits come from.
+        /// </summary>
+        /// <value>The tile matrix set identifier.</value>
+        public string TileMatrixSet { get; set; }
+
+        /// <summary>
         /// Gets or sets the minimum tile row.
         /// </summary>
         /// <value>The minimum tile row.</value>
