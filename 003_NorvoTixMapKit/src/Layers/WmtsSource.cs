@@ -736,9 +736,10 @@ namespace NorvoTix.MapKit.Layers
                 return new List<Tile>(cells.Tiles);
             }
 
-            // Limits from all tile matrix set links of the layer are searched together. The first
-            // entry whose identifier equals the matrix Id exactly, including case, is used.
-            var limit = layer.TileMatrixLimits.FirstOrDefault(l => l.Id.Equals(tileMatrixId));
+            // Only limits from the layer's link to the drawing TileMatrixSet are searched, its name
+            // matched without regard to case as in TileMatrixSets. The first entry whose
+            // identifier equals the matrix Id exactly, including case, is used.
+            var limit = layer.TileMatrixLimits.FirstOrDefault(l => string.Equals(l.TileMatrixSet, this.TileMatrixSet, StringComparison.OrdinalIgnoreCase) && l.Id.Equals(tileMatrixId));
             if (limit == null)
             {
                 return new List<Tile>(cells.Tiles);
@@ -1046,7 +1047,7 @@ namespace NorvoTix.MapKit.Layers
                         int minCol = int.Parse(limitElement.Element(WmtsNS.sm + "MinTileCol").Value, CultureInfo.InvariantCulture);
                         int maxCol = int.Parse(limitElement.Element(WmtsNS.sm + "MaxTileCol").Value, CultureInfo.InvariantCulture);
 
-                        WmtsTileMatrixLimitsInfo limitsRef = new WmtsTileMatrixLimitsInfo(matrixRef, minRow, maxRow, minCol, maxCol);
+                        WmtsTileMatrixLimitsInfo limitsRef = new WmtsTileMatrixLimitsInfo(matrixRef, minRow, maxRow, minCol, maxCol) { TileMatrixSet = matrixSetRef };
                         layer.TileMatrixLimits.Add(limitsRef);
                     }
                 }
