@@ -32,6 +32,11 @@ namespace NorvoTix.MapKit.Layers
         public string Id { get; set; }
 
         /// <summary>
+        /// 获取或设置这些范围所属链接的瓦块矩阵集标识
+        /// </summary>
+        public string TileMatrixSet { get; set; }
+
+        /// <summary>
         /// 获取或设置最小行号
         /// </summary>
         public int MinTileRow { get; set; }
