@@ -483,9 +483,10 @@ namespace NorvoTix.MapKit.Layers
             // With no matching layer nothing is drawn; with no limits every tile is kept.
             if (layerInfo == null) return drawingTiles;
             if (layerInfo.TileMatrixLimits.Count == 0) return new List<Tile>(tileMatrixResult.Tiles);
-            // When no limit carries exactly this matrix Id every tile is kept; Equals here
-            // compares case-sensitively.
-            var tileMatrixLimit = layerInfo.TileMatrixLimits.FirstOrDefault(l => l.Id.Equals(tileMatrixId));
+            // Only limits of the drawing TileMatrixSet count, its name matched without regard to
+            // case as in TileMatrixSets. When none carries exactly this matrix Id every tile is
+            // kept; Equals here compares case-sensitively.
+            var tileMatrixLimit = layerInfo.TileMatrixLimits.FirstOrDefault(l => string.Equals(l.TileMatrixSet, TileMatrixSet, StringComparison.OrdinalIgnoreCase) && l.Id.Equals(tileMatrixId));
             if (tileMatrixLimit == null) return new List<Tile>(tileMatrixResult.Tiles);
 
             foreach (var tile in tileMatrixResult.Tiles)
@@ -685,10 +686,9 @@ namespace NorvoTix.MapKit.Layers
                         var maxTileRow = int.Parse(limitNode.Element(WmtsNS.Wmtsns + "MaxTileRow").Value, CultureInfo.InvariantCulture);
                         var minTileCol = int.Parse(limitNode.Element(WmtsNS.Wmtsns + "MinTileCol").Value, CultureInfo.InvariantCulture);
                         var maxTileCol = int.Parse(limitNode.Element(WmtsNS.Wmtsns + "MaxTileCol").Value, CultureInfo.InvariantCulture);
-                        var limit = new WmtsTileMatrixLimitsInfo(tileMatrix, minTileRow, maxTileRow, minTileCol, maxTileCol);
-                        // Limits from every TileMatrixSetLink go into one list without their set
-                        // name, so the first limit with a matching matrix Id is used whichever set
-                        // it came from.
+                        var limit = new WmtsTileMatrixLimitsInfo(tileMatrix, minTileRow, maxTileRow, minTileCol, maxTileCol) { TileMatrixSet = tileMatrixSet };
+                        // Limits from every TileMatrixSetLink go into one list, each with the name
+                        // of its set, so only the limits of the drawing set are used.
                         wmtsLayerInfo.TileMatrixLimits.Add(limit);
                     }
                 }
