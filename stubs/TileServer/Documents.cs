@@ -1,5 +1,6 @@
 // A local stand-in for the map tile services that the core's layers request, written for this project's tests and examples.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -48,8 +49,15 @@ namespace TileServer
 			XElement Operation(string name) => new XElement(ows + "Operation", new XAttribute("name", name),
 				new XElement(ows + "DCP", new XElement(ows + "HTTP", new XElement(ows + "Get", new XAttribute(xlink + "href", serviceUrl + "?"),
 					new XElement(ows + "Constraint", new XAttribute("name", "GetEncoding"), new XElement(ows + "AllowedValues", new XElement(ows + "Value", "KVP")))))));
+			IEnumerable<XElement> Matrixes(int count) => Enumerable.Range(0, count).Select(z => new XElement(wmts + "TileMatrix", new XElement(ows + "Identifier", z),
+				new XElement(wmts + "ScaleDenominator", 559082264.0287178 / (1 << z)),
+				new XElement(wmts + "TopLeftCorner", "-20037508.3427892 20037508.3427892"),
+				new XElement(wmts + "TileWidth", 256), new XElement(wmts + "TileHeight", 256),
+				new XElement(wmts + "MatrixWidth", 1 << z), new XElement(wmts + "MatrixHeight", 1 << z)));
 
 			// GoogleMapsCompatible: 256-pixel tiles on EPSG:3857, 2^z by 2^z tiles at level z, identified by the level number.
+			// NorthEast: levels 0 and 1 of the same grid, with the same identifiers. The grid layer's limits for this set keep
+			// only the north-east tile of level 1; they do not limit GoogleMapsCompatible.
 			return new XDocument(new XElement(wmts + "Capabilities", new XAttribute("version", "1.0.0"),
 				new XAttribute(XNamespace.Xmlns + "ows", ows), new XAttribute(XNamespace.Xmlns + "xlink", xlink),
 				new XElement(ows + "ServiceIdentification", new XElement(ows + "Title", "TileServer WMTS"),
@@ -61,16 +69,16 @@ namespace TileServer
 						new XElement(wmts + "Style", new XAttribute("isDefault", "true"), new XElement(ows + "Identifier", "default")),
 						new XElement(wmts + "Format", "image/png"),
 						new XElement(wmts + "TileMatrixSetLink", new XElement(wmts + "TileMatrixSet", "GoogleMapsCompatible")),
+						new XElement(wmts + "TileMatrixSetLink", new XElement(wmts + "TileMatrixSet", "NorthEast"), new XElement(wmts + "TileMatrixSetLimits",
+							new XElement(wmts + "TileMatrixLimits", new XElement(wmts + "TileMatrix", 1), new XElement(wmts + "MinTileRow", 0),
+								new XElement(wmts + "MaxTileRow", 0), new XElement(wmts + "MinTileCol", 1), new XElement(wmts + "MaxTileCol", 1)))),
 						new XElement(wmts + "ResourceURL", new XAttribute("format", "image/png"), new XAttribute("resourceType", "tile"),
 							new XAttribute("template", serviceUrl + "/1.0.0/grid/{Style}/{TileMatrixSet}/{TileMatrix}/{TileRow}/{TileCol}.png"))),
 					new XElement(wmts + "TileMatrixSet", new XElement(ows + "Identifier", "GoogleMapsCompatible"),
 						new XElement(ows + "SupportedCRS", "urn:ogc:def:crs:EPSG:6.18.3:3857"),
-						new XElement(wmts + "WellKnownScaleSet", "urn:ogc:def:wkss:OGC:1.0:GoogleMapsCompatible"),
-						Enumerable.Range(0, 19).Select(z => new XElement(wmts + "TileMatrix", new XElement(ows + "Identifier", z),
-							new XElement(wmts + "ScaleDenominator", 559082264.0287178 / (1 << z)),
-							new XElement(wmts + "TopLeftCorner", "-20037508.3427892 20037508.3427892"),
-							new XElement(wmts + "TileWidth", 256), new XElement(wmts + "TileHeight", 256),
-							new XElement(wmts + "MatrixWidth", 1 << z), new XElement(wmts + "MatrixHeight", 1 << z))))),
+						new XElement(wmts + "WellKnownScaleSet", "urn:ogc:def:wkss:OGC:1.0:GoogleMapsCompatible"), Matrixes(19)),
+					new XElement(wmts + "TileMatrixSet", new XElement(ows + "Identifier", "NorthEast"),
+						new XElement(ows + "SupportedCRS", "urn:ogc:def:crs:EPSG:6.18.3:3857"), Matrixes(2))),
 				new XElement(wmts + "ServiceMetadataURL", new XAttribute(xlink + "href", serviceUrl + "/1.0.0/WMTSCapabilities.xml"))));
 		}
 

@@ -55,7 +55,8 @@ namespace NorvoTix.MapKit.Tests
                 // One static map a tile, framed in orange: the frames of the second column start at x = 256.
                 case "Google": layer = new GoogleMapsLayer(GoogleMapsType.Satellite); break;
                 // The server's GoogleMapsCompatible set, whose levels are scaled for 0.28 mm pixels: the world view at
-                // 512 pixels takes level 1, the one nearest to its scale.
+                // 512 pixels takes level 1, the one nearest to its scale. The layer's limits for its other set, NorthEast, whose
+                // level 1 has the same identifier, must not drop this set's tiles.
                 default: layer = new WmtsLayer(new Uri(server.Url + "/wmts")) { Layer = "grid", Style = "default", TileMatrixSet = "GoogleMapsCompatible", Format = "image/png" }; break;
             }
             layer.SendingRequest += server.Aim;
