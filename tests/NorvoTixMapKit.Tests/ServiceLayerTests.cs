@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using NorvoTix.MapKit.Geometries;
 using NorvoTix.MapKit.Layers;
@@ -198,7 +199,8 @@ namespace NorvoTix.MapKit.Tests
         private Func<int> Count(ServiceLayer layer)
         {
             int requests = 0;
-            layer.SendingRequest += (sender, e) => requests++;
+            // the tiles of a draw are requested in parallel
+            layer.SendingRequest += (sender, e) => Interlocked.Increment(ref requests);
             layer.SendingRequest += server.Aim;
             return () => requests;
         }
