@@ -599,11 +599,11 @@ namespace NorvoTix.MapKit.Layers
                 this.image.ReadRGBAImage(this.imageWidth, this.imageHeight, this.rgbaArray);
             }
 
-            int strnBytes = imageWidth * 4;
-            byte[] ResBytes = new byte[strnBytes * imageHeight];
-            int endRow = screenX + imageWidth;
-            int startfoRow = screenY - imageHeight;
-            int ins = imageHeight - 1;
+            int strnBytes = devWidth * 4;
+            byte[] ResBytes = new byte[strnBytes * devHeight];
+            int endRow = screenX + devWidth;
+            int startfoRow = screenY - devHeight;
+            int ins = devHeight - 1;
 
             for (int j = startfoRow; j < screenY; j++)
             {
@@ -621,14 +621,14 @@ namespace NorvoTix.MapKit.Layers
                 ins--;
             }
 
-            using (var bitmap = new GeoImage(imageWidth, imageHeight))
+            using (var bitmap = new GeoImage(devWidth, devHeight))
             {
                 bitmap.LoadFromImageData(ResBytes, PixelFormat.Format32bppRgb);
-                using (var gdiBitmap = new GeoImage(devWidth, devHeight))
+                using (var gdiBitmap = new GeoImage(imageWidth, imageHeight))
                 {
                     using (Renderer renderer = Renderer.Open(gdiBitmap, GeoUnit.Unknown))
                     {
-                        renderer.DrawImage(bitmap, new ScreenCoordinateF(0, 0), new GeoSize(devWidth, devHeight));
+                        renderer.DrawImage(bitmap, new ScreenCoordinateF(0, 0), new GeoSize(imageWidth, imageHeight));
                     }
 
                     MemoryStream ms = new MemoryStream();
@@ -816,7 +816,7 @@ namespace NorvoTix.MapKit.Layers
             }
 
             // change from RGB to BGR then create image
-            for (int i = 0; i + 2 < buff.Length; i += 3)
+            for (int i = 0; i + 2 < buff.Length; i += System.Drawing.Image.GetPixelFormatSize(pixelFormat) / 8)
             {
                 byte t = buff[i];
                 buff[i] = buff[i + 2];
