@@ -62,6 +62,23 @@ namespace NorvoTix.MapKit.Tests
             Assert.Equal(Color.Red.ToArgb(), image.GetPixel(87, 87).ToArgb());
         }
 
+        [Theory]
+        [InlineData(1)] // palette
+        [InlineData(4)] // RGBA
+        public void TiledPaletteOrRgbaGeoTiffIsScaledInItsColours(int samples)
+        {
+            // Pixels 16-48 across and all 32 down fill the map, 3.125 map pixels a pixel: green in rows 0-25, below it
+            // red left of column 50 and blue right of it. Every step of the drawing puts a watermark across the
+            // middle of its own image, so the pixels read sit in the corners those leave clear.
+            var layer = new GeoTiffLayer(WriteGeoTiff("map.tif", true, true, samples), null);
+
+            Bitmap image = Draw(new GeoBound(116, 28, 148, 60), layer);
+
+            Assert.Equal(Color.Lime.ToArgb(), image.GetPixel(12, 12).ToArgb());
+            Assert.Equal(Color.Red.ToArgb(), image.GetPixel(35, 84).ToArgb());
+            Assert.Equal(Color.Blue.ToArgb(), image.GetPixel(80, 69).ToArgb());
+        }
+
         [Fact]
         public void PngIsDrawnWhereTheWorldFileBesideItPlacesIt()
         {
@@ -148,12 +165,16 @@ namespace NorvoTix.MapKit.Tests
         /// <summary>
         /// A 64 x 32 RGB GeoTIFF in strips of 8 rows or tiles of 16 x 16: the top 8 rows green, below them red on the
         /// left half and blue on the right. With geo-keys it is placed at (100, 60), one unit a pixel, in UTM 31N.
+        /// With 1 sample it is a palette image of the three colours, with 4 samples RGB and an opaque alpha.
         /// </summary>
-        private string WriteGeoTiff(string name, bool tiled, bool geoKeys)
+        private string WriteGeoTiff(string name, bool tiled, bool geoKeys, int samples = 3)
         {
             string path = Path.Combine(folder, name);
             const int width = 64, height = 32, tileSize = 16;
             Func<int, int, Color> colorAt = (x, y) => y < 8 ? Color.Lime : x < width / 2 ? Color.Red : Color.Blue;
+            var palette = new[] { Color.Lime, Color.Red, Color.Blue };
+            Func<Color, byte[]> pixel = samples == 1 ? c => new[] { (byte)Array.IndexOf(palette, c) }
+                : samples == 4 ? c => Rgb(c).Concat(new byte[] { 255 }).ToArray() : (Func<Color, byte[]>)Rgb;
 
             Tiff.TiffExtendProc parent = Tiff.SetTagExtender(tiff => tiff.MergeFieldInfo(new[]
             {
@@ -167,9 +188,18 @@ namespace NorvoTix.MapKit.Tests
                 {
                     tiff.SetField(TiffTag.IMAGEWIDTH, width);
                     tiff.SetField(TiffTag.IMAGELENGTH, height);
-                    tiff.SetField(TiffTag.SAMPLESPERPIXEL, 3);
+                    tiff.SetField(TiffTag.SAMPLESPERPIXEL, samples);
                     tiff.SetField(TiffTag.BITSPERSAMPLE, 8);
-                    tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);
+                    tiff.SetField(TiffTag.PHOTOMETRIC, samples == 1 ? Photometric.PALETTE : Photometric.RGB);
+                    if (samples == 1)
+                    {
+                        tiff.SetField(TiffTag.COLORMAP, Colormap(palette, c => c.R), Colormap(palette, c => c.G), Colormap(palette, c => c.B));
+                    }
+                    else if (samples == 4)
+                    {
+                        tiff.SetField(TiffTag.EXTRASAMPLES, 1, new[] { (short)BitMiracle.LibTiff.Classic.ExtraSample.UNASSALPHA });
+                    }
+
                     tiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
                     if (geoKeys)
                     {
@@ -188,7 +218,7 @@ namespace NorvoTix.MapKit.Tests
                             for (int tileX = 0; tileX < width; tileX += tileSize)
                             {
                                 byte[] tile = Enumerable.Range(0, tileSize * tileSize)
-                                    .SelectMany(i => Rgb(colorAt(tileX + i % tileSize, tileY + i / tileSize))).ToArray();
+                                    .SelectMany(i => pixel(colorAt(tileX + i % tileSize, tileY + i / tileSize))).ToArray();
                                 tiff.WriteTile(tile, tileX, tileY, 0, 0);
                             }
                         }
@@ -198,7 +228,7 @@ namespace NorvoTix.MapKit.Tests
                         tiff.SetField(TiffTag.ROWSPERSTRIP, 8);
                         for (int y = 0; y < height; y++)
                         {
-                            tiff.WriteScanline(Enumerable.Range(0, width).SelectMany(x => Rgb(colorAt(x, y))).ToArray(), y);
+                            tiff.WriteScanline(Enumerable.Range(0, width).SelectMany(x => pixel(colorAt(x, y))).ToArray(), y);
                         }
                     }
                 }
@@ -244,6 +274,12 @@ namespace NorvoTix.MapKit.Tests
         private static byte[] Rgb(Color color)
         {
             return new[] { color.R, color.G, color.B };
+        }
+
+        /// <summary>256 entries of one channel of the palette, each 8-bit value widened to 16 bits.</summary>
+        private static ushort[] Colormap(Color[] palette, Func<Color, byte> channel)
+        {
+            return Enumerable.Range(0, 256).Select(i => (ushort)(i < palette.Length ? channel(palette[i]) << 8 : 0)).ToArray();
         }
 
         private static int Argb(GeoColor color)
